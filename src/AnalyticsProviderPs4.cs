@@ -1,0 +1,38 @@
+using Steamworks;
+
+/// <summary>
+/// Reports only race start and end, and only to the web endpoint. Game and leaderboard events are
+/// ignored.
+/// </summary>
+public class AnalyticsProviderPs4 : Branevia.HorizonChase.Analytics.IAnalyticsProvider {
+	void Log(string message) {
+		SwitchLog.Log("[AnalyticsProviderSwitch] " + message);
+	}
+	public override void LeaderboardTryAdd() {
+	}
+
+	public override void GameStarted() {
+	}
+
+	public override void GameEnded() {
+	}
+
+	public override void RaceStarted() {
+        // Player id and name are read at send time, not cached.
+        var gameId = InputHandler.Instance.Platform.GetMainPlayerUniqueId();
+        var pilotName = InputHandler.Instance.Platform.GetMainPlayerName();
+        var activity = new PlayerActivity(PlayerActivity.ActivityType.RaceStarted, gameId, pilotName,
+            Branevia.HorizonChase.Data.StaticData.CurrentRaceData);
+
+        AwsAnalytics.SendToServer(activity);
+    }
+
+    public override void RaceEnded() {
+        var gameId = InputHandler.Instance.Platform.GetMainPlayerUniqueId();
+        var pilotName = InputHandler.Instance.Platform.GetMainPlayerName();
+        var activity = new PlayerActivity(PlayerActivity.ActivityType.RaceEnded, gameId, pilotName,
+            Branevia.HorizonChase.Data.StaticData.CurrentRaceData);
+        
+        AwsAnalytics.SendToServer(activity);
+    }
+}

@@ -1,0 +1,17 @@
+namespace Branevia.HorizonChase.Model.Game
+{
+    /// <summary>
+    /// Serializable, so reordering it changes saved values.
+    /// </summary>
+    [System.Serializable]
+    public enum EGameMode
+    {
+        None,
+        Campaign,
+        Tournament,
+        Endurance,
+
+        LiveTrials,
+        ExtraCampaign
+    }
+}

@@ -1,0 +1,17 @@
+using Branevia.HorizonChase.Data;
+
+using UnityEngine;
+
+/// <summary>
+/// Has no behaviour; Start and Update are empty.
+/// </summary>
+public class LiveTrialsPersistenceUtil : MonoBehaviour
+{
+    void Start ()
+    {
+   
+    }
+	
+	void Update () {
+	}
+}

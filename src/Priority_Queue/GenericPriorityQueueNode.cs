@@ -1,0 +1,12 @@
+namespace Priority_Queue
+{
+    /// <summary>
+    /// Only this assembly can set these members, and subclasses can also set Priority.
+    /// </summary>
+    public class GenericPriorityQueueNode<TPriority>
+    {
+        public TPriority Priority { get; protected internal set; }
+        public int QueueIndex { get; internal set; }
+        public long InsertionIndex { get; internal set; }
+    }
+}

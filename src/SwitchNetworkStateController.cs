@@ -1,0 +1,7 @@
+using UnityEngine;
+using Branevia.Pattern.Singleton;
+
+/// <summary>
+/// Singleton component with no members of its own.
+/// </summary>
+public class SwitchNetworkStateController : SingletonBehaviour<SwitchNetworkStateController> { }
