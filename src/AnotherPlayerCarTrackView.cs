@@ -9,7 +9,6 @@ using UnityEngine;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using TurnRotationData = TransformRotator.TransformRotatorData;
 using com.branevia.retroracers.model.item.game.extras;
 
 /// <summary>
@@ -448,7 +447,7 @@ public class AnotherPlayerCarTrackView : TrackObjectPositioner, IPlayerCarTrackV
 			ModelCollidable.SetColliderState(true);
 		}
 		Visible = true;
-		AnimController.Enable(enableSirenForAnimator: true);
+		AnimController.Enable(true);
 
 		EnabledThisFrame = true;
 		

@@ -10,7 +10,6 @@ using Branevia.UI.Base;
 using Branevia.Sound;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input;
-using Branevia.Util;
 using System;
 
 /// <summary>

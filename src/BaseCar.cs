@@ -1,17 +1,5 @@
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.Notifier;
-using Com.Branevia.CrossMediation;
 using LitJson;
-using RR._Scripts.Rooms.Race.Entities.PowerUps;
-using RR.ABTest;
-using RR.Comm;
-using RR.Controller;
-using RR.DataBaseManagement;
-using RR.DataBaseManagement.Controller;
-using RR.EmoteMessages;
-using RR.Factories;
-using RR.InputHandling;
-using RR.Utilities;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using com.branevia.retroracers.model.item;
 using Branevia.UI.MVVM;
-using Branevia.HorizonChase.NewUI.Interaction;
 using Branevia.Messaging;
 
 public class CampaignItemViewModel : SingletonViewModel<CampaignItemViewModel>

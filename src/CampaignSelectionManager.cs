@@ -4,7 +4,6 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
-using Branevia.Pattern.Singleton;
 using Branevia.UI.MVVM;
 using Branevia.Util;
 using DG.Tweening;

@@ -3,7 +3,6 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.Platform;
-using Branevia.Pattern;
 using Branevia.Util;
 using System;
 using System.Collections;

@@ -3,7 +3,6 @@ using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
-using HorizonChase.MVCS.View.EditParts;
 using UnityEngine;
 
 public class CupSelectorStarter : MonoBehaviour {

@@ -190,7 +190,7 @@ public class CurvePosition : MonoBehaviour, ICurveEvaluator, IUpdateable
         }
 
         JobsManager.Register(this, EUpdateOrder.CurvePosition, 0);
-        UpdateableManager.Register(this, EUpdateMode.MainLateUpdate, EUpdateOrder.Default, 0);
+        UpdateableManager.Register(this, EUpdateMode.MainLateUpdate, default(EUpdateOrder), 0);
 
         m_initialized = true;
     }
@@ -216,7 +216,7 @@ public class CurvePosition : MonoBehaviour, ICurveEvaluator, IUpdateable
         ReplayCar rCar = m_carToFollow as ReplayCar;
         if (!(rCar != null))
         {
-            CollisionDetector splineCollisionDetector = m_carToFollow.SplineCollisionDetector;
+            SplineCollisionDetector splineCollisionDetector = m_carToFollow.SplineCollisionDetector;
             if (splineCollisionDetector != null && splineCollisionDetector.SweepHitFront)
             {
                 forwardHit = m_carToFollow.SplineCollisionDetector.HitDistance;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using Branevia.Util;
 
 /// <summary>
 /// Instance is assigned in Start, so it stays null for any code that reads it before this object's

@@ -2,13 +2,12 @@ using DG.Tweening;
 using System;
 using System.Linq;
 using com.branevia.platform;
-using com.branevia.retroracers.model.item.game.car.car_manager;
 using UnityEngine;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
+using static Branevia.UI.MVVM.ViewModel;
 using UnityEngine.UI;
 
 /// <summary>
@@ -246,8 +245,8 @@ public class DemoRetailManager : MonoBehaviour
         }
 
         PlayerItemValidator.UnlockCarWithToken( tokens, "bliss");
-        PlayerItemValidator.GiveCar("cruiser", lockInGarage: false);
-        PlayerItemValidator.GiveCar("infinity", lockInGarage: false);
+        PlayerItemValidator.GiveCar("cruiser");
+        PlayerItemValidator.GiveCar("infinity");
 
         // First Demo
         ValidateCups( tokens );

@@ -1,5 +1,4 @@
 using Branevia.HorizonChase.Model;
-using Branevia.UI.Base;
 using UnityEngine;
 
 /// <summary>

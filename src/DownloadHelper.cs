@@ -113,7 +113,7 @@ public static class DownloadHelper
                 (result, data) =>
                 {
                     Log("Finished loading data from platform");
-                    if (result == Platform.ELoadDataResult.Success)
+                    if (result == Branevia.HorizonChase.Input.Platform.ELoadDataResult.Success)
                     {
                         var cachedItem = CacheItem.Deserialize(data);
                         if (cachedItem != null)

@@ -168,7 +168,7 @@ public class EnemyCar : BaseCar
     {
         // Hovering moves at most one unit of axis, overtaking up to five, other states use the raw
         // distance and move faster when far off.
-        if (Driver.CurrentState == EnemyDriver.EDriverState.Hover)
+        if (Driver.CurrentState == EnemyDriver.EDriverState.Hovering)
         {
             return Mathf.Clamp(horizontalAxis, -1f, 1f);
         }

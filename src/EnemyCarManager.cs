@@ -9,7 +9,6 @@ using Branevia.Util;
 using com.branevia.retroracers.model.item.player.extras;
 using System;
 using com.branevia.platform;
-using Branevia.HorizonChase.Model.Record;
 
 /// <summary>
 /// Spawns the enemy cars, keeps one track view per split-screen track for each, tracks which cars
@@ -252,10 +251,10 @@ public class EnemyCarManager : MonoBehaviour {
             CarData enemyData = null;
             if (p_infos != null && p_infos.Count > 0 && i < p_infos.Count) {
                 enemyData = BuildCarData (m_enemyData, p_infos [i]);
-                enemy = new EnemyCar (p_evaluator, enemyData as ICarData);
+                enemy = new EnemyCar (p_evaluator, enemyData);
             } else {
                 enemyData = m_enemyData;
-                enemy = new EnemyCar (p_evaluator, m_enemyData as ICarData);
+                enemy = new EnemyCar (p_evaluator, m_enemyData);
             }
             enemy.SetBaseData (enemyData);
         }

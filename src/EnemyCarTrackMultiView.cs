@@ -5,7 +5,6 @@ using UnityEngine;
 using System;
 using UnityEngine.Jobs;
 using System.Collections;
-using Branevia.Util;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.Manager;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Branevia.Casual.Game.Model.BusterLike.Popup;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.Manager;
 using Branevia.Patterns.Array;

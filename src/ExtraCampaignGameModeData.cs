@@ -8,8 +8,6 @@ using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
-using com.branevia.platform;
-using com.branevia.retroracers.model.item.game.car;
 using UnityEngine;
 
 /// <summary>
@@ -303,18 +301,18 @@ public class ExtraCampaignGameModeData : GameModeData
 		}
 	}
 
-	public List<global::model.item.game.car.CarModel> GetAvailableCars()
+	public List<CarModel> GetAvailableCars()
 	{
-		List<global::model.item.game.car.CarModel> list = new List<global::model.item.game.car.CarModel>(CarModelDataList.Instance.CarModelsExceptIgnored);
+		List<CarModel> list = new List<CarModel>(CarModelDataList.Instance.CarModelsExceptIgnored);
 		if (SelectedLiveTrialRace.EditCarsAvailability)
 		{
 			// When both filters are on, a car must be in the allowed list and also not in the
 			// banned list.
-			list = list.Where((global::model.item.game.car.CarModel carModel) => SelectedLiveTrialRace.AvailableCars.Contains(carModel.ItemId)).ToList<global::model.item.game.car.CarModel>();
+			list = list.Where((CarModel carModel) => SelectedLiveTrialRace.AvailableCars.Contains(carModel.ItemId)).ToList<CarModel>();
 		}
 		if (SelectedLiveTrialRace.EditCarsBanned)
 		{
-			list = list.Where((global::model.item.game.car.CarModel c) => !SelectedLiveTrialRace.CarsBanned.Contains(c.ItemId)).ToList<global::model.item.game.car.CarModel>();
+			list = list.Where((CarModel c) => !SelectedLiveTrialRace.CarsBanned.Contains(c.ItemId)).ToList<CarModel>();
 		}
 		return list;
 	}

@@ -1,5 +1,4 @@
 using Branevia.HorizonChase.Input;
-using Model;
 using Steamworks;
 using System;
 using System.Collections.Generic;

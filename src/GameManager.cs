@@ -17,8 +17,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine;
 using Branevia.UI.Base;
 using Branevia.Util;
-using com.branevia.retroracers.controller.tracks.views;
-using com.branevia.retroracers.resources.cars;
 
 public class GameManager : MonoBehaviour
 {
@@ -324,7 +322,7 @@ public class GameManager : MonoBehaviour
             playerCar.InitializeModel(carModel.ModelPrefab);
             playerCar.CarEngine.OnOutOfFuel += HandlePlayerOutOfFuel;
 
-            Transform cameraGameObject = playerCar.PlayerView.transform.Find("camera_prefab");
+            Transform cameraGameObject = playerCar.PlayerView.CarTransform.Find("camera_prefab");
             CarBasedCamera.ApplyOffset(cameraGameObject, carModel);
 
             playerCar.Track.Environment.OverrideShadowMaterials(playerCar.PlayerView.MainViewObject);
@@ -332,7 +330,7 @@ public class GameManager : MonoBehaviour
             IInputUser playerUser = InputHandler.Instance.Players[playerCar.PlayerId].User;
             StaticData.CurrentRaceData.PlayerData.Add(new PlayerGameplayData(playerUser, playerCar));
 
-            playerCar.View.gameObject.SetLayerRecursive(CameraLayers.LayersList[playerCar.PlayerId]);
+            playerCar.PlayerView.MainViewObject.SetLayerRecursive(CameraLayers.LayersList[playerCar.PlayerId]);
 
             playerCar.TrackCollidables = new CarCollidable[StaticData.NumPlayers];
 

@@ -1,12 +1,8 @@
 using System;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.UI.Base;
 using UnityEngine;
 using com.branevia.retroracers.model.item.game.race;
-using com.branevia.retroracers.model.item.meta;
-using com.branevia.retroracers.model.item.game.race.gamemode;
-using Branevia.HorizonChase.Extensions;
 using Branevia.UI;
 
 /// <summary>

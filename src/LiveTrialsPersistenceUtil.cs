@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.Data;
 
 using UnityEngine;
 

@@ -11,7 +11,6 @@ using Branevia.HorizonChase.NewUI.ViewModel;
 using com.branevia.retroracers.model;
 using com.branevia.retroracers.model.item.game.extras;
 using com.branevia.retroracers.model.item.game.race;
-using com.branevia.retroracers.model.item.user;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Rendering;
@@ -150,7 +149,7 @@ public class MinimapManager : MonoBehaviour, IUpdateable
         _carsParent.localScale = Vector3.one;
 
         UpdateableManager.Register(this,
-            EUpdateMode.MainUpdate, EUpdateOrder.Default, 0);
+            EUpdateMode.MainUpdate, default(EUpdateOrder), 0);
         // Worker slot cycles through 0..3: for example, the fifth instance gets slot 0 again.
         JobsManager.Register(this, (EUpdateOrder) ((byte) 50), _threadIndex++%4);
     }
@@ -395,7 +394,7 @@ public class MinimapManager : MonoBehaviour, IUpdateable
         SetupTrackRenderer(
             MinimapRenderer,
             m_points,
-            StaticData.Race.MinimapRotation,
+            (float)StaticData.Race.MinimapRotation,
             trackDistance,
             new Vector2(300, 190), RRApplication.Instance.RaceDataManager.Data.FinishLinePercentage,
             true, StaticData.Race.MiniMapHeightMultiplier);

@@ -1,11 +1,8 @@
 using System.Collections;
 using System.Collections.Generic;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.Sound.Core;
 using Branevia.UI.Base;
-using Branevia.UI.Core.Base;
 using Branevia.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;

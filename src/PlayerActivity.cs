@@ -3,15 +3,12 @@ using System.Collections.Generic;
 using Branevia.HorizonChase.Data;
 using System;
 using System.Text;
-using Facepunch.Steamworks;
 using  Branevia.HorizonChase.Model.Game;
 using System.Linq;
 using com.branevia.retroracers.model.item.game;
 using com.branevia.platform;
 
 using System.Collections.ObjectModel;
-using Branevia.HorizonChase.Model.DD;
-using ParketPayload.Common.Analytics.Schema;
 
 
 /// <summary>
@@ -47,9 +44,9 @@ public class PlayerActivity
             UnlockedCups = GetAllUnlockedCups();
             UnlockedEndurances = GetAllUnlockedEndurances();
 			UnlockedTournaments = GetAllUnlockedTournaments();
-            UnlockedEasyTournaments = GetAllUnlockedTournamentsCups(Branevia.HorizonChase.Model.Game.UserProfile.ETournamentMode.Easy);
-            UnlockedMediumTournaments = GetAllUnlockedTournamentsCups(Branevia.HorizonChase.Model.Game.UserProfile.ETournamentMode.Medium);
-            UnlockedHardTournaments = GetAllUnlockedTournamentsCups(Branevia.HorizonChase.Model.Game.UserProfile.ETournamentMode.Hard);
+            UnlockedEasyTournaments = GetAllUnlockedTournamentsCups(UserProfile.ETournamentMode.Easy);
+            UnlockedMediumTournaments = GetAllUnlockedTournamentsCups(UserProfile.ETournamentMode.Medium);
+            UnlockedHardTournaments = GetAllUnlockedTournamentsCups(UserProfile.ETournamentMode.Hard);
             GameVersion = Application.version;
             UnityVersion = Application.unityVersion;
             UtcTimestamp = GetNowUtc();

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Branevia.HorizonChase.Manager;
-using Branevia.HorizonChase.Render;
 using UnityEngine;
 using UnityEngine.Jobs;
 

@@ -6,12 +6,9 @@ using UnityEngine;
 using Branevia.Util;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase;
-using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.Animation;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.Tools;
 using Object = UnityEngine.Object;
 
 /// <summary>

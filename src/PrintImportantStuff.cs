@@ -1,6 +1,5 @@
-using Branevia.HorizonChase.Data;
 using static Branevia.HorizonChase.Data.StaticData;
-using Branevia.HorizonChase.Model.Game;
+using EGameMode = Branevia.HorizonChase.Model.Game.EGameMode;
 using UnityEngine;
 
 public class PrintImportantStuff : MonoBehaviour

@@ -97,7 +97,7 @@ public class ReplayCar : GhostCar {
         // Lateral speeds under 10 km/h are treated as driving straight.
         if (turning > -10f && turning < 10f) {
             turnDirection = 0;
-        } else if (turning > -10f && turning < 10f) {
+        } else if (LastCurvature != 0) {
             turnDirection = Mathf.Clamp(LastCurvature, -1f, 1f) * -0.3f;
         }
 

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Branevia.HorizonChase.Game.Asynchronous;
 
 /// <summary>
 /// Awake also runs in the editor, so Instance is set outside play mode too.

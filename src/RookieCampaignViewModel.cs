@@ -2,14 +2,11 @@ using System.Collections;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
-using Branevia.Managers;
-using Branevia.Messaging;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using Branevia.Util;
 using Branevia.HorizonChase.Input.Model;
 using UnityEngine;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 
 /// <summary>

@@ -1,13 +1,9 @@
-using Branevia.Data;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.NewUI;
-using Branevia.Sound;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using UnityEngine;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
-using Branevia.Util;
 
 /// <summary>
 /// Fills the license card from player 0 and the rookie stats saved in the profile.

@@ -14,10 +14,8 @@ using Branevia.Sound;
 using Branevia.UI.Base;
 using Branevia.Util;
 using com.branevia.retroracers.model.item.game.cup;
-using com.branevia.retroracers.model.item.player.car;
 using com.branevia.retroracers.model.item.player.city;
 using com.branevia.retroracers.model.item.player.cup;
-using com.branevia.retroracers.model.item.player.extra_campaign;
 using UnityEngine;
 
 /// <summary>

@@ -726,7 +726,9 @@ public struct CollisionHitData
     {
         None = -1,
         Left = 0,
-        Right = 1
+        Right = 1,
+        Front = 2,
+        Back = 3
     }
 
     public readonly BaseCar Owner;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Branevia.Pattern.Singleton;
 
 /// <summary>
 /// Singleton component with no members of its own.

@@ -1,15 +1,7 @@
-using Branevia.Framework.Components;
-using Branevia.Sound;
 using UnityEngine;
 using UnityEngine.UI;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.HorizonChase.Input.Mouse;
-using Branevia.HorizonChase.Input.Xbox;
-using Branevia.HorizonChase.Model.Profile;
-using Branevia.HorizonChase.NewUI.Dialogs;
-using Branevia.HorizonChase.NewUI.Themes;
 using Branevia.UI.MVVM;
-using ThemeProvider = Branevia.HorizonChase.NewUI.Themes.ThemeProvider;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 

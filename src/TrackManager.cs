@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Branevia.HorizonChase.Controller.Race;
 using Branevia.HorizonChase.Data;
 
 using UnityEngine;

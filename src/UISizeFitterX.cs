@@ -45,7 +45,7 @@ public class UISizeFitterX : MonoBehaviour
     // Rechecks only when the reference width or offset changes, not its scale.
     if (ref_RectTransform.sizeDelta.x != m_sizeDelta || offset != m_offset)
     {
-      if (m_RectTransform != null && m_RectTransform != null)
+      if (m_RectTransform != null && ref_RectTransform != null)
       {
         // Width 200, scale 1.5, offset 10 gives 310.
         float newX = ref_RectTransform.sizeDelta.x * ref_RectTransform.localScale.x + offset;

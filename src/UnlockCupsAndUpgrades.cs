@@ -59,7 +59,7 @@ public class UnlockCupsAndUpgrades : MonoBehaviour
                         CoinsCollected    = UnityEngine.Random.Range(race.NumberOfCoins / 2, race.NumberOfCoins + 1)
                     };
                     
-                    UserProfilePersistence.Instance.AddPlayerRaceToUserProfile(playerRace, updateTotalCoins: true);
+                    UserProfilePersistence.Instance.AddPlayerRaceToUserProfile(playerRace, true);
                 }
             }
         }

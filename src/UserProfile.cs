@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using com.branevia.retroracers.model.factory;
 using com.branevia.retroracers.model.item;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.cup;

@@ -4,8 +4,6 @@ using Branevia.HorizonChase.Utils;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using RecipesOfWar.Staterstein;
-using Branevia.Module.SceneManagement;
 using Branevia.UI.Base;
 
 namespace Branevia.HorizonChase

@@ -17,7 +17,7 @@ namespace Branevia.HorizonChase.Analytics
             AnalyticsManager.Log("Game Started");
             // DateTime.Now is local time, formatted with the invariant culture so the text does
             // not depend on the user's locale.
-            Analytics.CustomEvent("GameStarted", new Dictionary<string, object>()
+            UnityEngine.Analytics.Analytics.CustomEvent("GameStarted", new Dictionary<string, object>()
             {
                 {"User", InputHandler.Instance.Platform.DefaultUser.Name},
                 { "timeStamp", System.DateTime.Now.ToString(CultureInfo.InvariantCulture)}
@@ -27,7 +27,7 @@ namespace Branevia.HorizonChase.Analytics
         public override void GameEnded()
         {
             AnalyticsManager.Log("Game Ended");
-            Analytics.CustomEvent("GameEnded", new Dictionary<string, object>()
+            UnityEngine.Analytics.Analytics.CustomEvent("GameEnded", new Dictionary<string, object>()
             {
                 {"User", InputHandler.Instance.Platform.DefaultUser.Name},
                 { "timeStamp", System.DateTime.Now.ToString(CultureInfo.InvariantCulture)}
@@ -47,7 +47,7 @@ namespace Branevia.HorizonChase.Analytics
 
             AnalyticsManager.Log("Race Started");
             // PlayerCars[0] reports only the first player's car and throws if the list is empty.
-            Analytics.CustomEvent("RaceStarted", new Dictionary<string, object>()
+            UnityEngine.Analytics.Analytics.CustomEvent("RaceStarted", new Dictionary<string, object>()
             {
                 {"User", InputHandler.Instance.Platform.DefaultUser.Name},
                 {"race", StaticData.Race.ItemId},
@@ -68,7 +68,7 @@ namespace Branevia.HorizonChase.Analytics
             AnalyticsManager.Log("Race Ended");
             // Here "timeStamp" holds player 0's race TotalTime, and the wall-clock time goes under
             // "time".
-            Analytics.CustomEvent("RaceEnded", new Dictionary<string, object>()
+            UnityEngine.Analytics.Analytics.CustomEvent("RaceEnded", new Dictionary<string, object>()
             {
                 {"User", InputHandler.Instance.Platform.DefaultUser.Name},
                 {"race", StaticData.Race.ItemId},
@@ -82,7 +82,7 @@ namespace Branevia.HorizonChase.Analytics
         {
             AnalyticsManager.Log("Leaderboard Try Add");
             // Uses the same keys as RaceEnded, so both events carry player 0's TotalTime.
-            Analytics.CustomEvent("SaveToLeaderboard", new Dictionary<string, object>()
+            UnityEngine.Analytics.Analytics.CustomEvent("SaveToLeaderboard", new Dictionary<string, object>()
             {
                 {"User", InputHandler.Instance.Platform.DefaultUser.Name},
                 {"race", StaticData.Race.ItemId},

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Branevia.Data;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;

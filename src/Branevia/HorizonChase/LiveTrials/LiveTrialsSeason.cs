@@ -6,6 +6,7 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.Utils;
+using com.branevia.retroracers.model.item.game.race;
 using Branevia.Util;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.UI;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.HorizonChase.Interface;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ViewModel;
@@ -300,7 +299,7 @@ namespace Branevia.HorizonChase.Manager
 
         public void SkipToEnd()
         {
-            ScreenMappedActions.ScreenMappedActionsManager.ToggleCommand("skip", false);
+            NewUI.ScreenMappedActions.ScreenMappedActionsManager.ToggleCommand("skip", false);
 
             // Skipping has no effect once base layer 0 is in the "End" state.
             if (_animator.GetCurrentAnimatorStateInfo(0).IsName("End"))

@@ -5,7 +5,6 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.Model.Saving.UserProfile;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;

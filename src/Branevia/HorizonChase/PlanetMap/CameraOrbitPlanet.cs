@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.Base;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Branevia.HorizonChase.Achievements.Model;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.Util;
 using Steamworks;
@@ -50,7 +49,7 @@ namespace Branevia.HorizonChase.Achievements.Platform
                 { EAchievementId.CompleteUAE, "cup_united_arab_emirates" },
                 { EAchievementId.CompleteIndia, "cup_india" },
                 { EAchievementId.CompleteAustralia, "cup_australia" },
-                { EAchievementId.CompleteChina, "chup_china" },
+                { EAchievementId.CompleteChina, "cup_china" },
                 { EAchievementId.CompleteJapan, "cup_japan" },
                 { EAchievementId.CompleteHawaii, "cup_hawaii" }
             };

@@ -60,7 +60,7 @@ namespace Branevia.HorizonChase.Input.Model
         /// <summary>
         /// Keyboard and None count as neither joystick here. IsKeyboard is true only for Keyboard.
         /// </summary>
-        public static bool IsJoystick(EControllerType controllerType)
+        public static bool IsJoystick(this EControllerType controllerType)
         {
             switch (controllerType)
             {
@@ -74,7 +74,7 @@ namespace Branevia.HorizonChase.Input.Model
             return false;
         }
         
-        public static bool IsKeyboard(EControllerType controllerType)
+        public static bool IsKeyboard(this EControllerType controllerType)
         {
             switch (controllerType)
             {

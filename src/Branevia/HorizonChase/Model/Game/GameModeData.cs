@@ -8,7 +8,6 @@ using com.branevia.platform;
 using com.branevia.retroracers.model.item.game.race;
 using com.branevia.retroracers.model.item.game.upgrade;
 using com.branevia.retroracers.model.item.player.upgrade;
-using model.item.game.upgrade;
 using Branevia.HorizonChase.NewUI;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.player.city;

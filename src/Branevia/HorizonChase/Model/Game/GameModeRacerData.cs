@@ -1,6 +1,5 @@
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.HorizonChase.Localization;
 using Branevia.HorizonChase.Utils;
 using UnityEngine;
 

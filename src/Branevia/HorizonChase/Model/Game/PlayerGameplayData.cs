@@ -25,7 +25,7 @@ namespace Branevia.HorizonChase.Model.Game {
         public readonly IInputUser User;
         public readonly float PreviousBestTime;
 
-        public PlayerGameplayData(IInputUser user, PlayerCar playerCar) : base(user.Name, playerCar) {
+        public PlayerGameplayData(IInputUser user, PlayerCar playerCar) : base(user.Name, playerCar, false) {
             User = user;
             PlayerCar = playerCar;
             // Fuel state is tracked only through these tank events and stays at the enum default

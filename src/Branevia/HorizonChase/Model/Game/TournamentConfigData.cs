@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Branevia.Attributes;
-using Branevia.HorizonChase.Data;
 using Branevia.Pattern.Singleton;
 using UnityEngine;
 

@@ -1,10 +1,8 @@
 using System;
 using UnityEngine;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.Localization;
 using LitJson;
 using System.Collections.Generic;
-using Branevia.HorizonChase.Data;
 using Branevia.Pattern.Singleton;
 
 namespace Branevia.HorizonChase.Model.UI

@@ -2,13 +2,11 @@ using Branevia.HorizonChase.Audio;
 using Branevia.HorizonChase.NewUI.Binding;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using Branevia.HorizonChase.NewUI.Window;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using UnityEngine;
 using DG.Tweening;
 using Branevia.Util;
-using Branevia.Khronos.Tweening;
 using UnityEngine.UI;
 
 namespace Branevia.HorizonChase.NewUI.Binding

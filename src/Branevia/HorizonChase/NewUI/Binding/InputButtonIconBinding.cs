@@ -3,7 +3,6 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.UI.NewUI;
 using InControl;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Branevia.UI.NewUI.Component;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.Component

@@ -1,7 +1,5 @@
-using Branevia.Localization;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.UI.MVVM;
-using Branevia.HorizonChase.Data;
 using Branevia.UI.MVVM.Attributes;
 
 namespace Branevia.HorizonChase.NewUI.Component

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using Branevia.HorizonChase.NewUI.ViewModels;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.Sound;

@@ -2,7 +2,6 @@ using System;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.UI.MVVM;
-using dreamhorizon.fmod;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.Component

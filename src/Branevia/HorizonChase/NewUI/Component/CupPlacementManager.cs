@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using UnityEngine;
 

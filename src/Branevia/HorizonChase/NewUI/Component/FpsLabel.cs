@@ -22,7 +22,7 @@ namespace Branevia.HorizonChase.NewUI.Component
 
         void Update()
         {
-            if (Input.GetKeyDown(KeyCode.F10))
+            if (UnityEngine.Input.GetKeyDown(KeyCode.F10))
             {
                 _hide = !_hide;
                 GetComponent<Text>().enabled = !_hide;

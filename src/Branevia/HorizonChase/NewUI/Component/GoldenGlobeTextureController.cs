@@ -1,7 +1,5 @@
 using System;
-using Branevia.HorizonChase.Model.Player;
 using Branevia.UI.Base;
-using Game.Modal;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.Component

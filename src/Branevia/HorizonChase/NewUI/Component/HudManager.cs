@@ -1,16 +1,10 @@
 using System.Collections;
 using System.Collections.Generic;
 using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.GamePolicies;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.Model.Player;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using Branevia.HorizonChase.Services;
-using Branevia.HorizonChase.ViewModels;
-using Branevia.UI.Base;
 using Branevia.Util;
-using com.branevia.retroracers.model.wrapper.servicewrapper.hcsamussen;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

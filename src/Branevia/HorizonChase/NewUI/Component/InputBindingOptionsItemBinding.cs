@@ -2,7 +2,6 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.UI.NewUI;
 using Branevia.Util;
 using InControl;
 using UnityEngine;

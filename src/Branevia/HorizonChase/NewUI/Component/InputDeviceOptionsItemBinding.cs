@@ -6,8 +6,6 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.UI.NewUI;
-using Branevia.Util;
 
 namespace Branevia.HorizonChase.NewUI.Component
 {

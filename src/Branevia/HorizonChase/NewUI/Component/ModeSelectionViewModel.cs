@@ -15,7 +15,6 @@ using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.Messaging;
-using Branevia.Pattern.Singleton;
 using Branevia.Util;
 using Branevia.UI.Base;
 using Branevia.UI.MVVM;

@@ -1,15 +1,11 @@
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.Player.Persistence;
 using Branevia.HorizonChase.PlanetMap;
-using Branevia.Sound;
 using Branevia.UI.Base;
-using Branevia.Util;
 using com.branevia.retroracers.model.item.game.cup;
-using com.branevia.retroracers.model.item.player.eventsystem;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.Component

@@ -9,7 +9,6 @@ using Branevia.HorizonChase.Replay;
 using Branevia.HorizonChase.Replay.Platform;
 using Branevia.UI.Base;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
 using Branevia.Util;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.race;

@@ -7,7 +7,6 @@ using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
-using Branevia.HorizonChase.Platforms;
 using Branevia.HorizonChase.Replay;
 using Branevia.UI.Base;
 using UnityEngine;

@@ -6,9 +6,9 @@ using UnityEngine;
 namespace Branevia.HorizonChase.NewUI.Example
 {
     [Injects(typeof(PlayerInfo))]
-    public class ExampleViewModel : ViewModel
+    public class ExampleViewModel : Branevia.UI.MVVM.ViewModel
     {
-        public ViewModel.PropertyBinding<string> ViewTitle;
+        public Branevia.UI.MVVM.ViewModel.PropertyBinding<string> ViewTitle;
         public string TitleToSet = "This is a Title";
         public List<PlayerInfo> Players = new List<PlayerInfo>();
         public bool UpdateInRealTime;

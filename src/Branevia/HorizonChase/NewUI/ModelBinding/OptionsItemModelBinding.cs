@@ -1,8 +1,8 @@
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.Util;
 using InControl;
 using System;
 using System.Collections.Generic;
@@ -75,7 +75,7 @@ namespace Branevia.HorizonChase.NewUI.ModelBinding
         public OptionsItemModelBinding(string name, EOptionsItemType type, IEnumerable<string> options, int defaultIndex, Action<int> onSelectedIndexChanged, bool shouldLocalizeName, bool shouldLocalizeOptions)
             : this(name, type, shouldLocalizeName)
         {
-            if (type != EOptionsItemType.DropDown && type != EOptionsItemType.LeftRight)
+            if (type != EOptionsItemType.Dropdown && type != EOptionsItemType.LeftRight)
             {
                 throw new ArgumentException("Invalid parameters for type");
             }

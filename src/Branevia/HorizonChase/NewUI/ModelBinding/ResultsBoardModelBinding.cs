@@ -1,9 +1,7 @@
 using System;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.Messaging;
-using Branevia.Sound;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.Util;
 using com.branevia.retroracers.model.item.game.upgrade;
 using UnityEngine;
 using Branevia.HorizonChase.NewUI.ViewModel;

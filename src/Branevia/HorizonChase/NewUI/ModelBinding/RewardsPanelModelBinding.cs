@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.HorizonChase.Data.StaticData;
+using static Branevia.HorizonChase.Data.StaticData;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.Messaging;
 using Branevia.Sound;

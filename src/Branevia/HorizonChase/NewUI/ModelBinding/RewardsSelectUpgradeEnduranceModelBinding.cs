@@ -1,7 +1,6 @@
 using Branevia.HorizonChase.NewUI.ViewModel;
 using com.branevia.retroracers.model.item.game.upgrade;
 using Branevia.Messaging;
-using Branevia.Sound;
 using Branevia.UI.MVVM.Attributes;
 using System;
 using System.Collections;

@@ -1,12 +1,8 @@
-using Branevia.DataStructures;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Model.UI;
 using Branevia.HorizonChase.NewUI.Binding;
-using Branevia.HorizonChase.NewUI.Util;
-using Branevia.UI.Base;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.Util;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -25,7 +21,7 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
         /// </summary>
         private ScreenMappedActionsRoot _root => GetComponentInParent<ScreenMappedActionsRoot>();
 
-        [KeyDisplayCommand]
+        [KeyDisplayCommandAttribute]
         public string KeyDisplayCommand;
 
         public bool HasTargetMethodForPlayer(ETargetPlayer player)

@@ -26,7 +26,7 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
         {
             [UIStateAttribute] public string StateName;
 
-            [KeyDisplayCommand] public List<string> Commands;
+            [KeyDisplayCommandAttribute] public List<string> Commands;
         }
 
         /// <summary>

@@ -25,7 +25,7 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
 
         public ETargetPlayer TargetPlayer;
 
-        [KeyDisplayCommand] public List<string> ShowOnlyList = new List<string>();
+        [KeyDisplayCommandAttribute] public List<string> ShowOnlyList = new List<string>();
 
         public PropertyBinding<List<KeyDisplayItemModelBinding>> AllActions;
 

@@ -2,13 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using com.branevia.retroracers.model.item;
 using Branevia.UI.MVVM;
-using Branevia.HorizonChase.NewUI.Interaction;
-using Branevia.HorizonChase.Data;
-using Branevia.Messaging;
 using Branevia.HorizonChase.Manager;
-using Branevia.HorizonChase.UI;
-using Branevia.HorizonChase.UI.Popup;
-using Branevia.Message;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

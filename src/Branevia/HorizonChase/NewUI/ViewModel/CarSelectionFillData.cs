@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Branevia.UI.MVVM;
 using com.branevia.retroracers.model.item;
-using Branevia.Messaging;
-using com.branevia.retroracers.model.item.upgrade;
 using com.branevia.retroracers.model.item.game.upgrade;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel

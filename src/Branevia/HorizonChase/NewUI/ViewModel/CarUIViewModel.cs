@@ -12,7 +12,7 @@ using Branevia.HorizonChase.Data;
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {
 
-	public class CarUIViewModel : ViewModel
+	public class CarUIViewModel : Branevia.UI.MVVM.ViewModel
 	{
 		public enum ViewType
 		{

@@ -4,7 +4,6 @@ using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.PlanetMap;
-using Branevia.Sound;
 using Branevia.UI.Base;
 using com.branevia.platform;
 using com.branevia.retroracers.model.item.game.city;
@@ -199,7 +198,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                 int raceIndex =
                     StaticData.LastSelectedCityIndex + (2 * (StaticData.LastSelectedRookieCupAnimIndex - 1));
 
-                SingletonViewModel<ExtraCampaignViewModel>.Instance.SetCurrentRace(raceIndex, false);
+                Branevia.UI.MVVM.SingletonViewModel<ExtraCampaignViewModel>.Instance.SetCurrentRace(raceIndex, false);
                 UIStateManager.ChangeState("CAR_SELECTION");
 
                 // Pressed fires after the state change, also on a successful rookie pick.

@@ -1,5 +1,4 @@
 using System.Collections;
-using Branevia.HorizonChase.Data;
 using Branevia.Sound;
 using Branevia.UI.Base;
 using DG.Tweening;

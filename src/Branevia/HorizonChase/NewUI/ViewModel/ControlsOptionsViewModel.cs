@@ -174,13 +174,13 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			_startingRumble = FindIndex(UserProfilePersistence.Instance.GetRumble(user));
 			_startingControllerSpeaker = FindIndex(UserProfilePersistence.Instance.GetControllerSpeakerOn(user));
 			var items = new List<OptionsItemModelBinding>();
-			items.Add(new OptionsItemModelBinding(LocalizationManager.GetPlatformItemName(EPlatformItem.VibrationFunction), EOptionsItemType.LeftRight, new List<string> { "on", "off" }, _startingRumble, HandleRumbleSelected));
+			items.Add(new OptionsItemModelBinding(LocalizationManager.GetPlatformItemName(EPlatformItem.VibrationFunction), EOptionsItemType.LeftRight, new List<string> { "on", "off" }, _startingRumble, HandleRumbleSelected, false, true));
 
 			// The sensitivity slider only appears when the user has a steering wheel.
 			if (CurrentPlayer.Value.User.SteeringWheel != null)
 			{
 				_startingSteeringWheelSensitivity = playerInfo.InputMapping.SteeringWheelSensitivity;
-				items.Add(new OptionsItemModelBinding("steering_wheel_sensitivity", EOptionsItemType.DottedSlider, _startingSteeringWheelSensitivity, HandleSteeringWheelSensitivityChanged));
+				items.Add(new OptionsItemModelBinding("steering_wheel_sensitivity", EOptionsItemType.DottedSlider, _startingSteeringWheelSensitivity, HandleSteeringWheelSensitivityChanged, true));
 			}
 			
 			Items.Value = items;
@@ -234,7 +234,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			});
 		}
 
-		private void HandleBindingUpdated(Model.EInputAction action, InControl.PlayerAction bindings)
+		private void HandleBindingUpdated(Input.Model.EInputAction action, InControl.PlayerAction bindings)
 		{
 			PopulateBindings(CurrentPlayer.Value);
 		}
@@ -266,11 +266,11 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 				var actionKey = pair.Key;
 				var action = pair.Value;
 				
-				if(actionKey == Model.EInputAction.Pause)
+				if(actionKey == Input.Model.EInputAction.Pause)
 					continue;
 				
 				var nickname = "input_" + actionKey.ToString().ToLowerInvariant();
-				inputBindings.Add(new OptionsItemModelBinding(nickname, EOptionsItemType.InputButtonList, playerInfo, actionKey, action, HandleBindingUpdated));
+				inputBindings.Add(new OptionsItemModelBinding(nickname, EOptionsItemType.InputButtonList, playerInfo, actionKey, action, HandleBindingUpdated, true));
 			}
 
 			InputBindings.Value = inputBindings;

@@ -9,13 +9,12 @@ using Branevia.UI.MVVM;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using com.branevia.retroracers.model.item.game.campaign;
 using com.branevia.retroracers.model.item.game.cup;
 using com.branevia.retroracers.model.item.game.city;
+using com.branevia.retroracers.model.item.game.race;
 using com.branevia.retroracers.model.item.player.cup;
 using Branevia.UI.Base;
 using Branevia.HorizonChase.NewUI.Component;
-using Branevia.Analytics;
 using System.Diagnostics;
 using Object = UnityEngine.Object;
 using Debug = UnityEngine.Debug;
@@ -27,7 +26,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// states and sets a pole colour for the whole cup. It also shows or hides itself to follow the
     /// cup or race selected in tournament and endurance modes.
     /// </summary>
-    public class CupViewModel : ViewModel, ISubmitHandler, ISelectHandler
+    public class CupViewModel : Branevia.UI.MVVM.ViewModel, ISubmitHandler, ISelectHandler
     {
         #region Fields
 

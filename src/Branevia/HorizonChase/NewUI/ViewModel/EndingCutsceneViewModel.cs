@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
@@ -11,7 +10,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// <summary>
     /// Ending cutscene. The skip prompt appears only after _delaySkip seconds and a Submit press.
     /// </summary>
-    public class EndingCutsceneViewModel : ViewModel
+    public class EndingCutsceneViewModel : Branevia.UI.MVVM.ViewModel
     {
         #region fields
 

@@ -7,7 +7,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// <summary>
     /// Title for the end of an endurance run.
     /// </summary>
-    public class EnduranceDefeatTitleViewModel : ViewModel
+    public class EnduranceDefeatTitleViewModel : Branevia.UI.MVVM.ViewModel
     {
         #region fields
 

@@ -1,9 +1,7 @@
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
-using Branevia.HorizonChase.NewUI.Source;
 using Branevia.UI.MVVM;
-using Branevia.Util;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
@@ -12,7 +10,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// Difficulty buttons for endurance mode. Each one maps to a race-count mode on the current
     /// EnduranceGameModeData.
     /// </summary>
-    public class EnduranceDifficultyViewModel : ViewModel
+    public class EnduranceDifficultyViewModel : Branevia.UI.MVVM.ViewModel
     {
         #region actions
 

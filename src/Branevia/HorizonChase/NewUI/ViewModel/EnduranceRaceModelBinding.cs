@@ -3,7 +3,6 @@ using System.Collections;
 using Branevia.Messaging;
 using Branevia.UI.MVVM;
 using com.branevia.retroracers;
-using com.branevia.retroracers.data;
 using com.branevia.retroracers.model.item.game.race;
 using UnityEngine;
 

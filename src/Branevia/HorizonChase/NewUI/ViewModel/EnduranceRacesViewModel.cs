@@ -2,23 +2,19 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.Core;
 using Branevia.HorizonChase.Audio;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Utilities;
-using Branevia.HorizonChase.Views.Utils;
 using Branevia.Pattern.Singleton;
-using Branevia.UI.Base;
 using Branevia.UI.MVVM;
 using Branevia.Util;
 using com.branevia.retroracers.model.item;
 using com.branevia.retroracers.model.item.game.cup;
 using com.branevia.retroracers.model.item.game.race;
 using UnityEngine;
-using UserProfile = GameDataChannel.Sharable.UserProfile;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {
@@ -134,8 +130,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 			// The position is passed through GetOffsetOrdinal into the welcome text as an ordinal.
 			int minPosToQualify = SingletonResourceScriptableObject<EnduranceConfigData>.Instance.MinPositionToQualify;
-			UIStateManager.ShowGenericPopup(EPopupType.WelcomeToEndurance, onCloseCallback: onCloseCallback,
-				args: new object[] { LocalizationManager.GetOffsetOrdinal(minPosToQualify) });
+			UIStateManager.ShowGenericPopup(EPopupType.WelcomeToEndurance, onConfirm: onCloseCallback,
+				formatParameters: new object[] { LocalizationManager.GetOffsetOrdinal(minPosToQualify) });
 		}
 
 		private void ShowMultiplayerWarning()
@@ -254,7 +250,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 					}
 				}
 
-				UIStateManager.ShowGenericPopup(EPopupType.EndurancePlayersTurnedToAI, args: InputHandler.Instance.CurrentSaveDataUser.Name);
+				UIStateManager.ShowGenericPopup(EPopupType.EndurancePlayersTurnedToAI, InputHandler.Instance.CurrentSaveDataUser.Name);
 				return;
 			}
 

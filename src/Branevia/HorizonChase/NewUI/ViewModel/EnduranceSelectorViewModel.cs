@@ -2,18 +2,11 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.CommonUDK.Dialogs.MVVM;
-using Branevia.Core;
 using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.Data.Binding;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.Model.Player;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.Utilities;
-using Branevia.HorizonChase.StateMachine.Event;
-using Branevia.HorizonChase.StateMachine.ModeSelection;
-using Branevia.HorizonChase.Views.Entity;
 using Branevia.Pattern.Singleton;
 using Branevia.Util;
 using Branevia.Messaging;
@@ -24,7 +17,6 @@ using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UserProfile = GameDataChannel.Sharable.UserProfile;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

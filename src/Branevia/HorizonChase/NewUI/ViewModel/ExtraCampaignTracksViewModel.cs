@@ -1,14 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Branevia.Core;
 using Branevia.HorizonChase.Audio;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.ModelBinding;
-using Branevia.Pattern.Singleton;
 using Branevia.UI.Base;
 using Branevia.UI.MVVM;
 using DG.Tweening;

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Linq;
 using Branevia.HorizonChase.LiveTrials;
-using Branevia.UI.Base;
 using Branevia.UI.MVVM;
 using UnityEngine;
 

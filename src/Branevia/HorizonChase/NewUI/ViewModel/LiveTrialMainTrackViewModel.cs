@@ -14,7 +14,6 @@ using Branevia.HorizonChase.Replay.Util;
 using Branevia.HorizonChase.Data;
 using Branevia.Messaging;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
 using Branevia.Util;
 using com.branevia.retroracers.model.item;
 using com.branevia.retroracers.model.item.game.city;

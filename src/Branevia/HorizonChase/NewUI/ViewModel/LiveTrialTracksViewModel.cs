@@ -3,7 +3,6 @@ using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.Utilities;
-using Branevia.Messaging;
 using com.branevia.retroracers.model.item.game.race;
 using UnityEngine;
 

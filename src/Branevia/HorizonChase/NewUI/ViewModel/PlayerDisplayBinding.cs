@@ -1,6 +1,5 @@
 using Branevia.HorizonChase.Model.Game;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using Branevia.HorizonChase.Data;
 using Branevia.UI.Base;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
-using Branevia.UI.Utils;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel

@@ -1,12 +1,10 @@
 using System;
-using Branevia.Input.Messages;
 using Branevia.Messaging;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.UI.MVVM.ViewModel;
 using Branevia.Util;
 using UnityEngine;
 using System.Linq;

@@ -3,8 +3,6 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input.Platform;
 using Branevia.HorizonChase.Input.Platform.Pc;
-using Branevia.HorizonChase.Model.Campaign;
-using Branevia.HorizonChase.Model.Powerup;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;

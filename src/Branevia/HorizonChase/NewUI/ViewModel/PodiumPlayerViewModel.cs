@@ -7,7 +7,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// <summary>
     /// Shows one podium slot, filled from a PlayerDisplayBinding.
     /// </summary>
-    public class PodiumPlayerViewModel : ViewModel
+    public class PodiumPlayerViewModel : Branevia.UI.MVVM.ViewModel
     {
         public PropertyBinding<IInputUser> User; 
         public PropertyBinding<EPlayerColor> Color;

@@ -12,7 +12,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// Base for popups. One instance per concrete type is registered at preload, and PopulateData
     /// then loads that instance with its data and callbacks before it is enabled.
     /// </summary>
-    public class PopupBaseViewModel : ViewModel, IPreLoad
+    public class PopupBaseViewModel : Branevia.UI.MVVM.ViewModel, IPreLoad
     {
         protected Action ActionSubmit;
         protected Action ActionCancel;

@@ -6,7 +6,6 @@ using Branevia.HorizonChase.Model.UI;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
-using Branevia.Pattern.Singleton;
 using Branevia.UI.MVVM;
 
 using Branevia.Util;

@@ -2,7 +2,6 @@ using Branevia.HorizonChase.Model.UI;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.UI.MVVM;
-using Branevia.Util;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

@@ -1,7 +1,6 @@
 using System.Collections;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.UI.MVVM;
-using Branevia.Util;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel

@@ -9,7 +9,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 /// Drives the profile button's animator from its state. The flags depend on the enum's order.
 /// </summary>
 [BindingTypes(typeof(EProfileButtonState))]
-public class ProfileButtonBinding : Binding {
+public class ProfileButtonBinding : Branevia.UI.MVVM.Binding {
 
 	protected override void SetValue(object obj)
 	{

@@ -7,13 +7,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     using Data;
     using Input;
     using Input.Model;
-    using ItemContainer;
     using Model.Game;
     using ModelBinding;
-    using HorizonChase.UI;
     using UI.MVVM;
-    using UI.MVVM.ViewModel;
-    using UI.Statemachine;
     using UnityEngine;
     using Util;
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.Patterns.ObjectPool;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -18,8 +17,6 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     using Replay;
     using Replay.Platform;
     using Replay.Util;
-    using UI.Statemachine;
-    using Util;
 
     /// <summary>
     /// Online leaderboard for the race just run. Fetched records are merged with the current ghost
@@ -27,7 +24,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// row and an ellipsis marking a gap in positions.
     /// </summary>
     [RequireComponent(typeof(Animator))]
-    public class ResultsOnlineViewModel : ViewModel, IPreLoad
+    public class ResultsOnlineViewModel : Branevia.UI.MVVM.ViewModel, IPreLoad
     {
         public float ScrollSpeed = 350f;
 
@@ -355,7 +352,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                 // Scroll input is converted from pixels per second into a normalized offset across
                 // the overflow height. For example, at 350 px/s over a 700 px overflow, one full
                 // input moves 0.5 per second.
-                pos += (actions.GetScrollValue() * ScrollSpeed) / difference * Time.deltaTime;
+                pos += (actions.GetScrollValue(true) * ScrollSpeed) / difference * Time.deltaTime;
                 pos = Mathf.Clamp01(pos);
 
                 _scrollRect.verticalNormalizedPosition = pos;

@@ -1,5 +1,4 @@
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.ViewModel;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {
@@ -12,7 +11,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
     /// Title showing the race just run. Extra campaign races show only the localized race name;
     /// other modes show "City - Track".
     /// </summary>
-    public class ResultsTitleViewModel : ViewModel
+    public class ResultsTitleViewModel : Branevia.UI.MVVM.ViewModel
     {
         public PropertyBinding<string> CityAndTrackName;
 

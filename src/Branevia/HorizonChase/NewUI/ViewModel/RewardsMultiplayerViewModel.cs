@@ -2,11 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Branevia.UI.MVVM;
 using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.FB;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.HorizonChase.RebirthDiscounts;
-using Branevia.HorizonChase.UI;
-using Branevia.Util;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

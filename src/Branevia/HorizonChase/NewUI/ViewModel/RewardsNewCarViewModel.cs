@@ -5,7 +5,6 @@ using Branevia.UI.MVVM;
 using DG.Tweening;
 using UnityEngine;
 using Branevia.Util;
-using Branevia.Messaging;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.HorizonChase.Model.Game;
 

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.LiveTrials;
 using Branevia.Messaging;
-using Branevia.Pattern.Singleton;
 using Branevia.UI.MVVM;
 using Branevia.Util;
 using DG.Tweening;

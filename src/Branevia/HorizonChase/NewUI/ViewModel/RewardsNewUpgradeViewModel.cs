@@ -1,11 +1,8 @@
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ModelBinding;
-using Branevia.UI.Framework.Component;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.Adapter;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

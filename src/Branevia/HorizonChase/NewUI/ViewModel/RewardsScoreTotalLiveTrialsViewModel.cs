@@ -1,15 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Branevia.Data;
 using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.Model.Profile;
 using Branevia.HorizonChase.NewUI.ModelBinding;
-using Branevia.HorizonChase.NewUI.Service;
-using Branevia.UI.Framework.Component;
+using Branevia.Sound;
 using Branevia.UI.MVVM;
-using Branevia.UI.MVVM.Adapter;
-using Branevia.Util;
 using DG.Tweening;
 using UnityEngine;
 

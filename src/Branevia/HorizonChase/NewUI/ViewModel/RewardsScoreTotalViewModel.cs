@@ -5,7 +5,6 @@ using DG.Tweening;
 
 using UnityEngine;
 
-using Branevia.Util;
 using Branevia.UI.MVVM;
 
 using Branevia.HorizonChase.Data;
@@ -259,7 +258,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                 NewHigh.Value = (scoreDelta + fuelDelta) > 0;
 
                 elapsed = 0f;
-                while(elapsed < timeToWait && !Input.anyKeyDown)
+                while(elapsed < timeToWait && !UnityEngine.Input.anyKeyDown)
                 {
                     elapsed += Time.deltaTime;
                     yield return null;
@@ -315,7 +314,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                 if(localTimer >= delay)
                     break;
 
-                if(Input.anyKeyDown)
+                if(UnityEngine.Input.anyKeyDown)
                     break;
 
                 localTimer += Time.deltaTime;

@@ -2,25 +2,16 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Component;
-using Branevia.HorizonChase.NewUI.IAP;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
-using Branevia.HorizonChase.NewUI.View;
-using Branevia.HorizonChase.World.Achievement;
-using Branevia.OneStore;
-using Branevia.Sound;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using Branevia.Util;
 using com.branevia.retroracers.model.item.game.upgrade;
-using com.branevia.steamworks;
 using DG.Tweening;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Branevia.Analytics;
-using Branevia.Analytics.OneStore;
-using global::NewUI.View.main.menu;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Random = UnityEngine.Random;
@@ -207,7 +198,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                     // large amount to jump straight to the end.
                     while(!coinModelBinding.IncrementCoin(1f))
                     {
-                        if(Input.anyKeyDown || skipPositionToCoins.HasSkipped)
+                        if(UnityEngine.Input.anyKeyDown || skipPositionToCoins.HasSkipped)
                         {
                             skipPositionToCoins.HasSkipped = true;
                             coinModelBinding.IncrementCoin(999999f);
@@ -259,7 +250,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
                             while(!_finishedTotalScore && !skipTotalToEnd.HasSkipped && !_finishedTotalScore)
                             {
-                                if(Input.anyKeyDown)
+                                if(UnityEngine.Input.anyKeyDown)
                                 {                                    
                                     skipTotalToEnd.HasSkipped = true;
                                     // Completing the tween and telling the total view to skip keep
@@ -333,7 +324,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                     break;
                 }
 
-                if(Input.anyKeyDown && _canSkip)
+                if(UnityEngine.Input.anyKeyDown && _canSkip)
                 {
                     skip.HasSkipped = true;
                     Log("elapsedTime:{0} Skiped by pressing button: {1}", elapsedTime, skip.Name);

@@ -6,13 +6,7 @@ using Branevia.UI.MVVM;
 
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.Component;
-using Branevia.HorizonChase.Voice;
-using Branevia.HorizonChase.Sound;
 using Branevia.HorizonChase.Model;
-using Branevia.HorizonChase.World.Achievement;
-using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.NewUI.View;
-using Branevia.Sound;
 
 using DG.Tweening;
 

@@ -1,12 +1,9 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.Data;
 using Branevia.HorizonChase.Input.Model;
-using Branevia.HorizonChase.Input.Mouse;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Component;
-using Branevia.HorizonChase.NewUI.Data;
 using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.Utilities;
@@ -15,9 +12,9 @@ using Branevia.Sound;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using UnityEngine;
+using UnityEngine.UI;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
-using Branevia.Util;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {

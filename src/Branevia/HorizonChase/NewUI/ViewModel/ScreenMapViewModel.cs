@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.Data;
 using Branevia.UI.MVVM;
 using Branevia.Util;
 

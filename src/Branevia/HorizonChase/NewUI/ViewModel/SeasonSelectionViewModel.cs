@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.LiveTrials;
-using Branevia.Managers;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using UnityEngine;

@@ -1,14 +1,10 @@
 using System.Collections.Generic;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ModelBinding;
-using Branevia.HorizonChase.NewUI.Themes;
-using Branevia.Managers;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
 using UnityEngine;
 using UnityEngine.UI;
-using Branevia.HorizonChase.Data;
-using ThemeProvider = Branevia.HorizonChase.NewUI.Themes.ThemeProvider;
 
 namespace Branevia.HorizonChase.NewUI.ViewModel
 {
@@ -41,8 +37,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         {
             Items.Value = new List<OptionsItemModelBinding>
             {
-                new OptionsItemModelBinding("music_volume", EOptionsItemType.DottedSlider, _startingMusicVolume, HandleMusicVolumeChanged, addChangeLocalization: true, highLightAction: HandleMusicSelection, unHighLightAction: HandleMusicDeselection), 
-                new OptionsItemModelBinding("sound_volume", EOptionsItemType.DottedSlider, _startingSfxVolume, HandleSoundVolumeChanged, addChangeLocalization: true),
+                new OptionsItemModelBinding("music_volume", EOptionsItemType.DottedSlider, _startingMusicVolume, HandleMusicVolumeChanged, shouldLocalizeName: true, onOptionSelected: HandleMusicSelection, onOptionDeselected: HandleMusicDeselection), 
+                new OptionsItemModelBinding("sound_volume", EOptionsItemType.DottedSlider, _startingSfxVolume, HandleSoundVolumeChanged, shouldLocalizeName: true),
             };
         }
 

@@ -7,7 +7,6 @@ using Branevia.HorizonChase.Model.Game;
 using Branevia.UI.Base;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.Util;
 using com.branevia.retroracers.model.item.game.cup;
 using InControl;
 using UnityEngine;

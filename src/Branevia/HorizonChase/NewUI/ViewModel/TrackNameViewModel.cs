@@ -5,7 +5,6 @@ using Branevia.HorizonChase.Model.Game;
 using Branevia.Pattern.Singleton;
 using Branevia.UI.MVVM;
 using Branevia.Util;
-using Branevia.Animation;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.cup;
 using UnityEngine;

@@ -13,7 +13,6 @@ using Branevia.HorizonChase.Replay.Platform;
 using Branevia.Messaging;
 using Branevia.UI.MVVM;
 using Branevia.UI.MVVM.Attributes;
-using Branevia.UI.MVVM.ViewModel;
 using Branevia.Util;
 using com.branevia.platform;
 using com.branevia.retroracers.model.item.game.city;
@@ -769,7 +768,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         {
             RaceConditions raceConditions = _manager.ConditionsMapping.GetCondition(UIData.EnvironmentAnimation);
             Binding.TimeOfDayBinding.Value = _manager.GetTimeOfDaySprite(raceConditions.TimeOfDay);
-            if (raceConditions.Weather == Environment.WeatherType.Clear)
+            if (raceConditions.Weather == EWeather.None)
             {
                 Binding.ShowWheaterCondition.Value = false;
                 return;

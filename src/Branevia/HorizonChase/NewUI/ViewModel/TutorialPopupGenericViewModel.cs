@@ -37,10 +37,18 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
         private void Update()
         {
-            if (this._canSkip && Input.anyKeyDown)
+            if (this._canSkip && UnityEngine.Input.anyKeyDown)
             {
                 this.Next();
             }
+        }
+
+        public void Next()
+        {
+            this._canSkip = false;
+            IsShowing = false;
+            UIStateManager.DisableLayer(UIStateManager.GetTopActiveLayer());
+            OnCloseTutorialPopup.SafeCall();
         }
 
         private string GetLocalization(TutorialPopupType type)

@@ -2,7 +2,6 @@ using UnityEngine;
 using Branevia.Messaging;
 using System;
 using Branevia.UI.MVVM;
-using Branevia.Util;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.Input.Platform.Pc;
 using Branevia.HorizonChase.Input.Model;

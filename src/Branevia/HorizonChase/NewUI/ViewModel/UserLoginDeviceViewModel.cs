@@ -22,7 +22,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 		public PropertyBinding<bool> IsKeyboardLeft;
 		public PropertyBinding<bool> IsKeyboardRight;
 
-		public PropertyBinding<Signal> OnDeviceKeyPressed;
+		public PropertyBinding<Branevia.Messaging.Signal> OnDeviceKeyPressed;
 
 		public InputDevice Device { get; private set; }
 
@@ -42,9 +42,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 		public void SetState(EUserLoginState state)
 		{
 			// Uses enum order: each state at or after On counts as on, and each at or after
-			// Assigned counts as assigned.
+			// PlayerSelected counts as assigned.
 			this.IsOn.Value = state >= EUserLoginState.On;
-			this.IsAssigned.Value = state >= EUserLoginState.Assigned;
+			this.IsAssigned.Value = state >= EUserLoginState.PlayerSelected;
 		}
 
 		public void SetColor(EPlayerColor color)

@@ -108,10 +108,10 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			}
 			else
 			{
-				// Relies on enum order, so every state at or after Selected or Deselected sets
+				// Relies on enum order, so every state at or after PlayerSelected or EditSelected sets
 				// that flag.
-				this.IsSelected.Value = state >= EUserLoginState.Selected;
-				this.IsDeselected.Value = state >= EUserLoginState.Deselected;
+				this.IsSelected.Value = state >= EUserLoginState.PlayerSelected;
+				this.IsDeselected.Value = state >= EUserLoginState.EditSelected;
 				this.IsEditing.Value = state == EUserLoginState.EditPlayer || state == EUserLoginState.CreatingNewPlayer;
 				this.IsDeleting.Value = state == EUserLoginState.DeleteConfirmSelected || state == EUserLoginState.DeleteCancelSelected;
 

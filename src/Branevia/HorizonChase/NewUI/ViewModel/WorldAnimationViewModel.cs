@@ -1,8 +1,5 @@
 using System.Collections;
 using com.branevia.retroracers.model.item.game.extras;
-using com.branevia.retroracers.services.impl.offline;
-using Branevia.Data;
-using Branevia.Data.Configuration;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Model.Game;

@@ -323,7 +323,7 @@ namespace Branevia.HorizonChase.Player.Persistence
             // The platform may have started other I/O while serializing, so SaveData is only
             // issued once it is idle.
             yield return new WaitUntil(() => _platform.IsSavingOrLoadingData == false);
-            _platform.SaveData(user, _saveDataFile, saveData);
+            _platform.SaveData(user, _saveDataFile, saveData, null);
         }
         #endregion
 
@@ -406,7 +406,7 @@ namespace Branevia.HorizonChase.Player.Persistence
             Save(reset, null);
 
             // Runs after the reset profile becomes current, so validation sees the empty profile.
-            PlayerItemValidator.Validate(forceValidation: true);            
+            PlayerItemValidator.Validate(true);            
         }
 
         public UserProfile LoadSynchronous()

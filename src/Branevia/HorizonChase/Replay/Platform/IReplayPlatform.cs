@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Branevia.HorizonChase.Core;
 using UnityEngine;
 
 namespace Branevia.HorizonChase.Replay.Platform

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.HorizonChase.Data;
-using Branevia.Util;
 using UnityEngine;
 
 #pragma warning disable IDE1006, 108

@@ -6,7 +6,7 @@ using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input.Platform.Pc;
 using Branevia.HorizonChase.Replay.Platform;
-using Branevia.HorizonChase.Replay.Platform.SteamReplayPlatform;
+using static Branevia.HorizonChase.Replay.Platform.SteamReplayPlatform;
 
 namespace Branevia.HorizonChase.Replay.Util {
 	public static class ReplayUtils {

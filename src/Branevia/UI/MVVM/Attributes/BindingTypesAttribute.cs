@@ -5,9 +5,9 @@ namespace Branevia.UI.MVVM.Attributes
 
 
     /// <summary>
-    /// Lists the types a bindable property accepts. A property may repeat it.
+    /// Lists the types a binding accepts. A binding may repeat it.
     /// </summary>
-    [AttributeUsage(AttributeTargets.Property, AllowMultiple = true, Inherited = false)]
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = false)]
     public class BindingTypesAttribute : Attribute
     {
         public Type[] Types;

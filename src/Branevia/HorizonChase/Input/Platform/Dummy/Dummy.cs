@@ -69,6 +69,11 @@ namespace Branevia.HorizonChase.Input.Platform.Dummy
             Debug.Log("DummyInputPlatform::ShowFullGameOnStore Not Implemented");
         }
 
+        public void DownloadAndApplyCloudSave()
+        {
+            Debug.Log("DummyInputPlatform::DownloadAndApplyCloudSave Not Implemented");
+        }
+
         public string GetMainPlayerUniqueId()
         {
             return "DummyID";

@@ -586,12 +586,12 @@ namespace Branevia.HorizonChase.Input.Platform.Pc
 
 		public string GetMainPlayerUniqueId()
 		{
-			return _playerName;
+			return _steamId.ToString();
 		}
 
 		public string GetMainPlayerName()
 		{
-			return _steamId.ToString();
+			return _playerName;
 		}
 
 		public void DownloadAndApplyCloudSave()

@@ -144,7 +144,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 
 
 					// Invoked on a thread-pool thread, not on the Unity main thread.
-					onResultCallback.Invoke (list: resultList);
+					onResultCallback.Invoke (result: resultList);
 				}
 			);
 		}
@@ -214,7 +214,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 						StaticData.LastReplayGetDataResult = EGetReplayDataResult.NoData;
 					}
 
-					onResultCallback.Invoke (data: data);
+					onResultCallback.Invoke (result: data);
 				}
 			);
 			return true;

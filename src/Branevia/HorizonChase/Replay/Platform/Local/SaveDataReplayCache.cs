@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input.Platform;
@@ -7,7 +6,6 @@ using Branevia.HorizonChase.Replay;
 using Branevia.HorizonChase.Replay.Serializer;
 using Branevia.HorizonChase.Utils;
 using UnityEngine;
-using Branevia.HorizonChase.Flow;
 using Branevia.HorizonChase.LiveTrials;
 
 namespace Branevia.HorizonChase.Replay.Platform.Local

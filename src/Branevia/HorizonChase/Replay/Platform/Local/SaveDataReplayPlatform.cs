@@ -87,8 +87,8 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 				{
 					var trackData = new LocalReplayTrackData();
 					var offsetMetadata = GetOffsetForMetadata(trackIndex: trackIndex);
-					string trackId = BytePacker.UnpackString(data: rawData, dataOffset: offsetMetadata, size: _trackIdDataSize);
-					trackData.CarId = BytePacker.UnpackString(data: rawData, dataOffset: offsetMetadata + _trackIdDataSize, size: _carIdDataSize);
+					string trackId = BytePacker.UnpackString(bytes: rawData, index: offsetMetadata, numBytes: _trackIdDataSize);
+					trackData.CarId = BytePacker.UnpackString(bytes: rawData, index: offsetMetadata + _trackIdDataSize, numBytes: _carIdDataSize);
 					trackData.Time = BitConverter.ToSingle(value: rawData, startIndex: offsetMetadata + _trackIdDataSize + _carIdDataSize);
 
 					int offsetData = GetOffsetForData(trackIndex: trackIndex);
@@ -104,7 +104,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 					// platforms, we were saving the data using the delta serializer, which can't be uploaded online.
 					// We don't need to do this for imported replays (because they are already saved
 					// compressed), only for replay serialized on console.
-					trackData.ReplayData = serializer.Reserialize (encodedData: trackData.ReplayData, timeMillis: trackData.Time);
+					trackData.ReplayData = serializer.Reserialize (data: trackData.ReplayData, maxTime: trackData.Time);
 
 					userData.TrackData[key: trackId] = trackData;
 				}
@@ -115,7 +115,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 					// Live-trials data starts right after the last used world-tour data slot, not
 					// after all 200 slots, so reader and writer must agree on the track count.
 					int offset = GetOffsetForData(trackIndex: numTracksSaved);
-					offset = BytePacker.UnpackInt(data: rawData, dataOffset: offset, value: out savedNumSeasons);
+					offset = BytePacker.UnpackInt(bytes: rawData, startIdx: offset, value: out savedNumSeasons);
 					// Despite the name, this field holds the season id, written from
 					// LiveTrialsSeasonId.
 					userData.LiveTrialsSeasonId = (int)savedNumSeasons;
@@ -130,7 +130,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 
 						var trackData = new LocalReplayTrackData
 						{
-                            CarId = BytePacker.UnpackString(data: rawData, dataOffset: offset, size: _carIdDataSize),
+                            CarId = BytePacker.UnpackString(bytes: rawData, index: offset, numBytes: _carIdDataSize),
                             Time = BitConverter.ToSingle(value: rawData, startIndex: offset += _carIdDataSize)
                         };
 
@@ -145,7 +145,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 						// platforms, we were saving the data using the delta serializer, which can't be uploaded online.
 						// We don't need to do this for imported replays (because they are already saved
 						// compressed), only for replay serialized on console.
-						trackData.ReplayData = serializer.Reserialize (encodedData: trackData.ReplayData, timeMillis: trackData.Time);
+						trackData.ReplayData = serializer.Reserialize (data: trackData.ReplayData, maxTime: trackData.Time);
 
 						// raceIndex comes from the file and must be less than numTracksTotal, or
 						// the parse throws and the user's whole load is discarded.
@@ -189,8 +189,8 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 
 				// World tour metadata
 				offset = GetOffsetForMetadata(trackIndex: i);
-				BytePacker.PackString(data: rawData, dataOffset: offset, value: trackId, size: _trackIdDataSize);
-				BytePacker.PackString(data: rawData, dataOffset: offset + _trackIdDataSize, value: trackData.CarId, size: _carIdDataSize);
+				BytePacker.PackString(bytes: rawData, index: offset, value: trackId, numBytes: _trackIdDataSize);
+				BytePacker.PackString(bytes: rawData, index: offset + _trackIdDataSize, value: trackData.CarId, numBytes: _carIdDataSize);
 				Array.Copy(
 					sourceArray: BitConverter.GetBytes(value: trackData.Time),
 					sourceIndex: 0,
@@ -221,7 +221,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 			SwitchLog.Log("liveTrialsRaceCount: " + liveTrialsRaceCount);
 
 			// -1 is written as 0xFFFFFFFF and read back as -1 through the int cast on load.
-			offset = BytePacker.PackInt(data: rawData, dataOffset: offset, value: (uint)userData.LiveTrialsSeasonId);
+			offset = BytePacker.PackInt(bytes: rawData, startIdx: offset, value: (uint)userData.LiveTrialsSeasonId);
 
 			// The saved count comes before the total so the loader knows how many indexed entries
 			// follow.
@@ -241,7 +241,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
                 SwitchLog.Log("Doing live trials save stuff");
 
                 rawData[offset++] = (byte)index;
-                BytePacker.PackString(data: rawData, dataOffset: offset, value: trackData.CarId, size: _carIdDataSize);
+                BytePacker.PackString(bytes: rawData, index: offset, value: trackData.CarId, numBytes: _carIdDataSize);
                 offset += _carIdDataSize;
                 Array.Copy(
                     sourceArray: BitConverter.GetBytes(value: trackData.Time),
@@ -300,7 +300,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 				InputHandler.Instance.Platform.LoadData(
 					user: user,
 					filename: _saveDataFilename,
-					onFinish: (ELoadDataResult result, byte[] data) =>
+					onLoadFinished: (ELoadDataResult result, byte[] data) =>
 					{
 						--_pendingUsers;
 						LocalReplayUserData userData = null;
@@ -432,7 +432,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 					user: user, 
 					filename: _saveDataFilename, 
 					data: _saveDataBuffer, 
-					callback: result =>
+					onSaveFinished: result =>
 					{
 						saveFinished = true;
 					}
@@ -470,7 +470,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 				}
 			}
 
-			onResultCallback.Invoke(list: resultList);
+			onResultCallback.Invoke(result: resultList);
 		}
 
 
@@ -544,7 +544,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 			var data = trackData != null ? trackData.ReplayData : null;
 			StaticData.LastReplayGetDataResult = data != null ? EGetReplayDataResult.Success : EGetReplayDataResult.NoData;
 			// The callback runs synchronously here, before the method returns true.
-			onResultCallback (data: data);
+			onResultCallback (result: data);
 
 			return true;
 		}

@@ -1,4 +1,3 @@
-using Branevia.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

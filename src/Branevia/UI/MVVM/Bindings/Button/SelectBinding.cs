@@ -1,4 +1,3 @@
-using Branevia.Util;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 

@@ -5,8 +5,6 @@ using com.branevia.retroracers.model.item.game;
 using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.race;
 using Branevia.HorizonChase.Achievements.Model;
-using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.Network;
 
 namespace com.branevia.retroracers.model.item.game.cup
 {

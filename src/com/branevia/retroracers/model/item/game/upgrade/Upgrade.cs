@@ -15,7 +15,7 @@ namespace com.branevia.retroracers.model.item.game.upgrade
         public class UpgradeValues
         {
             public UpgradeType Type;
-            public double Value;
+            public float Value;
         }
 
         public enum UpgradeMode

@@ -1,0 +1,171 @@
+using System;
+using System.Collections;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI;
+using com.branevia.retroracers.model.item.game.race;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
+/// other scene is unloaded and the target scene is loaded additively and made active. A race is
+/// the scene named after its race item id.
+/// </summary>
+public class LoadingManager : MonoBehaviour
+{
+    private static LoadingManager m_instance;
+
+    private static Action s_onLoadStart;
+    private static Action s_onLoadFinish;
+
+    /// <summary>
+    /// Raised before scenes are unloaded, so objects that are about to go can stop their work.
+    /// </summary>
+    public static readonly UnityEvent OnUnloadAllScenes = new UnityEvent();
+
+    /// <summary>
+    /// True from the start of a load until the loading screen may hide.
+    /// </summary>
+    public static bool IsLoadingScene { get; private set; }
+
+    public Action OnBeforeLoading;
+    public Action<HorizonScene> OnLoadingStart;
+    public Action OnRaceLoadingExit;
+    public Action OnLoadingExit;
+    public Action OnLoadRaceEnded;
+
+    /// <summary>
+    /// Null until the first load; the boot scenes are loaded by the splash and title scenes.
+    /// </summary>
+    public HorizonScene CurrentLoadedScene { get; private set; }
+
+    public static LoadingManager Instance
+    {
+        // Lazily creates a host object, so mode data and managers can subscribe before any load.
+        get
+        {
+            if (m_instance == null)
+            {
+                m_instance = new GameObject("~LoadingManager").AddComponent<LoadingManager>();
+            }
+
+            return m_instance;
+        }
+    }
+
+    private void Awake()
+    {
+        if (m_instance != null && m_instance != this)
+        {
+            Destroy(this);
+        }
+        else
+        {
+            m_instance = this;
+            transform.parent = null;
+            DontDestroyOnLoad(this);
+        }
+    }
+
+    /// <summary>
+    /// onLoadStart runs when any load starts and onLoadFinish when its loading screen may hide.
+    /// </summary>
+    public static void AddListener(Action onLoadStart, Action onLoadFinish)
+    {
+        s_onLoadStart += onLoadStart;
+        s_onLoadFinish += onLoadFinish;
+    }
+
+    public static void LoadScene(EProjectScene scene)
+    {
+        Instance.LoadHorizonScene(new HorizonScene(scene.GetSceneName()), null);
+    }
+
+    /// <summary>
+    /// Makes raceId the race to play; the menus read it from StaticData.Race until it loads.
+    /// </summary>
+    public void CacheTrack(string raceId)
+    {
+        StaticData.Race = GameItemContainer.Instance.GetGameItem<Race>(raceId);
+    }
+
+    /// <summary>
+    /// Loads the cached race, again on a retry. OnBeforeLoading listeners may still swap
+    /// StaticData.Race first.
+    /// </summary>
+    public void LoadCachedTrack()
+    {
+        OnBeforeLoading.SafeCall();
+        StaticData.CurrentRaceData = new CurrentRaceData();
+        StartLoad(new HorizonScene(StaticData.Race.ItemId, true), null);
+    }
+
+    /// <summary>
+    /// canHideAnim, when given, holds the loading screen after the scene has loaded until it
+    /// returns true.
+    /// </summary>
+    public void LoadHorizonScene(HorizonScene scene, Func<bool> canHideAnim = null)
+    {
+        OnBeforeLoading.SafeCall();
+        StartLoad(scene, canHideAnim);
+    }
+
+    private void StartLoad(HorizonScene scene, Func<bool> canHideAnim)
+    {
+        IsLoadingScene = true;
+        OnLoadingStart.SafeCall(scene);
+        s_onLoadStart.SafeCall();
+        UIStateManager.ShowLoading();
+        StartCoroutine(LoadRoutine(scene, canHideAnim));
+    }
+
+    private IEnumerator LoadRoutine(HorizonScene scene, Func<bool> canHideAnim)
+    {
+        // One frame for the loading screen to come up.
+        yield return null;
+
+        OnUnloadAllScenes.Invoke();
+        for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
+        {
+            Scene loaded = SceneManager.GetSceneAt(i);
+            if (loaded.name != HorizonScene.UI.Name)
+            {
+                yield return SceneManager.UnloadSceneAsync(loaded.name);
+            }
+        }
+
+        yield return SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
+        SceneManager.SetActiveScene(scene);
+        CurrentLoadedScene = scene;
+
+        if (StaticData.GameModeData != null)
+        {
+            StaticData.GameModeData.IsInRace = scene.IsRace;
+        }
+
+        if (scene.IsRace)
+        {
+            OnRaceLoadingExit.SafeCall();
+        }
+
+        // The new scene's Start runs before the hide check, since it may hold the screen.
+        yield return null;
+        if (canHideAnim != null)
+        {
+            yield return new WaitUntil(canHideAnim);
+        }
+
+        IsLoadingScene = false;
+        StaticData.HasLockedRaceConfig = false;
+        OnLoadingExit.SafeCall();
+        s_onLoadFinish.SafeCall();
+
+        if (scene.IsRace)
+        {
+            OnLoadRaceEnded.SafeCall();
+        }
+    }
+}
