@@ -85,7 +85,6 @@ public class ReplayManager : MonoBehaviour
         GameManager game = RRApplication.Instance.Game;
         game.onGameStart += Activate;
         game.onGameEnd += () => Active = false;
-        game.OnRetryOrQuit += () => Active = false;
         game.OnRaceFinished += SaveReplay;
         _initialized = true;
     }
@@ -119,6 +118,7 @@ public class ReplayManager : MonoBehaviour
             return;
         }
 
+        _raceTime += TimeManager.deltaTime;
         List<PlayerCar> cars = RRApplication.Instance.Game.PlayerCars;
         for (int i = 0; i < cars.Count && i < _recordings.Count; i++)
         {
@@ -130,7 +130,6 @@ public class ReplayManager : MonoBehaviour
 
         if (_ghost != null)
         {
-            _raceTime += TimeManager.deltaTime;
             PlayGhost(_ghost.ReplayPlayer.GetSample(_raceTime));
         }
     }

@@ -3,9 +3,9 @@ using UnityEngine;
 
 namespace Branevia.Utilities
 {
-    public class RandomTools
+    public static class RandomTools
     {
-        public static T GetRandomItem<T>(List<T> p_list)
+        public static T GetRandomItem<T>(this List<T> p_list)
         {
             if (p_list == null || p_list.Count == 0)
             {

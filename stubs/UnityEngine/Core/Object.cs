@@ -56,7 +56,8 @@ namespace UnityEngine
         public override int GetHashCode() => m_InstanceID;
 
         /// <summary>Takes effect at the end of the frame (or t seconds of game time later).</summary>
-        public static void Destroy(Object obj, float t = 0f) => PlayerLoop.ScheduleDestroy(obj, t);
+        public static void Destroy(Object obj) => PlayerLoop.ScheduleDestroy(obj, 0f);
+        public static void Destroy(Object obj, float t) => PlayerLoop.ScheduleDestroy(obj, t);
         public static void DestroyImmediate(Object obj) => PlayerLoop.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target) => SceneManager.MoveToDontDestroyOnLoad(target);
 

@@ -164,6 +164,7 @@ namespace UnityEngine
             public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
             {
                 var token = JToken.Load(reader);
+                if (token.Type == JTokenType.String) return Resources.Load((string)token, objectType); // an asset reference by its Resources path
                 int id = token.Type == JTokenType.Object ? (int?)token["instanceID"] ?? 0 : 0;
                 return Object.s_Live.TryGetValue(id, out var obj) && obj != null && objectType.IsInstanceOfType(obj) ? obj : null;
             }

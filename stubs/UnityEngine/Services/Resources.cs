@@ -87,11 +87,11 @@ namespace UnityEngine
             {
                 string json = File.ReadAllText(file + ".json");
                 Type soType = type;
-                if (type == typeof(Object))
+                string script = (string)Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"];
+                if (script != null || type == typeof(Object))
                 {
-                    string script = (string)Newtonsoft.Json.Linq.JObject.Parse(json)["m_Script"];
                     soType = script == null ? null : AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(a => { try { return a.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types.Where(t => t != null).ToArray(); } })
-                        .FirstOrDefault(t => typeof(ScriptableObject).IsAssignableFrom(t) && (t.FullName == script || t.Name == script));
+                        .FirstOrDefault(t => type.IsAssignableFrom(t) && typeof(ScriptableObject).IsAssignableFrom(t) && (t.FullName == script || t.Name == script));
                 }
                 if (soType != null && !soType.IsAbstract) asset = LoadScriptableObject(soType, json);
             }

@@ -39,6 +39,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 		public TemplateType Template;
 		public CarSelectionManager Manager;
+		public CanvasGroup CanvasGroup { get { return GetComponent<CanvasGroup>(); } }
 		public PropertyBinding<string> Name = new PropertyBinding<string>();
 
 		public PropertyBinding<string> Info = new PropertyBinding<string>();

@@ -733,10 +733,10 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             MinimapManager.SetupTrackRenderer(
                 MiniMap,
                 raceData.MinimapPoints,
-                raceData.MinimapRotation,
+                (float)raceData.MinimapRotation,
                 raceData.RaceDistance,
                 new Vector2(600, 280),
-                raceData.FinishLinePercentage,
+                (float)raceData.FinishLinePercentage,
                 UseZAxisInMiniMap,
                 raceData.MiniMapHeightMultiplier,
                 false);
@@ -747,10 +747,10 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             MinimapManager.SetupTrackRenderer(
                 MiniMapShadow,
                 raceData.MinimapPoints,
-                raceData.MinimapRotation,
+                (float)raceData.MinimapRotation,
                 raceData.RaceDistance,
                 new Vector2(600, 280),
-                raceData.FinishLinePercentage,
+                (float)raceData.FinishLinePercentage,
                 false,
                 raceData.MiniMapHeightMultiplier,
                 false);

@@ -117,7 +117,7 @@ namespace Branevia.HorizonChase.Replay.Serializer
             while(time > nextEvent.Time && currentIndex < eventList.Count - 1)
             {
                 currentIndex++;
-                if (currentIndex < eventList.Count - 2)
+                if (currentIndex < eventList.Count - 1)
                 {
                     nextEvent = eventList[currentIndex + 1];
                 }

@@ -68,7 +68,7 @@ namespace Branevia.HorizonChase.Replay.Util {
 			// The regression runs only when there is an online entry and the list covers the whole
 			// startPos..endPos range.
 			if(firstOnlineIndex >= 0 && resultList.Count >= endPos - startPos + 1) {
-				double[] x = resultList.Where((result) => result.IsOnline).Select((result) => result.TotalTime).ToArray();
+				double[] x = resultList.Where((result) => result.IsOnline).Select((result) => (double) result.TotalTime).ToArray();
 				double[] y = resultList.Where((result) => result.IsOnline).Select((result) => (double) result.PositionAtLeaderboard).ToArray();
 
 				int n = x.Length;

@@ -43,10 +43,10 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 			}
 		}
 
-		string GetKey(IReplayPlatformEntryKey key)
+		string GetKey(IReplayPlatformEntryKey trackId)
 		{
 			// Throws InvalidCastException if given a key from another platform.
-			return ((BuiltInReplayPlatformEntryKey)key).LeaderboardId;
+			return ((BuiltInReplayPlatformEntryKey)trackId).LeaderboardId;
 		}
 
 		public IReplayPlatformEntryKey GetKeyForWorldTour(string trackId)

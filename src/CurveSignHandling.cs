@@ -1,0 +1,9 @@
+/// <summary>
+/// Which side of a curve its signs stand on.
+/// </summary>
+public enum CurveSignHandling
+{
+    Outside,
+    Inside,
+    Both
+}
