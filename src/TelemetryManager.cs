@@ -1,4 +1,3 @@
-using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Telemetry.Helper;
 using Branevia.HorizonChase.Telemetry.Model;
 using System;
