@@ -7,6 +7,10 @@ using System.Collections.Generic;
 /// </summary>
 public class ECarAnimation : IEquatable<ECarAnimation>
     {
+        // Declared before the instances: static initializers run in text order, and each instance adds itself to the list.
+        private static int m_sIndex = 0;
+        private static List<ECarAnimation> m_sList = new List<ECarAnimation>();
+
         public static ECarAnimation CollisionBack = new ECarAnimation("CollisionBack");
         public static ECarAnimation CollisionFront = new ECarAnimation("CollisionFront");
         public static ECarAnimation CollisionLeft = new ECarAnimation("CollisionLeft");
@@ -28,9 +32,6 @@ public class ECarAnimation : IEquatable<ECarAnimation>
 
 
 		public string Name;
-
-        private static int m_sIndex = 0;
-        private static List<ECarAnimation> m_sList = new List<ECarAnimation>();
 
         private ECarAnimation(string name)
         {

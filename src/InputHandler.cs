@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Branevia.HorizonChase;
+using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input.Platform;
 using Branevia.HorizonChase.Input.Platform.Pc;
+using Branevia.UI.Base;
 using InControl;
 using UnityEngine;
 
@@ -55,6 +57,8 @@ public class InputHandler : MonoBehaviour
         Instance.Platform = new PcInputPlatform();
         Instance.Platform.OnUserConnected += Instance.HandleUserConnected;
         Instance.Platform.OnUserDisconnected += Instance.RemovePlayer;
+        // Which device each player reads depends on the screens shown (popups, options, car selection, the race).
+        UIManager.Instance.OnAfterViewStateChange += Instance.HandleViewStateChange;
     }
 
     public static void ToggleInput(bool enabled)
@@ -150,8 +154,12 @@ public class InputHandler : MonoBehaviour
         return playerId >= 0 && playerId < Players.Count ? Players[playerId] : null;
     }
 
+    /// <summary>
+    /// Menus take keys from either keyboard half only while some player's screen allows it.
+    /// </summary>
     public void UpdateDevices()
     {
+        MenuInputActions.AcceptKeyboardInput = false;
         foreach (var player in Players)
             player.UpdateDevices();
     }
@@ -291,6 +299,16 @@ public class InputHandler : MonoBehaviour
         CheckFocusedDeviceType();
     }
 
+    private void HandleViewStateChange(string fromState, string toState, int layer, object context)
+    {
+        UpdateDevices();
+    }
+
+    private void OnDestroy()
+    {
+        UIManager.Instance.OnAfterViewStateChange -= HandleViewStateChange;
+    }
+
     private PlayerInputHandler CreatePlayer(IInputUser user)
     {
         var player = new PlayerInputHandler(user);
@@ -319,6 +337,9 @@ public class InputHandler : MonoBehaviour
     {
         for (int i = 0; i < Players.Count; i++)
             Players[i].User.PlayerIndex = i;
+        // The local player count follows the list, and with it which device each player's actions read.
+        StaticData.NumPlayers = Mathf.Max(1, Players.Count);
+        UpdateDevices();
         OnPlayerListChanged.SafeCall();
         CheckFocusedDeviceType();
     }

@@ -98,6 +98,7 @@ namespace InControl
 		void OnEnable()
 		{
 			// No native pads here (enableNativeInput/nativeInputEnableXInput are kept as set): pads come from InputManager.AttachDevice.
+			lastFrame = -1; // the frame count starts again when the player loop is reset
 			if (logDebugInfo) Debug.Log("InControl: input manager started with " + InputManager.Devices.Count + " device(s).");
 		}
 

@@ -108,6 +108,28 @@ namespace UnityEngine
             (copy as ISerializationCallbackReceiver)?.OnAfterDeserialize();
         }
 
+        /// <summary>
+        /// What the engine's serializer gives a new script object: every serialized array, List&lt;T&gt; and [Serializable] class field
+        /// left null becomes empty (classes nested up to the engine's depth limit).
+        /// </summary>
+        internal static void FillSerialized(object target, int depth = 0)
+        {
+            for (var t = target.GetType(); t != null && !IsBase(t) && t.Assembly != Engine; t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serializable(f.FieldType)
+                        || f.FieldType.IsValueType || f.FieldType == typeof(string) || typeof(Object).IsAssignableFrom(f.FieldType) || f.GetValue(target) != null) continue;
+                    if (f.FieldType.IsArray) f.SetValue(target, Array.CreateInstance(f.FieldType.GetElementType(), 0));
+                    else if (IsList(f.FieldType)) f.SetValue(target, Activator.CreateInstance(f.FieldType));
+                    else if (depth < 7 && f.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                    {
+                        var value = Activator.CreateInstance(f.FieldType);
+                        FillSerialized(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
+                }
+        }
+
         static bool IsList(Type t) => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
         static Type Element(Type t) => t.IsArray ? t.GetElementType() : IsList(t) ? t.GetGenericArguments()[0] : null;
         static bool HoldsDelegates(Type t) => typeof(Delegate).IsAssignableFrom(t) || (Element(t) != null && typeof(Delegate).IsAssignableFrom(Element(t)));

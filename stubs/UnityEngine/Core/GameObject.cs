@@ -74,6 +74,7 @@ namespace UnityEngine
                 foreach (var t in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
                     if (t != null && GetComponent(t) == null) AddComponent(t);
             var c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.FillSerialized(c);
             Attach(c);
             if (c is MonoBehaviour mb) PlayerLoop.Wake(mb);
             return c;

@@ -52,7 +52,7 @@ namespace Branevia.HorizonChase.Input
                 }
             }
             
-            return (insideMenu || inputDevice.DeviceClass == InputDeviceClass.Controller) && base.GetState(inputDevice);
+            return (insideMenu || inputDevice.DeviceClass == InputDeviceClass.Keyboard) && base.GetState(inputDevice);
         }
     }
 }

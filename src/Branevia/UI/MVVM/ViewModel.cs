@@ -309,9 +309,10 @@ namespace Branevia.UI.MVVM
             var methodInfoCache = _viewModelMethodCache.Get(type);
 
             // Only own-type methods are cached, so on a hit targetObject correctly stays the view
-            // model.
+            // model; the Component parameter type is read from the method again.
             if (methodInfoCache.TryGetValue(methodName, out methodInfo))
             {
+                parameterType = methodInfo.GetParameters().Take(1).Select(p => p.ParameterType).FirstOrDefault(typeof(Component).IsAssignableFrom);
                 return methodInfo;
             }
 

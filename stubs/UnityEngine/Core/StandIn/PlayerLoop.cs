@@ -11,8 +11,8 @@ namespace UnityEngine.StandIn
     /// <summary>
     /// Plays the engine's part. A frame: input, clock (FrameStep, default 1/60 s), scene loads asked for before, Start of behaviours
     /// enabled since (those enabled later in the frame start next frame; Update and LateUpdate wait for Start), FixedUpdate every
-    /// Time.fixedDeltaTime of game time, Update, Invoke and coroutines, LateUpdate, WaitForEndOfFrame coroutines, then the objects
-    /// given to Destroy. An exception in a message is logged and the frame goes on.
+    /// Time.fixedDeltaTime of game time, Update, Invoke and coroutines, LateUpdate, cameras' OnPreRender/OnPostRender,
+    /// WaitForEndOfFrame coroutines, then the objects given to Destroy. An exception in a message is logged and the frame goes on.
     /// </summary>
     public static class PlayerLoop
     {
@@ -20,7 +20,7 @@ namespace UnityEngine.StandIn
 
         sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnApplicationPause, OnApplicationQuit, OnPreRender, OnPostRender;
         }
 
         sealed class Invocation
@@ -109,6 +109,7 @@ namespace UnityEngine.StandIn
                 Each(m => m.Update);
                 Resume(false);
                 Each(m => m.LateUpdate);
+                Render();
                 Resume(true);
                 ProcessDestroys();
                 if (s_QuitMessageDue) SendApplicationQuit();
@@ -179,6 +180,17 @@ namespace UnityEngine.StandIn
                 if (mb.m_Live && mb.m_Started) Call(mb, message(For(mb.GetType())));
         }
 
+        /// <summary>Each enabled camera, lowest depth first, "renders": OnPreRender then OnPostRender of the behaviours on its object.</summary>
+        static void Render()
+        {
+            foreach (var camera in Camera.allCameras.OrderBy(c => c.depth))
+            {
+                var scripts = camera.GetComponents<MonoBehaviour>();
+                foreach (var mb in scripts) if (mb.m_Live) Call(mb, For(mb.GetType()).OnPreRender);
+                foreach (var mb in scripts) if (mb.m_Live) Call(mb, For(mb.GetType()).OnPostRender);
+            }
+        }
+
         /// <summary>Start (a coroutine when it returns IEnumerator) for behaviours enabled since the last pass, once each.</summary>
         static void RunStarts()
         {
@@ -206,6 +218,7 @@ namespace UnityEngine.StandIn
                     Update = FindMethod(type, "Update"), LateUpdate = FindMethod(type, "LateUpdate"), FixedUpdate = FindMethod(type, "FixedUpdate"),
                     OnDisable = FindMethod(type, "OnDisable"), OnDestroy = FindMethod(type, "OnDestroy"),
                     OnApplicationPause = FindMethod(type, "OnApplicationPause", typeof(bool)), OnApplicationQuit = FindMethod(type, "OnApplicationQuit"),
+                    OnPreRender = FindMethod(type, "OnPreRender"), OnPostRender = FindMethod(type, "OnPostRender"),
                 };
             return m;
         }

@@ -145,7 +145,7 @@ namespace Branevia.HorizonChase.Replay.Platform
                 return false;
             }
 
-            if (steamUser.UgcHandle == 0)
+            if (steamUser.UgcHandle == 0 || steamUser.UgcHandle == ulong.MaxValue)
             {
                 // The entry has no replay attached.
                 StaticData.LastReplayGetDataResult = EGetReplayDataResult.NoData;
@@ -167,7 +167,7 @@ namespace Branevia.HorizonChase.Replay.Platform
         {
             public readonly ulong PlayerId;
             /// <summary>
-            /// Handle of the replay file attached to the player's entry; 0 for none.
+            /// Handle of the replay file attached to the player's entry; Steam's invalid handle (all ones) or 0 for none.
             /// </summary>
             public readonly ulong UgcHandle;
             private readonly AccountProviderSteam _accounts;

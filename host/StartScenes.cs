@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using Branevia.HorizonChase;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.Base.Config;
+using Minofen.Dithering;
+using UnityEngine;
+using UnityEngine.Audio;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+
+/// <summary>
+/// What the scenes of the start chain hold (the scene files are not in the repository): the objects and the game's components
+/// the chain uses, registered as scene builders of the engine stand-in. Used by the host and by the tests.
+/// </summary>
+public static class StartScenes
+{
+    /// <summary>Scenes the title's LoadSceneList loads after the UI; of what they hold, the chain uses the map's camera.</summary>
+    public static readonly string[] MainScenes = { HorizonScene.Map, HorizonScene.CarSelection, HorizonScene.EmptyHolder };
+
+    public static void Register()
+    {
+        Scenes.SetBuildOrder(HorizonScene.Splash, HorizonScene.Title, HorizonScene.UI);
+        Scenes.Register(HorizonScene.Splash, BuildSplash);
+        Scenes.Register(HorizonScene.Title, BuildTitle);
+        Scenes.Register(HorizonScene.UI, BuildUI);
+        Scenes.Register(HorizonScene.Map, BuildMap);
+        Scenes.Register(HorizonScene.CarSelection, scene => { });
+        Scenes.Register(HorizonScene.EmptyHolder, scene => { });
+    }
+
+    static void BuildSplash(UnityEngine.SceneManagement.Scene scene)
+    {
+        var camera = new GameObject("UICamera", typeof(Camera));
+        var splash = new GameObject("CustomSplash").AddComponent<CustomSplashScreen>();
+        splash.SplashAnimator = splash.gameObject.AddComponent<Animator>();
+        splash.UICamera = camera;
+    }
+
+    static void BuildTitle(UnityEngine.SceneManagement.Scene scene)
+    {
+        new GameObject("LoadUIScene").AddComponent<LoadUIScene>();
+        new GameObject("LoadSceneList").AddComponent<LoadSceneList>().OrderedList = new List<string>(MainScenes);
+    }
+
+    static void BuildUI(UnityEngine.SceneManagement.Scene scene)
+    {
+        var root = new GameObject("UIRoot").transform;
+        root.gameObject.AddComponent<UIPreLoader>().Root = root;
+        root.gameObject.AddComponent<UIStarter>();
+        new GameObject("DisableInputStateBased").AddComponent<DisableInputStateBased>();
+        // The music player, wired to its mixer, snapshots and sources as the scene has it.
+        var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
+        audio.Mixer = new AudioMixer();
+        foreach (var field in typeof(AudioManager).GetFields())
+            if (field.FieldType == typeof(AudioMixerSnapshot)) field.SetValue(audio, new AudioMixerSnapshot());
+        audio.SourceA = audio.gameObject.AddComponent<AudioSource>();
+        audio.SourceB = audio.gameObject.AddComponent<AudioSource>();
+        audio.ExtraSource = audio.gameObject.AddComponent<AudioSource>();
+        var events = new GameObject("EventSystem", typeof(EventSystem));
+        events.AddComponent<HorizonInputModule>();
+
+        View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
+        View(root, UILayers.Base, "PLAYERCOUNT_SELECTION");
+        View(root, UILayers.Popup, "POPUP_GENERIC").AddComponent<PopupGenericViewModel>().PopupData.Add(
+            new PopupBaseViewModel.PopupGenericDataEntry
+            {
+                Type = EPopupType.ExitGame, TitleLocalizationKey = "exit_game_title", TextLocalizationKey = "exit_game_text",
+                Commands = EPopupCommands.ConfirmCancel,
+            });
+    }
+
+    /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
+    static void BuildMap(UnityEngine.SceneManagement.Scene scene)
+    {
+        var camera = new GameObject("MainCamera", typeof(Camera));
+        var post = camera.AddComponent<CameraPostProcessController>();
+        post.RetroModePostProcess = camera.AddComponent<Stylizer>();
+        post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
+        post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
+    }
+
+    /// <summary>A screen of the UI: shown by the UIManager in the given states of its layer.</summary>
+    public static GameObject View(Transform parent, int layer, params string[] states)
+    {
+        var go = new GameObject(states[0]);
+        go.transform.SetParent(parent, false);
+        var configuration = go.AddComponent<ViewConfiguration>();
+        configuration.Layer = layer;
+        configuration.ShowOnStateList.AddRange(states);
+        go.AddComponent<HorizonChaseView>();
+        return go;
+    }
+}

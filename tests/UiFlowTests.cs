@@ -1,0 +1,73 @@
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+/// <summary>J26: UIStateManager's navigation table and its generic popup, on the UI the start chain builds.</summary>
+public class UiFlowTests
+{
+    static string Next()
+    {
+        UIStateManager.ShowNext();
+        Chain.Frames(2);
+        return Chain.TopState;
+    }
+
+    static string Previous()
+    {
+        UIStateManager.ShowPrevious();
+        return Chain.TopState;
+    }
+
+    [Fact]
+    public void ShowNextAndShowPrevious_WalkTheTournamentFlow_AndBackToTitle()
+    {
+        Chain.ToTitle();
+        var root = GameObject.Find("UIRoot").transform;
+        foreach (var state in new[] { "MODE_SELECTION", "TOURNAMENT_SELECTION", "TOURNAMENT", "CAR_SELECTION" })
+            StartScenes.View(root, UILayers.Base, state);
+        Assert.Equal("PLAYERCOUNT_SELECTION", Next());
+        UIStateManager.ChangeState("MODE_SELECTION");
+        StaticData.SelectGameMode(EGameMode.Tournament);
+
+        Assert.Equal("TOURNAMENT_SELECTION", Next());
+        Assert.Equal("TOURNAMENT", Next());
+        Assert.Equal("CAR_SELECTION", Next());
+        Assert.True(GameObject.Find("CAR_SELECTION").activeInHierarchy);
+        Assert.Null(GameObject.Find("TOURNAMENT"));
+
+        Assert.Equal("TOURNAMENT", Previous());
+        Assert.Equal("TOURNAMENT_SELECTION", Previous());
+        Assert.Equal("MODE_SELECTION", Previous());
+        Assert.Equal(EGameMode.None, StaticData.SelectedGameMode);
+        Assert.Equal("PLAYERCOUNT_SELECTION", Previous());
+        Assert.Equal("TITLE", Previous());
+        Assert.Null(InputHandler.Instance.CurrentSaveDataUser);
+        Assert.Equal(new[] { "TITLE" }, UIStateManager.CurrentStack());
+    }
+
+    [Fact]
+    public void EscapeOnTitle_OpensTheExitPopupAboveIt_AndCancelClosesIt()
+    {
+        Chain.ToTitle();
+        Keys.Press(KeyCode.Escape);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Escape);
+
+        Assert.Equal("POPUP_GENERIC", UIManager().OrderedStates[UILayers.Popup]);
+        Assert.Equal("TITLE", Chain.TopState);
+        var popup = GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>();
+        Assert.Equal(TextLocalization.Localize("exit_game_title"), popup.Title.Value);
+
+        popup.Cancel();
+        Chain.Frames(2);
+        Assert.Null(UIManager().OrderedStates[UILayers.Popup]);
+        Assert.False(popup.gameObject.activeSelf);
+        Assert.Equal(UILayers.Base, UIStateManager.GetTopActiveLayer());
+    }
+
+    static Branevia.UI.Base.UIManager UIManager() => Branevia.UI.Base.UIManager.Instance;
+}
