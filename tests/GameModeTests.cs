@@ -1,0 +1,290 @@
+using System;
+using System.Linq;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.Base;
+using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.cup;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+/// <summary>Starting the game as a player would, up to a loaded profile, and the engine's part the tests play.</summary>
+static class Play
+{
+    /// <summary>
+    /// A new process (Chain.Reset) on an empty save folder, or on the last one's saves: the game's start-up hooks, the input hub and its platform (the Steam launch check asks to quit; the tests go on
+    /// behind it), the default user joins once the main scenes are up, and the title makes it the save user, which loads its profile.
+    /// </summary>
+    public static UserProfile Launch(bool keepSaves = false)
+    {
+        string saves = Application.persistentDataPath;
+        Chain.Reset();
+        if (keepSaves)
+        {
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
+        }
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
+        Steamworks.SteamAPI.Init();
+        InputHandler.CreateInstance();
+        StaticData.HasLoadedMainScenes = true;
+        PlayerLoop.Frame();
+        InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
+        return UserProfilePersistence.Instance.UserProfile;
+    }
+
+    /// <summary>Frames until the condition holds (the quit asked for at launch stops PlayerLoop.RunUntil, not single frames).</summary>
+    public static void Until(Func<bool> condition, int maxFrames = 600)
+    {
+        for (int i = 0; i < maxFrames && !condition(); i++)
+        {
+            PlayerLoop.Frame();
+        }
+        Assert.True(condition());
+    }
+
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            PlayerLoop.Frame();
+        }
+    }
+
+    /// <summary>
+    /// The "UI" scene, which scene loads keep: an event system, the button legends, and a root whose UIPreLoader preloads the
+    /// screens that build puts under it, as the game's UI scene does.
+    /// </summary>
+    public static void Ui(Action<Transform> build)
+    {
+        Scenes.Register(HorizonScene.UI, scene =>
+        {
+            new GameObject("EventSystem", typeof(EventSystem));
+            var root = new GameObject("UIRoot").transform;
+            root.gameObject.AddComponent<UIPreLoader>().Root = root;
+            // Placed inactive: its PreLoad turns it on once its legend lists exist.
+            var legendsObject = new GameObject("Legends");
+            legendsObject.SetActive(false);
+            var legends = legendsObject.AddComponent<ScreenMappedActionsManager>();
+            legends.KeyDisplayForStates = new System.Collections.Generic.List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
+            legends.transform.SetParent(root);
+            build(root);
+        });
+        UIPreLoader.IsDone = false;
+        SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
+        Until(() => UIPreLoader.IsDone);
+    }
+
+    /// <summary>A screen the UIManager shows in the given states of layer 0.</summary>
+    public static GameObject View(Transform root, params string[] states)
+    {
+        var go = new GameObject(states[0]);
+        go.transform.SetParent(root, false);
+        var configuration = go.AddComponent<ViewConfiguration>();
+        configuration.ShowOnStateList.AddRange(states);
+        go.AddComponent<HorizonChaseView>();
+        return go;
+    }
+
+    public static string TopState => UIStateManager.GetTopActiveState();
+
+    /// <summary>Scenes named after the catalogue's races; what they hold is not the point here.</summary>
+    public static void RaceScenes()
+    {
+        foreach (var race in GameItemContainer.Instance.GetRacesList())
+        {
+            Scenes.Register(race.ItemId, scene => { });
+        }
+    }
+
+    /// <summary>Asks the mode for its next race and waits for the loading screen to finish; answers the race scene.</summary>
+    public static string LoadNextRace()
+    {
+        StaticData.GameModeData.LoadNextRace();
+        Until(() => !LoadingManager.IsLoadingScene);
+        return SceneManager.GetActiveScene().name;
+    }
+}
+
+// Issue 8 and J4, J6, J7: game modes built through StaticData and GameModeDataFactory, the mode menu, tournament and endurance.
+public class GameModeTests
+{
+    [Fact]
+    public void EachModeBuildsItsDataAndLoadsARaceFromTheCatalogue()
+    {
+        Play.Launch();
+        Play.RaceScenes();
+        // What ending an add-on campaign touches in the UI scene: its track strip and the retro camera effect.
+        Play.Ui(root =>
+        {
+            Play.View(root, "EXTRA_CAMPAIGN").AddComponent<ExtraCampaignTracksViewModel>();
+            var retro = new GameObject("RetroCamera", typeof(UISetNoiseTile)).AddComponent<CameraPostProcessController>();
+            retro.RetroModeCamera = new GameObject("RetroModeCamera");
+            retro.RetroModePostProcess = retro.UISetNoiseTileBehaviour = retro.GetComponent<UISetNoiseTile>();
+        });
+        ExtraCampaignGameModeData.SetCampaignToStart(ExtraCampaign.RookieModeCampaign);
+        foreach (EGameMode mode in new[] { EGameMode.LiveTrials, EGameMode.ExtraCampaign, EGameMode.Tournament, EGameMode.Endurance })
+        {
+            StaticData.StartGameMode(mode);
+            Assert.Equal(mode, StaticData.GameModeData.Mode);
+        }
+
+        // Campaign: the track screen caches the race the player picked.
+        StaticData.StartGameMode(EGameMode.Campaign);
+        LoadingManager.Instance.CacheTrack("los_angeles_01");
+        Assert.Equal("los_angeles_01", Play.LoadNextRace());
+        Assert.True(StaticData.IsInRace);
+
+        // Tournament: the first race of the chosen cup's series (TournamentConfigData).
+        StaticData.StartGameMode(EGameMode.Tournament);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        tournament.SelectedCup = tournament.AvailableCups.First(c => c.Cup.ItemId == "02_chile").Cup;
+        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        Assert.Equal("santiago_01", Play.LoadNextRace());
+
+        // Endurance: a drawn series of the length's race groups, raced in order.
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.StartNew();
+        Assert.Equal(7, endurance.Races.Count);
+        Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
+    }
+
+    [Fact]
+    public void TheModeMenuStartsUnlockedModesAndKeepsLockedOnesShut()
+    {
+        Play.Launch();
+        Branevia.HorizonChase.Achievements.AchievementManager.CreateInstance();
+        ModeSelectionViewModel menu = null;
+        Play.Ui(root =>
+        {
+            menu = Play.View(root, "MODE_SELECTION").AddComponent<ModeSelectionViewModel>();
+            Play.View(root, "TOURNAMENT_SELECTION", "LIVE_TRIALS_LOADING");
+        });
+        UIStateManager.ChangeState("MODE_SELECTION");
+        Play.Frames(2);
+
+        // A new profile has the tournament (a start-unlocked trigger), not Live Trials (opening the Chile cup).
+        Assert.False(menu.TournamentLocked.Value);
+        Assert.True(menu.LiveTrialsLocked.Value);
+        menu.SelectLiveTrials();
+        menu.StartGameMode();
+        Play.Frames(2);
+        Assert.Null(StaticData.GameModeData);
+        Assert.Equal("MODE_SELECTION", Play.TopState);
+
+        menu.SelectTournament();
+        menu.StartGameMode();
+        Play.Frames(2);
+        Assert.IsType<TournamentGameModeData>(StaticData.GameModeData);
+        Assert.Equal("TOURNAMENT_SELECTION", Play.TopState);
+    }
+
+    [Fact]
+    public void TheCampaignPickerStartsTheWorldTourAndOpensOnlyBoughtAddOns()
+    {
+        Play.Launch();
+        CampaignSelectionManager picker = null;
+        Play.Ui(root =>
+        {
+            new GameObject("ExtraContent").AddComponent<ExtraContentManager>();
+            var screen = Play.View(root, "CAMPAIGN_SELECTION");
+            screen.AddComponent<RectTransform>();
+            picker = screen.AddComponent<CampaignSelectionManager>();
+            picker.WorldTour = new GameObject("WorldTour").AddComponent<CampaignItemViewModel>();
+            picker.Extra01 = new GameObject("SummerVibes").AddComponent<CampaignItemViewModel>();
+            JsonUtility.FromJsonOverwrite("{\"campaign\": 1}", picker.Extra01);
+            picker.Extra02 = new GameObject("RookieSeries").AddComponent<CampaignItemViewModel>();
+            JsonUtility.FromJsonOverwrite("{\"campaign\": 2}", picker.Extra02);
+            picker.ComingSoon = new GameObject("ComingSoon").AddComponent<CampaignItemViewModel>();
+            Play.View(root, "CAMPAIGN");
+        });
+        UIStateManager.ChangeState("CAMPAIGN_SELECTION");
+        Play.Frames(2);
+
+        // No add-on is owned: pressing one starts nothing (it would open its store page).
+        Assert.True(picker.Extra01.IsLocked.Value);
+        Assert.True(picker.Extra02.IsLocked.Value);
+        picker.Extra02.OnPress();
+        Assert.Null(StaticData.GameModeData);
+        // Buying Summer Vibes opens it and brings its car.
+        var summerVibes = new Steamworks.AppId_t(1137940);
+        Steamworks.SteamApps.StandInSetDlcOwned(summerVibes, true);
+        try
+        {
+            picker.CheckPurchases();
+            Assert.False(picker.Extra01.IsLocked.Value);
+            Assert.NotNull(UserProfilePersistence.Instance.GetPlayerCar("summer"));
+        }
+        finally
+        {
+            Steamworks.SteamApps.StandInSetDlcOwned(summerVibes, false);
+        }
+
+        picker.WorldTour.OnPress();
+        Play.Until(() => Play.TopState == "CAMPAIGN");
+        Assert.IsType<CampaignGameModeData>(StaticData.GameModeData);
+    }
+
+    [Fact]
+    public void TournamentRivalsLeaveOutThePlayersCarAndComeOncePerRoundFromTheBag()
+    {
+        Play.Launch();
+        Play.RaceScenes();
+        StaticData.StartGameMode(EGameMode.Tournament);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        tournament.PlayerCars[0] = "bliss";
+        Play.LoadNextRace();
+
+        // The cup's fixed rivals are bliss and infinity; bliss is the player's, so that slot and the rest of the grid draw from
+        // the enemy cars other than the player's: cruiser and infinity, each once per round.
+        var grid = Enumerable.Range(0, StaticData.NumEnemies).Select(i => tournament.GetCustomEnemyCarModel(i).Name).ToList();
+        Assert.Equal("infinity", grid[1]);
+        var drawn = grid.Take(1).Concat(grid.Skip(2)).ToList();
+        for (int round = 0; round < drawn.Count / 2; round++)
+        {
+            Assert.Equal(new[] { "cruiser", "infinity" }, drawn.Skip(2 * round).Take(2).OrderBy(n => n));
+        }
+        Assert.Equal(StaticData.NumEnemies + 1, tournament.RacerData.Count);
+        Assert.Equal("bliss", tournament.RacerData.Single(r => r.IsPlayer).CarId);
+    }
+
+    [Fact]
+    public void AnEnduranceRunIsSavedAndResumedOnTheNextLaunch()
+    {
+        Play.Launch();
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        var races = endurance.Races.Select(r => r.ItemId).ToList();
+        Play.Frames(1);
+
+        Play.Launch(keepSaves: true);
+        Play.Ui(root => Play.View(root, "ENDURANCE", "ENDURANCE_SELECTION"));
+        StaticData.StartGameMode(EGameMode.Endurance);
+        UIStateManager.StartEnduranceFlow();
+        Assert.Equal("ENDURANCE", Play.TopState);
+        endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        Assert.Equal(races, endurance.Races.Select(r => r.ItemId));
+        Assert.Equal("cruiser", endurance.PlayerCars[0]);
+
+        // Quitting the run drops the save: the next start asks for a new length.
+        endurance.AbortEndurance();
+        Play.Frames(1);
+        Play.Launch(keepSaves: true);
+        StaticData.StartGameMode(EGameMode.Endurance);
+        Assert.False(((EnduranceGameModeData)StaticData.GameModeData).LoadSavedEndurance());
+    }
+}
