@@ -129,7 +129,8 @@ public class BootTests
         Chain.Reset();
         var platform = Chain.PassLaunchCheck();
         platform.LoginDefaultUser();
-        Assert.True(Chain.Run(() => platform.GetMainPlayerName() != null, 120));
+        // The user's details (name, picture) are handed over once both the name and the avatar arrive, each after its own random delay.
+        Assert.True(Chain.Run(() => platform.DefaultUser.Picture != null, 120));
 
         Assert.Equal(SteamUser.GetSteamID().m_SteamID.ToString(), platform.GetMainPlayerUniqueId());
         Assert.Equal(SteamFriends.GetPersonaName(), platform.GetMainPlayerName());

@@ -20,8 +20,9 @@ using Xunit;
 static class Play
 {
     /// <summary>
-    /// A new process (Chain.Reset) on an empty save folder, or on the last one's saves: the game's start-up hooks, the input hub and its platform (the Steam launch check asks to quit; the tests go on
-    /// behind it), the default user joins once the main scenes are up, and the title makes it the save user, which loads its profile.
+    /// A new process (Chain.Reset) on an empty save folder, or on the last one's saves: the input hub and its platform (the Steam
+    /// launch check asks to quit; the tests go on behind it, so the game's start-up hooks run after it), the default user joins once
+    /// the main scenes are up, and the title makes it the save user, which loads its profile.
     /// </summary>
     public static UserProfile Launch(bool keepSaves = false)
     {
@@ -31,9 +32,9 @@ static class Play
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
         }
-        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         Steamworks.SteamAPI.Init();
         InputHandler.CreateInstance();
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         StaticData.HasLoadedMainScenes = true;
         PlayerLoop.Frame();
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);

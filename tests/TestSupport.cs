@@ -16,6 +16,7 @@ static class Fresh
         Directory.CreateDirectory(data);
         Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", data);
         PlayerLoop.Reset();
+        UnityEngine.Random.InitState(0); // the seed a new process starts with: random delays and picks repeat whatever ran before
         StaticData.Reset();
         return data;
     }

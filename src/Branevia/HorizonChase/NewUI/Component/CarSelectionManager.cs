@@ -291,8 +291,8 @@ namespace Branevia.HorizonChase.NewUI.Component
         }
 
         /// <summary>
-        /// Player inputs are only created here when the testing override is on. Otherwise the views
-        /// stay disabled until _inputList gains entries for their players.
+        /// Creates an input entry per player, or per test user when the testing override is on; each
+        /// view stays disabled until its player's entry has a device.
         /// </summary>
         private void Initialize()
         {
@@ -310,6 +310,13 @@ namespace Branevia.HorizonChase.NewUI.Component
                     _hasSetPlayerInputs = true;
                 }
                 for (int i = 0; i < NumberOfPlayersForTesting && i < InputHandler.Instance.Players.Count; i++)
+                {
+                    CreatePlayerInput(i);
+                }
+            }
+            else
+            {
+                for (int i = 0; i < _numberOfPlayers && i < InputHandler.Instance.Players.Count; i++)
                 {
                     CreatePlayerInput(i);
                 }
@@ -540,6 +547,7 @@ namespace Branevia.HorizonChase.NewUI.Component
 			carSelection.CanvasGroup.alpha = 1.0f;
 			carSelection.CanvasGroup.interactable = true;
 			carSelection.CanvasGroup.blocksRaycasts = true;
+			carSelection.EnableView(playerIndex, _inputList[playerIndex]);
 		}
 
 		[Serializable]
