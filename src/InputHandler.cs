@@ -313,6 +313,8 @@ public class InputHandler : MonoBehaviour
     {
         var player = new PlayerInputHandler(user);
         player.OnPause = p => OnPause.SafeCall(p.PlayerId);
+        // A nitro press fires the player's car in a race; the car refuses it before the start or with no nitro left.
+        player.OnNitro = p => { if (p.PlayerCar != null) p.PlayerCar.DoNitro(); };
         return player;
     }
 

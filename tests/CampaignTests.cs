@@ -1,3 +1,5 @@
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
 using Xunit;
 
 // Issue 8, J5 and J14: the World Tour's tokens and what they unlock (PlayerItemValidator, UnlockRule).
@@ -54,5 +56,34 @@ public class CampaignTests
         Assert.False(Profile.IsEnduranceUnlocked(UserProfile.EEnduranceMode.RacesAll));
         Assert.NotNull(Profile.GetPlayerCar("bliss"));
         Assert.True(Profile.HasCupUnlockedForTournament("02_chile", UserProfile.ETournamentMode.Easy));
+    }
+
+    [Fact]
+    public void ARaceEarnsItsPlacesTokensAndTheProfileKeepsTheBestPlace()
+    {
+        RaceScene.RegisterAll();
+        Play.Launch();
+        StaticData.StartGameMode(EGameMode.Campaign);
+        var campaign = (CampaignGameModeData)StaticData.GameModeData;
+        campaign.PlayerCars[0] = "cruiser";
+        LoadingManager.Instance.CacheTrack("san_francisco_01");
+        Play.Race();
+        Play.Finish(3);
+
+        // 3rd is worth 20 - 2 * 20 / 5 = 12 of the race's tokens; the fuel left counts too (no coins were picked up).
+        var race = Profile.GetPlayerRace("san_francisco_01");
+        Assert.Equal(3, race.BestPosition);
+        Assert.Equal(12, campaign.FinalPositionScore);
+        Assert.Equal(12 + campaign.FinalFuelScore, Profile.UserProfile.NumberOfTokens);
+        Assert.NotNull(Profile.GetPlayerRace("san_francisco_02"));
+
+        // Raced again for 7th: no tokens, nothing lost; the best place is what the next launch finds.
+        int tokens = Profile.UserProfile.NumberOfTokens;
+        Play.Race();
+        Play.Finish(7);
+        Assert.Equal(tokens, Profile.UserProfile.NumberOfTokens);
+        Play.Frames(1);
+        Play.Launch(keepSaves: true);
+        Assert.Equal(3, Profile.GetPlayerRace("san_francisco_01").BestPosition);
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
@@ -28,6 +29,12 @@ static class Play
     {
         string saves = Application.persistentDataPath;
         Chain.Reset();
+        // Also new in a new process: no load under way, no load listeners of earlier objects.
+        typeof(LoadingManager).GetProperty("IsLoadingScene").SetValue(null, false);
+        foreach (string listeners in new[] { "s_onLoadStart", "s_onLoadFinish" })
+        {
+            typeof(LoadingManager).GetField(listeners, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        }
         if (keepSaves)
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
@@ -102,6 +109,31 @@ static class Play
         foreach (var race in GameItemContainer.Instance.GetRacesList())
         {
             Scenes.Register(race.ItemId, scene => { });
+        }
+    }
+
+    /// <summary>Asks the mode for its next race in the race scenes RaceScene builds and waits for the countdown to start it.</summary>
+    public static void Race()
+    {
+        StaticData.GameModeData.LoadNextRace();
+        Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Initialized && RRApplication.Instance.Game.HasGameStarted);
+    }
+
+    /// <summary>
+    /// The race ends with the player at the given place, as the game ends it once every player is through, then the HUD shows the
+    /// results screen of the mode (driving the laps is the race's own test).
+    /// </summary>
+    public static void Finish(int position)
+    {
+        StaticData.CurrentRaceData.PlayerData[0].RaceFinished(position);
+        RRApplication.Instance.Game.RaceFinishedEndGame();
+        if (StaticData.SelectedGameMode == EGameMode.Campaign)
+        {
+            UIStateManager.ShowResultsCampaign();
+        }
+        else
+        {
+            UIStateManager.ShowResults();
         }
     }
 
@@ -287,5 +319,53 @@ public class GameModeTests
         Play.Launch(keepSaves: true);
         StaticData.StartGameMode(EGameMode.Endurance);
         Assert.False(((EnduranceGameModeData)StaticData.GameModeData).LoadSavedEndurance());
+    }
+
+    [Fact]
+    public void TournamentPointsFollowTheFinishingPlaceAndTheSeriesGoesOn()
+    {
+        RaceScene.RegisterAll();
+        Play.Launch();
+        Play.Ui(root => Play.View(root, "RESULTS"));
+        StaticData.StartGameMode(EGameMode.Tournament);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        tournament.PlayerCars[0] = "cruiser";
+        Play.Race();
+        Play.Finish(2);
+
+        // The standings give every car on the track a place, the player the 2nd; after the results the place's points
+        // (TournamentConfigData: 20, 17, 15, ...) go to the table and the cup's next race loads.
+        var standings = StaticData.CurrentRaceData.CalculateRaceStandings();
+        Assert.Equal(Enumerable.Range(1, StaticData.CurrentRaceData.EnemyData.Count + 1), standings.Select(r => r.EndingPosition));
+        Assert.IsType<PlayerGameplayData>(standings[1]);
+        UIStateManager.ShowNext();
+        Play.Until(() => SceneManager.GetActiveScene().name == "sequoia_national_park_01" && !LoadingManager.IsLoadingScene);
+        Assert.Equal(17, tournament.RacerData.Single(r => r.IsPlayer).CurrentScore);
+    }
+
+    [Fact]
+    public void AnEnduranceFinishBelowTheQualifyingPlaceDisqualifiesAndTheRaceIsRunAgain()
+    {
+        RaceScene.RegisterAll();
+        Scenes.Register(HorizonScene.Title, scene => { });
+        Play.Launch();
+        Play.Ui(root => Play.View(root, "RESULTS"));
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        var first = endurance.NextRace;
+
+        // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next.
+        Play.Race();
+        Play.Finish(6);
+        Assert.True(endurance.WasDisqualified);
+        UIStateManager.ShowNext();
+        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene);
+        Assert.Same(first, endurance.NextRace);
+        Assert.Equal(0, UserProfilePersistence.Instance.GetSavedEnduranceProgress().CurrentRaceIndex);
     }
 }

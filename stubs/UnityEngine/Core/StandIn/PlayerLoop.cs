@@ -200,7 +200,7 @@ namespace UnityEngine.StandIn
                 s_PendingStart.Clear();
                 foreach (var mb in batch)
                 {
-                    if (mb.m_Started || !mb.m_Live) continue;
+                    if (mb.m_Started || !mb.m_Live || DestroyDue(mb)) continue;
                     mb.m_Started = true;
                     if (Call(mb, For(mb.GetType()).Start) is IEnumerator routine && mb.m_Live) StartCoroutine(mb, routine, null);
                 }
@@ -307,6 +307,14 @@ namespace UnityEngine.StandIn
             if ((object)obj == null || obj.m_Dying) return;
             if (obj is Transform) { Debug.LogError("Destroying the transform component is not permitted. Destroy the GameObject instead."); return; }
             s_Destroys.Add(new KeyValuePair<Object, double>(obj, Time.s_Time + Math.Max(delay, 0f)));
+        }
+
+        /// <summary>Given to Destroy this frame (itself, its object or a parent): the engine never starts such a behaviour.</summary>
+        static bool DestroyDue(MonoBehaviour mb)
+        {
+            foreach (var d in s_Destroys)
+                if (d.Value <= Time.s_Time && (d.Key == mb || d.Key is GameObject go && mb.transform.IsChildOf(go.transform))) return true;
+            return false;
         }
 
         static void ProcessDestroys()
