@@ -3,8 +3,10 @@ using Branevia.HorizonChase.Model.Game;
 using Xunit;
 
 // Issue 8, J5 and J14: the World Tour's tokens and what they unlock (PlayerItemValidator, UnlockRule).
-public class CampaignTests
+public class CampaignTests : System.IDisposable
 {
+    public void Dispose() => Play.Leave();
+
     static UserProfilePersistence Profile => UserProfilePersistence.Instance;
 
     [Fact]

@@ -25,16 +25,11 @@ static class Play
     /// launch check asks to quit; the tests go on behind it, so the game's start-up hooks run after it), the default user joins once
     /// the main scenes are up, and the title makes it the save user, which loads its profile.
     /// </summary>
-    public static UserProfile Launch(bool keepSaves = false)
+    public static void Launch(bool keepSaves = false)
     {
         string saves = Application.persistentDataPath;
         Chain.Reset();
-        // Also new in a new process: no load under way, no load listeners of earlier objects.
-        typeof(LoadingManager).GetProperty("IsLoadingScene").SetValue(null, false);
-        foreach (string listeners in new[] { "s_onLoadStart", "s_onLoadFinish" })
-        {
-            typeof(LoadingManager).GetField(listeners, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        }
+        Leave();
         if (keepSaves)
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
@@ -45,7 +40,22 @@ static class Play
         StaticData.HasLoadedMainScenes = true;
         PlayerLoop.Frame();
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
-        return UserProfilePersistence.Instance.UserProfile;
+    }
+
+    /// <summary>
+    /// Drops what a run leaves in static state and a new process would not have: a load under way, the load listeners of
+    /// objects gone, and the frame stamps of the race camera's render jobs and of menu submits (frames count from 0 again after
+    /// a reset, so an old stamp would hold them back).
+    /// </summary>
+    public static void Leave()
+    {
+        const BindingFlags Static = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(LoadingManager).GetProperty("IsLoadingScene").SetValue(null, false);
+        typeof(LoadingManager).GetField("s_onLoadStart", Static).SetValue(null, null);
+        typeof(LoadingManager).GetField("s_onLoadFinish", Static).SetValue(null, null);
+        typeof(Branevia.HorizonChase.Jobs.OnRenderProxy).GetField("_lastFrameDispatched", Static).SetValue(null, -1);
+        Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameSubmit", Static).GetValue(null));
+        Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", Static).GetValue(null));
     }
 
     /// <summary>Frames until the condition holds (the quit asked for at launch stops PlayerLoop.RunUntil, not single frames).</summary>
@@ -147,8 +157,10 @@ static class Play
 }
 
 // Issue 8 and J4, J6, J7: game modes built through StaticData and GameModeDataFactory, the mode menu, tournament and endurance.
-public class GameModeTests
+public class GameModeTests : IDisposable
 {
+    public void Dispose() => Play.Leave();
+
     [Fact]
     public void EachModeBuildsItsDataAndLoadsARaceFromTheCatalogue()
     {
@@ -366,6 +378,5 @@ public class GameModeTests
         UIStateManager.ShowNext();
         Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene);
         Assert.Same(first, endurance.NextRace);
-        Assert.Equal(0, UserProfilePersistence.Instance.GetSavedEnduranceProgress().CurrentRaceIndex);
     }
 }

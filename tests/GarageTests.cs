@@ -12,8 +12,10 @@ using UnityEngine.StandIn;
 using Xunit;
 
 // J10: the car selection screen, driven with the keyboard, and the upgrades a car shows.
-public class GarageTests
+public class GarageTests : System.IDisposable
 {
+    public void Dispose() => Play.Leave();
+
     /// <summary>Car models as the car list names them (Cars/&lt;name&gt;), with the shadow the selection screen retints.</summary>
     static void CarModels()
     {

@@ -16,7 +16,7 @@ using Xunit;
 /// A campaign race as the menus start it (a car chosen, LoadingManager.CacheTrack + LoadCachedTrack), in the race scene the host
 /// builds from the track data (host/RaceScene.cs), driven with the keyboard through InControl and the InputHandler.
 /// </summary>
-public class RaceTests
+public class RaceTests : IDisposable
 {
     const BindingFlags Any = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
     const string RaceId = "san_francisco_01";
@@ -34,6 +34,7 @@ public class RaceTests
         InputHandler.CreateInstance();
         PlayerLoop.RunInitializers(typeof(RRApplication).Assembly);
         InputHandler.Instance.InitializeForTesting(1);
+        InputHandler.Instance.PreventNewUsers(true);
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
 
         StaticData.StartGameMode(EGameMode.Campaign);
@@ -42,6 +43,13 @@ public class RaceTests
         LoadingManager.Instance.LoadCachedTrack();
         Assert.True(Run(() => RRApplication.Instance != null && RRApplication.Instance.Initialized && !LoadingManager.IsLoadingScene, 300));
         return RRApplication.Instance.Game;
+    }
+
+    /// <summary>The keys the tests drive with are let go for whatever runs next.</summary>
+    public void Dispose()
+    {
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.LeftArrow, KeyCode.RightArrow })
+            Keys.Release(key);
     }
 
     static bool Run(Func<bool> until, int maxFrames, Action eachFrame = null)

@@ -1,0 +1,127 @@
+using System.Linq;
+using System.Reflection;
+using Branevia.HorizonChase.LiveTrials;
+using Branevia.HorizonChase.Replay.Util;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
+using UnityEngine;
+using Xunit;
+
+// J8 Live Trials: the season comes from the CDN (base64 + gzip JSON) and its races' rules go into the race.
+public class LiveTrialsTests : System.IDisposable
+{
+    const string Season = @"{""SeasonId"": 7, ""SeasonNameKey"": ""lt_season_7"", ""SeasonBannerUrl"": ""https://cdn.livetrials.example/img/banner.png"", ""PrizeSkin"": ""lt_skin_7"",
+ ""RaceList"": [
+  {""RaceItemId"": ""san_francisco_01"", ""RaceName"": ""lt_race_1"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r1.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
+   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0, ""RetroMode"": true},
+  {""RaceItemId"": ""kilauea_02"", ""RaceName"": ""lt_race_2"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r2.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
+   ""OnlineLeaderboardId"": 202, ""UnlockCondition"": 1, ""EditNumberOfLaps"": true, ""NumberOfLaps"": 5, ""EditFuelAmount"": true, ""FuelAmount"": 12,
+   ""BalanceOverride"": {""BalanceOverride"": {},
+     ""SplineBanding"": {""RubberBanding"": {""BuffFactorByPosition"": 0.07, ""MaxSpeedFactor"": 1.3}},
+     ""SplineEnemies"": [{""PropName"": ""enemies_a"", ""EnemyInfos"": [{""Speed"": 0.95, ""GroupName"": ""a1""}, {""Speed"": 0.85, ""GroupName"": ""a2""}]},
+                        {""PropName"": ""enemies_b"", ""EnemyInfos"": [{""Speed"": 1.05, ""GroupName"": ""b1""}]}]}}
+ ]}";
+
+    static LocalWeb Cdn()
+    {
+        return new LocalWeb()
+            .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\n"))
+            .Serve("/season_gata/pc", LocalWeb.Gzip64(Season))
+            .Serve("/img/banner.png", LocalWeb.Png(640, 200))
+            .Serve("/img/r1.png", LocalWeb.Png(64, 64)).Serve("/img/r2.png", LocalWeb.Png(64, 64)).Serve("/img/m.png", LocalWeb.Png(32, 32));
+    }
+
+    /// <summary>The service's static state as a new process has it (before and after each test).</summary>
+    static void ResetService()
+    {
+        LocalWeb.SetStatic(typeof(LiveTrialsService), "HasLoadedSeasonData", false);
+        LocalWeb.SetStatic(typeof(LocalizationUpdater), "_isLoaded", false);
+        // The icon loader of a former session: its loop and its textures went with that session's objects.
+        LocalWeb.SetStatic(typeof(AvatarDownloader), "_isInitialized", false);
+        foreach (string cache in new[] { "_bigAvatarCache", "_smallAvatarCache" })
+            ((System.Collections.IDictionary)typeof(AvatarDownloader).GetField(cache, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null)).Clear();
+        LiveTrialsService.LoadedSeason = null;
+        LiveTrialsSeason.Instance = null;
+    }
+
+    public LiveTrialsTests() => ResetService();
+
+    public void Dispose() => ResetService();
+
+    [Fact]
+    public void DownloadedSeasonUnlocksItsOpenRacesAndPutsItsRulesIntoTheRace()
+    {
+        using var web = Cdn();
+        RaceScene.RegisterAll(); // first: the car list takes its models from the prefabs when it loads
+        Play.Launch();
+        RetroCamera();
+
+        LiveTrialsSeason.Initialize();
+        Play.Frames(20);
+        // Season texts name localization keys: nothing is asked for before localization is in.
+        Assert.DoesNotContain(web.Requests, r => r.Path.StartsWith("/season"));
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
+        Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
+
+        var season = LiveTrialsService.LoadedSeason;
+        Assert.Same(season, LiveTrialsSeason.Instance);
+        Assert.Equal("Season Seven", TextLocalization.Localize(season.SeasonNameKey));
+        Assert.Equal(640, season.SeasonBanner.width);
+        Assert.Equal(new[] { "san_francisco_01", "kilauea_02" }, season.RaceList.Select(r => r.RaceItemId));
+        Assert.All(season.RaceList, r => Assert.Equal(64, r.RaceSprite.width));
+        Assert.Null(season.RaceList[0].BalanceOverride);
+        // Only the race whose unlock rule holds (start unlocked) is open; the second needs the World Tour beaten.
+        Assert.True(UserProfilePersistence.Instance.HasLiveTrialsRaceUnlocked("san_francisco_01"));
+        Assert.False(UserProfilePersistence.Instance.HasLiveTrialsRaceUnlocked("kilauea_02"));
+
+        StaticData.StartGameMode(EGameMode.LiveTrials);
+        var mode = (LiveTrialsGameModeData)StaticData.GameModeData;
+        Play.Frames(1);
+        mode.CurrentRaceIndex = 1;
+        mode.PlayerCars[0] = "cruiser";
+        mode.LoadNextRace();
+        Assert.True(LocalWeb.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Initialized));
+        Assert.Equal("kilauea_02", StaticData.Race.ItemId);
+        RaceData race = RRApplication.Instance.RaceDataManager.Data;
+        Assert.Equal(5, race.NumberOfLaps);
+        Assert.Equal(12, RRApplication.Instance.Game.PlayerCars[0].FuelTank.FuelLevel);
+
+        // The race's balance override: its rubber banding and its two enemy groups, once per race.
+        LiveTrialsSeason.Instance.StartBalanceOverride();
+        Play.Frames(1);
+        LiveTrialsSeason.Instance.StartBalanceOverride();
+        race = RRApplication.Instance.RaceDataManager.Data;
+        Assert.Equal((0.07f, 1.3f), (race.RubberBanding.BuffFactorByPosition, race.RubberBanding.MaxSpeedFactor));
+        Assert.Equal(new[] { 0.95f, 0.85f, 1.05f }, race.EnemyInfos.Select(e => e.Speed));
+        Assert.Single(Object.FindObjectsOfType<BalanceOverride>(), b => b != season.RaceList[1].BalanceOverride);
+    }
+
+    /// <summary>The UI camera's retro effect (scene-placed in the game), which live trial races switch.</summary>
+    public static void RetroCamera()
+    {
+        var retro = new GameObject("RetroCamera", typeof(UISetNoiseTile)).AddComponent<CameraPostProcessController>();
+        retro.RetroModeCamera = new GameObject("RetroModeCamera");
+        retro.RetroModePostProcess = retro.UISetNoiseTileBehaviour = retro.GetComponent<UISetNoiseTile>();
+    }
+
+    [Fact]
+    public void SeasonDownloadRetriesWhileTheServerIsUnreachable()
+    {
+        using var web = Cdn();
+        string cdn = System.Environment.GetEnvironmentVariable("UNITY_STANDIN_WEB_BASE");
+        Play.Launch();
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
+        Assert.True(LocalWeb.Until(LocalizationUpdater.IsLocalizationLoaded));
+
+        System.Environment.SetEnvironmentVariable("UNITY_STANDIN_WEB_BASE", "http://127.0.0.1:9"); // nothing listens there
+        LiveTrialsSeason.Initialize();
+        Assert.True(LocalWeb.Until(() => LiveTrialsService.IsTryingToConnect));
+        Play.Frames(120);
+        Assert.Null(LiveTrialsService.LoadedSeason);
+
+        System.Environment.SetEnvironmentVariable("UNITY_STANDIN_WEB_BASE", cdn);
+        Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
+        Assert.False(LiveTrialsService.IsTryingToConnect);
+        Assert.Equal(7, LiveTrialsService.LoadedSeason.SeasonId);
+    }
+}

@@ -1,0 +1,138 @@
+using System.Linq;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using UnityEngine;
+using UnityEngine.Audio;
+using Xunit;
+
+// J16 options, J23 music per UI state, J24 credits, J25 cheats.
+public class OptionsTests : System.IDisposable
+{
+    static readonly KeyCode[] Arrows = { KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D };
+
+    /// <summary>Screens and keys are engine-wide: a new process starts with no screen shown and no key held.</summary>
+    public void Dispose()
+    {
+        for (int layer = 0; layer < Branevia.UI.Base.UIManager.LayerCount; layer++) Branevia.UI.Base.UIManager.Instance.DisableLayer(layer);
+        foreach (var key in Arrows) UnityEngine.StandIn.Keys.Release(key);
+    }
+
+    /// <summary>The AudioManager as the UI scene holds it: two music sources, a mixer, linear volume curves, a UI state's own music.</summary>
+    static AudioManager Audio(string state, string music)
+    {
+        var holder = new GameObject("AudioManager");
+        holder.SetActive(false);
+        var audio = holder.AddComponent<AudioManager>();
+        audio.SourceA = holder.AddComponent<AudioSource>();
+        audio.SourceB = holder.AddComponent<AudioSource>();
+        audio.ExtraSource = holder.AddComponent<AudioSource>();
+        audio.Honks = new AudioSource[0];
+        audio.Mixer = new AudioMixer();
+        audio.MusicVolume = audio.SFXVolume = AnimationCurve.Linear(0, 0, 1, 1);
+        foreach (var field in typeof(AudioManager).GetFields().Where(f => f.FieldType == typeof(AudioMixerSnapshot)))
+            field.SetValue(audio, new AudioMixerSnapshot());
+        JsonUtility.FromJsonOverwrite($"{{\"m_forcedMusic\": [{{\"UiStateName\": \"{state}\", \"Music\": \"{music}\"}}]}}", audio);
+        holder.SetActive(true);
+        return audio;
+    }
+
+    /// <summary>A profile loaded and the options screens of the UI scene (layer 1), with credits and their music.</summary>
+    static AudioManager OptionsUi()
+    {
+        Play.Launch();
+        AudioManager audio = null;
+        Play.Ui(root =>
+        {
+            audio = Audio("CREDITS_MENU", "Music/credits_theme");
+            const int layer = UILayers.OptionsUnlocksDefeat;
+            StartScenes.View(root, layer, "OPTIONS_GENERAL", "OPTIONS_SOUND", "OPTIONS_GRAPHICS", "OPTIONS_CONTROLS").AddComponent<OptionsMenuViewModel>();
+            StartScenes.View(root, layer, "OPTIONS_SOUND").AddComponent<SoundOptionsViewModel>();
+            StartScenes.View(root, layer, "OPTIONS_GRAPHICS").AddComponent<GraphicsOptionsViewModel>();
+            StartScenes.View(root, layer, "OPTIONS_CONTROLS").AddComponent<ControlsOptionsViewModel>();
+            StartScenes.View(root, layer, "CREDITS_MENU").AddComponent<CreditsViewModel>();
+        });
+        return audio;
+    }
+
+    [Fact]
+    public void SoundAndGraphicsChangesApplyAtOnceAndAreKeptInTheProfile()
+    {
+        var audio = OptionsUi();
+        QualitySettings.vSyncCount = 1;
+
+        UIStateManager.ChangeState("OPTIONS_SOUND");
+        Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0].IncrementValue(-0.5f); // music 0.9 -> 0.4
+        Assert.True(audio.Mixer.GetFloat("MasterMusicVolume", out float decibels));
+        Assert.Equal(Mathf.Lerp(-80, 0, 0.4f), decibels, 3);
+
+        UIStateManager.ChangeState("OPTIONS_GRAPHICS");
+        Object.FindObjectOfType<GraphicsOptionsViewModel>().Items.Value[2].SelectNext(); // vsync on -> off
+        Assert.Equal(0, QualitySettings.vSyncCount);
+
+        // Closing the menu saves (at the end of the frame).
+        OptionsMenuViewModel.Instance.Hide();
+        Assert.False(UIStateManager.IsStateActive("OPTIONS_GRAPHICS"));
+        Play.Frames(1);
+
+        QualitySettings.vSyncCount = 2; // a new session on a machine set otherwise
+        LocalWeb.SetStatic(typeof(UserProfilePersistence), "m_instance", null);
+        UserProfilePersistence.Instance.Load();
+        Assert.Equal(0.4f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        Assert.Equal(0, UserProfilePersistence.Instance.UserProfile.VSync);
+    }
+
+    [Fact]
+    public void CreditsFromOptionsPlayTheirMusicAndGoBackToOptions()
+    {
+        var audio = OptionsUi();
+        UIStateManager.ShowOptions();
+
+        OptionsMenuViewModel.Instance.ShowCredits();
+        Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
+        Play.Frames(30);
+        var playing = audio.SourceA.isPlaying ? audio.SourceA : audio.SourceB;
+        Assert.True(playing.isPlaying);
+        Assert.Equal("credits_theme", playing.clip.name);
+        Assert.Equal(1f, playing.volume);
+
+        Object.FindObjectOfType<CreditsViewModel>().Back();
+        Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+    }
+
+    [Fact]
+    public void ACheatSequenceOnTheModeMenuUnlocksAllCarsOnlyWhenTypedCleanly()
+    {
+        Dispose();
+        Play.Launch();
+        Play.Ui(root => Play.View(root, "MODE_SELECTION"));
+        var holder = new GameObject("Cheats");
+        holder.SetActive(false);
+        var cheats = holder.AddComponent<CheatsController>();
+        cheats.UnlockAllCarsCombo.AddRange(new[] { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow });
+        cheats.UnlockAllUpgradesCombo.AddRange(new[] { KeyCode.LeftArrow, KeyCode.RightArrow });
+        holder.SetActive(true);
+        UIStateManager.ChangeState("MODE_SELECTION");
+        var cars = CarModelDataList.Instance.CarModelsExceptIgnoredAndDLC().ConvertAll(c => c.ItemId);
+        bool AllCars() => cars.TrueForAll(UserProfilePersistence.Instance.UserProfile.UnlockedCarModels.Contains);
+        void Type(params KeyCode[] keys)
+        {
+            foreach (var key in keys)
+            {
+                UnityEngine.StandIn.Keys.Press(key);
+                Play.Frames(1);
+                UnityEngine.StandIn.Keys.Release(key);
+                Play.Frames(1);
+            }
+        }
+        Assert.False(AllCars());
+
+        // A stray press stays in the buffer, so the sequence after it doesn't count...
+        Type(KeyCode.A, KeyCode.W, KeyCode.W, KeyCode.S, KeyCode.S);
+        Assert.False(AllCars());
+        // ...until the screen changes state and the buffer starts again.
+        UIStateManager.ChangeState("MODE_SELECTION");
+        Type(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+        Assert.True(AllCars());
+        Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");
+    }
+}
