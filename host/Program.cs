@@ -27,6 +27,7 @@ static class Program
         }
 
         StartScenes.Register();
+        RaceScene.RegisterAll();
         PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         SceneManager.LoadScene(0);
 

@@ -99,7 +99,6 @@ public class LoadingManager : MonoBehaviour
     public void LoadCachedTrack()
     {
         OnBeforeLoading.SafeCall();
-        StaticData.CurrentRaceData = new CurrentRaceData();
         StartLoad(new HorizonScene(StaticData.Race.ItemId, true), null);
     }
 
@@ -137,8 +136,16 @@ public class LoadingManager : MonoBehaviour
             }
         }
 
-        yield return SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
-        SceneManager.SetActiveScene(scene);
+        // A race starts with fresh race data once the previous scenes, and the race that read it, are gone.
+        if (scene.IsRace)
+        {
+            StaticData.CurrentRaceData = new CurrentRaceData();
+        }
+
+        // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
+        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
+        loading.completed += done => SceneManager.SetActiveScene(scene);
+        yield return loading;
         CurrentLoadedScene = scene;
 
         if (StaticData.GameModeData != null)

@@ -6,12 +6,12 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.Manager;
-using Branevia.HorizonChase.NewUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
+// J11 (loading a race), J12 (driving it), J13 (pause, retry, quit) and issue 10 (the race's engine, track and rivals).
 /// <summary>
 /// A campaign race as the menus start it (a car chosen, LoadingManager.CacheTrack + LoadCachedTrack), in the race scene the host
 /// builds from the track data (host/RaceScene.cs), driven with the keyboard through InControl and the InputHandler.
@@ -48,7 +48,7 @@ public class RaceTests : IDisposable
     /// <summary>The keys the tests drive with are let go for whatever runs next.</summary>
     public void Dispose()
     {
-        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.LeftArrow, KeyCode.RightArrow })
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.RightControl })
             Keys.Release(key);
     }
 
@@ -108,7 +108,7 @@ public class RaceTests : IDisposable
     }
 
     [Fact]
-    public void FullThrottle_TheCarReachesItsTopSpeed_TakesCoinsAndFuel_AndFinishesAfterTheLaps()
+    public void FullThrottle_TheCarReachesItsTopSpeed_TakesCoinsAndFuel_NitroBoostsIt_AndItFinishesAfterTheLaps()
     {
         var game = LoadRace();
         var car = game.PlayerCar;
@@ -117,24 +117,31 @@ public class RaceTests : IDisposable
         var lapTimes = new List<float>();
         car.OnLapChange += (racer, lap) => laps.Add(lap);
         car.LapTimes.onLapTime += (time, best) => lapTimes.Add(time);
-        float peak = 0f, fuel = car.FuelTank.FuelLevelNormalized;
+        float peak = 0f, boost = 0f, nitroTime = 0f, fuel = car.FuelTank.FuelLevelNormalized;
         int refuels = 0;
 
         Keys.Press(KeyCode.UpArrow);
         Assert.True(Run(() => game.HasGameFinished, 3600, () =>
         {
             Steer(car);
-            peak = Mathf.Max(peak, car.CurrentSpeedKPH);
+            // Halfway through the last lap, one press of the nitro key.
+            Keys.SetKey(KeyCode.RightControl, car.CurrentLap == 2 && car.Evaluator.CurrentPercent > 0.5f && car.NitrosUsed == 0);
+            if (car.IsNitroOn) nitroTime += Time.deltaTime;
+            boost = Mathf.Max(boost, car.CarEngine.BoostEngine.CurrentSpeedKPH);
+            if (car.CarEngine.BoostEngine.CurrentSpeed <= 0f) peak = Mathf.Max(peak, car.CurrentSpeedKPH);
             if (car.FuelTank.FuelLevelNormalized > fuel) refuels++;
             fuel = car.FuelTank.FuelLevelNormalized;
         }));
 
-        // A downhill adds its own bit to the top speed.
+        // A downhill adds its own bit to the top speed; the nitro adds its boost for its duration.
         Assert.InRange(peak, car.MaxSpeedKPH * 0.97f, car.MaxSpeedKPH + RRApplication.Instance.Resources.BaseSlopeEngineData.MaxSpeedDownhillKPH);
+        Assert.Equal(1, car.NitrosUsed);
+        Assert.InRange(nitroTime, car.PropertyManager.GetNitroDuration() - 0.05f, car.PropertyManager.GetNitroDuration() + 0.05f);
+        Assert.Equal(car.PropertyManager.NitroData.MaxSpeedBuffInKPH, boost, 1);
         // Lap 2 begins at the line, lap 3 would: the race is over for the player and, with no other player, for everyone. The clock
         // stops at the line; the laps before the last are timed on the way.
         Assert.Equal(new[] { 2, 3 }, laps);
-        Assert.Equal(lapTimes.Count, game.TotalLaps - 1);
+        Assert.Equal(game.TotalLaps - 1, lapTimes.Count);
         Assert.InRange(lapTimes[0], 10f, 30f);
         Assert.InRange(car.LapTimes.TotalTime - lapTimes[0], 10f, 30f);
         Assert.True(car.PlayerGameplayData.HasRaceEnded);
@@ -200,18 +207,24 @@ public class RaceTests : IDisposable
         Run(() => false, 30);
         Assert.True(car.LapTimes.TotalTime > clock && car.Evaluator.TravelledDistance > travelled);
 
-        // Retry loads the race again, from the grid.
+        // Retry loads the race again, from the grid, and the race left behind stops without faults.
+        var exceptions = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + stack); };
+        Application.logMessageReceived += onLog;
         var first = RRApplication.Instance;
         Call(first, "OnConfirmationClick", ConfirmationType.Retry);
         Assert.True(game.HasGameFinished);
         Assert.True(Run(() => RRApplication.Instance != null && RRApplication.Instance != first && RRApplication.Instance.Initialized && !LoadingManager.IsLoadingScene, 300));
+        Application.logMessageReceived -= onLog;
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.False(RRApplication.Instance.Game.HasGameStarted);
         Assert.Equal(5, RRApplication.Instance.Game.PlayerCar.RacePosition);
 
-        // Quit goes back to the title scene, out of the race.
+        // Quit goes back to the title scene, and nothing of the race keeps updating there.
         StartScenes.Register();
         Call(RRApplication.Instance, "OnConfirmationClick", ConfirmationType.Quit);
         Assert.True(Run(() => RRApplication.Instance == null && SceneManager.GetActiveScene().name == HorizonScene.Title, 300));
         Assert.False(StaticData.IsInRace);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<UpdateableManager>());
     }
 }
