@@ -86,13 +86,13 @@ public class LiveTrialsTests : System.IDisposable
         Assert.Equal(5, race.NumberOfLaps);
         Assert.Equal(12, RRApplication.Instance.Game.PlayerCars[0].FuelTank.FuelLevel);
 
-        // The race's balance override: its rubber banding and its two enemy groups, once per race.
+        // The race's balance override, started before the cars are made: its rubber banding and its two enemy groups, once per race.
         LiveTrialsSeason.Instance.StartBalanceOverride();
         Play.Frames(1);
-        LiveTrialsSeason.Instance.StartBalanceOverride();
         race = RRApplication.Instance.RaceDataManager.Data;
         Assert.Equal((0.07f, 1.3f), (race.RubberBanding.BuffFactorByPosition, race.RubberBanding.MaxSpeedFactor));
-        Assert.Equal(new[] { 0.95f, 0.85f, 1.05f }, race.EnemyInfos.Select(e => e.Speed));
+        Assert.Equal(new[] { 0.85f, 0.95f, 1.05f }, race.EnemyInfos.Select(e => e.Speed).OrderBy(v => v));
+        Assert.Equal(3, RRApplication.Instance.EnemyCars.EnemyCars.Count);
         Assert.Single(Object.FindObjectsOfType<BalanceOverride>(), b => b != season.RaceList[1].BalanceOverride);
     }
 

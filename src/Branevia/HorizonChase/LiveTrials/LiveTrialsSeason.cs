@@ -266,6 +266,7 @@ namespace Branevia.HorizonChase.LiveTrials
 				return;
 
 			SetNoEnemyCars();
+			StartBalanceOverride();
 		}
 
 		public void StartBalanceOverride()
