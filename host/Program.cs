@@ -1,3 +1,4 @@
+// The start: a console program playing the engine's part (runtime initializers, scenes, frames, keys); see README.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

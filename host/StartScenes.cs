@@ -1,3 +1,4 @@
+// The start scenes (splash, title, UI and the main menu scenes), as the engine would read them from the scene files (the host plays the engine's part): plain objects, blank art.
 using System.Collections.Generic;
 using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
