@@ -52,14 +52,7 @@ public static class StartScenes
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
         root.gameObject.AddComponent<UIStarter>();
         new GameObject("DisableInputStateBased").AddComponent<DisableInputStateBased>();
-        // The music player, wired to its mixer, snapshots and sources as the scene has it.
-        var audio = new GameObject("AudioManager").AddComponent<AudioManager>();
-        audio.Mixer = new AudioMixer();
-        foreach (var field in typeof(AudioManager).GetFields())
-            if (field.FieldType == typeof(AudioMixerSnapshot)) field.SetValue(audio, new AudioMixerSnapshot());
-        audio.SourceA = audio.gameObject.AddComponent<AudioSource>();
-        audio.SourceB = audio.gameObject.AddComponent<AudioSource>();
-        audio.ExtraSource = audio.gameObject.AddComponent<AudioSource>();
+        RaceScene.Audio(); // the music player, as the race scenes have it
         var events = new GameObject("EventSystem", typeof(EventSystem));
         events.AddComponent<HorizonInputModule>();
 

@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Branevia.HorizonChase.Jobs;
+using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.Data;
 using UnityEngine.StandIn;
 using Xunit;
@@ -18,6 +21,11 @@ static class Fresh
         PlayerLoop.Reset();
         UnityEngine.Random.InitState(0); // the seed a new process starts with: random delays and picks repeat whatever ran before
         StaticData.Reset();
+        // Frame stamps a new process starts without: the stand-in's frame count starts again at 0 after a reset.
+        const BindingFlags stat = BindingFlags.NonPublic | BindingFlags.Static;
+        typeof(OnRenderProxy).GetField("_lastFrameDispatched", stat).SetValue(null, -1);
+        Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameSubmit", stat).GetValue(null));
+        Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", stat).GetValue(null));
         return data;
     }
 }

@@ -1,0 +1,87 @@
+using System.Linq;
+using Branevia.HorizonChase;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Input.Model;
+using Branevia.HorizonChase.Input.Platform.Pc;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.Base;
+using InControl;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using Xunit;
+
+// J3: the multiplayer login screen binds each device to a local profile through the PC platform.
+public class UserLoginTests : System.IDisposable
+{
+    public void Dispose()
+    {
+        (InputHandler.Instance?.Platform as PcInputPlatform)?.LogoutAllUsers();
+        for (int layer = 0; layer < UIManager.LayerCount; layer++) UIManager.Instance.DisableLayer(layer);
+    }
+
+    static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++) PlayerLoop.Frame();
+    }
+
+    [Fact]
+    public void TwoDevicesJoinThroughTheLoginScreenAndContinueToModeSelection()
+    {
+        Fresh.Start();
+        InputHandler.ToggleInput(true);
+        foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
+        for (int layer = 0; layer < UIManager.LayerCount; layer++) UIManager.Instance.DisableLayer(layer);
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
+        var root = new GameObject("UIRoot").transform;
+        root.gameObject.AddComponent<UIPreLoader>().Root = root;
+        new GameObject("EventSystem", typeof(EventSystem)).AddComponent<HorizonInputModule>();
+        var count = StartScenes.View(root, UILayers.Base, "PLAYERCOUNT_SELECTION").AddComponent<PlayerSelectionViewModel>();
+        StartScenes.View(root, UILayers.Base, "MODE_SELECTION");
+        StartScenes.View(root, UILayers.UserLogin, "USER_LOGIN").AddComponent<UserLoginViewModel>();
+        Frames(4);
+        StaticData.HasLoadedMainScenes = true;
+        Frames(1);
+        var platform = (PcInputPlatform)InputHandler.Instance.Platform;
+        var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
+        InputManager.AttachDevice(pad);
+
+        count.SelectMultiplayer();
+        Frames(2);
+        Assert.True(UIStateManager.IsStateActive("USER_LOGIN"));
+        // D joins the left keyboard half on the first profile; space (its submit) logs that profile in on it.
+        Tap(KeyCode.D);
+        Tap(KeyCode.Space);
+        // The pad joins, skips the taken profile and creates a new one with the default name.
+        Press(pad, InputControlType.Action1);
+        Press(pad, InputControlType.Action1);
+        Assert.Equal(new[] { platform.DefaultUser, platform.SavedUsers[1] }, InputHandler.Instance.Players.Select(p => p.User));
+        Assert.Equal(new InputDevice[] { KeyboardDevice.LeftSide, pad }, InputHandler.Instance.Players.Select(p => p.CurrentDevice));
+        Assert.Equal("PLAYER 2", platform.SavedUsers[1].Name);
+        Assert.Equal(2, StaticData.NumPlayers);
+
+        // With two players in, submit again goes on to mode selection.
+        Press(pad, InputControlType.Action1);
+        Frames(2);
+        Assert.False(UIStateManager.IsStateActive("USER_LOGIN"));
+        Assert.True(UIStateManager.IsStateActive("MODE_SELECTION"));
+    }
+
+    static void Tap(KeyCode key)
+    {
+        Keys.Press(key);
+        Frames(2);
+        Keys.Release(key);
+        Frames(2);
+    }
+
+    static void Press(InputDevice pad, InputControlType control)
+    {
+        pad.SetControl(control, 1f);
+        Frames(2);
+        pad.SetControl(control, 0f);
+        Frames(2);
+    }
+}
