@@ -3,7 +3,10 @@ using System.IO;
 using System.Reflection;
 using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.NewUI;
+using System.Linq;
 using Branevia.HorizonChase.Data;
+using Branevia.UI.Base;
+using InControl;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -26,6 +29,13 @@ static class Fresh
         typeof(OnRenderProxy).GetField("_lastFrameDispatched", stat).SetValue(null, -1);
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameSubmit", stat).GetValue(null));
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", stat).GetValue(null));
+        typeof(AudioManager).GetProperty("Instance").SetValue(null, null); // the last test's manager is gone with its objects
+        foreach (var listener in new[] { "s_onLoadStart", "s_onLoadFinish" }) typeof(LoadingManager).GetField(listener, stat).SetValue(null, null);
+        // No screen open, no pad plugged in, and no last test's platform listening for pads.
+        foreach (var e in new[] { "OnDeviceAttached", "OnDeviceDetached", "OnActiveDeviceChanged" }) typeof(InputManager).GetField(e, stat).SetValue(null, null);
+        foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
+        for (int layer = 0; layer < UIManager.LayerCount; layer++) UIManager.Instance.DisableLayer(layer);
+        UIStateManager.ClearStack();
         return data;
     }
 }
