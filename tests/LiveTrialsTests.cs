@@ -97,7 +97,7 @@ public class LiveTrialsTests : System.IDisposable
     }
 
     /// <summary>The UI camera's retro effect (scene-placed in the game), which live trial races switch.</summary>
-    public static void RetroCamera()
+    internal static void RetroCamera()
     {
         var retro = new GameObject("RetroCamera", typeof(UISetNoiseTile)).AddComponent<CameraPostProcessController>();
         retro.RetroModeCamera = new GameObject("RetroModeCamera");
