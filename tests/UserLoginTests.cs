@@ -10,6 +10,7 @@ using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 using Xunit;
 
 // J3: the multiplayer login screen binds each device to a local profile through the PC platform.
@@ -26,8 +27,7 @@ public class UserLoginTests : System.IDisposable
         for (int i = 0; i < count; i++) PlayerLoop.Frame();
     }
 
-    [Fact]
-    public void TwoDevicesJoinThroughTheLoginScreenAndContinueToModeSelection()
+    static PlayerSelectionViewModel Open()
     {
         Fresh.Start();
         InputHandler.ToggleInput(true);
@@ -44,6 +44,13 @@ public class UserLoginTests : System.IDisposable
         Frames(4);
         StaticData.HasLoadedMainScenes = true;
         Frames(1);
+        return count;
+    }
+
+    [Fact]
+    public void TwoDevicesJoinThroughTheLoginScreenAndContinueToModeSelection()
+    {
+        var count = Open();
         var platform = (PcInputPlatform)InputHandler.Instance.Platform;
         var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
         InputManager.AttachDevice(pad);
@@ -67,6 +74,42 @@ public class UserLoginTests : System.IDisposable
         Frames(2);
         Assert.False(UIStateManager.IsStateActive("USER_LOGIN"));
         Assert.True(UIStateManager.IsStateActive("MODE_SELECTION"));
+    }
+
+    [Fact]
+    public void AProfileRenamedOnTheScreenKeepsItsNameAndADeletedOneIsGone()
+    {
+        var count = Open();
+        var platform = (PcInputPlatform)InputHandler.Instance.Platform;
+        platform.CreateNewUser("ANNA");
+        platform.CreateNewUser("BRUNO");
+        var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
+        InputManager.AttachDevice(pad);
+        count.SelectMultiplayer();
+        Frames(2);
+        foreach (var item in Object.FindObjectsOfType<UserLoginUserViewModel>())
+            new GameObject("Name", typeof(InputField)).transform.SetParent(item.transform, false);
+        // The pad joins on the default (Steam) profile, moves down to ANNA, opens edit and renames her.
+        Press(pad, InputControlType.Action1);
+        Press(pad, InputControlType.DPadDown);
+        Press(pad, InputControlType.DPadRight);
+        Press(pad, InputControlType.Action1);
+        var anna = Object.FindObjectsOfType<UserLoginUserViewModel>().Single(item => item.User == platform.SavedUsers[1]);
+        Assert.True(anna.IsEditing.Value);
+        anna.InputField.text = "ZOE";
+        Press(pad, InputControlType.Action1);
+        Assert.Equal("ZOE", anna.Name.Value);
+        // Back on the list, down to BRUNO, right twice to delete; it asks (cancel first), left to confirm.
+        Press(pad, InputControlType.DPadLeft);
+        Press(pad, InputControlType.DPadDown);
+        Press(pad, InputControlType.DPadRight);
+        Press(pad, InputControlType.DPadRight);
+        Press(pad, InputControlType.Action1);
+        Press(pad, InputControlType.DPadLeft);
+        Press(pad, InputControlType.Action1);
+
+        platform.LoadUsers();
+        Assert.Equal(new[] { "ZOE" }, platform.SavedUsers.Where(user => !user.IsSteamUser).Select(user => user.Name));
     }
 
     static void Tap(KeyCode key)

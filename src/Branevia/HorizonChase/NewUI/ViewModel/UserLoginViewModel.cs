@@ -26,6 +26,10 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         /// </summary>
         public UserLoginDeviceViewModel DeviceTemplate;
         public UserLoginUserViewModel UserTemplate;
+        /// <summary>
+        /// Names a profile being edited; without it the item's InputField is typed into and submit or cancel ends the edit.
+        /// </summary>
+        public VirtualKeyboardViewModel Keyboard;
         public int MinPlayers = 2;
 
         public PropertyBinding<bool> CanContinue;
@@ -50,6 +54,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
         private readonly List<Slot> _slots = new List<Slot>();
         private readonly List<UserLoginUserViewModel> _users = new List<UserLoginUserViewModel>();
+        private int _editFinishedFrame = -1;
 
         private static PcInputPlatform Platform { get { return InputHandler.Instance.Platform as PcInputPlatform; } }
 
@@ -59,6 +64,11 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             UIManager.Instance.OnAfterViewStateChange += OnAfterViewStateChange;
             InputManager.OnDeviceAttached += RefreshIfShown;
             InputManager.OnDeviceDetached += RefreshIfShown;
+            if (Keyboard != null)
+            {
+                Keyboard.OnEditFinished += () => FinishEdit(_slots.FirstOrDefault(slot => slot.State == EUserLoginState.EditPlayer), true);
+                Keyboard.OnEditCanceled += () => FinishEdit(_slots.FirstOrDefault(slot => slot.State == EUserLoginState.EditPlayer), false);
+            }
         }
 
         private void OnDestroy()
@@ -142,7 +152,17 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         private void HandleInput(Slot slot)
         {
             var actions = slot.Actions;
-            if (actions.CancelWasPressed)
+            if (slot.State == EUserLoginState.EditPlayer)
+            {
+                // With the on-screen keyboard its own events end the edit.
+                if (Keyboard == null && (actions.SubmitWasPressed || actions.CancelWasPressed))
+                    FinishEdit(slot, actions.SubmitWasPressed);
+            }
+            else if (slot.State >= EUserLoginState.EditSelected)
+            {
+                HandleProfileButtons(slot);
+            }
+            else if (actions.CancelWasPressed)
             {
                 slot.View.OnDeviceKeyPressed.Value.Dispatch();
                 Cancel(slot);
@@ -168,6 +188,115 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             {
                 MoveHighlight(slot, actions.Up.WasPressed ? -1 : 1);
             }
+            else if (slot.State == EUserLoginState.SelectPlayer && actions.Right.WasPressed && _users[slot.Highlighted].CanEdit.Value
+                && _slots.All(other => other.User != _users[slot.Highlighted].User))
+            {
+                // A local profile no device has picked offers its edit and delete buttons to the right.
+                slot.State = EUserLoginState.EditSelected;
+                RefreshViews();
+            }
+        }
+
+        /// <summary>
+        /// Left/right walk the highlighted profile's buttons (edit, delete; confirm and cancel once delete asks), submit presses
+        /// one, cancel steps back.
+        /// </summary>
+        private void HandleProfileButtons(Slot slot)
+        {
+            var actions = slot.Actions;
+            var state = slot.State;
+            if (Time.frameCount == _editFinishedFrame)
+                return; // the press that ended an edit on the keyboard
+            bool right = actions.Right.WasPressed;
+            if (actions.CancelWasPressed)
+                state = state >= EUserLoginState.DeleteConfirmSelected ? EUserLoginState.DeleteSelected : EUserLoginState.SelectPlayer;
+            else if (right || actions.Left.WasPressed)
+            {
+                if (state == EUserLoginState.EditSelected)
+                    state = right ? EUserLoginState.DeleteSelected : EUserLoginState.SelectPlayer;
+                else if (state == EUserLoginState.DeleteSelected)
+                    state = right ? state : EUserLoginState.EditSelected;
+                else
+                    state = right ? EUserLoginState.DeleteCancelSelected : EUserLoginState.DeleteConfirmSelected;
+            }
+            else if (actions.SubmitWasPressed)
+            {
+                if (state == EUserLoginState.EditSelected)
+                    state = StartEdit(slot, _users[slot.Highlighted]);
+                else if (state == EUserLoginState.DeleteSelected)
+                    state = EUserLoginState.DeleteCancelSelected;
+                else if (state == EUserLoginState.DeleteConfirmSelected)
+                    state = Delete(slot);
+                else
+                    state = EUserLoginState.DeleteSelected;
+            }
+            else
+                return;
+            slot.View.OnDeviceKeyPressed.Value.Dispatch();
+            slot.State = state;
+            RefreshViews();
+        }
+
+        // Opens the profile's name field (on the virtual keyboard, which one device at a time can hold).
+        private EUserLoginState StartEdit(Slot slot, UserLoginUserViewModel item)
+        {
+            var field = item.InputField;
+            if (field == null || (Keyboard != null && Keyboard.IsVisible))
+                return EUserLoginState.EditSelected;
+            field.text = item.User.Name;
+            if (Keyboard == null)
+                field.ActivateInputField();
+            else
+            {
+                Keyboard.SetTargetInputField(field);
+                Keyboard.SetInputActions(slot.Actions);
+                Keyboard.Show(item, !(slot.View.Device is KeyboardDevice));
+            }
+            return EUserLoginState.EditPlayer;
+        }
+
+        // A confirmed, non-empty name (and the avatar picked on the keyboard) is saved through the platform.
+        private void FinishEdit(Slot slot, bool confirm)
+        {
+            if (slot == null)
+                return;
+            var item = _users[slot.Highlighted];
+            var name = item.InputField.text.Trim();
+            if (confirm && name.Length > 0)
+            {
+                item.User.Name = name;
+                if (Keyboard != null && Keyboard.SelectedAvatarId > 0)
+                    item.User.AvatarId = Keyboard.SelectedAvatarId;
+                Platform.SaveUsers();
+            }
+            if (Keyboard != null)
+                Keyboard.Hide();
+            item.InputField.DeactivateInputField();
+            item.RefreshNameAndPicture();
+            slot.State = EUserLoginState.EditSelected;
+            _editFinishedFrame = Time.frameCount;
+            RefreshViews();
+        }
+
+        // Deletes the highlighted profile unless a device picked it meanwhile; devices highlighting it move on.
+        private EUserLoginState Delete(Slot slot)
+        {
+            int index = slot.Highlighted;
+            var item = _users[index];
+            if (_slots.Any(other => other.User == item.User))
+                return EUserLoginState.DeleteSelected;
+            Platform.DeleteUser(item.User);
+            _users.RemoveAt(index);
+            Destroy(item.gameObject);
+            foreach (var other in _slots.Where(other => other.Highlighted >= index))
+            {
+                if (other.Highlighted-- == index && other.User == null && other.State >= EUserLoginState.SelectPlayer)
+                {
+                    other.State = EUserLoginState.SelectPlayer;
+                    MoveHighlight(other, 1);
+                }
+            }
+            return EUserLoginState.SelectPlayer;
         }
 
         /// <summary>
