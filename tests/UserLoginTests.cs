@@ -81,6 +81,7 @@ public class UserLoginTests : System.IDisposable
     {
         var count = Open();
         var platform = (PcInputPlatform)InputHandler.Instance.Platform;
+        for (int i = 0; i < 120 && platform.DefaultUser.Picture == null; i++) Frames(1); // the Steam profile is in, first in the list
         platform.CreateNewUser("ANNA");
         platform.CreateNewUser("BRUNO");
         var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
@@ -94,7 +95,7 @@ public class UserLoginTests : System.IDisposable
         Press(pad, InputControlType.DPadDown);
         Press(pad, InputControlType.DPadRight);
         Press(pad, InputControlType.Action1);
-        var anna = Object.FindObjectsOfType<UserLoginUserViewModel>().Single(item => item.User == platform.SavedUsers[1]);
+        var anna = Object.FindObjectOfType<UserLoginViewModel>().GetComponentsInChildren<UserLoginUserViewModel>().Single(item => item.User != null && item.User.Name == "ANNA");
         Assert.True(anna.IsEditing.Value);
         anna.InputField.text = "ZOE";
         Press(pad, InputControlType.Action1);
