@@ -7,7 +7,6 @@ namespace Steamworks
     public static class SteamAPI
     {
         internal static bool initialized;
-        static bool _loggedOn = true;
         static ulong _lastCall;
         static readonly List<Action> _queue = new List<Action>();
         static readonly Dictionary<ulong, Delegate> _callResults = new Dictionary<ulong, Delegate>();
@@ -33,16 +32,7 @@ namespace Steamworks
             foreach (var deliver in queued) deliver();
         }
 
-        // Test hook: the signed-in client loses or regains its connection to the Steam servers.
-        public static void StandInSetLoggedOn(bool loggedOn)
-        {
-            if (_loggedOn == loggedOn) return;
-            _loggedOn = loggedOn;
-            if (loggedOn) Broadcast(new SteamServersConnected_t());
-            else Broadcast(new SteamServersDisconnected_t());
-        }
-
-        internal static bool LoggedOn { get { return initialized && _loggedOn; } }
+        internal static bool LoggedOn { get { return initialized; } }
 
         // Steamworks.NET throws this when an interface is used before SteamAPI.Init.
         internal static void Check()
@@ -59,11 +49,6 @@ namespace Steamworks
                 if (_callResults.Remove(call, out handler)) ((Action<T, bool>)handler)(result, false);
             });
             return new SteamAPICall_t { m_SteamAPICall = call };
-        }
-
-        static void Broadcast<T>(T value)
-        {
-            _queue.Add(() => { foreach (var d in _callbacks.ToArray()) (d as Action<T>)?.Invoke(value); });
         }
 
         internal static void SetCallResult<T>(SteamAPICall_t call, Action<T, bool> handler)
