@@ -29,7 +29,6 @@ namespace InControl
 		public float StateThreshold { get; set; }
 		public ulong UpdateTick { get; protected set; }
 
-		public bool UpdateWithState(bool state, ulong updateTick, float deltaTime) => UpdateWithValue(state ? 1f : 0f, updateTick, deltaTime);
 
 		public bool UpdateWithValue(float value, ulong updateTick, float deltaTime)
 		{

@@ -86,7 +86,6 @@ namespace InControl
 
 		float Axis(InputControlType negative, InputControlType positive) => GetControl(positive).Value - GetControl(negative).Value;
 
-		public bool AnyButtonIsPressed => Array.Exists(controls, c => c != null && c.IsButton && c.IsPressed);
 		public bool AnyButtonWasPressed => Array.Exists(controls, c => c != null && c.IsButton && c.WasPressed);
 
 		public InputControl LeftStickUp => GetControl(InputControlType.LeftStickUp);

@@ -28,7 +28,6 @@ namespace UnityEngine.SceneManagement
         public int buildIndex => m_Data?.buildIndex ?? -1;
         public bool isLoaded => m_Data != null && m_Data.loaded;
         public bool IsValid() => m_Data != null && m_Data.valid;
-        public int rootCount => m_Data?.roots.Count ?? 0;
 
         public GameObject[] GetRootGameObjects()
         {

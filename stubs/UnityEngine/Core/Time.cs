@@ -19,7 +19,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)s_UnscaledTime;
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static float smoothDeltaTime => s_SmoothDeltaTime;
-        public static float fixedTime => (float)s_FixedTime;
         public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static float timeSinceLevelLoad => (float)(s_Time - s_LevelLoadTime);
         public static int frameCount => s_FrameCount;

@@ -55,8 +55,6 @@ namespace UnityEngine
 
         public int length { get { return m_Curve.Count; } }
         public Keyframe this[int index] { get { return m_Curve[index]; } }
-        public WrapMode preWrapMode { get { return m_PreInfinity; } set { m_PreInfinity = value; } }
-        public WrapMode postWrapMode { get { return m_PostInfinity; } set { m_PostInfinity = value; } }
 
         /// <summary>Inserts in time order; -1 when a key already sits at that time.</summary>
         public int AddKey(Keyframe key)

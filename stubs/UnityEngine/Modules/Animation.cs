@@ -29,7 +29,6 @@ namespace UnityEngine
 
     public class RuntimeAnimatorController : Object
     {
-        public AnimationClip[] animationClips { get; internal set; } = new AnimationClip[0];
     }
 
     public class StateMachineBehaviour : ScriptableObject
@@ -45,8 +44,6 @@ namespace UnityEngine
         internal float m_NormalizedTime, m_Length, m_Speed;
 
         public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name; }
-        public int fullPathHash { get { return m_FullPath; } }
-        public int shortNameHash { get { return m_Name; } }
         public float normalizedTime { get { return m_NormalizedTime; } }
         public float length { get { return m_Length; } }
         public float speed { get { return m_Speed; } }
@@ -63,9 +60,7 @@ namespace UnityEngine
 
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1f;
-        public bool keepAnimatorControllerStateOnDisable { get; set; }
         public bool isInitialized { get { return isActiveAndEnabled; } }
-        public int layerCount { get { return 1; } }
 
         /// <summary>FNV-1a of the name: the same name always gives the same id.</summary>
         public static int StringToHash(string name)
@@ -130,8 +125,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Back to the start: no current states, parameters at their defaults.</summary>
-        public void Rebind() { m_States.Clear(); m_Params.Clear(); }
     }
 
     /// <summary>Base of engine-owned references (AnimationState); compares by reference.</summary>
@@ -203,7 +196,6 @@ namespace UnityEngine
         public AnimationState this[string name] { get { return m_States.Find(s => s.name == name); } }
         public bool isPlaying { get { return m_States.Exists(s => s.enabled); } }
         public bool IsPlaying(string name) { var s = this[name]; return s != null && s.enabled; }
-        public int GetClipCount() { return m_States.Count; }
         public AnimationClip GetClip(string name) { var s = this[name]; return s != null ? s.clip : null; }
 
         public void AddClip(AnimationClip clip, string newName)

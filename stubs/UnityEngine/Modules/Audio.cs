@@ -42,7 +42,6 @@ namespace UnityEngine
         public float spatialBlend { get; set; }
         public int priority { get; set; } = 128;
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool playOnAwake { get; set; } = true;
         public bool ignoreListenerPause { get; set; }
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
@@ -69,7 +68,6 @@ namespace UnityEngine
             set { m_Pos = Mathf.Max(0f, value); m_Stamp = Now; }
         }
 
-        public int timeSamples { get { return clip != null ? (int)(time * clip.frequency) : 0; } set { if (clip != null && clip.frequency > 0) time = (float)value / clip.frequency; } }
 
         public void Play() { PlayDelayed(0f); }
 
@@ -115,7 +113,6 @@ namespace UnityEngine.Audio
         public AudioMixerGroup outputAudioMixerGroup { get; set; }
         public bool SetFloat(string name, float value) { m_Params[name] = value; return true; }
         public bool GetFloat(string name, out float value) { return m_Params.TryGetValue(name, out value); }
-        public bool ClearFloat(string name) { return m_Params.Remove(name); }
 
         public AudioMixerGroup[] FindMatchingGroups(string subPath)
         {
@@ -165,6 +162,5 @@ namespace UnityEngine.Video
         public void Play() { Prepare(); isPlaying = true; isPaused = false; }
         public void Pause() { if (isPlaying) { isPlaying = false; isPaused = true; } }
         public void Stop() { isPlaying = isPaused = isPrepared = false; frame = -1; }
-        public void SetTargetAudioSource(ushort trackIndex, AudioSource source) { }
     }
 }

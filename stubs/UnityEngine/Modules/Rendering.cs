@@ -30,8 +30,6 @@ namespace UnityEngine
     {
         public RenderMode renderMode { get; set; }
         public int sortingOrder { get; set; }
-        public bool overrideSorting { get; set; }
-        public Camera worldCamera { get; set; }
         public float scaleFactor { get; set; } = 1f;
     }
 
@@ -59,13 +57,10 @@ namespace UnityEngine
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
         public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() { return m_Color.a; }
         public void SetMaterial(Material material, int index) { m_Materials[index] = material; }
         public void SetMaterial(Material material, Texture texture) { if (m_Materials.Length == 0) materialCount = 1; m_Materials[0] = material; m_Texture = texture; }
-        public Material GetMaterial(int index = 0) { return index < m_Materials.Length ? m_Materials[index] : null; }
         public void SetTexture(Texture texture) { m_Texture = texture; }
         public void SetMesh(Mesh mesh) { m_Mesh = mesh; }
-        public Mesh GetMesh() { return m_Mesh; }
         public void EnableRectClipping(Rect rect) { hasRectClipping = true; clipRect = rect; }
         public void DisableRectClipping() { hasRectClipping = false; }
         public void Clear() { m_Mesh = null; }
@@ -126,11 +121,8 @@ namespace UnityEngine
         private Vector3[] m_Positions = new Vector3[0];
         public int positionCount { get { return m_Positions.Length; } set { Array.Resize(ref m_Positions, Math.Max(0, value)); } }
         public float widthMultiplier { get; set; } = 1f;
-        public bool useWorldSpace { get; set; } = true;
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
         public void SetPositions(Vector3[] positions) { Array.Copy(positions, m_Positions, Math.Min(positions.Length, m_Positions.Length)); }
-        public int GetPositions(Vector3[] positions) { int n = Math.Min(positions.Length, m_Positions.Length); Array.Copy(m_Positions, positions, n); return n; }
     }
 
     public sealed class MeshFilter : Component
@@ -182,8 +174,6 @@ namespace UnityEngine
         /// <summary>Setting the triangles recalculates the bounds, as the engine does.</summary>
         public int[] triangles { get { return Copy(m_Triangles); } set { m_Triangles = Copy(value); RecalculateBounds(); } }
 
-        public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
-        public void SetTriangles(int[] triangles, int submesh) { this.triangles = triangles; }
 
         public void Clear()
         {
@@ -254,7 +244,6 @@ namespace UnityEngine
         public Color GetColor(string name) { return GetColor(Shader.PropertyToID(name)); }
         public void SetColor(int nameID, Color value) { m_Props[nameID] = value; }
         public void SetColor(string name, Color value) { SetColor(Shader.PropertyToID(name), value); }
-        public Vector4 GetVector(string name) { return Get<Vector4>(Shader.PropertyToID(name)); }
         public void SetVector(string name, Vector4 value) { m_Props[Shader.PropertyToID(name)] = value; }
         public Texture GetTexture(int nameID) { return Get<Texture>(nameID); }
         public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
@@ -293,7 +282,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalFloat(string name, float value) { s_Globals[PropertyToID(name)] = value; }
-        public static float GetGlobalFloat(string name) { object v; return s_Globals.TryGetValue(PropertyToID(name), out v) ? (float)v : 0f; }
         public static void EnableKeyword(string keyword) { s_Keywords.Add(keyword); }
         public static void DisableKeyword(string keyword) { s_Keywords.Remove(keyword); }
         public static bool IsKeywordEnabled(string keyword) { return s_Keywords.Contains(keyword); }
@@ -305,7 +293,6 @@ namespace UnityEngine
         public virtual int width { get { return m_Width; } }
         public virtual int height { get { return m_Height; } }
         public TextureWrapMode wrapMode { get; set; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
     }
 
     /// <summary>Size and pixels kept in memory (allocated on first pixel access); image files give their size from the header, not decoded pixels.</summary>
@@ -364,7 +351,6 @@ namespace UnityEngine
         }
 
         public void LoadRawTextureData(byte[] data) { m_Data = data; m_Pixels = null; }
-        public byte[] GetRawTextureData() { return m_Data; }
 
         public Color GetPixel(int x, int y)
         {
@@ -374,7 +360,6 @@ namespace UnityEngine
             return Pixels()[y * m_Width + x];
         }
 
-        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Pixels()[y * m_Width + x] = color; }
         public Color[] GetPixels() { return (Color[])Pixels().Clone(); }
 
         public void SetPixels(Color[] colors)
@@ -394,7 +379,6 @@ namespace UnityEngine
     {
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; this.depth = depth; }
         public int depth { get; set; }
-        public bool IsCreated() { return m_Created; }
         public bool Create() { return m_Created = true; }
         public void Release() { m_Created = false; }
         private bool m_Created;
@@ -435,7 +419,6 @@ namespace UnityEngine
         public string text { get; set; } = "";
         public Color color { get; set; } = Color.white;
         public int fontSize { get; set; }
-        public float characterSize { get; set; } = 1f;
         public TextAnchor anchor { get; set; }
         public Font font { get; set; }
     }
@@ -443,7 +426,6 @@ namespace UnityEngine
     public sealed class Light : Behaviour
     {
         public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1f;
         public float range { get; set; } = 10f;
         public int cullingMask { get; set; } = -1;
     }
@@ -459,7 +441,6 @@ namespace UnityEngine
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
         public int cullingMask { get; set; } = -1;
         public float depth { get; set; }
-        public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
 
         private float TargetWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
@@ -479,10 +460,8 @@ namespace UnityEngine
             set { m_Projection = value; }
         }
 
-        public void ResetProjectionMatrix() { m_Projection = null; }
 
         public static Camera[] allCameras { get { return FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).ToArray(); } }
-        public static int allCamerasCount { get { return allCameras.Length; } }
         public static Camera main { get { return allCameras.FirstOrDefault(c => c.CompareTag("MainCamera")); } }
 
         /// <summary>x, y from 0 to 1 across the camera's rect; z is the distance in front of the camera.</summary>
@@ -546,11 +525,9 @@ namespace UnityEngine
         }
 
         public ShapeModule shape { get { return new ShapeModule { m_System = this }; } }
-        public EmissionModule emission { get { return new EmissionModule { m_System = this }; } }
         public MainModule main { get { return new MainModule { m_System = this }; } }
         public bool isPlaying { get; private set; }
         public bool isPaused { get; private set; }
-        public bool isStopped { get { return !isPlaying && !isPaused; } }
 
         public void Play() { Play(true); }
         public void Play(bool withChildren) { isPlaying = true; isPaused = false; }

@@ -53,9 +53,7 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => _frameHeld.Contains(key);
         public static bool GetKeyDown(KeyCode key) => _down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => _up.Contains(key);
         public static bool GetMouseButtonDown(int button) => _down.Contains(KeyCode.Mouse0 + button);
-        public static bool anyKey => _frameHeld.Count > 0;
         public static bool anyKeyDown => _down.Count > 0;
         public static float GetAxis(string axisName) => axes.TryGetValue(axisName, out var v) ? v : 0f;
         public static Vector3 mousePosition { get; internal set; }
@@ -85,9 +83,5 @@ namespace UnityEngine.StandIn
 
         public static void Press(KeyCode key) => SetKey(key, true);
         public static void Release(KeyCode key) => SetKey(key, false);
-        /// <summary>Characters typed before the next frame (Input.inputString of that frame).</summary>
-        public static void SetInputString(string text) => Input.pendingString = text ?? "";
-        public static void SetAxis(string axisName, float value) => Input.axes[axisName] = value;
-        public static void SetMousePosition(Vector3 position) => Input.mousePosition = position;
     }
 }

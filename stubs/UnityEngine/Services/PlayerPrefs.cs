@@ -44,8 +44,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0f) => Get(key, defaultValue, JTokenType.Float);
         public static void SetFloat(string key, float value) => Set(key, new JValue((double)value));
         public static bool HasKey(string key) { lock (_lock) return Values.ContainsKey(key); }
-        public static void DeleteKey(string key) { lock (_lock) Values.Remove(key); }
-        public static void DeleteAll() { lock (_lock) Values.RemoveAll(); }
 
         public static void Save()
         {

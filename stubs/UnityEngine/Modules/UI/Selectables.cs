@@ -29,10 +29,8 @@ namespace UnityEngine.UI
         [SerializeField] private Graphic m_TargetGraphic;
         [SerializeField] private bool m_Interactable = true;
 
-        public static List<Selectable> allSelectables { get { return s_List; } }
         public Navigation navigation { get { return m_Navigation; } set { m_Navigation = value; } }
         public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
-        public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; } }
         public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
         public Animator animator { get { return GetComponent<Animator>(); } }
         protected bool hasSelection { get; set; }
@@ -230,7 +228,6 @@ namespace UnityEngine.UI
         public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
         public void NotifyToggleOn(Toggle toggle) { foreach (var t in m_Toggles.ToArray()) if (t != toggle) t.isOn = false; }
         public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-        public IEnumerable<Toggle> ActiveToggles() { return m_Toggles.Where(t => t.isOn); }
 
         public void SetAllTogglesOff()
         {
@@ -258,7 +255,6 @@ namespace UnityEngine.UI
             set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
         }
 
-        public void StopMovement() { velocity = Vector2.zero; }
     }
 
     /// <summary>Single-line text entry. Keys come through ProcessEvent, or from the keyboard while focused and selected (OnUpdateSelected).</summary>
@@ -278,14 +274,10 @@ namespace UnityEngine.UI
         private string m_OriginalText = string.Empty;
         private int m_Anchor, m_Caret;
 
-        public Text textComponent { get { return m_TextComponent; } set { m_TextComponent = value; UpdateLabel(); } }
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; } }
-        public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Math.Max(0, value); } }
-        public bool readOnly { get { return m_ReadOnly; } set { m_ReadOnly = value; } }
         public SubmitEvent onEndEdit { get { return m_OnEndEdit; } set { m_OnEndEdit = value; } }
         public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
         public bool isFocused { get { return m_AllowInput; } }
-        public int caretPosition { get { return m_Caret; } set { m_Caret = m_Anchor = Mathf.Clamp(value, 0, m_Text.Length); } }
 
         public string text
         {
@@ -340,7 +332,6 @@ namespace UnityEngine.UI
         }
 
         public void MoveTextEnd(bool shift) { m_Caret = m_Text.Length; if (!shift) m_Anchor = m_Caret; UpdateLabel(); }
-        public void MoveTextStart(bool shift) { m_Caret = 0; if (!shift) m_Anchor = 0; UpdateLabel(); }
         public void ProcessEvent(Event e) { KeyPressed(e.keyCode, e.character); }
 
         private bool DeleteSelection()
@@ -418,8 +409,6 @@ namespace UnityEngine.UI
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
         private GameObject m_Dropdown;
 
-        public Text captionText { get { return m_CaptionText; } set { m_CaptionText = value; RefreshShownValue(); } }
-        public Image captionImage { get { return m_CaptionImage; } set { m_CaptionImage = value; RefreshShownValue(); } }
         public List<OptionData> options { get { return m_Options; } set { m_Options = value; RefreshShownValue(); } }
         public DropdownEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 
@@ -445,7 +434,6 @@ namespace UnityEngine.UI
 
         public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }
         public void AddOptions(List<string> options) { m_Options.AddRange(options.Select(o => new OptionData(o))); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; RefreshShownValue(); }
 
         public void Show()
         {
