@@ -20,11 +20,6 @@ namespace UnityEngine
         public bool legacy { get; set; }
         public WrapMode wrapMode { get; set; }
         public bool isLooping { get { return wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong; } }
-
-        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
-        {
-            if (curve != null && curve.length > 0) length = Mathf.Max(length, curve[curve.length - 1].time);
-        }
     }
 
     public class RuntimeAnimatorController : Object
@@ -124,7 +119,6 @@ namespace UnityEngine
                 m_States[layer] = s;
             }
         }
-
     }
 
     /// <summary>Base of engine-owned references (AnimationState); compares by reference.</summary>

@@ -193,20 +193,6 @@ namespace UnityEngine
             }
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
-
-        /// <summary>Each vertex normal is the normalized sum of its triangles' face normals.</summary>
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_Vertices.Length];
-            for (int i = 0; i + 2 < m_Triangles.Length; i += 3)
-            {
-                int a = m_Triangles[i], b = m_Triangles[i + 1], c = m_Triangles[i + 2];
-                var face = Vector3.Cross(m_Vertices[b] - m_Vertices[a], m_Vertices[c] - m_Vertices[a]);
-                n[a] += face; n[b] += face; n[c] += face;
-            }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_Normals = n;
-        }
     }
 
     /// <summary>Shader properties by id (Shader.PropertyToID) and keywords. A property exists once set (or copied from the source material).</summary>
@@ -352,14 +338,6 @@ namespace UnityEngine
 
         public void LoadRawTextureData(byte[] data) { m_Data = data; m_Pixels = null; }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (m_Width == 0 || m_Height == 0) return new Color();
-            if (wrapMode == TextureWrapMode.Repeat) { x = ((x % m_Width) + m_Width) % m_Width; y = ((y % m_Height) + m_Height) % m_Height; }
-            else { x = Mathf.Clamp(x, 0, m_Width - 1); y = Mathf.Clamp(y, 0, m_Height - 1); }
-            return Pixels()[y * m_Width + x];
-        }
-
         public Color[] GetPixels() { return (Color[])Pixels().Clone(); }
 
         public void SetPixels(Color[] colors)
@@ -475,12 +453,6 @@ namespace UnityEngine
             return new Vector3(cx / cw * 0.5f + 0.5f, cy / cw * 0.5f + 0.5f, v.z);
         }
 
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3((rect.x + v.x * rect.width) * TargetWidth, (rect.y + v.y * rect.height) * TargetHeight, v.z);
-        }
-
         public Vector3 ViewportToWorldPoint(Vector3 position)
         {
             var inv = projectionMatrix.inverse;
@@ -490,11 +462,6 @@ namespace UnityEngine
             Vector3 view = new Vector3(x / w, y / w, -z / w);
             if (view.z != 0f) view *= position.z / view.z;
             return transform.position + transform.rotation * view;
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position)
-        {
-            return ViewportToWorldPoint(new Vector3((position.x / TargetWidth - rect.x) / rect.width, (position.y / TargetHeight - rect.y) / rect.height, position.z));
         }
     }
 

@@ -194,14 +194,6 @@ namespace UnityEngine.UI
 
         public void AddTriangle(int idx0, int idx1, int idx2) { m_Indices.Add(idx0); m_Indices.Add(idx1); m_Indices.Add(idx2); }
 
-        public void AddUIVertexQuad(UIVertex[] verts)
-        {
-            int start = m_Verts.Count;
-            for (int i = 0; i < 4; i++) m_Verts.Add(verts[i]);
-            AddTriangle(start, start + 1, start + 2);
-            AddTriangle(start + 2, start + 3, start);
-        }
-
         /// <summary>Appends a stream of triangles, three vertices each.</summary>
         public void AddUIVertexTriangleStream(List<UIVertex> verts)
         {
@@ -214,19 +206,6 @@ namespace UnityEngine.UI
         {
             stream.Clear();
             foreach (int i in m_Indices) stream.Add(m_Verts[i]);
-        }
-
-        public void FillMesh(Mesh mesh)
-        {
-            mesh.Clear();
-            mesh.vertices = m_Verts.ConvertAll(v => v.position).ToArray();
-            mesh.colors = m_Verts.ConvertAll(v => (Color)v.color).ToArray();
-            mesh.uv = m_Verts.ConvertAll(v => v.uv0).ToArray();
-            mesh.uv2 = m_Verts.ConvertAll(v => v.uv1).ToArray();
-            mesh.normals = m_Verts.ConvertAll(v => v.normal).ToArray();
-            mesh.tangents = m_Verts.ConvertAll(v => v.tangent).ToArray();
-            mesh.triangles = m_Indices.ToArray();
-            mesh.RecalculateBounds();
         }
     }
 
@@ -289,13 +268,6 @@ namespace UnityEngine.UI
 
     public static class LayoutRebuilder
     {
-        /// <summary>Runs the content size fitters under the root at once.</summary>
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot)
-        {
-            if (layoutRoot == null) return;
-            foreach (var f in layoutRoot.GetComponentsInChildren<ContentSizeFitter>()) { f.SetLayoutHorizontal(); f.SetLayoutVertical(); }
-        }
-
     }
 
     public class RectMask2D : UIBehaviour

@@ -228,14 +228,6 @@ namespace UnityEngine.UI
         public void UnregisterToggle(Toggle toggle) { m_Toggles.Remove(toggle); }
         public void NotifyToggleOn(Toggle toggle) { foreach (var t in m_Toggles.ToArray()) if (t != toggle) t.isOn = false; }
         public bool AnyTogglesOn() { return m_Toggles.Any(t => t.isOn); }
-
-        public void SetAllTogglesOff()
-        {
-            bool old = m_AllowSwitchOff;
-            m_AllowSwitchOff = true;
-            foreach (var t in m_Toggles.ToArray()) t.isOn = false;
-            m_AllowSwitchOff = old;
-        }
     }
 
     /// <summary>Keeps the scroll state; with no layout the normalized positions are stored as set.</summary>
@@ -254,7 +246,6 @@ namespace UnityEngine.UI
             get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
             set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
         }
-
     }
 
     /// <summary>Single-line text entry. Keys come through ProcessEvent, or from the keyboard while focused and selected (OnUpdateSelected).</summary>
