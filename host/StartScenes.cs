@@ -64,6 +64,9 @@ public static class StartScenes
                 Type = EPopupType.ExitGame, TitleLocalizationKey = "exit_game_title", TextLocalizationKey = "exit_game_text",
                 Commands = EPopupCommands.ConfirmCancel,
             });
+        MenuScreens.Build(root);
+        RaceScreens.Build(root);
+        MapScenes.BuildScreens(root);
     }
 
     /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
