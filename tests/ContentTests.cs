@@ -121,7 +121,7 @@ public class ContentTests : IDisposable
 
         // Rookie: its cities race the season's races in order, cup by cup.
         var rookie = Assert.IsType<RookieExtraCampaignData>(ExtraCampaign.RookieModeCampaign.Data);
-        Assert.Equal(new[] { "santiago_01", "santiago_02" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
+        Assert.Equal(new[] { "santiago_01", "santiago_02", "santiago_03", "valparaiso_01", "valparaiso_02", "atacama_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
 
         // Summer, as the campaign picker starts it; each race gets a save entry, not finished yet.
         StaticData.SelectGameMode(EGameMode.ExtraCampaign);

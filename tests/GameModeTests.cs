@@ -194,12 +194,14 @@ public class GameModeTests : IDisposable
         tournament.Difficulty = UserProfile.ETournamentMode.Easy;
         Assert.Equal("santiago_01", Play.LoadNextRace());
 
-        // Endurance: a drawn series of the length's race groups, raced in order.
+        // Endurance: a drawn series of the length's race groups, raced in order; as many races as the length screen shows
+        // (6 of California's, Santiago's 3).
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
         endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
         endurance.StartNew();
-        Assert.Equal(7, endurance.Races.Count);
+        Assert.Equal(9, endurance.Races.Count);
+        Assert.Equal(9, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
         Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
     }
 
@@ -292,13 +294,14 @@ public class GameModeTests : IDisposable
         Play.LoadNextRace();
 
         // The cup's fixed rivals are bliss and infinity; bliss is the player's, so that slot and the rest of the grid draw from
-        // the enemy cars other than the player's: cruiser and infinity, each once per round.
+        // the enemy cars other than the player's, each once per round.
         var grid = Enumerable.Range(0, StaticData.NumEnemies).Select(i => tournament.GetCustomEnemyCarModel(i).Name).ToList();
         Assert.Equal("infinity", grid[1]);
         var drawn = grid.Take(1).Concat(grid.Skip(2)).ToList();
-        for (int round = 0; round < drawn.Count / 2; round++)
+        var pool = new[] { "blaze", "comet", "cruiser", "infinity", "storm" };
+        for (int round = 0; round < drawn.Count / pool.Length; round++)
         {
-            Assert.Equal(new[] { "cruiser", "infinity" }, drawn.Skip(2 * round).Take(2).OrderBy(n => n));
+            Assert.Equal(pool, drawn.Skip(pool.Length * round).Take(pool.Length).OrderBy(n => n));
         }
         Assert.Equal(StaticData.NumEnemies + 1, tournament.RacerData.Count);
         Assert.Equal("bliss", tournament.RacerData.Single(r => r.IsPlayer).CarId);

@@ -19,7 +19,7 @@ public class GarageTests : System.IDisposable
     /// <summary>Car models as the car list names them (Cars/&lt;name&gt;), with the shadow the selection screen retints.</summary>
     static void CarModels()
     {
-        foreach (string name in new[] { "cruiser", "bliss", "infinity", "summer", "rookie" })
+        foreach (string name in new[] { "cruiser", "bliss", "infinity", "summer", "rookie", "storm", "blaze", "comet" })
         {
             Prefabs.Register("Cars/" + name, () =>
             {
