@@ -141,6 +141,35 @@ public class ContentTests : IDisposable
         Assert.Equal("death_valley", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.True(StaticData.IsInRace);
     }
+
+    [Fact]
+    public void EveryRaceOfTheRookieSeasonFinishedEarnsTheDriversLicence()
+    {
+        RaceScene.RegisterAll();
+        Play.Launch();
+        Play.Ui(root =>
+        {
+            Play.View(root, "EXTRA_CAMPAIGN").AddComponent<Branevia.HorizonChase.NewUI.ViewModel.ExtraCampaignTracksViewModel>();
+            LiveTrialsTests.RetroCamera();
+            Play.View(root, "RESULTS");
+        });
+        ExtraCampaignGameModeData.SetCampaignToStart(ExtraCampaign.RookieModeCampaign);
+        StaticData.StartGameMode(EGameMode.ExtraCampaign);
+        var season = (ExtraCampaignGameModeData)StaticData.GameModeData;
+        var rookie = (RookieExtraCampaignData)ExtraCampaign.RookieModeCampaign.Data;
+
+        // Each race raced and finished in the season's order; its result is saved as the results show.
+        for (int i = 0; i < season.RaceList.Count; i++)
+        {
+            season.CurrentRaceIndex = i;
+            Assert.Equal(season.RaceList[i].RaceItemId, Play.LoadNextRace());
+            Play.Until(() => RRApplication.Instance != null && RRApplication.Instance.Initialized);
+            Play.Finish(3);
+        }
+
+        // The licence (RookieCampaignViewModel, RookieProgressController) asks for 24 finished rookie races.
+        Assert.Equal(24, rookie.GetCompletedRacesNumber());
+    }
 }
 
 /// <summary>The game's servers for a test: an HTTP listener on 127.0.0.1 that UNITY_STANDIN_WEB_BASE points every request at.</summary>

@@ -114,4 +114,35 @@ public class GarageTests : System.IDisposable
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene);
         Assert.Equal("cruiser", StaticData.GameModeData.PlayerCars[0]);
     }
+
+    [Fact]
+    public void EachUpgradeNotWonYetNamesTheBonusCityThatWinsIt()
+    {
+        CarModels();
+        Play.Launch();
+        Play.RaceScenes();
+        CarSelectionManager manager = null;
+        Play.Ui(root => manager = CarSelection(root));
+        StaticData.StartGameMode(EGameMode.Campaign);
+        // An upgrade won earlier, its reward already shown.
+        StaticData.GameModeData.InstallUpgrade(GameItemContainer.Instance.GetGameItem<Upgrade>("upgrade_max_speed"));
+        UserProfilePersistence.Instance.SetUpgradeAsHighlighted("upgrade_max_speed");
+        LoadingManager.Instance.CacheTrack("san_francisco_01");
+        UIStateManager.ChangeState("CAR_SELECTION");
+        Key(KeyCode.LeftShift);
+        CarSelectionViewModel selection = manager.FullList[0];
+        Play.Until(() => selection.CanvasGroup.interactable);
+
+        // The won upgrade tells what it does; stepping right, each one not won yet names the bonus city whose podium wins it,
+        // the catalogue's bonus cities in upgrade order.
+        selection.ToggleUpgrades();
+        Assert.Equal("Raises the top speed of every car.", selection.UpgradeDescBinding.Value);
+        var locked = new List<string>();
+        for (int i = 0; i < 3; i++)
+        {
+            Key(KeyCode.RightArrow);
+            locked.Add(selection.UpgradeDescBinding.Value);
+        }
+        Assert.Equal(new[] { "Finish 3rd or better in Atacama", "Finish 3rd or better in Amazon", "Finish 3rd or better in Mauna Kea" }, locked);
+    }
 }

@@ -22,8 +22,9 @@ public class RaceTests : IDisposable
     const string RaceId = "san_francisco_01";
 
     /// <summary>Behind Steam's launch check (it has asked to quit, so frames run one by one), one keyboard player, the race loaded.</summary>
-    static GameManager LoadRace()
+    static GameManager LoadRace(params string[] cars)
     {
+        if (cars.Length == 0) cars = new[] { "cruiser" };
         Fresh.Start();
         typeof(UserProfilePersistence).GetField("m_instance", Any).SetValue(null, null);
         typeof(OnRenderProxy).GetField("_lastFrameDispatched", Any).SetValue(null, -1);
@@ -33,12 +34,14 @@ public class RaceTests : IDisposable
         Steamworks.SteamAPI.Init();
         InputHandler.CreateInstance();
         PlayerLoop.RunInitializers(typeof(RRApplication).Assembly);
-        InputHandler.Instance.InitializeForTesting(1);
+        InputHandler.Instance.InitializeForTesting(cars.Length);
         InputHandler.Instance.PreventNewUsers(true);
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
 
+        StaticData.NumPlayers = cars.Length;
         StaticData.StartGameMode(EGameMode.Campaign);
-        StaticData.GameModeData.PlayerCars[0] = "cruiser";
+        for (int i = 0; i < cars.Length; i++)
+            StaticData.GameModeData.PlayerCars[i] = cars[i];
         LoadingManager.Instance.CacheTrack(RaceId);
         LoadingManager.Instance.LoadCachedTrack();
         Assert.True(Run(() => RRApplication.Instance != null && RRApplication.Instance.Initialized && !LoadingManager.IsLoadingScene, 300));
@@ -105,6 +108,24 @@ public class RaceTests : IDisposable
         Assert.InRange(Time.time - loaded, 5.1f, 5.2f);
         Run(() => false, 60);
         Assert.True(game.PlayerCar.CurrentSpeedKPH > 20f);
+    }
+
+    [Fact]
+    public void FourPlayersOnFourDifferentCars_StillRaceRivalsInTheOtherCars()
+    {
+        var exceptions = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Application.logMessageReceived += onLog;
+        string[] cars = { "cruiser", "bliss", "infinity", "storm" };
+        try { LoadRace(cars); }
+        finally { Application.logMessageReceived -= onLog; }
+
+        // The rivals' bag leaves out the players' cars: the grid's rivals drive the catalogue's other rival cars.
+        Assert.Empty(exceptions);
+        Assert.Equal(cars, StaticData.GameModeData.PlayerCars);
+        var rivals = StaticData.CurrentRaceData.EnemyData.Select(rival => rival.RacerName).ToList();
+        Assert.NotEmpty(rivals);
+        Assert.All(rivals, car => Assert.Contains(car, new[] { "blaze", "comet" }));
     }
 
     [Fact]
