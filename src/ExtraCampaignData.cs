@@ -25,6 +25,8 @@ public class ExtraCampaignData : ScriptableObject
             if (_configuration == null)
             {
                 _configuration = LiveTrialsUtil.ReadSeasonFromJson(SeasonData.text);
+                // The reader tags a downloaded season for the live trials screen to find; a campaign is not one.
+                _configuration.tag = "Untagged";
             }
 
             return _configuration;

@@ -256,6 +256,7 @@ public static class PlayerItemValidator
 		if (showUnlockAnim) 
 		{
 			TelemetryManager.DispatchCarUnlocked(carId);
+			UserProfilePersistence.Instance.LastCarUnlockedId = carId;
 		}
 
 		CarModel model = CarModelDataList.Instance.GetNamedModel(carId);

@@ -82,8 +82,9 @@ public class RRApplication : MonoBehaviour
 
         Instance = this;
 
-        // With no game mode set (scene opened directly), a campaign race is started with at least
-        // one player and test mode is flagged, so the bake callback starts the workers itself.
+        // With no game mode set (scene opened directly, or the menu's background race), a campaign
+        // race is started with at least one player, the first driving StaticData.CarId, and test
+        // mode is flagged, so the bake callback starts the workers itself.
         if (StaticData.GameModeData == null && Application.isPlaying)
         {
             StaticData.StartGameMode(EGameMode.Campaign);
@@ -94,6 +95,7 @@ public class RRApplication : MonoBehaviour
 
             StaticData.CurrentRaceData = new Branevia.HorizonChase.Model.Game.CurrentRaceData();
             StaticData.NumPlayers = _numPlayers;
+            StaticData.GameModeData.PlayerCars[0] = StaticData.CarId;
             IsTestMode = true;
         }
 

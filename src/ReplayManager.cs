@@ -58,7 +58,7 @@ public class ReplayManager : MonoBehaviour
     /// </summary>
     public void InitSplineCar()
     {
-        if (!StaticData.GhostEnabled || !StaticData.HasReplayData || StaticData.ReplayMetadata == null)
+        if (!StaticData.GhostEnabled || !StaticData.HasReplayData)
         {
             return;
         }

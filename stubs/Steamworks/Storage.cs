@@ -19,7 +19,7 @@ namespace Steamworks
         public List<string> Achievements = new List<string>();
         public List<Board> Boards = new List<Board>();
 
-        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true };
+        static readonly JsonSerializerOptions Options = new JsonSerializerOptions { IncludeFields = true, NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals };
         static string _dataPath;
         static SteamStore _store;
 

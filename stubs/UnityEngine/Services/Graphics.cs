@@ -1,4 +1,10 @@
-// Stand-in for UnityEngine's RenderSettings, GL, Gizmos, ScreenCapture, GUI/GUILayout/GUIStyle/GUISkin (engine API): state holders, nothing is drawn.
+// Stand-in for UnityEngine's RenderSettings, GL, Gizmos, ScreenCapture, GUI/GUILayout/GUIStyle/GUISkin (engine API): state holders, nothing is drawn;
+// a screen capture is a blank image.
+using System;
+using System.Buffers.Binary;
+using System.IO;
+using System.IO.Compression;
+
 namespace UnityEngine
 {
     public static class RenderSettings
@@ -26,8 +32,48 @@ namespace UnityEngine
 
     public static class ScreenCapture
     {
-        /// <summary>There is no rendered frame behind the stand-in, so no file is written.</summary>
-        public static void CaptureScreenshot(string filename, int superSize) { }
+        /// <summary>
+        /// There is no rendered frame behind the stand-in: a black PNG of the screen's size (times superSize, as the engine
+        /// scales it) is written at the path given.
+        /// </summary>
+        public static void CaptureScreenshot(string filename, int superSize)
+        {
+            int scale = Math.Max(1, superSize), width = Screen.width * scale, height = Screen.height * scale;
+            var header = new byte[13];
+            BinaryPrimitives.WriteInt32BigEndian(header, width);
+            BinaryPrimitives.WriteInt32BigEndian(header.AsSpan(4), height);
+            header[8] = 8; // 8 bits per channel, RGB
+            header[9] = 2;
+            var pixels = new MemoryStream();
+            using (var zlib = new ZLibStream(pixels, CompressionLevel.Fastest, true))
+            {
+                var row = new byte[1 + width * 3]; // filter byte 0, then black pixels
+                for (int y = 0; y < height; y++) zlib.Write(row, 0, row.Length);
+            }
+            using (var file = File.Create(filename))
+            {
+                file.Write(new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A });
+                PngChunk(file, "IHDR", header);
+                PngChunk(file, "IDAT", pixels.ToArray());
+                PngChunk(file, "IEND", new byte[0]);
+            }
+        }
+
+        static void PngChunk(Stream file, string type, byte[] data)
+        {
+            var chunk = new byte[data.Length + 12];
+            BinaryPrimitives.WriteInt32BigEndian(chunk, data.Length);
+            System.Text.Encoding.ASCII.GetBytes(type).CopyTo(chunk, 4);
+            data.CopyTo(chunk, 8);
+            uint crc = 0xFFFFFFFF; // CRC-32 of the type and data
+            for (int i = 4; i < chunk.Length - 4; i++)
+            {
+                crc ^= chunk[i];
+                for (int bit = 0; bit < 8; bit++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            BinaryPrimitives.WriteUInt32BigEndian(chunk.AsSpan(chunk.Length - 4), ~crc);
+            file.Write(chunk, 0, chunk.Length);
+        }
     }
 
     public class GUIStyle

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.Replay;
@@ -58,7 +59,12 @@ namespace Branevia.HorizonChase.Data
 		public static string SelectedCity { get; set; }
 		public static string LastSelectedCity { get; set; }
 		public static bool ShouldSelectAndSnapToLastCup { get; set; }
-		public static string CarId { get; set; }
+		private static string _carId;
+		/// <summary>
+		/// The first player's car in the running mode, the one the race is run with; the menu's
+		/// background race names its car here before its race builds a mode (RRApplication).
+		/// </summary>
+		public static string CarId { get { return GameModeData?.PlayerCars.FirstOrDefault() ?? _carId; } set { _carId = value; } }
 
 		public static bool GhostEnabled { get; set; }
 		public static EOnlineUserFilter GhostFilter { get; set; }
@@ -155,7 +161,8 @@ namespace Branevia.HorizonChase.Data
 			CurrentRaceData = null;
 			LastRaceBestPlayer = null;
 			HasReplayData = false;
-			ReplayMetadata = null;
+			ReplayMetadata = default;
+			CarId = null;
 			HasLockedRaceConfig = false;
 		}
 

@@ -8,7 +8,7 @@ namespace Branevia.HorizonChase.Replay
     /// One leaderboard entry of a track: who drove it, with which car and in what time. The replay
     /// data itself is fetched separately through the platform user.
     /// </summary>
-    public class ReplayMetadata
+    public struct ReplayMetadata
     {
         /// <summary>
         /// 1-based rank; negative means unranked.
@@ -25,15 +25,11 @@ namespace Branevia.HorizonChase.Replay
         public IInputUser LocalUser;
         public IReplayPlatformUser PlatformUser;
 
-        public ReplayMetadata()
-        {
-        }
-
         /// <summary>
         /// An entry for a local player, carrying the time of the race just run when the player took
         /// part in it.
         /// </summary>
-        public ReplayMetadata(IInputUser user)
+        public ReplayMetadata(IInputUser user) : this()
         {
             LocalUser = user;
             UserName = user.Name;
