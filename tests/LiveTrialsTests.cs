@@ -96,6 +96,25 @@ public class LiveTrialsTests : System.IDisposable
         Assert.Single(Object.FindObjectsOfType<BalanceOverride>(), b => b != season.RaceList[1].BalanceOverride);
     }
 
+    [Fact]
+    public void LoadingScreenLoadsTheDownloadedSeasonNotAnExtraCampaigns()
+    {
+        using var web = Cdn();
+        Play.Launch();
+        var rookie = ExtraCampaign.RookieModeCampaign.Data.Configuration; // read by the launch's validation
+        LiveTrialsSeason.Initialize();
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
+        Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
+        var season = LiveTrialsService.LoadedSeason;
+
+        // The live trials loading screen (a screen of the UI scene, which the host doesn't hold yet) finds the season to load by its tag.
+        new GameObject("LIVE_TRIALS_LOADING").AddComponent<Branevia.HorizonChase.NewUI.ViewModel.LiveTrialLoadingViewModel>();
+        Play.Frames(1);
+        Assert.Same(season, LiveTrialsService.LoadedSeason);
+        Assert.Same(season, LiveTrialsSeason.Instance);
+        Assert.NotSame(rookie, LiveTrialsSeason.Instance);
+    }
+
     /// <summary>The UI camera's retro effect (scene-placed in the game), which live trial races switch.</summary>
     internal static void RetroCamera()
     {

@@ -1,6 +1,8 @@
 using System.IO;
 using System.Reflection;
 using System.Text;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.Input.Platform.Pc;
 using com.branevia.retroracers.model.item.game.race;
 using Xunit;
@@ -77,5 +79,27 @@ public class ProfileTests
         Assert.True(UserProfilePersistence.Instance.UserProfileReady);
         Assert.NotEqual("old", loaded.LastChosenCar);
         Assert.Equal(0, Assert.Single(loaded.Races).BestPosition);
+    }
+
+    [Fact]
+    public void ARaceWhoseTokensBuyACar_NamesItAsTheRacesNewCar()
+    {
+        RaceScene.RegisterAll();
+        Play.Launch();
+        // An earlier win with fuel left: 30 tokens open the next race, not yet the 40-token bliss.
+        var earlier = UserProfilePersistence.Instance.GetPlayerRace("san_francisco_01");
+        earlier.BestPosition = 1;
+        earlier.FuelRemaining = 10;
+        PlayerItemValidator.Validate();
+        Assert.Null(UserProfilePersistence.Instance.GetPlayerCar("bliss"));
+
+        StaticData.StartGameMode(EGameMode.Campaign);
+        var campaign = (CampaignGameModeData)StaticData.GameModeData;
+        campaign.PlayerCars[0] = "cruiser";
+        LoadingManager.Instance.CacheTrack("san_francisco_02");
+        Play.Race();
+        Play.Finish(1);
+        Assert.NotNull(UserProfilePersistence.Instance.GetPlayerCar("bliss"));
+        Assert.Equal("bliss", campaign.LastCarUnlockedId);
     }
 }

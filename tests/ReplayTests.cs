@@ -2,11 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Platform.Pc;
+using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.Replay;
 using Branevia.HorizonChase.Replay.Platform;
 using Branevia.HorizonChase.Replay.Platform.Local;
 using Branevia.HorizonChase.Replay.Serializer;
+using Branevia.HorizonChase.Replay.Util;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -170,5 +173,31 @@ public class ReplayTests
         Assert.True(ReplayManager.Platform.GetReplayData(Track, entry.PlatformUser, bytes => ghost = bytes));
         Online.Frames(() => ghost != null);
         Assert.Equal(local.ReplayData, ghost);
+    }
+
+    [Fact]
+    public void OnlineBoardAfterARaceWithoutAGhostRanksTheRace()
+    {
+        var user = Online.LaunchThroughSteam();
+        var game = Online.LoadRace(Track, "bliss");
+        Online.Finish(game);
+        for (int i = 0; i < 10; i++) Online.Frame(); // Steam answers the upload's calls
+        Assert.False(StaticData.HasReplayData);
+
+        // The results' online board (a screen the host doesn't hold yet, so its Awake is not run): its list as RefreshData asks for
+        // it and ShowResults ranks it before it is laid out.
+        var screen = new GameObject("ResultsOnline");
+        screen.SetActive(false);
+        var board = screen.AddComponent<ResultsOnlineViewModel>();
+        List<ReplayMetadata> listed = null;
+        ReplayManager.Platform.GetMetadata(StaticData.GhostFilter, StaticData.Race.ItemId, 1, 50, result => listed = result);
+        Online.Frames(() => listed != null);
+        ReplayUtils.CalculateLeaderboardPositions(listed, 1, 50);
+        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
+        typeof(ResultsOnlineViewModel).GetField("_lastResults", Private).SetValue(board, listed);
+        typeof(ResultsOnlineViewModel).GetMethod("SetNullPositionToRepeatedPlayer", Private).Invoke(board, null);
+
+        var entry = Assert.Single(listed);
+        Assert.Equal((1, user), (entry.PositionAtLeaderboard, entry.LocalUser));
     }
 }
