@@ -6,7 +6,8 @@ namespace Branevia.HorizonChase.Replay
 {
     /// <summary>
     /// One leaderboard entry of a track: who drove it, with which car and in what time. The replay
-    /// data itself is fetched separately through the platform user.
+    /// data itself is fetched separately through the platform user. A value: the game copies an
+    /// entry, changes the copy and writes it back.
     /// </summary>
     public struct ReplayMetadata
     {
