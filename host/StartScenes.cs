@@ -1,9 +1,11 @@
 // The start scenes (splash, title, UI and the main menu scenes), as the engine would read them from the scene files (the host plays the engine's part): plain objects, blank art.
 using System.Collections.Generic;
+using System.Reflection;
 using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.Base.Config;
 using Minofen.Dithering;
@@ -51,22 +53,126 @@ public static class StartScenes
         var root = new GameObject("UIRoot").transform;
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
         root.gameObject.AddComponent<UIStarter>();
-        new GameObject("DisableInputStateBased").AddComponent<DisableInputStateBased>();
-        RaceScene.Audio(); // the music player, as the race scenes have it
-        var events = new GameObject("EventSystem", typeof(EventSystem));
-        events.AddComponent<HorizonInputModule>();
+        UIServices(root);
 
         View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
         View(root, UILayers.Base, "PLAYERCOUNT_SELECTION");
-        View(root, UILayers.Popup, "POPUP_GENERIC").AddComponent<PopupGenericViewModel>().PopupData.Add(
-            new PopupBaseViewModel.PopupGenericDataEntry
-            {
-                Type = EPopupType.ExitGame, TitleLocalizationKey = "exit_game_title", TextLocalizationKey = "exit_game_text",
-                Commands = EPopupCommands.ConfirmCancel,
-            });
+        Popups(root);
         MenuScreens.Build(root);
         RaceScreens.Build(root);
         MapScenes.BuildScreens(root);
+    }
+
+    /// <summary>
+    /// The UI scene's managers: input blocking on screen changes, the music player, the EventSystem with the game's input module, the
+    /// button legends of each screen, the profile saved on pause, and the content downloads (live texts, what's new).
+    /// </summary>
+    static void UIServices(Transform root)
+    {
+        var blocker = new GameObject("DisableInputStateBased");
+        blocker.SetActive(false); // its Awake reads the list
+        // Back to the title: the key that went back must not claim the profile on the title at once.
+        blocker.AddComponent<DisableInputStateBased>().DelayList.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "TITLE", Delay = 0.5f });
+        blocker.SetActive(true);
+        RaceScene.Audio(); // the music player, as the race scenes have it
+        var events = new GameObject("EventSystem", typeof(EventSystem));
+        events.AddComponent<HorizonInputModule>();
+        events.AddComponent<InputModuleController>();
+
+        var legends = new GameObject("ScreenMappedActions");
+        legends.SetActive(false); // its PreLoad turns it on
+        legends.transform.SetParent(root, false);
+        legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
+        foreach (string state in new[]
+        {
+            "PLAYERCOUNT_SELECTION", "USER_LOGIN", "MODE_SELECTION", "CAMPAIGN_SELECTION", "CAMPAIGN", "TRACK_SELECTION",
+            "TOURNAMENT_SELECTION", "TOURNAMENT", "ENDURANCE_SELECTION", "ENDURANCE", "LIVE_TRIALS", "SEASON_SELECTION", "EXTRA_CAMPAIGN",
+            "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS",
+        })
+            Legends(legends, state, "select", "back");
+        foreach (string state in new[] { "CREDITS_MENU", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW" })
+            Legends(legends, state, "back");
+        // A popup's own legends (set as it wakes) give way to its state's list, raised once its view is up.
+        Legends(legends, "POPUP_GENERIC", "confirm", "cancel");
+        Legends(legends, "UNLOCK_POPUP", "confirm");
+        Legends(legends, "UNLOCK_POPUP_SPECIAL", "confirm");
+
+        new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
+        var content = new GameObject("ContentUpdater");
+        content.SetActive(false);
+        var updater = content.AddComponent<ContentUpdater>();
+        updater.Localization = content.AddComponent<LocalizationUpdater>();
+        updater.WhatIsNew = content.AddComponent<WhatIsNewUpdater>();
+        content.SetActive(true);
+    }
+
+    static void Legends(GameObject legends, string state, params string[] commands)
+    {
+        legends.GetComponent<ScreenMappedActionsManager>().KeyDisplayForStates.Add(
+            new ScreenMappedActionsManager.StateKeyDisplayMapItem { StateName = state, Commands = new List<string>(commands) });
+    }
+
+    /// <summary>
+    /// The popups with the data of each kind the game shows (title and text keys named after the kind, the commands its callers
+    /// answer), and the confirm/cancel buttons their legends press: the generic popup, and the unlock popups over the map.
+    /// </summary>
+    static void Popups(Transform root)
+    {
+        const EPopupCommands Ask = EPopupCommands.ConfirmCancel, Tell = EPopupCommands.Confirm;
+        var generic = View(root, UILayers.Popup, "POPUP_GENERIC");
+        var data = generic.AddComponent<PopupGenericViewModel>().PopupData;
+        foreach (EPopupType type in new[]
+        {
+            EPopupType.ExitGame, EPopupType.QuitGame, EPopupType.QuitTournament, EPopupType.QuitEndurance, EPopupType.RetryGame,
+            EPopupType.ResetInputBinding, EPopupType.ControllerDisconnectedOtherPlayersEnduranceInsideMenu,
+        })
+            data.Add(Popup(type, Ask));
+        foreach (EPopupType type in new[]
+        {
+            EPopupType.ReconfigurePlayers, EPopupType.WelcomeToEndurance, EPopupType.EnduranceMultiplayerEnter, EPopupType.EndurancePlayersNotInSave,
+            EPopupType.EndurancePlayersTurnedToAI, EPopupType.NetworkErrorLiveTrials, EPopupType.TrackNotAvailable,
+        })
+            data.Add(Popup(type, Tell));
+        // A new resolution stays only when confirmed: the countdown's end cancels, which rolls it back.
+        var resolution = Popup(EPopupType.Resolution, Ask);
+        resolution.ShowCountdown = true;
+        resolution.CountdownSeconds = 15f;
+        data.Add(resolution);
+        PopupButtons(generic, "confirm", "Confirm", "cancel", "Cancel");
+
+        var unlock = View(root, UILayers.OptionsUnlocksDefeat, "UNLOCK_POPUP");
+        data = unlock.AddComponent<PopupUnlockEvent>().PopupData;
+        foreach (EPopupType type in new[] { EPopupType.EventUnlockCup, EPopupType.EventUnlockBonus, EPopupType.FinalCityUnlocked, EPopupType.TournamentCupUnlocked })
+            data.Add(Popup(type, Tell));
+        PopupButtons(unlock, "confirm", "Confirm");
+        var special = View(root, UILayers.OptionsUnlocksDefeat, "UNLOCK_POPUP_SPECIAL");
+        data = special.AddComponent<PopupUnlockEventSpecial>().PopupData;
+        foreach (EPopupType type in new[] { EPopupType.EnduranceUnlocked, EPopupType.TournamentUnlocked, EPopupType.LiveTrialsUnlocked, EPopupType.UnlockExtras, EPopupType.CheatEnabled })
+            data.Add(Popup(type, Tell));
+        PopupButtons(special, "confirm", "Confirm");
+    }
+
+    /// <summary>Keys named after the kind: ExitGame -> exit_game_title, exit_game_text.</summary>
+    static PopupBaseViewModel.PopupGenericDataEntry Popup(EPopupType type, EPopupCommands commands)
+    {
+        string key = System.Text.RegularExpressions.Regex.Replace(type.ToString(), "(?<=.)([A-Z])", "_$1").ToLowerInvariant();
+        return new PopupBaseViewModel.PopupGenericDataEntry { Type = type, TitleLocalizationKey = key + "_title", TextLocalizationKey = key + "_text", Commands = commands };
+    }
+
+    /// <summary>The focused player's legend buttons of a screen: pairs of legend id and the view model's method it calls.</summary>
+    static void PopupButtons(GameObject view, params string[] pairs)
+    {
+        var buttons = new GameObject("Buttons");
+        buttons.transform.SetParent(view.transform, false);
+        buttons.AddComponent<ScreenMappedActionsRoot>().TargetPlayer = ETargetPlayer.FocusedPlayer;
+        for (int i = 0; i < pairs.Length; i += 2)
+        {
+            var button = new GameObject(pairs[i]);
+            button.transform.SetParent(buttons.transform, false);
+            var action = button.AddComponent<ScreenMappedAction>();
+            action.KeyDisplayCommand = pairs[i];
+            typeof(Branevia.UI.MVVM.CommandBinding).GetField("_methodName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(action, pairs[i + 1]);
+        }
     }
 
     /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>

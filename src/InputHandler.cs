@@ -297,6 +297,16 @@ public class InputHandler : MonoBehaviour
         }
 
         CheckFocusedDeviceType();
+
+        // The UI's navigation (the EventSystem's input module) reads the focused menu actions, keys included.
+        var module = UIUtils.InControlInputModule;
+        if (module != null)
+        {
+            var menu = FocusedMenuInputActions;
+            module.MoveAction = menu.Movement;
+            module.SubmitAction = menu.Submit;
+            module.CancelAction = menu.Cancel;
+        }
     }
 
     private void HandleViewStateChange(string fromState, string toState, int layer, object context)

@@ -49,24 +49,71 @@ public class UiFlowTests
         Assert.Equal(new[] { "TITLE" }, UIStateManager.CurrentStack());
     }
 
+    static void Tap(KeyCode key)
+    {
+        Keys.Press(key);
+        PlayerLoop.Frame();
+        Keys.Release(key);
+    }
+
     [Fact]
-    public void EscapeOnTitle_OpensTheExitPopupAboveIt_AndCancelClosesIt()
+    public void EscapeOnTitle_OpensTheExitPopupAboveIt_AndEscapeAnswersIt()
     {
         Chain.ToTitle();
-        Keys.Press(KeyCode.Escape);
-        PlayerLoop.Frame();
-        Keys.Release(KeyCode.Escape);
+        Tap(KeyCode.Escape);
 
         Assert.Equal("POPUP_GENERIC", UIManager().OrderedStates[UILayers.Popup]);
         Assert.Equal("TITLE", Chain.TopState);
         var popup = GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>();
         Assert.Equal(TextLocalization.Localize("exit_game_title"), popup.Title.Value);
 
-        popup.Cancel();
+        // The popup holds keys back a moment as it opens; then its cancel legend takes Escape.
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Escape);
         Chain.Frames(2);
         Assert.Null(UIManager().OrderedStates[UILayers.Popup]);
         Assert.False(popup.gameObject.activeSelf);
-        Assert.Equal(UILayers.Base, UIStateManager.GetTopActiveLayer());
+        Assert.Equal("TITLE", Chain.TopState);
+    }
+
+    [Fact]
+    public void ANewResolutionIsKeptByReturnOnItsPopup_AndRolledBackWhenTheCountdownEnds()
+    {
+        Chain.ToTitle();
+        bool kept = false, rolledBack = false;
+        UIStateManager.ShowGenericPopup(EPopupType.Resolution, () => kept = true, () => rolledBack = true, null);
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Return);
+        Chain.Frames(2);
+        Assert.True(kept);
+        Assert.Null(UIManager().OrderedStates[UILayers.Popup]);
+
+        UIStateManager.ShowGenericPopup(EPopupType.Resolution, () => kept = false, () => rolledBack = true, null);
+        Chain.Frames(60 * 14);
+        Assert.False(rolledBack);
+        Assert.True(Chain.Run(() => rolledBack, 120));
+        Assert.True(kept);
+    }
+
+    [Fact]
+    public void BackToTitle_TheKeyThatWentBackDoesNotClaimTheProfileAgain()
+    {
+        Chain.ToTitle();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+
+        // The player-count screen goes back on the frame its cancel key (Backspace) is down, and the title reads any key.
+        Keys.Press(KeyCode.Backspace);
+        UIStateManager.ShowPrevious();
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Backspace);
+        Chain.Frames(2);
+        Assert.Equal("TITLE", Chain.TopState);
+        Assert.Null(InputHandler.Instance.CurrentSaveDataUser);
+
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
     }
 
     static Branevia.UI.Base.UIManager UIManager() => Branevia.UI.Base.UIManager.Instance;
