@@ -35,10 +35,15 @@ static class Chain
         UIStateManager.ClearStack();
     }
 
-    /// <summary>A fresh start as the host makes it: the start scenes registered, the initializers run and "splash" asked for.</summary>
-    public static void Start()
+    /// <summary>
+    /// A fresh start as the host makes it: the start scenes registered, the initializers run and "splash" asked for; a restart keeps
+    /// the last run's saves.
+    /// </summary>
+    public static void Start(bool keepSaves = false)
     {
+        string saves = Application.persistentDataPath;
         Reset();
+        if (keepSaves) Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
         StartScenes.Register();
         PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         SceneManager.LoadScene(0);
@@ -62,9 +67,9 @@ static class Chain
     }
 
     /// <summary>The start chain up to the launch check, then behind it on to the title screen, ready for a key.</summary>
-    public static TitleViewModel ToTitle()
+    public static TitleViewModel ToTitle(bool keepSaves = false)
     {
-        Start();
+        Start(keepSaves);
         PlayerLoop.RunUntil(() => PlayerLoop.QuitRequested, 600);
         PassLaunchCheck();
         var title = GameObject.Find("UIRoot").GetComponentInChildren<TitleViewModel>(true);

@@ -30,23 +30,28 @@ public class ContentTests : IDisposable
     }
 
     [Fact]
-    public void ContentUpdaterWaitsForSteamThenAppliesLocalizationAndWhatIsNew()
+    public void TheUiScenesContentUpdaterWaitsForSteamThenAppliesLocalizationAndWhatIsNew()
     {
         using var web = new LocalWeb()
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nwhat_is_new_title_steam,Fresh Tracks\n"))
             .Serve("/what_is_new_steam.jpg", LocalWeb.Png(512, 256));
-        Play.Launch();
+        var logs = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => logs.Add(message);
+        Application.logMessageReceived += onLog;
+        try
+        {
+            // The launch check refuses: no Steam, so nothing is asked for, and the season data waits for the texts.
+            Chain.Start();
+            PlayerLoop.RunUntil(() => PlayerLoop.QuitRequested, 600);
+            Assert.Empty(web.Asked("/localigation"));
+            Assert.Contains("[SeasonDataDownloadRoutine] Waiting for Localization", logs);
 
-        var holder = new GameObject("ContentUpdater");
-        var updater = holder.AddComponent<ContentUpdater>();
-        updater.Localization = holder.AddComponent<LocalizationUpdater>();
-        updater.WhatIsNew = holder.AddComponent<WhatIsNewUpdater>();
-        Play.Frames(30);
-        Assert.Empty(web.Asked("/localigation"));
-
-        PlatformManagerSteam.SteamApiReady = true; // as behind a passed launch check
-        Assert.True(LocalWeb.Until(WhatIsNewUpdater.IsWhatIsNewImageReady));
+            Chain.PassLaunchCheck();
+            Assert.True(LocalWeb.Until(WhatIsNewUpdater.IsWhatIsNewImageReady));
+        }
+        finally { Application.logMessageReceived -= onLog; }
         Assert.True(LocalizationUpdater.IsLocalizationLoaded());
+        Assert.Contains("[SeasonDataDownloadRoutine] Localization Loading Finished", logs);
 
         var view = new GameObject("WHAT_IS_NEW");
         view.SetActive(false);

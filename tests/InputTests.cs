@@ -13,6 +13,7 @@ using Branevia.UI.Base.Config;
 using InControl;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -27,42 +28,29 @@ public class InputTests : System.IDisposable
         (InputHandler.Instance?.Platform as PcInputPlatform)?.LogoutAllUsers();
     }
 
-    /// <summary>Starts the UI preloader (which creates InputHandler and its PC platform) under the screens the input code opens.</summary>
+    /// <summary>
+    /// The host's start, behind the launch check, up to the title (the UI scene's input module, legends and popups, the input hub and
+    /// its PC platform with the default profile logged in); a restart keeps the saves. The screens the input code opens that the
+    /// host's UI scene doesn't hold yet go under a root of their own, preloaded as the UI root's are.
+    /// </summary>
     static PcInputPlatform StartGame(bool restart = false)
     {
-        if (restart) PlayerLoop.Reset(); else Fresh.Start();
-        foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
-        for (int layer = 0; layer < UIManager.LayerCount; layer++) UIManager.Instance.DisableLayer(layer);
-        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
-        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly, RuntimeInitializeLoadType.AfterSceneLoad); // as after the first scene
-        var root = new GameObject("UIRoot").transform;
+        Chain.ToTitle(restart);
+        var root = new GameObject("InputScreens").transform;
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
-        root.gameObject.AddComponent<DisableInputStateBased>();
-        new GameObject("EventSystem", typeof(EventSystem)).AddComponent<HorizonInputModule>();
-        var legends = new GameObject("Legends");
-        legends.SetActive(false); // its PreLoad turns it on
-        legends.transform.SetParent(root, false);
-        legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
-        View(root, UILayers.UserLogin, "USER_LOGIN").AddComponent<UserLoginViewModel>();
-        View(root, UILayers.OptionsUnlocksDefeat, "OPTIONS_CONTROLS").AddComponent<ControlsOptionsViewModel>();
+        View(root, UILayers.UserLogin, "USER_LOGIN")?.AddComponent<UserLoginViewModel>();
+        View(root, UILayers.OptionsUnlocksDefeat, "OPTIONS_CONTROLS")?.AddComponent<ControlsOptionsViewModel>();
         View(root, UILayers.Base, "CAR_SELECTION");
-        View(root, UILayers.Popup, "POPUP_GENERIC").AddComponent<PopupGenericViewModel>().PopupData.Add(new PopupBaseViewModel.PopupGenericDataEntry
-            { Type = EPopupType.ReconfigurePlayers, TitleLocalizationKey = "reconfigure_players_title", TextLocalizationKey = "reconfigure_players_text", Commands = EPopupCommands.Confirm });
-        Frames(4);
-        StaticData.HasLoadedMainScenes = true;
-        Frames(1); // the platform logs in the default profile
+        UIPreLoader.IsDone = false;
+        Assert.True(Chain.Run(() => UIPreLoader.IsDone, 10));
         return (PcInputPlatform)InputHandler.Instance.Platform;
     }
 
+    /// <summary>A screen, unless the host's UI scene already shows the state.</summary>
     static GameObject View(Transform parent, int layer, string state)
     {
-        var go = new GameObject(state);
-        go.transform.SetParent(parent, false);
-        var configuration = go.AddComponent<ViewConfiguration>();
-        configuration.Layer = layer;
-        configuration.ShowOnStateList.Add(state);
-        go.AddComponent<HorizonChaseView>();
-        return go;
+        bool shown = GameObject.Find("UIRoot").GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state));
+        return shown ? null : StartScenes.View(parent, layer, state);
     }
 
     // The licence check has asked to quit (it stays in force), so frames are run one by one.
@@ -106,6 +94,33 @@ public class InputTests : System.IDisposable
         Assert.Equal(1f, WhileHeld(() => InputHandler.Instance.GetAcceleration(0), KeyCode.W));
         Assert.Equal(0f, InputHandler.Instance.GetAcceleration(0));
         Assert.Equal(0f, InputHandler.Instance.GetSteeringAxis(1));
+    }
+
+    [Fact]
+    public void ArrowsAndReturnDriveAMenuThroughTheFocusedMenuActions()
+    {
+        StartGame();
+        Tap(KeyCode.Return); // the title takes the key: on to the player count
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION" && !InputHandler.IsInputBlocked, 60));
+        // Two buttons of the menu, one above the other.
+        var screen = GameObject.Find("PLAYERCOUNT_SELECTION").transform;
+        Button top = MenuButton(screen, "top"), bottom = MenuButton(screen, "bottom");
+        top.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = bottom };
+        int pressed = 0;
+        bottom.onClick.AddListener(() => pressed++);
+        top.Select();
+
+        Tap(KeyCode.DownArrow);
+        Assert.Same(bottom.gameObject, EventSystem.current.currentSelectedGameObject);
+        Tap(KeyCode.Return);
+        Assert.Equal(1, pressed);
+    }
+
+    static Button MenuButton(Transform screen, string name)
+    {
+        var button = new GameObject(name).AddComponent<Button>();
+        button.transform.SetParent(screen, false);
+        return button;
     }
 
     [Fact]
