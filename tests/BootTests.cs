@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Platform.Pc;
@@ -7,6 +8,7 @@ using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.Platform.Steam;
 using Branevia.UI.Base;
+using Branevia.UI.Base.Config;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -90,6 +92,13 @@ static class Chain
     }
 
     public static string TopState => UIManager.Instance.OrderedStates[0];
+
+    /// <summary>A screen for the state, unless the host's UI scene already has one (null then).</summary>
+    public static GameObject Screen(Transform parent, int layer, string state)
+    {
+        bool shown = GameObject.Find("UIRoot").GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state));
+        return shown ? null : StartScenes.View(parent, layer, state);
+    }
 }
 
 public class BootTests

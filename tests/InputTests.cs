@@ -38,19 +38,12 @@ public class InputTests : System.IDisposable
         Chain.ToTitle(restart);
         var root = new GameObject("InputScreens").transform;
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
-        View(root, UILayers.UserLogin, "USER_LOGIN")?.AddComponent<UserLoginViewModel>();
-        View(root, UILayers.OptionsUnlocksDefeat, "OPTIONS_CONTROLS")?.AddComponent<ControlsOptionsViewModel>();
-        View(root, UILayers.Base, "CAR_SELECTION");
+        Chain.Screen(root, UILayers.UserLogin, "USER_LOGIN")?.AddComponent<UserLoginViewModel>();
+        Chain.Screen(root, UILayers.OptionsUnlocksDefeat, "OPTIONS_CONTROLS")?.AddComponent<ControlsOptionsViewModel>();
+        Chain.Screen(root, UILayers.Base, "CAR_SELECTION");
         UIPreLoader.IsDone = false;
         Assert.True(Chain.Run(() => UIPreLoader.IsDone, 10));
         return (PcInputPlatform)InputHandler.Instance.Platform;
-    }
-
-    /// <summary>A screen, unless the host's UI scene already shows the state.</summary>
-    static GameObject View(Transform parent, int layer, string state)
-    {
-        bool shown = GameObject.Find("UIRoot").GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state));
-        return shown ? null : StartScenes.View(parent, layer, state);
     }
 
     // The licence check has asked to quit (it stays in force), so frames are run one by one.

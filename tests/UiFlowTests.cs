@@ -28,7 +28,7 @@ public class UiFlowTests
         Chain.ToTitle();
         var root = GameObject.Find("UIRoot").transform;
         foreach (var state in new[] { "MODE_SELECTION", "TOURNAMENT_SELECTION", "TOURNAMENT", "CAR_SELECTION" })
-            StartScenes.View(root, UILayers.Base, state);
+            Chain.Screen(root, UILayers.Base, state);
         Assert.Equal("PLAYERCOUNT_SELECTION", Next());
         UIStateManager.ChangeState("MODE_SELECTION");
         StaticData.SelectGameMode(EGameMode.Tournament);
