@@ -1,3 +1,4 @@
+using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
@@ -6,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>J26: UIStateManager's navigation table and its generic popup, on the UI the start chain builds.</summary>
+/// <summary>J26: UIStateManager's navigation table, its popups answered by keys, the transition delays and the save on pause, on the UI the start chain builds.</summary>
 public class UiFlowTests
 {
     static string Next()
@@ -114,6 +115,22 @@ public class UiFlowTests
         Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
         Tap(KeyCode.Return);
         Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+    }
+
+    [Fact]
+    public void PausingTheApp_SavesTheProfile()
+    {
+        Chain.ToTitle();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => UserProfilePersistence.Instance.UserProfileReady, 30));
+        UserProfilePersistence.Instance.UserProfile.LastChosenCar = "bliss";
+        PlayerLoop.SendApplicationPause(true);
+        Chain.Frames(2);
+
+        // As after a restart: the profile read back from the save.
+        typeof(UserProfilePersistence).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        UserProfilePersistence.Instance.Load(InputHandler.Instance.Platform.DefaultUser);
+        Assert.Equal("bliss", UserProfilePersistence.Instance.UserProfile.LastChosenCar);
     }
 
     static Branevia.UI.Base.UIManager UIManager() => Branevia.UI.Base.UIManager.Instance;
