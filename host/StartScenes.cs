@@ -155,7 +155,7 @@ public static class StartScenes
     /// <summary>Keys named after the kind: ExitGame -> exit_game_title, exit_game_text.</summary>
     static PopupBaseViewModel.PopupGenericDataEntry Popup(EPopupType type, EPopupCommands commands)
     {
-        string key = System.Text.RegularExpressions.Regex.Replace(type.ToString(), "(?<=.)([A-Z])", "_$1").ToLowerInvariant();
+        string key = System.Text.RegularExpressions.Regex.Replace(type.ToString(), "(?<=[a-z])([A-Z])", "_$1").ToLowerInvariant();
         return new PopupBaseViewModel.PopupGenericDataEntry { Type = type, TitleLocalizationKey = key + "_title", TextLocalizationKey = key + "_text", Commands = commands };
     }
 
