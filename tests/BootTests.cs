@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Platform.Pc;
@@ -7,6 +8,7 @@ using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.Platform.Steam;
 using Branevia.UI.Base;
+using Branevia.UI.Base.Config;
 using Steamworks;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -35,10 +37,15 @@ static class Chain
         UIStateManager.ClearStack();
     }
 
-    /// <summary>A fresh start as the host makes it: the start scenes registered, the initializers run and "splash" asked for.</summary>
-    public static void Start()
+    /// <summary>
+    /// A fresh start as the host makes it: the start scenes registered, the initializers run and "splash" asked for; a restart keeps
+    /// the last run's saves.
+    /// </summary>
+    public static void Start(bool keepSaves = false)
     {
+        string saves = Application.persistentDataPath;
         Reset();
+        if (keepSaves) Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
         StartScenes.Register();
         PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         SceneManager.LoadScene(0);
@@ -62,9 +69,9 @@ static class Chain
     }
 
     /// <summary>The start chain up to the launch check, then behind it on to the title screen, ready for a key.</summary>
-    public static TitleViewModel ToTitle()
+    public static TitleViewModel ToTitle(bool keepSaves = false)
     {
-        Start();
+        Start(keepSaves);
         PlayerLoop.RunUntil(() => PlayerLoop.QuitRequested, 600);
         PassLaunchCheck();
         var title = GameObject.Find("UIRoot").GetComponentInChildren<TitleViewModel>(true);
@@ -85,6 +92,13 @@ static class Chain
     }
 
     public static string TopState => UIManager.Instance.OrderedStates[0];
+
+    /// <summary>A screen for the state, unless the host's UI scene already has one (null then).</summary>
+    public static GameObject Screen(Transform parent, int layer, string state)
+    {
+        bool shown = GameObject.Find("UIRoot").GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state));
+        return shown ? null : StartScenes.View(parent, layer, state);
+    }
 }
 
 public class BootTests

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
@@ -6,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>J26: UIStateManager's navigation table and its generic popup, on the UI the start chain builds.</summary>
+/// <summary>J26: UIStateManager's navigation table, its popups answered by keys, the transition delays and the save on pause, on the UI the start chain builds.</summary>
 public class UiFlowTests
 {
     static string Next()
@@ -28,7 +29,7 @@ public class UiFlowTests
         Chain.ToTitle();
         var root = GameObject.Find("UIRoot").transform;
         foreach (var state in new[] { "MODE_SELECTION", "TOURNAMENT_SELECTION", "TOURNAMENT", "CAR_SELECTION" })
-            StartScenes.View(root, UILayers.Base, state);
+            Chain.Screen(root, UILayers.Base, state);
         Assert.Equal("PLAYERCOUNT_SELECTION", Next());
         UIStateManager.ChangeState("MODE_SELECTION");
         StaticData.SelectGameMode(EGameMode.Tournament);
@@ -49,24 +50,87 @@ public class UiFlowTests
         Assert.Equal(new[] { "TITLE" }, UIStateManager.CurrentStack());
     }
 
+    static void Tap(KeyCode key)
+    {
+        Keys.Press(key);
+        PlayerLoop.Frame();
+        Keys.Release(key);
+    }
+
     [Fact]
-    public void EscapeOnTitle_OpensTheExitPopupAboveIt_AndCancelClosesIt()
+    public void EscapeOnTitle_OpensTheExitPopupAboveIt_AndEscapeAnswersIt()
     {
         Chain.ToTitle();
-        Keys.Press(KeyCode.Escape);
-        PlayerLoop.Frame();
-        Keys.Release(KeyCode.Escape);
+        Tap(KeyCode.Escape);
 
         Assert.Equal("POPUP_GENERIC", UIManager().OrderedStates[UILayers.Popup]);
         Assert.Equal("TITLE", Chain.TopState);
         var popup = GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>();
         Assert.Equal(TextLocalization.Localize("exit_game_title"), popup.Title.Value);
 
-        popup.Cancel();
+        // The popup holds keys back a moment as it opens; then its cancel legend takes Escape.
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Escape);
         Chain.Frames(2);
         Assert.Null(UIManager().OrderedStates[UILayers.Popup]);
         Assert.False(popup.gameObject.activeSelf);
-        Assert.Equal(UILayers.Base, UIStateManager.GetTopActiveLayer());
+        Assert.Equal("TITLE", Chain.TopState);
+    }
+
+    [Fact]
+    public void ANewResolutionIsKeptByReturnOnItsPopup_AndRolledBackWhenTheCountdownEnds()
+    {
+        Chain.ToTitle();
+        bool kept = false, rolledBack = false;
+        UIStateManager.ShowGenericPopup(EPopupType.Resolution, () => kept = true, () => rolledBack = true, null);
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Return);
+        Chain.Frames(2);
+        Assert.True(kept);
+        Assert.Null(UIManager().OrderedStates[UILayers.Popup]);
+
+        UIStateManager.ShowGenericPopup(EPopupType.Resolution, () => kept = false, () => rolledBack = true, null);
+        Chain.Frames(60 * 14);
+        Assert.False(rolledBack);
+        Assert.True(Chain.Run(() => rolledBack, 120));
+        Assert.True(kept);
+    }
+
+    [Fact]
+    public void BackToTitle_TheKeyThatWentBackDoesNotClaimTheProfileAgain()
+    {
+        Chain.ToTitle();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+
+        // The player-count screen goes back on the frame its cancel key (Backspace) is down, and the title reads any key.
+        Keys.Press(KeyCode.Backspace);
+        UIStateManager.ShowPrevious();
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Backspace);
+        Chain.Frames(2);
+        Assert.Equal("TITLE", Chain.TopState);
+        Assert.Null(InputHandler.Instance.CurrentSaveDataUser);
+
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 60));
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+    }
+
+    [Fact]
+    public void PausingTheApp_SavesTheProfile()
+    {
+        Chain.ToTitle();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => UserProfilePersistence.Instance.UserProfileReady, 30));
+        UserProfilePersistence.Instance.UserProfile.LastChosenCar = "bliss";
+        PlayerLoop.SendApplicationPause(true);
+        Chain.Frames(2);
+
+        // As after a restart: the profile read back from the save.
+        typeof(UserProfilePersistence).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        UserProfilePersistence.Instance.Load(InputHandler.Instance.Platform.DefaultUser);
+        Assert.Equal("bliss", UserProfilePersistence.Instance.UserProfile.LastChosenCar);
     }
 
     static Branevia.UI.Base.UIManager UIManager() => Branevia.UI.Base.UIManager.Instance;
