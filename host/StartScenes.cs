@@ -92,10 +92,6 @@ public static class StartScenes
             Legends(legends, state, "select", "back");
         foreach (string state in new[] { "CREDITS_MENU", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW" })
             Legends(legends, state, "back");
-        // A popup's own legends (set as it wakes) give way to its state's list, raised once its view is up.
-        Legends(legends, "POPUP_GENERIC", "confirm", "cancel");
-        Legends(legends, "UNLOCK_POPUP", "confirm");
-        Legends(legends, "UNLOCK_POPUP_SPECIAL", "confirm");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
         var content = new GameObject("ContentUpdater");

@@ -187,17 +187,19 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
 
         private void OnEnable()
         {
-            UIManager.Instance.OnAfterViewStateChange += OnAfterViewStateChange;
+            UIManager.Instance.OnBeforeViewStateChange += OnBeforeViewStateChange;
         }
 
         private void OnDisable()
         {
-            UIManager.Instance.OnAfterViewStateChange -= OnAfterViewStateChange;
+            UIManager.Instance.OnBeforeViewStateChange -= OnBeforeViewStateChange;
         }
 
-        private void OnAfterViewStateChange(string fromState, string toState, int layer, object context)
+        // Before the new state's views are enabled, so that the legends they toggle in OnEnable stay.
+        private void OnBeforeViewStateChange(string fromState, string toState, int layer, object context)
         {
-            var states = UIManager.Instance.OrderedStates;
+            var states = new List<string>(UIManager.Instance.OrderedStates);
+            states[layer] = toState == UIManager.NoState ? null : toState;
             for (int l = states.Count - 1; l >= 0; l--)
             {
                 // Layer 0 is never skipped, so the loop always refreshes once even when every
