@@ -11,7 +11,7 @@ namespace UnityEngine.StandIn
     /// <summary>
     /// Plays the engine's part. A frame: input, clock (FrameStep, default 1/60 s), scene loads asked for before, Start of behaviours
     /// enabled since (those enabled later in the frame start next frame; Update and LateUpdate wait for Start), FixedUpdate every
-    /// Time.fixedDeltaTime of game time, Update, Invoke and coroutines, LateUpdate, cameras' OnPreRender/OnPostRender,
+    /// Time.fixedDeltaTime of game time, Update, Invoke and coroutines, animators and animation events, LateUpdate, cameras' OnPreRender/OnPostRender,
     /// WaitForEndOfFrame coroutines, then the objects given to Destroy. An exception in a message is logged and the frame goes on.
     /// </summary>
     public static class PlayerLoop
@@ -108,6 +108,8 @@ namespace UnityEngine.StandIn
                 RunStarts();
                 Each(m => m.Update);
                 Resume(false);
+                Animator.UpdateGraphs();
+                Animation.SendEvents();
                 Each(m => m.LateUpdate);
                 Render();
                 Resume(true);
@@ -296,7 +298,7 @@ namespace UnityEngine.StandIn
 
         static void Deactivate(GameObject go)
         {
-            foreach (var c in go.m_Components.ToArray()) if (c is MonoBehaviour mb) { Disable(mb); StopAll(mb); }
+            foreach (var c in go.m_Components.ToArray()) if (c is MonoBehaviour mb) { Disable(mb); StopAll(mb); } else if (c is Animator a) a.Deactivated();
             foreach (var child in go.transform.m_Children.ToArray()) Deactivate(child.gameObject);
         }
 
