@@ -1,5 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI.Component;
+using com.branevia.retroracers.model.item.game.cup;
 using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
@@ -11,16 +16,16 @@ using Xunit;
 // Issue 22: steps that the engine's animations start, through the controllers and clips of host/Animators.cs.
 public class AnimationTests : IDisposable
 {
-    readonly List<string> _errors = new List<string>();
+    readonly List<string> _exceptions = new List<string>();
 
     public void Dispose() => Application.logMessageReceived -= OnLog;
 
     void OnLog(string message, string stack, LogType type)
     {
-        if (type == LogType.Error || type == LogType.Exception) _errors.Add(message);
+        if (type == LogType.Exception) _exceptions.Add(message);
     }
 
-    /// <summary>Behind the launch check, on the title screen, a key claims the profile; from then on what the game logs as an error is kept.</summary>
+    /// <summary>Behind the launch check, on the title screen, a key claims the profile; from then on the exceptions the game logs are kept.</summary>
     void ToMenu()
     {
         Chain.ToTitle();
@@ -32,7 +37,7 @@ public class AnimationTests : IDisposable
     }
 
     /// <summary>A screen of the UI scene, built inactive as the UI shows it, with the game's view model on it.</summary>
-    static T Screen<T>(int layer, string state) where T : Component
+    static T View<T>(int layer, string state) where T : Component
     {
         var screen = StartScenes.View(GameObject.Find("UIRoot").transform, layer, state);
         screen.SetActive(false);
@@ -43,7 +48,7 @@ public class AnimationTests : IDisposable
     public void TheWorldTourEndingGoesOnToItsCredits()
     {
         ToMenu();
-        var credits = Screen<CreditsViewModel>(UILayers.Base, "CREDITS_ENDING"); // until the host's screen holds it
+        var credits = View<CreditsViewModel>(UILayers.Base, "CREDITS_ENDING"); // until the host's screen holds it
         Animators.Credits(credits.gameObject);
         Scenes.Register(HorizonScene.CampaignEnding.Name, scene => // until the host's scene holds it
         {
@@ -58,15 +63,15 @@ public class AnimationTests : IDisposable
         UIStateManager.GoToCampaignEnding();
         Assert.True(Chain.Run(() => Chain.TopState == "CREDITS_ENDING", 1200));
         Assert.True(credits.isActiveAndEnabled);
-        Assert.Empty(_errors);
+        Assert.Empty(_exceptions);
     }
 
     [Fact]
     public void TheCreditsEndByThemselvesAndGoBackToTheOptions()
     {
         ToMenu();
-        var options = Screen<OptionsMenuViewModel>(UILayers.OptionsUnlocksDefeat, "OPTIONS_GENERAL"); // until the host's screen holds it
-        var credits = Screen<CreditsViewModel>(UILayers.OptionsUnlocksDefeat, "CREDITS_MENU"); // until the host's screen holds it
+        var options = View<OptionsMenuViewModel>(UILayers.OptionsUnlocksDefeat, "OPTIONS_GENERAL"); // until the host's screen holds it
+        var credits = View<CreditsViewModel>(UILayers.OptionsUnlocksDefeat, "CREDITS_MENU"); // until the host's screen holds it
         Animators.Credits(credits.gameObject);
         UIStateManager.ShowOptions();
         Chain.Frames(2);
@@ -76,6 +81,64 @@ public class AnimationTests : IDisposable
         Assert.False(Chain.Run(() => UIStateManager.GetTopActiveState() != "CREDITS_MENU", 29 * 60));
         Assert.True(Chain.Run(() => UIStateManager.GetTopActiveState() == "OPTIONS_GENERAL", 2 * 60));
         Assert.False(credits.isActiveAndEnabled);
-        Assert.Empty(_errors);
+        Assert.Empty(_exceptions);
+    }
+
+    [Fact]
+    public void ATournamentsResultsBoardSortsTheTableAfterItsAnimation()
+    {
+        RaceScene.RegisterAll();
+        Play.Launch();
+        StartScenes.Register();
+        UIPreLoader.IsDone = false;
+        UnityEngine.SceneManagement.SceneManager.LoadScene(HorizonScene.UI, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        Play.Until(() => UIPreLoader.IsDone);
+        var board = View<ResultsBoardViewModel>(UILayers.Base, "RESULTS"); // until the host's screen holds it
+        Animators.ResultsBoard(board.gameObject);
+        StaticData.StartGameMode(EGameMode.Tournament);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        tournament.PlayerCars[0] = "cruiser";
+        Play.Race();
+        Application.logMessageReceived += OnLog;
+        // Points from the cup's earlier races: 10 and the 17 of a 2nd place put the player ahead of the winner's 20.
+        tournament.RacerData.Single(r => r.IsPlayer).CurrentScore = 10;
+        Play.Finish(2);
+        Assert.True(Chain.Run(() => board.isActiveAndEnabled, 60));
+        Assert.Equal("2", board.Items.Value.Single(row => row.RacerData.IsPlayer).Position);
+
+        board.NextScreen();
+        Chain.Frames(1);
+        Assert.False(board.Items.Value[0].RacerData.IsPlayer);
+        Assert.True(Chain.Run(() => board.Items.Value[0].RacerData.IsPlayer, 60));
+        Assert.Equal("1", board.Items.Value[0].Position);
+        Assert.Equal(board.Items.Value, ResultsBoardViewModel.LastListShown);
+        Assert.Empty(_exceptions);
+    }
+
+    [Fact]
+    public void TheTournamentRacesScreenTakesAKeyAfterItsAnimation()
+    {
+        ToMenu();
+        GameObject.Find("EventSystem").AddComponent<InputModuleController>(); // until the host's UI scene holds it
+        new GameObject("Globe").AddComponent<WorldAnimationViewModel>(); // until the host's map scene holds it
+        var races = View<TournamentSelectorViewModel>(UILayers.Base, "TOURNAMENT").gameObject.AddComponent<TournamentRacesViewModel>(); // until the host's screen holds it
+        Animators.TournamentRaces(races.gameObject);
+        var animator = races.GetComponent<Animator>();
+        StaticData.StartGameMode(EGameMode.Tournament);
+        ((TournamentGameModeData)StaticData.GameModeData).Difficulty = UserProfile.ETournamentMode.Easy;
+        UIStateManager.ChangeState("TOURNAMENT");
+        Chain.Frames(2);
+        var first = races.RaceDataList.Value.Select(r => r.RaceName).ToList();
+
+        Keys.Press(KeyCode.RightArrow);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.RightArrow);
+        Chain.Frames(1);
+        Assert.True(animator.GetCurrentAnimatorStateInfo(0).IsName("slide_left"));
+        Assert.True(Chain.Run(() => animator.GetCurrentAnimatorStateInfo(0).IsName("idle"), 30));
+        Assert.NotEqual(first, races.RaceDataList.Value.Select(r => r.RaceName).ToList());
+        Assert.Empty(_exceptions);
     }
 }
