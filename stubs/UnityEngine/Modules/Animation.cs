@@ -36,13 +36,13 @@ namespace UnityEngine
         /// <summary>Sends the events whose time lies in (from, to] (clip seconds; a looping clip repeats them every length) to the object.</summary>
         internal void SendEvents(GameObject target, float from, float to, bool loop)
         {
-            if (m_Events.Count == 0 || to <= from) return;
+            if (m_Events.Count == 0 || to <= from || target == null) return;
             int first = loop && length > 0f ? Mathf.FloorToInt(from / length) : 0, last = loop && length > 0f ? Mathf.FloorToInt(to / length) : 0;
             for (int k = first; k <= last; k++)
                 foreach (var evt in m_Events.ToArray())
                 {
                     float t = k * length + evt.time;
-                    if (t > from && t <= to && target != null) evt.Send(target, this);
+                    if (t > from && t <= to) evt.Send(target, this);
                 }
         }
     }
@@ -204,7 +204,8 @@ namespace UnityEngine
         {
             s_Graphs.RemoveAll(a => a == null);
             foreach (var animator in s_Graphs.ToArray())
-                if (animator != null && animator.isActiveAndEnabled) animator.Update(Time.deltaTime);
+                if (animator != null && animator.isActiveAndEnabled)
+                    try { animator.Update(Time.deltaTime); } catch (Exception e) { Debug.LogException(e); }
         }
 
         /// <summary>Its object was deactivated: the graph starts again from the default state, with its parameters forgotten.</summary>
@@ -295,12 +296,12 @@ namespace UnityEngine
             set { bool unused = enabled; Rebase(); m_Enabled = value; }
         }
 
-        private bool Loops { get { WrapMode mode = wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : m_Owner.wrapMode; return mode == WrapMode.Loop || mode == WrapMode.PingPong; } }
+        private WrapMode Mode { get { return wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : m_Owner.wrapMode; } }
+        private bool Loops { get { return Mode == WrapMode.Loop || Mode == WrapMode.PingPong; } }
 
         private bool Finished()
         {
-            WrapMode mode = wrapMode != WrapMode.Default ? wrapMode : clip != null && clip.wrapMode != WrapMode.Default ? clip.wrapMode : m_Owner.wrapMode;
-            if (mode == WrapMode.Loop || mode == WrapMode.PingPong || mode == WrapMode.ClampForever) return false;
+            if (Loops || Mode == WrapMode.ClampForever) return false;
             float t = time;
             return m_Speed > 0f ? t > length : m_Speed < 0f && t < 0f;
         }
@@ -366,7 +367,9 @@ namespace UnityEngine
         {
             s_Playing.RemoveAll(a => a == null);
             foreach (var animation in s_Playing.ToArray())
-                if (animation != null && animation.isActiveAndEnabled) foreach (var state in animation.m_States.ToArray()) state.SendEvents();
+                if (animation != null && animation.isActiveAndEnabled)
+                    foreach (var state in animation.m_States.ToArray())
+                        try { state.SendEvents(); } catch (Exception e) { Debug.LogException(e); }
         }
 
         public void CrossFade(string animation) { CrossFade(animation, 0.3f); }
