@@ -1,15 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Branevia.HorizonChase.Data;
-using Branevia.HorizonChase.Model.Game;
-using Branevia.HorizonChase.NewUI.Component;
-using com.branevia.retroracers.model.item.game.cup;
+using System.Reflection;
 using Branevia.HorizonChase;
+using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using com.branevia.retroracers.model.item.game.cup;
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -18,7 +20,12 @@ public class AnimationTests : IDisposable
 {
     readonly List<string> _exceptions = new List<string>();
 
-    public void Dispose() => Application.logMessageReceived -= OnLog;
+    /// <summary>The board's stored rows go with the run, as they would with the process.</summary>
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        ResultsBoardViewModel.LastListShown.Clear();
+    }
 
     void OnLog(string message, string stack, LogType type)
     {
@@ -55,7 +62,7 @@ public class AnimationTests : IDisposable
             var ending = new GameObject("Ending", typeof(AudioSource));
             ending.SetActive(false);
             var manager = ending.AddComponent<CampaignEndingManager>();
-            typeof(CampaignEndingManager).GetField("_musicAudioSource", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(manager, ending.GetComponent<AudioSource>());
+            typeof(CampaignEndingManager).GetField("_musicAudioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, ending.GetComponent<AudioSource>());
             Animators.CampaignEnding(ending);
             ending.SetActive(true);
         });
@@ -87,11 +94,12 @@ public class AnimationTests : IDisposable
     [Fact]
     public void ATournamentsResultsBoardSortsTheTableAfterItsAnimation()
     {
+        // Behind the launch check with a loaded profile (Play.Launch), the host's UI scene and race scenes.
         RaceScene.RegisterAll();
         Play.Launch();
         StartScenes.Register();
         UIPreLoader.IsDone = false;
-        UnityEngine.SceneManagement.SceneManager.LoadScene(HorizonScene.UI, UnityEngine.SceneManagement.LoadSceneMode.Additive);
+        SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
         Play.Until(() => UIPreLoader.IsDone);
         var board = View<ResultsBoardViewModel>(UILayers.Base, "RESULTS"); // until the host's screen holds it
         Animators.ResultsBoard(board.gameObject);
@@ -101,7 +109,7 @@ public class AnimationTests : IDisposable
         tournament.Difficulty = UserProfile.ETournamentMode.Easy;
         tournament.PlayerCars[0] = "cruiser";
         Play.Race();
-        Application.logMessageReceived += OnLog;
+        Application.logMessageReceived += OnLog; // from the race on (loading it is not the point here)
         // Points from the cup's earlier races: 10 and the 17 of a 2nd place put the player ahead of the winner's 20.
         tournament.RacerData.Single(r => r.IsPlayer).CurrentScore = 10;
         Play.Finish(2);
