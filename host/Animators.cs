@@ -79,6 +79,18 @@ public static class Animators
         Equip(owner, controller);
     }
 
+    /// <summary>
+    /// Each item of the controls options holding InputBindingOptionsItemBinding or InputDeviceOptionsItemBinding: "pressed_binding"
+    /// takes it to "wait_input" while it listens for the new binding, and back when listening stops.
+    /// </summary>
+    public static void InputBindingItem(GameObject owner)
+    {
+        var controller = new AnimatorController();
+        controller.AddState("normal").Then("wait_input", "pressed_binding");
+        controller.AddState("wait_input").Then("normal", "pressed_binding");
+        Equip(owner, controller);
+    }
+
     static StateMachineBehaviour Handlers() => ScriptableObject.CreateInstance<AnimatorStateHandlerBehaviour>();
 
     static void Equip(GameObject owner, RuntimeAnimatorController controller)
