@@ -52,27 +52,19 @@ namespace UnityEngine
     {
         public string functionName { get; set; }
         public float time { get; set; }
-        public float floatParameter { get; set; }
-        public int intParameter { get; set; }
-        public string stringParameter { get; set; }
-        public Object objectReferenceParameter { get; set; }
 
-        /// <summary>Each behaviour of the object with a method of that name, taking nothing or one argument of the event's kinds.</summary>
+        /// <summary>Each behaviour of the object with a method of that name taking nothing.</summary>
         internal void Send(GameObject target, AnimationClip clip)
         {
             bool received = false;
-            var kinds = new[] { Type.EmptyTypes, new[] { typeof(float) }, new[] { typeof(int) }, new[] { typeof(string) }, new[] { typeof(Object) }, new[] { typeof(AnimationEvent) } };
-            var args = new[] { new object[0], new object[] { floatParameter }, new object[] { intParameter }, new object[] { stringParameter }, new object[] { objectReferenceParameter }, new object[] { this } };
             foreach (var mb in target.GetComponents<MonoBehaviour>())
-                for (int i = 0; i < kinds.Length; i++)
-                {
-                    MethodInfo method = PlayerLoop.FindMethod(mb.GetType(), functionName, kinds[i]);
-                    if (method == null) continue;
-                    received = true;
-                    try { method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, args[i], null); }
-                    catch (Exception e) { Debug.LogException(e); }
-                    break;
-                }
+            {
+                MethodInfo method = PlayerLoop.FindMethod(mb.GetType(), functionName);
+                if (method == null) continue;
+                received = true;
+                try { method.Invoke(mb, BindingFlags.DoNotWrapExceptions, null, null, null); }
+                catch (Exception e) { Debug.LogException(e); }
+            }
             if (!received) Debug.LogError("'" + target.name + "' AnimationEvent '" + functionName + "' on animation '" + clip.name + "' has no receiver! Are you missing a component?");
         }
     }
@@ -395,18 +387,18 @@ namespace UnityEngine.StandIn
 
         public sealed class State
         {
-            private float m_Length = 1f;
+            internal readonly string name;
+            private readonly float m_Length;
             internal readonly List<KeyValuePair<string, string>> transitions = new List<KeyValuePair<string, string>>();
+            internal readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 
-            internal State(string name) { this.name = name; }
+            internal State(string name, float length) { this.name = name; m_Length = length; }
 
-            public string name { get; private set; }
             /// <summary>Its clip: the state's length, and the events sent to the animated object as its time passes them.</summary>
             public AnimationClip motion { get; set; }
             /// <summary>A float parameter that multiplies the state's speed once it is set.</summary>
             public string speedParameter { get; set; }
-            public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
-            public float length { get { return motion != null && motion.length > 0f ? motion.length : m_Length; } set { m_Length = value; } }
+            internal float length { get { return motion != null && motion.length > 0f ? motion.length : m_Length; } }
 
             /// <summary>Goes on to the state named when the parameter (a trigger or a bool) is set, or without one at the end of this state.</summary>
             public State Then(string state, string parameter = null) { transitions.Add(new KeyValuePair<string, string>(parameter, state)); return this; }
@@ -414,9 +406,10 @@ namespace UnityEngine.StandIn
             public State With(StateMachineBehaviour behaviour) { behaviours.Add(behaviour); return this; }
         }
 
+        /// <summary>A state lasting the given seconds unless a clip gives its length.</summary>
         public State AddState(string name, float length = 1f)
         {
-            var state = new State(name) { length = length };
+            var state = new State(name, length);
             m_States.Add(state);
             return state;
         }
