@@ -146,9 +146,8 @@ public static class DownloadHelper
             }
 
             var dateCreated = request.GetResponseHeader(LastModifiedHeader);
-            // DateTime.Parse throws if the header is missing or unparseable, which ends this
-            // coroutine.
-            serverItemDate = DateTime.Parse(dateCreated);
+            // No date (the server is not reached): a cached copy counts as current.
+            DateTime.TryParse(dateCreated, out serverItemDate);
             Log("Finished Getting HEAD, Date created: " + serverItemDate);
         }
 
