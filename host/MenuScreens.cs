@@ -1,10 +1,342 @@
 // The menu screens of the UI scene, as the engine would read them from the scene file (the host plays the engine's part): plain objects, blank art.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Branevia.HorizonChase.Input.Model;
+using Branevia.HorizonChase.Model.UI;
+using Branevia.Pattern.Singleton;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.Utilities;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.MVVM;
+using Branevia.UI.MVVM.Bindings.Button;
+using Branevia.UI.MVVM.Bindings.Text;
+using InControl;
 using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
 
-/// <summary>The UI scene's menu screens (player count, login, modes and their selection screens, options, credits, what's new).</summary>
+/// <summary>
+/// The UI scene's menu screens (player count, login, modes and their selection screens, options, credits, what's new, video):
+/// each screen with its view models, the buttons whose select/submit bindings call them, the legend actions (ScreenMappedAction)
+/// its keys run, the labels that show its values, and the child objects and serialized fields its code reads.
+/// </summary>
 public static class MenuScreens
 {
     public static void Build(Transform root)
     {
+        // The canvas the screens sit on, and the add-on content owner the campaign picker asks.
+        root.gameObject.AddComponent<UICanvasViewModel>();
+        new GameObject("ExtraContentManager").AddComponent<ExtraContentManager>();
+
+        GameObject count = Screen(root, UILayers.Base, "PLAYERCOUNT_SELECTION");
+        var players = count.AddComponent<PlayerSelectionViewModel>();
+        players.Single = Button(count, "Single", "SelectSinglePlayer", starts: true);
+        players.Multi = Button(count, "Multi", "SelectMultiplayer");
+        Bind<SetFocusBinding>(players.Multi, "{\"_bindingProperty\":\"SelectMultiplayerButtonBinding\"}");
+        Legend(count, "back", "ShowPrevious", "UICanvasViewModel");
+
+        GameObject login = Screen(root, UILayers.UserLogin, "USER_LOGIN");
+        var users = login.AddComponent<UserLoginViewModel>();
+        users.DeviceTemplate = Template<UserLoginDeviceViewModel>(login, "Device");
+        users.UserTemplate = Template<UserLoginUserViewModel>(login, "User");
+        Child(users.UserTemplate.gameObject, "Name", typeof(InputField));
+        Label(users.UserTemplate.gameObject, "Label", "Name");
+
+        GameObject modes = Screen(root, UILayers.Base, "MODE_SELECTION");
+        modes.AddComponent<ModeSelectionViewModel>();
+        foreach (var mode in new[] { "WorldTour", "Tournament", "Endurance", "LiveTrials" })
+            Bind<SetFocusBinding>(Button(modes, mode, "StartGameMode", "Select" + mode), "{\"_bindingProperty\":\"Focus" + mode + "\"}");
+        Bind<SetFocusBinding>(Button(modes, "Options", "ShowOptions"), "{\"_bindingProperty\":\"FocusOptions\"}");
+        Button(modes, "Quit", "QuitApplication");
+        Legend(modes, "back", "ShowPrevious", "UICanvasViewModel");
+        Legend(modes, "what_is_new_button", "ShowWhatIsNew");
+        var cheats = Child(modes, "Cheats").AddComponent<CheatsController>();
+        cheats.UnlockAllCarsCombo.AddRange(Keys("UUDD"));
+        cheats.UnlockAllGameModesCombo.AddRange(Keys("LLRR"));
+        cheats.UnlockAllExtrasCombo.AddRange(Keys("UDUD"));
+        cheats.UnlockAllWorldTourCombo.AddRange(Keys("LRLR"));
+        cheats.UnlockAllUpgradesCombo.AddRange(Keys("URDL"));
+        cheats.UnlockEverythingCombo.AddRange(Keys("UUDDLRLR"));
+
+        GameObject campaigns = Screen(root, UILayers.Base, "CAMPAIGN_SELECTION");
+        var picker = campaigns.AddComponent<CampaignSelectionManager>();
+        picker.WorldTour = Campaign(campaigns, "WorldTour", 0);
+        picker.Extra01 = Campaign(campaigns, "SummerVibes", 1);
+        picker.Extra02 = Campaign(campaigns, "RookieSeries", 2);
+        picker.ComingSoon = Campaign(campaigns, "ComingSoon", 3);
+        Legend(campaigns, "back", "ReturnToModeSelection");
+
+        // Difficulty first, then the cups of that difficulty with their races.
+        GameObject tournaments = Screen(root, UILayers.Base, "TOURNAMENT_SELECTION");
+        tournaments.AddComponent<TournamentDifficultyViewModel>();
+        foreach (var level in new[] { "Easy", "Medium", "Hard" })
+            Bind<SetFocusBinding>(Button(tournaments, level, "Select" + level + "Difficulty"), "{\"_bindingProperty\":\"Select" + level + "\"}");
+        Legend(tournaments, "back", "ShowPrevious", "UICanvasViewModel");
+
+        GameObject tournament = Screen(root, UILayers.Base, "TOURNAMENT");
+        tournament.AddComponent<TournamentSelectorViewModel>();
+        tournament.AddComponent<TournamentRacesViewModel>();
+        Label(tournament, "CupName", "SelectedCupCompoundName");
+        Label(tournament, "UnlockCondition", "UnlockCondition");
+        Collection(tournament, "Cups", "CupDataList", "SelectCup");
+        Collection(tournament, "Races", "RaceDataList", null, "RaceName");
+        Legend(tournament, "select", "StartTournament");
+        Legend(tournament, "back", "Back");
+
+        GameObject endurances = Screen(root, UILayers.Base, "ENDURANCE_SELECTION");
+        endurances.AddComponent<EnduranceSelectorViewModel>();
+        Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName");
+        Legend(endurances, "back", "Back");
+
+        GameObject endurance = Screen(root, UILayers.Base, "ENDURANCE");
+        endurance.AddComponent<EnduranceRacesViewModel>();
+        GameObject card = Collection(endurance, "Series", "RaceDataList", null, "RaceName");
+        card.AddComponent<LayoutElement>();
+        // The strip scrolls to the next race once its cards are laid out.
+        card.transform.parent.gameObject.AddComponent<UIEnduranceList>().InitialDelay = 0.5f;
+        Legend(endurance, "select", "GoToRace");
+        Legend(endurance, "back", "BackToMenu");
+        Legend(endurance, "abort_endurance", "AbortEndurance");
+
+        GameObject loading = Screen(root, UILayers.Base, "LIVE_TRIALS_LOADING");
+        loading.AddComponent<LiveTrialLoadingViewModel>();
+        Label(loading, "Dots", "DotsText");
+
+        // The race panel on the screen, the strip of the season's races (its own view model, enabled after the panel's) below it.
+        GameObject trials = Screen(root, UILayers.Base, "LIVE_TRIALS");
+        trials.AddComponent<LiveTrialTitleViewModel>();
+        Ghosts(trials, trials.AddComponent<LiveTrialMainTrackViewModel>());
+        Label(trials, "RaceName", "RaceName");
+        Label(trials, "TotalScore", "TotalScore");
+        Legend(trials, "select", "PlayRace");
+        GameObject trialTracks = Child(trials, "Tracks", typeof(LiveTrialTracksViewModel));
+        Collection(trialTracks, "List", "Tracks", null);
+        Legend(trialTracks, "back", "ReturnToModeSelection");
+        Legend(trials, "show_friends", "ShowFriends");
+        Legend(trials, "show_global", "ShowGlobal");
+        Legend(trials, "show_prize_button", "ShowPrizes");
+
+        GameObject welcome = Screen(root, UILayers.OptionsUnlocksDefeat, "LIVE_TRIALS_POPUP");
+        welcome.AddComponent<LiveTrialPopupViewModel>();
+        Label(welcome, "Title", "TitleText");
+        Legend(welcome, "confirm", "Confirm");
+
+        GameObject seasons = Screen(root, UILayers.Base, "SEASON_SELECTION");
+        seasons.AddComponent<SeasonSelectionViewModel>();
+        Collection(seasons, "Seasons", "SeasonsToShow", "ConfirmSeason", "DisplayText");
+        Legend(seasons, "back", "ReturnToModeSelection");
+
+        GameObject extra = Screen(root, UILayers.Base, "EXTRA_CAMPAIGN");
+        Ghosts(extra, extra.AddComponent<ExtraCampaignViewModel>());
+        Label(extra, "RaceName", "RaceName");
+        Legend(extra, "select", "PlayRace");
+        GameObject extraTracks = Child(extra, "Tracks");
+        extraTracks.AddComponent<ExtraCampaignTracksViewModel>().TrackParent = extraTracks.GetComponent<RectTransform>();
+        Collection(extraTracks, "List", "Tracks", null);
+        Legend(extraTracks, "back", "ReturnToModeSelection");
+        Legend(extra, "show_friends", "ShowFriends");
+        Legend(extra, "show_global", "ShowGlobal");
+        Legend(extra, "show_prize_button", "ShowPrizes");
+
+        GameObject rookie = Screen(root, UILayers.Base, "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP");
+        var rookieGlobe = rookie.AddComponent<RookieCampaignViewModel>();
+        rookieGlobe.GlobeDefaultMesh = new Mesh { name = "globe" };
+        rookieGlobe.GlobeRookieMesh = new Mesh { name = "globe_rookie" };
+        Legend(rookie, "drivers_license_button", "ShowPrize");
+        GameObject license = Screen(root, UILayers.OptionsUnlocksDefeat, "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE");
+        license.AddComponent<RookieDriversLicenseViewModel>();
+        Label(license, "Name", "Name");
+        Legend(license, "back", "CloseDriversLicense");
+
+        const int options = UILayers.OptionsUnlocksDefeat;
+        GameObject menu = Screen(root, options, "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS");
+        menu.name = "OPTIONS";
+        var optionsMenu = menu.AddComponent<OptionsMenuViewModel>();
+        Legend(menu, "back", "Hide");
+        // The category tabs: each toggle shows its state; the bumpers (Page Up/Down on the keyboard) step through them.
+        var tabs = Child(menu, "Tabs").AddComponent<NavigableStateToggleGroup>();
+        foreach (var tab in new[] { "GENERAL", "CONTROLS", "GRAPHICS", "SOUND", "EXTRAS" })
+        {
+            tabs.Members.Add(Child(tabs.gameObject, tab, typeof(Toggle)).GetComponent<Toggle>());
+            tabs.States.Add("OPTIONS_" + tab);
+        }
+        tabs.DefaultSelection = tabs.Members[0];
+        tabs.WrapNavigation = true;
+        tabs.PreviousButton = new InputButton { Button = InputControlType.LeftBumper, KeyboardKey = Key.PageUp };
+        tabs.NextButton = new InputButton { Button = InputControlType.RightBumper, KeyboardKey = Key.PageDown };
+        optionsMenu.NavigableStateToggle = tabs;
+        Button(menu, "Credits", "ShowCredits");
+        Screen(root, options, "OPTIONS_GENERAL").AddComponent<GeneralOptionsViewModel>();
+        Screen(root, options, "OPTIONS_CONTROLS").AddComponent<ControlsOptionsViewModel>();
+        Screen(root, options, "OPTIONS_GRAPHICS").AddComponent<GraphicsOptionsViewModel>();
+        Screen(root, options, "OPTIONS_SOUND").AddComponent<SoundOptionsViewModel>();
+        Screen(root, options, "OPTIONS_EXTRAS").AddComponent<ExtrasOptionsViewModel>();
+
+        GameObject credits = Screen(root, options, "CREDITS_MENU");
+        credits.AddComponent<Animator>();
+        credits.AddComponent<CreditsViewModel>();
+        Legend(credits, "back", "Back");
+
+        GameObject news = Screen(root, options, "WHAT_IS_NEW");
+        news.AddComponent<WhatIsNewViewModel>();
+        Label(news, "Title", "TitleText");
+        Label(news, "Description", "DescriptionText");
+        Legend(news, "confirm", "Confirm");
+        GameObject special = Screen(root, options, "SPECIAL_WHATS_NEW");
+        special.AddComponent<SpecialWhatIsNewViewModel>();
+        Legend(special, "confirm", "Confirm");
+
+        GameObject video = Screen(root, UILayers.Base, "VIDEO_PLAYER");
+        Set(video.AddComponent<VideoPlayerViewModel>(), "_videoPlayer", Child(video, "Video", typeof(VideoPlayer)).GetComponent<VideoPlayer>());
+    }
+
+    static GameObject Screen(Transform root, int layer, params string[] states)
+    {
+        GameObject screen = StartScenes.View(root, layer, states);
+        screen.AddComponent<RectTransform>();
+        screen.AddComponent<ScreenMappedActionsRoot>();
+        return screen;
+    }
+
+    /// <summary>A child with a RectTransform and the given components.</summary>
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var child = new GameObject(name, typeof(RectTransform));
+        child.transform.SetParent(parent.transform, false);
+        foreach (Type type in components)
+            child.AddComponent(type);
+        return child;
+    }
+
+    /// <summary>A component with its serialized fields as the scene file holds them (JSON of the engine's serializer).</summary>
+    static T Bind<T>(GameObject owner, string json) where T : Component
+    {
+        T component = owner.AddComponent<T>();
+        JsonUtility.FromJsonOverwrite(json, component);
+        return component;
+    }
+
+    /// <summary>A menu button: submit (and click) call the view model's method, select calls another.</summary>
+    static GameObject Button(GameObject screen, string name, string submit, string select = null, bool starts = false)
+    {
+        GameObject button = Child(screen, name, typeof(Button));
+        Bind<SubmitBinding>(button, "{\"_methodName\":\"" + submit + "\"}");
+        Bind<ClickBinding>(button, "{\"_methodName\":\"" + submit + "\"}");
+        if (select != null)
+            Bind<SelectBinding>(button, "{\"_methodName\":\"" + select + "\"}");
+        if (starts)
+            button.AddComponent<ButtonStartsSelected>();
+        Label(button, "Label", null).text = name;
+        return button;
+    }
+
+    /// <summary>A text showing a view model value (or a fixed caption when no property is named).</summary>
+    static Text Label(GameObject parent, string name, string property)
+    {
+        GameObject label = Child(parent, name, typeof(Text));
+        if (property != null)
+            Bind<TextBinding>(label, "{\"_bindingProperty\":\"" + property + "\"}");
+        return label.GetComponent<Text>();
+    }
+
+    /// <summary>A button legend's action: the legend's key runs the method while the screen's state is on top.</summary>
+    static void Legend(GameObject screen, string command, string method, string owner = null)
+    {
+        var action = Bind<ScreenMappedAction>(Child(screen, "legend_" + command), "{\"_methodName\":\"" + (owner == null ? method : owner + "." + method) + "\"}");
+        action.KeyDisplayCommand = command;
+    }
+
+    /// <summary>An inactive item the screen clones.</summary>
+    static T Template<T>(GameObject parent, string name) where T : Component
+    {
+        GameObject item = Child(parent, name);
+        item.SetActive(false);
+        return item.AddComponent<T>();
+    }
+
+    /// <summary>A list bound to a view model collection; returns its item template (a button calling the item's method, if any).</summary>
+    static GameObject Collection(GameObject screen, string name, string property, string submit, string label = null)
+    {
+        GameObject list = Child(screen, name);
+        GameObject item = Child(list, "Item", typeof(Button));
+        if (submit != null)
+            Bind<SubmitBinding>(item, "{\"_methodName\":\"" + submit + "\"}");
+        item.SetActive(false);
+        var binding = Bind<CollectionBinding>(list, "{\"_bindingProperty\":\"" + property + "\"}");
+        binding.ItemPrefab = item;
+        binding.InjectDataObjects = true;
+        if (label != null)
+            Label(item, label, property + "." + label);
+        return item;
+    }
+
+    /// <summary>A campaign tile of the picker, its kind serialized.</summary>
+    static CampaignItemViewModel Campaign(GameObject screen, string name, int kind)
+    {
+        return Bind<CampaignItemViewModel>(Child(screen, name), "{\"campaign\":" + kind + "}");
+    }
+
+    /// <summary>What a race panel with a ghost leaderboard reads: minimap lines, ghost list and its row template, prize bar, keys.</summary>
+    static void Ghosts(GameObject screen, Component panel)
+    {
+        GameObject map = Child(screen, "MiniMap");
+        GameObject list = Child(screen, "Ghosts", typeof(ScrollRect));
+        GameObject row = Child(Child(list, "Content"), "Ghost");
+        var ghost = row.AddComponent<GhostSelectionButton>();
+        ghost.Time = Child(row, "Time", typeof(Text)).GetComponent<Text>();
+        ghost.Name = Child(row, "Name", typeof(Text)).GetComponent<Text>();
+        ghost.Position = Child(row, "Position", typeof(Text)).GetComponent<Text>();
+        ghost.PlayerPicture = Child(row, "Picture", typeof(RawImage)).GetComponent<RawImage>();
+        ghost.CarPicture = Child(row, "Car", typeof(RawImage)).GetComponent<RawImage>();
+        ghost.NamePanel = ghost.Name.GetComponent<RectTransform>();
+        ghost.PlayerBg = Child(row, "Bg", typeof(Image)).GetComponent<Image>();
+        ghost.TimeComponents = new[] { ghost.Time };
+        Set(panel, "MiniMapParent", map.GetComponent<RectTransform>());
+        Set(panel, "MiniMap", Line(map, "Line"));
+        Set(panel, "MiniMapShadow", Line(map, "Shadow"));
+        Set(panel, "GhostRect", list.GetComponent<ScrollRect>());
+        Set(panel, "GhostTemplate", ghost);
+        Set(panel, "GhostCreatedList", new List<GhostSelectionButton>());
+        Set(panel, "Ellipsis", Child(list.transform.GetChild(0).gameObject, "Ellipsis"));
+        GameObject bar = Child(screen, "PrizeBar");
+        Set(panel, "PrizeFillBar", bar.GetComponent<RectTransform>());
+        Set(panel, "PrizeFillBarTop", Child(bar, "Top").GetComponent<RectTransform>());
+        // The friends/global keys are those of their legends.
+        Set(panel, "ShowFriendsButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_friends").Button);
+        Set(panel, "ShowGlobalButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_global").Button);
+        Set(panel, "ShowFriendsButtonSecondary", new InputButton());
+        Set(panel, "ShowGlobalButtonSecondary", new InputButton());
+    }
+
+    static LineRenderer Line(GameObject parent, string name)
+    {
+        var line = Child(parent, name, typeof(LineRenderer)).GetComponent<LineRenderer>();
+        line.material = new Material((Shader)null) { name = "minimap_" + name };
+        return line;
+    }
+
+    /// <summary>The cheat keys by letter: U(p), D(own), L(eft), R(ight).</summary>
+    static IEnumerable<KeyCode> Keys(string combo)
+    {
+        foreach (char key in combo)
+            yield return key == 'U' ? KeyCode.UpArrow : key == 'D' ? KeyCode.DownArrow : key == 'L' ? KeyCode.LeftArrow : KeyCode.RightArrow;
+    }
+
+    /// <summary>A serialized field as the scene file sets it (public or private).</summary>
+    static void Set(object target, string field, object value)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

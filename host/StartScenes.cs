@@ -57,7 +57,6 @@ public static class StartScenes
         events.AddComponent<HorizonInputModule>();
 
         View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
-        View(root, UILayers.Base, "PLAYERCOUNT_SELECTION");
         View(root, UILayers.Popup, "POPUP_GENERIC").AddComponent<PopupGenericViewModel>().PopupData.Add(
             new PopupBaseViewModel.PopupGenericDataEntry
             {

@@ -25,6 +25,7 @@ public class ExtraCampaignData : ScriptableObject
             if (_configuration == null)
             {
                 _configuration = LiveTrialsUtil.ReadSeasonFromJson(SeasonData.text);
+                _configuration.tag = "Untagged"; // a campaign's own season, not the live trials one the loading screen looks for
             }
 
             return _configuration;

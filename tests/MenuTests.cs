@@ -1,0 +1,285 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.LiveTrials;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.Model.UI;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.Pattern.Singleton;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>The menu screens of the host's UI scene, from the title behind the launch check, by keys and the game's own calls.</summary>
+public class MenuTests : IDisposable
+{
+    readonly List<string> _exceptions = new List<string>();
+
+    public MenuTests() => Application.logMessageReceived += OnLog;
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.Return, KeyCode.PageDown }) Keys.Release(key);
+        LocalWeb.SetStatic(typeof(LiveTrialsService), "HasLoadedSeasonData", false);
+        LocalWeb.SetStatic(typeof(LocalizationUpdater), "_isLoaded", false);
+        LocalWeb.SetStatic(typeof(WhatIsNewUpdater), "_image", null);
+        LiveTrialsService.LoadedSeason = null;
+        LiveTrialsSeason.Instance = null;
+    }
+
+    void OnLog(string message, string stack, LogType type)
+    {
+        if (type == LogType.Exception) _exceptions.Add(message + "\n" + stack);
+    }
+
+    void NoExceptions() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
+
+    /// <summary>
+    /// What other parts of the scenes add (the ui part's button legends manager and input module controller, the map scene's
+    /// globe), made here only while the host's scenes lack them.
+    /// </summary>
+    static void Pending()
+    {
+        if (UnityEngine.Object.FindObjectOfType<ScreenMappedActionsManager>() == null)
+        {
+            var legends = new GameObject("Legends");
+            legends.SetActive(false);
+            legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
+            legends.GetComponent<ScreenMappedActionsManager>().PreLoad();
+        }
+        if (EventSystem.current.GetComponent<InputModuleController>() == null)
+            EventSystem.current.gameObject.AddComponent<InputModuleController>();
+        if (WorldAnimationViewModel.Instance == null)
+            new GameObject("Globe", typeof(MeshFilter), typeof(GlobeReference)).AddComponent<WorldAnimationViewModel>();
+    }
+
+    /// <summary>Title, a key for the player count screen, one player (its button's submit): the mode menu.</summary>
+    static ModeSelectionViewModel ToModeMenu()
+    {
+        Chain.ToTitle();
+        Pending();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+        Submit(GameObject.Find("PLAYERCOUNT_SELECTION/Single"));
+        Assert.True(Chain.Run(() => Chain.TopState == "MODE_SELECTION", 30));
+        Chain.Frames(30);
+        return ModeSelectionViewModel.Instance;
+    }
+
+    /// <summary>The mode's button selected, then submitted, as the menu's navigation does.</summary>
+    static void StartMode(string button)
+    {
+        GameObject item = GameObject.Find("MODE_SELECTION/" + button);
+        ExecuteEvents.Execute(item, new BaseEventData(EventSystem.current), ExecuteEvents.selectHandler);
+        Submit(item);
+    }
+
+    static void Submit(GameObject target)
+    {
+        ExecuteEvents.Execute(target, new BaseEventData(EventSystem.current), ExecuteEvents.submitHandler);
+        Chain.Frames(3);
+    }
+
+    /// <summary>A button legend pressed (the legends manager runs the screen's action for it).</summary>
+    static void Legend(string id)
+    {
+        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120));
+        ScreenMappedActionsManager.Invoke(ETargetPlayer.FocusedPlayer, SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData(id));
+        Chain.Frames(3);
+    }
+
+    static void Tap(KeyCode key)
+    {
+        Keys.Press(key);
+        PlayerLoop.Frame();
+        Keys.Release(key);
+        Chain.Frames(2);
+    }
+
+    static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+
+    [Fact]
+    public void WorldTourOpensTheCampaignPicker_ArrowsMoveOverTheLockedAddOns_AndBackReturns()
+    {
+        ToModeMenu();
+        StartMode("WorldTour");
+        Assert.True(Chain.Run(() => Chain.TopState == "CAMPAIGN_SELECTION", 30));
+        var picker = CampaignSelectionManager.Instance;
+        Assert.True(picker.WorldTour.IsSelected.Value);
+
+        Tap(KeyCode.RightArrow);
+        Assert.True(picker.Extra02.IsSelected.Value);
+        Assert.True(picker.Extra02.IsLocked.Value);
+        Assert.Equal(TextLocalization.Localize("ext2_store_call_to_action_steam"), picker.DLC02LockedText.Value);
+
+        Legend("back");
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    public void AnOwnedAddOnCampaignOpensItsRaceScreen()
+    {
+        var summer = new AppId_t(1137940);
+        SteamApps.StandInSetDlcOwned(summer, true);
+        try
+        {
+            ToModeMenu();
+            StartMode("WorldTour");
+            Assert.True(Chain.Run(() => Chain.TopState == "CAMPAIGN_SELECTION", 30));
+            Assert.False(CampaignSelectionManager.Instance.Extra01.IsLocked.Value);
+            Tap(KeyCode.RightArrow);
+            Tap(KeyCode.RightArrow);
+            Tap(KeyCode.Return);
+
+            Assert.True(Chain.Run(() => Chain.TopState == "EXTRA_CAMPAIGN", 30));
+            Assert.Equal(EGameMode.ExtraCampaign, StaticData.SelectedGameMode);
+            Chain.Frames(30);
+            Assert.NotEmpty(Text("EXTRA_CAMPAIGN/RaceName"));
+            Legend("back");
+            Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
+            NoExceptions();
+        }
+        finally { SteamApps.StandInSetDlcOwned(summer, false); }
+    }
+
+    [Fact]
+    public void TournamentDifficultyThenCups_ArrowsChangeTheCupAndItsRaces_BackTwiceReturns()
+    {
+        ToModeMenu();
+        StartMode("Tournament");
+        Assert.True(Chain.Run(() => Chain.TopState == "TOURNAMENT_SELECTION", 30));
+        Submit(GameObject.Find("TOURNAMENT_SELECTION/Easy"));
+        Assert.True(Chain.Run(() => Chain.TopState == "TOURNAMENT", 30));
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        Assert.Equal(UserProfile.ETournamentMode.Easy, tournament.Difficulty);
+        string firstCup = Text("TOURNAMENT/CupName");
+        Assert.Equal(LocalizationManager.GetCompoundCupName(tournament.SelectedCup), firstCup);
+        Assert.NotEmpty(Text("TOURNAMENT/Races/Item(Clone)/RaceName"));
+
+        Tap(KeyCode.RightArrow);
+        Assert.NotEqual(firstCup, Text("TOURNAMENT/CupName"));
+
+        Legend("back");
+        Assert.Equal("TOURNAMENT_SELECTION", Chain.TopState);
+        Legend("back");
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_AndBackReturns()
+    {
+        ToModeMenu();
+        StartMode("Endurance");
+        Assert.True(Chain.Run(() => Chain.TopState == "ENDURANCE_SELECTION", 30));
+        var lengths = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
+        Assert.Equal(SingletonResourceScriptableObject<EnduranceConfigData>.Instance.EndurancesData.Select(e => LocalizationManager.GetDifficultyName(e.Difficulty)), lengths);
+
+        Submit(GameObject.Find("ENDURANCE_SELECTION/Endurances/Item(Clone)"));
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        Assert.Equal(UserProfile.EEnduranceMode.Races12, endurance.Difficulty);
+        // What car selection's next step does (UIStateManager.ShowNext from CAR_SELECTION).
+        endurance.StartNew();
+        UIStateManager.ChangeState("ENDURANCE");
+        Assert.True(Chain.Run(() => UIStateManager.IsStateActive("POPUP_GENERIC"), 120)); // the welcome
+        GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Confirm();
+        Chain.Frames(3);
+        var strip = GameObject.Find("ENDURANCE/Series").GetComponentsInChildren<Text>().Select(t => t.text);
+        Assert.Equal(endurance.Races.Select(LocalizationManager.GetRaceName), strip);
+
+        Legend("back");
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
+    {
+        using var web = new LocalWeb()
+            .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\nlt_race_1,Golden Gate\n"))
+            .Serve("/season_gata/pc", LocalWeb.Gzip64(@"{""SeasonId"": 7, ""SeasonNameKey"": ""lt_season_7"", ""SeasonBannerUrl"": ""https://cdn.livetrials.example/img/b.png"",
+ ""RaceList"": [
+  {""RaceItemId"": ""san_francisco_01"", ""RaceName"": ""lt_race_1"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
+   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0}
+ ]}"))
+            .Serve("/img/b.png", LocalWeb.Png(64, 20)).Serve("/img/r.png", LocalWeb.Png(8, 8)).Serve("/img/m.png", LocalWeb.Png(8, 8));
+        var modes = ToModeMenu();
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
+        Assert.True(modes.LiveTrialsLocked.Value);
+        foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.RightArrow }) Tap(key);
+        Assert.False(modes.LiveTrialsLocked.Value);
+
+        StartMode("LiveTrials");
+        Assert.True(Chain.Run(() => Chain.TopState == "LIVE_TRIALS_LOADING", 30));
+        Assert.True(LocalWeb.Until(() => UIStateManager.IsStateActive("LIVE_TRIALS_POPUP")));
+        Assert.Equal("LIVE_TRIALS", Chain.TopState);
+        Assert.Equal("Season Seven", Text("LIVE_TRIALS_POPUP/Title"));
+        Legend("confirm");
+        Assert.False(UIStateManager.IsStateActive("LIVE_TRIALS_POPUP"));
+        Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
+
+        Legend("back");
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void WhatIsNewPopsUpOverTheModeMenuOnceItsTextAndImageAreIn_AndConfirmClosesIt()
+    {
+        using var web = new LocalWeb()
+            .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nwhat_is_new_title_steam,New tracks\n"))
+            .Serve("/what_is_new_steam.jpg", LocalWeb.Png(64, 32));
+        Chain.ToTitle();
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
+        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<WhatIsNewUpdater>().Download());
+        Assert.True(LocalWeb.Until(() => WhatIsNewViewModel.IsWhatIsNewReady()));
+        Pending();
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+        Submit(GameObject.Find("PLAYERCOUNT_SELECTION/Single"));
+
+        Assert.True(Chain.Run(() => UIStateManager.IsStateActive("WHAT_IS_NEW"), 60));
+        Assert.Equal("New tracks", Text("WHAT_IS_NEW/Title"));
+        Legend("confirm");
+        Assert.True(Chain.Run(() => !UIStateManager.IsStateActive("WHAT_IS_NEW"), 10));
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void OptionsFromTheModeMenu_PageKeysStepThroughTheTabs_CreditsAndBack()
+    {
+        ToModeMenu();
+        Submit(GameObject.Find("MODE_SELECTION/Options"));
+        Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Chain.Frames(2);
+
+        foreach (var tab in new[] { "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND" })
+        {
+            Tap(KeyCode.PageDown);
+            Assert.Equal(tab, Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        }
+        var sound = UnityEngine.Object.FindObjectOfType<SoundOptionsViewModel>();
+        sound.Items.Value[0].IncrementValue(-0.5f);
+
+        Submit(GameObject.Find("OPTIONS/Credits"));
+        Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
+        Legend("back");
+        Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+        Legend("back");
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        Chain.Frames(1);
+        Assert.Equal(0.4f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        NoExceptions();
+    }
+}
