@@ -222,7 +222,10 @@ public static class MenuScreens
     /// <summary>A menu button: submit (and click) call the view model's method, select calls another.</summary>
     static GameObject Button(GameObject screen, string name, string submit, string select = null, bool starts = false)
     {
+        // One under the other, so that up/down move between them.
+        int index = screen.GetComponentsInChildren<Button>(true).Length;
         GameObject button = Child(screen, name, typeof(Button));
+        button.transform.localPosition = new Vector3(0f, -100f * index, 0f);
         Bind<SubmitBinding>(button, "{\"_methodName\":\"" + submit + "\"}");
         Bind<ClickBinding>(button, "{\"_methodName\":\"" + submit + "\"}");
         if (select != null)

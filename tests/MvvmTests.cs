@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using Branevia.HorizonChase;
 using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.UI.MVVM.Bindings.Button;
 using Branevia.UI.MVVM.Bindings.Text;
@@ -12,16 +14,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // The game's UI framework on the engine stand-in: MVVM bindings from view models into UI components, and menu navigation
-// from a pad through the game's input module.
+// from a pad through the game's input module on the host's mode menu.
 public class MvvmTests
 {
-    /// <summary>A menu screen's view model: its items' select bindings call Focus.</summary>
-    class MenuViewModel : Branevia.UI.MVVM.ViewModel
-    {
-        public readonly List<string> Focused = new List<string>();
-        public void Focus(Button item) => Focused.Add(item.name);
-    }
-
     /// <summary>Sets the inspector fields of a component, as a scene file does.</summary>
     static T Serialized<T>(T component, string json) where T : Component
     {
@@ -59,52 +54,34 @@ public class MvvmTests
     }
 
     [Fact]
-    public void PadMovesTheMenuSelectionAndSelectBindingsCallTheViewModel()
+    public void PadMovesTheModeMenuSelectionAndSelectBindingsPickTheMode()
     {
-        Fresh.Start();
+        Chain.ToTitle();
+        Keys.Press(KeyCode.Return);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+        PlayerSelectionViewModel.Instance.SelectSinglePlayer();
         var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
         InputManager.AttachDevice(pad);
-        try
+        void Push(InputControlType control)
         {
-            new GameObject("~InControlManager").AddComponent<InControlManager>();
-            new GameObject("EventSystem", typeof(EventSystem), typeof(HorizonInputModule));
-            var menu = new GameObject("Menu", typeof(RectTransform));
-            menu.SetActive(false);
-            var viewModel = menu.AddComponent<MenuViewModel>();
-            var items = new List<Button>();
-            foreach (var name in new[] { "WorldTour", "Tournament", "Options" })
-            {
-                var item = new GameObject(name, typeof(RectTransform), typeof(Button));
-                item.transform.SetParent(menu.transform, false);
-                item.transform.localPosition = new Vector3(0, -100 * items.Count, 0);
-                Serialized(item.AddComponent<SelectBinding>(), "{\"_methodName\":\"Focus\"}");
-                items.Add(item.GetComponent<Button>());
-            }
-            menu.SetActive(true);
-
-            SelectionHelper.Select(items[0].gameObject);
+            pad.SetControl(control, 1);
             PlayerLoop.Frame();
-            Assert.Same(items[0].gameObject, EventSystem.current.currentSelectedGameObject);
+            pad.SetControl(control, 0);
+            Chain.Frames(3);
+        }
+        GameObject Selected() => EventSystem.current.currentSelectedGameObject;
 
-            void Push(InputControlType control)
-            {
-                pad.SetControl(control, 1);
-                PlayerLoop.Frame();
-                pad.SetControl(control, 0);
-                PlayerLoop.Frame();
-            }
-            Push(InputControlType.DPadDown);
-            Push(InputControlType.DPadDown);
-            Push(InputControlType.DPadDown); // nothing below the last item
-            Assert.Same(items[2].gameObject, EventSystem.current.currentSelectedGameObject);
-            Push(InputControlType.DPadUp);
-            Assert.Same(items[1].gameObject, EventSystem.current.currentSelectedGameObject);
-            // SelectionHelper sends its own select event after the event system's, so the first item is focused twice.
-            Assert.Equal(new[] { "WorldTour", "WorldTour", "Tournament", "Options", "Tournament" }, viewModel.Focused);
-        }
-        finally
-        {
-            InputManager.DetachDevice(pad);
-        }
+        // The menu focuses World Tour once it shows.
+        Assert.True(Chain.Run(() => Selected() != null && Selected().name == "WorldTour", 30));
+        Push(InputControlType.DPadDown);
+        Assert.Equal("Tournament", Selected().name);
+        Assert.Equal(EGameMode.Tournament, StaticData.SelectedGameMode);
+        Push(InputControlType.DPadDown);
+        Push(InputControlType.DPadUp);
+        Push(InputControlType.DPadUp);
+        Assert.Equal("WorldTour", Selected().name);
+        Assert.Equal(EGameMode.Campaign, StaticData.SelectedGameMode);
     }
 }

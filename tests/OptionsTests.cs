@@ -36,7 +36,7 @@ public class OptionsTests : System.IDisposable
         return audio;
     }
 
-    /// <summary>A profile loaded and the options screens of the UI scene (layer 1), with credits and their music.</summary>
+    /// <summary>A profile loaded and the host's menu screens in the UI scene, with an AudioManager that gives credits their music.</summary>
     static AudioManager OptionsUi()
     {
         Play.Launch();
@@ -44,12 +44,7 @@ public class OptionsTests : System.IDisposable
         Play.Ui(root =>
         {
             audio = Audio("CREDITS_MENU", "Music/credits_theme");
-            const int layer = UILayers.OptionsUnlocksDefeat;
-            StartScenes.View(root, layer, "OPTIONS_GENERAL", "OPTIONS_SOUND", "OPTIONS_GRAPHICS", "OPTIONS_CONTROLS").AddComponent<OptionsMenuViewModel>();
-            StartScenes.View(root, layer, "OPTIONS_SOUND").AddComponent<SoundOptionsViewModel>();
-            StartScenes.View(root, layer, "OPTIONS_GRAPHICS").AddComponent<GraphicsOptionsViewModel>();
-            StartScenes.View(root, layer, "OPTIONS_CONTROLS").AddComponent<ControlsOptionsViewModel>();
-            StartScenes.View(root, layer, "CREDITS_MENU").AddComponent<CreditsViewModel>();
+            MenuScreens.Build(root);
         });
         return audio;
     }
@@ -103,14 +98,7 @@ public class OptionsTests : System.IDisposable
     public void ACheatSequenceOnTheModeMenuUnlocksAllCarsOnlyWhenTypedCleanly()
     {
         Dispose();
-        Play.Launch();
-        Play.Ui(root => Play.View(root, "MODE_SELECTION"));
-        var holder = new GameObject("Cheats");
-        holder.SetActive(false);
-        var cheats = holder.AddComponent<CheatsController>();
-        cheats.UnlockAllCarsCombo.AddRange(new[] { KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow });
-        cheats.UnlockAllUpgradesCombo.AddRange(new[] { KeyCode.LeftArrow, KeyCode.RightArrow });
-        holder.SetActive(true);
+        OptionsUi();
         UIStateManager.ChangeState("MODE_SELECTION");
         var cars = CarModelDataList.Instance.CarModelsExceptIgnoredAndDLC().ConvertAll(c => c.ItemId);
         bool AllCars() => cars.TrueForAll(UserProfilePersistence.Instance.UserProfile.UnlockedCarModels.Contains);

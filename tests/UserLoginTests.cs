@@ -27,24 +27,16 @@ public class UserLoginTests : System.IDisposable
         for (int i = 0; i < count; i++) PlayerLoop.Frame();
     }
 
+    /// <summary>The host's scenes behind the launch check, a key on the title: the player count screen.</summary>
     static PlayerSelectionViewModel Open()
     {
-        Fresh.Start();
-        InputHandler.ToggleInput(true);
-        foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
-        for (int layer = 0; layer < UIManager.LayerCount; layer++) UIManager.Instance.DisableLayer(layer);
-        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
-        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly, RuntimeInitializeLoadType.AfterSceneLoad);
-        var root = new GameObject("UIRoot").transform;
-        root.gameObject.AddComponent<UIPreLoader>().Root = root;
-        new GameObject("EventSystem", typeof(EventSystem)).AddComponent<HorizonInputModule>();
-        var count = StartScenes.View(root, UILayers.Base, "PLAYERCOUNT_SELECTION").AddComponent<PlayerSelectionViewModel>();
-        StartScenes.View(root, UILayers.Base, "MODE_SELECTION");
-        StartScenes.View(root, UILayers.UserLogin, "USER_LOGIN").AddComponent<UserLoginViewModel>();
-        Frames(4);
-        StaticData.HasLoadedMainScenes = true;
-        Frames(1);
-        return count;
+        Chain.ToTitle();
+        Keys.Press(KeyCode.Return);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+        Frames(2);
+        return PlayerSelectionViewModel.Instance;
     }
 
     [Fact]
@@ -88,8 +80,6 @@ public class UserLoginTests : System.IDisposable
         InputManager.AttachDevice(pad);
         count.SelectMultiplayer();
         Frames(2);
-        foreach (var item in Object.FindObjectsOfType<UserLoginUserViewModel>())
-            new GameObject("Name", typeof(InputField)).transform.SetParent(item.transform, false);
         // The pad joins on the default (Steam) profile, moves down to ANNA, opens edit and renames her.
         Press(pad, InputControlType.Action1);
         Press(pad, InputControlType.DPadDown);

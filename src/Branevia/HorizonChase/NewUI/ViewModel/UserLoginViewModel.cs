@@ -82,6 +82,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         {
             // The screen is filled one frame after it shows, once ShowUserLogin has set IsReconfiguration.
             if (toState == "USER_LOGIN")
+                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // devices answer here, not the menu beneath
+            if (toState == "USER_LOGIN")
                 EventProxy.InvokeNextFrame(() => Refresh(IsReconfiguration ? Platform.LoggedInUsers.Cast<PcInputUser>() : new PcInputUser[0]));
         }
 
