@@ -36,21 +36,31 @@ public static class MenuScreens
         players.Single = Button(count, "Single", "SelectSinglePlayer", starts: true);
         players.Multi = Button(count, "Multi", "SelectMultiplayer");
         Bind<SetFocusBinding>(players.Multi, "{\"_bindingProperty\":\"SelectMultiplayerButtonBinding\"}");
+        Label(count, "Description", "SelectedGameModeDescription");
         Legend(count, "back", "ShowPrevious", "UICanvasViewModel");
 
         GameObject login = Screen(root, UILayers.UserLogin, "USER_LOGIN");
         var users = login.AddComponent<UserLoginViewModel>();
         users.DeviceTemplate = Template<UserLoginDeviceViewModel>(login, "Device");
+        Label(users.DeviceTemplate.gameObject, "Label", "DeviceName");
         users.UserTemplate = Template<UserLoginUserViewModel>(login, "User");
         Child(users.UserTemplate.gameObject, "Name", typeof(InputField));
         Label(users.UserTemplate.gameObject, "Label", "Name");
 
         GameObject modes = Screen(root, UILayers.Base, "MODE_SELECTION");
         modes.AddComponent<ModeSelectionViewModel>();
+        // Selecting a mode picks it and shows its description; submit starts it.
         foreach (var mode in new[] { "WorldTour", "Tournament", "Endurance", "LiveTrials" })
-            Bind<SetFocusBinding>(Button(modes, mode, "StartGameMode", "Select" + mode), "{\"_bindingProperty\":\"Focus" + mode + "\"}");
-        Bind<SetFocusBinding>(Button(modes, "Options", "ShowOptions"), "{\"_bindingProperty\":\"FocusOptions\"}");
-        Button(modes, "Quit", "QuitApplication");
+        {
+            GameObject button = Button(modes, mode, "StartGameMode", "Select" + mode);
+            Bind<SelectBinding>(button, "{\"_methodName\":\"UICanvasViewModel.Set" + (mode == "WorldTour" ? "Campaign" : mode) + "\"}");
+            Bind<SetFocusBinding>(button, "{\"_bindingProperty\":\"Focus" + mode + "\"}");
+        }
+        GameObject optionsButton = Button(modes, "Options", "ShowOptions", "UICanvasViewModel.SetOptionsDescription");
+        Bind<SetFocusBinding>(optionsButton, "{\"_bindingProperty\":\"FocusOptions\"}");
+        Button(modes, "Quit", "QuitApplication", "UICanvasViewModel.SetQuitDescription");
+        Label(modes, "Description", "SelectedGameModeDescription");
+        Label(modes, "UserName", "UserName");
         Legend(modes, "back", "ShowPrevious", "UICanvasViewModel");
         Legend(modes, "what_is_new_button", "ShowWhatIsNew");
         var cheats = Child(modes, "Cheats").AddComponent<CheatsController>();
@@ -72,6 +82,7 @@ public static class MenuScreens
         // Difficulty first, then the cups of that difficulty with their races.
         GameObject tournaments = Screen(root, UILayers.Base, "TOURNAMENT_SELECTION");
         tournaments.AddComponent<TournamentDifficultyViewModel>();
+        ModeTitle(tournaments);
         foreach (var level in new[] { "Easy", "Medium", "Hard" })
             Bind<SetFocusBinding>(Button(tournaments, level, "Select" + level + "Difficulty"), "{\"_bindingProperty\":\"Select" + level + "\"}");
         Legend(tournaments, "back", "ShowPrevious", "UICanvasViewModel");
@@ -79,6 +90,7 @@ public static class MenuScreens
         GameObject tournament = Screen(root, UILayers.Base, "TOURNAMENT");
         tournament.AddComponent<TournamentSelectorViewModel>();
         tournament.AddComponent<TournamentRacesViewModel>();
+        ModeTitle(tournament);
         Label(tournament, "CupName", "SelectedCupCompoundName");
         Label(tournament, "UnlockCondition", "UnlockCondition");
         Collection(tournament, "Cups", "CupDataList", "SelectCup");
@@ -88,11 +100,13 @@ public static class MenuScreens
 
         GameObject endurances = Screen(root, UILayers.Base, "ENDURANCE_SELECTION");
         endurances.AddComponent<EnduranceSelectorViewModel>();
+        ModeTitle(endurances);
         Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName");
         Legend(endurances, "back", "Back");
 
         GameObject endurance = Screen(root, UILayers.Base, "ENDURANCE");
         endurance.AddComponent<EnduranceRacesViewModel>();
+        ModeTitle(endurance);
         GameObject card = Collection(endurance, "Series", "RaceDataList", null, "RaceName");
         card.AddComponent<LayoutElement>();
         // The strip scrolls to the next race once its cards are laid out.
@@ -146,6 +160,7 @@ public static class MenuScreens
         rookieGlobe.GlobeDefaultMesh = new Mesh { name = "globe" };
         rookieGlobe.GlobeRookieMesh = new Mesh { name = "globe_rookie" };
         Legend(rookie, "drivers_license_button", "ShowPrize");
+        Legend(rookie, "back", "ShowPrevious", "UICanvasViewModel");
         GameObject license = Screen(root, UILayers.OptionsUnlocksDefeat, "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE");
         license.AddComponent<RookieDriversLicenseViewModel>();
         Label(license, "Name", "Name");
@@ -274,6 +289,12 @@ public static class MenuScreens
         if (label != null)
             Label(item, label, property + "." + label);
         return item;
+    }
+
+    /// <summary>The mode's name and progress line over its screens.</summary>
+    static void ModeTitle(GameObject screen)
+    {
+        Label(Child(screen, "ModeTitle", typeof(GameModeTitleViewModel)), "Subtitle", "GameModeSubtitle");
     }
 
     /// <summary>A campaign tile of the picker, its kind serialized.</summary>

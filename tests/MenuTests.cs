@@ -46,7 +46,7 @@ public class MenuTests : IDisposable
     /// What other parts of the scenes add (the ui part's button legends manager and input module controller, the map scene's
     /// globe), made here only while the host's scenes lack them.
     /// </summary>
-    static void Pending()
+    internal static void Pending()
     {
         if (UnityEngine.Object.FindObjectOfType<ScreenMappedActionsManager>() == null)
         {
@@ -149,6 +149,34 @@ public class MenuTests : IDisposable
             NoExceptions();
         }
         finally { SteamApps.StandInSetDlcOwned(summer, false); }
+    }
+
+    [Fact]
+    public void TheOwnedRookieSeriesOpensItsGlobe_ItsDriversLicenseOpensAndCloses()
+    {
+        var rookie = new AppId_t(1174880);
+        SteamApps.StandInSetDlcOwned(rookie, true);
+        try
+        {
+            ToModeMenu();
+            StartMode("WorldTour");
+            Assert.True(Chain.Run(() => Chain.TopState == "CAMPAIGN_SELECTION", 30));
+            Tap(KeyCode.RightArrow);
+            Tap(KeyCode.Return);
+            Assert.True(Chain.Run(() => Chain.TopState == "ROOKIE_CAMPAIGN", 30));
+            Assert.Equal(ExtraCampaign.RookieModeCampaign, ExtraCampaignGameModeData.GetLoadedCampaign());
+            Assert.StartsWith("globe_rookie", GlobeReference.GlobeRenderer.mesh.name);
+
+            Legend("drivers_license_button");
+            Assert.True(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
+            Assert.Equal(InputHandler.Instance.Players[0].User.Name, Text("ROOKIE_DRIVERS_LICENSE/Name"));
+            Legend("back");
+            Assert.False(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
+            Legend("back");
+            Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
+            NoExceptions();
+        }
+        finally { SteamApps.StandInSetDlcOwned(rookie, false); }
     }
 
     [Fact]

@@ -78,6 +78,7 @@ public class MvvmTests
         Push(InputControlType.DPadDown);
         Assert.Equal("Tournament", Selected().name);
         Assert.Equal(EGameMode.Tournament, StaticData.SelectedGameMode);
+        Assert.Equal(LocalizationManager.GetGameModeDescription(EGameMode.Tournament), GameObject.Find("MODE_SELECTION/Description").GetComponent<Text>().text);
         Push(InputControlType.DPadDown);
         Push(InputControlType.DPadUp);
         Push(InputControlType.DPadUp);
