@@ -7,6 +7,7 @@ using Branevia.HorizonChase.Model.UI;
 using Branevia.Pattern.Singleton;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
@@ -184,11 +185,11 @@ public static class MenuScreens
         tabs.NextButton = new InputButton { Button = InputControlType.RightBumper, KeyboardKey = Key.PageDown };
         optionsMenu.NavigableStateToggle = tabs;
         Button(menu, "Credits", "ShowCredits");
-        Screen(root, options, "OPTIONS_GENERAL").AddComponent<GeneralOptionsViewModel>();
-        Screen(root, options, "OPTIONS_CONTROLS").AddComponent<ControlsOptionsViewModel>();
-        Screen(root, options, "OPTIONS_GRAPHICS").AddComponent<GraphicsOptionsViewModel>();
-        Screen(root, options, "OPTIONS_SOUND").AddComponent<SoundOptionsViewModel>();
-        Screen(root, options, "OPTIONS_EXTRAS").AddComponent<ExtrasOptionsViewModel>();
+        OptionItems(Screen(root, options, "OPTIONS_GENERAL", typeof(GeneralOptionsViewModel)));
+        Screen(root, options, "OPTIONS_CONTROLS", typeof(ControlsOptionsViewModel));
+        OptionItems(Screen(root, options, "OPTIONS_GRAPHICS", typeof(GraphicsOptionsViewModel)));
+        OptionItems(Screen(root, options, "OPTIONS_SOUND", typeof(SoundOptionsViewModel)));
+        Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel));
 
         GameObject credits = Screen(root, options, "CREDITS_MENU");
         credits.AddComponent<Animator>();
@@ -206,6 +207,13 @@ public static class MenuScreens
 
         GameObject video = Screen(root, UILayers.Base, "VIDEO_PLAYER");
         Set(video.AddComponent<VideoPlayerViewModel>(), "_videoPlayer", Child(video, "Video", typeof(VideoPlayer)).GetComponent<VideoPlayer>());
+    }
+
+    static GameObject Screen(Transform root, int layer, string state, Type viewModel)
+    {
+        GameObject screen = Screen(root, layer, state);
+        screen.AddComponent(viewModel);
+        return screen;
     }
 
     static GameObject Screen(Transform root, int layer, params string[] states)
@@ -289,6 +297,22 @@ public static class MenuScreens
         if (label != null)
             Label(item, label, property + "." + label);
         return item;
+    }
+
+    /// <summary>
+    /// The list of an options tab: each row shows the option's name and, by the option's kind, a left/right chooser, a dotted
+    /// slider or a dropdown; left/right on the selected control change the value.
+    /// </summary>
+    static void OptionItems(GameObject screen)
+    {
+        GameObject item = Collection(screen, "Items", "Items", null, "Name");
+        var kinds = Bind<GenericOptionsItemBinding>(item, "{\"_bindingProperty\":\"Items.<object>\"}");
+        kinds.TargetBindings = new GenericOptionsItemBinding.OptionsItemDictionary
+        {
+            [EOptionsItemType.LeftRight] = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding)).GetComponent<LeftRightOptionsItemBinding>(),
+            [EOptionsItemType.DottedSlider] = Child(item, "Slider", typeof(Button), typeof(Animator), typeof(DottedSliderOptionsItemBinding)).GetComponent<DottedSliderOptionsItemBinding>(),
+            [EOptionsItemType.Dropdown] = Child(item, "Dropdown", typeof(Dropdown), typeof(DropdownOptionsItemBinding)).GetComponent<DropdownOptionsItemBinding>(),
+        };
     }
 
     /// <summary>The mode's name and progress line over its screens.</summary>

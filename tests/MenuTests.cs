@@ -284,7 +284,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void OptionsFromTheModeMenu_PageKeysStepThroughTheTabs_CreditsAndBack()
+    public void OptionsFromTheModeMenu_PageKeysStepThroughTheTabs_APadLowersTheMusic_CreditsAndBackSave()
     {
         ToModeMenu();
         Submit(GameObject.Find("MODE_SELECTION/Options"));
@@ -296,8 +296,15 @@ public class MenuTests : IDisposable
             Tap(KeyCode.PageDown);
             Assert.Equal(tab, Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         }
-        var sound = UnityEngine.Object.FindObjectOfType<SoundOptionsViewModel>();
-        sound.Items.Value[0].IncrementValue(-0.5f);
+        // The music row's slider focused, a pad's left lowers the music a step.
+        var pad = new InControl.InputDevice("Pad", InControl.InputDeviceStyle.XboxOne);
+        InControl.InputManager.AttachDevice(pad);
+        EventSystem.current.SetSelectedGameObject(GameObject.Find("OPTIONS_SOUND/Items/Item(Clone)/Slider"));
+        pad.SetControl(InControl.InputControlType.DPadLeft, 1);
+        PlayerLoop.Frame();
+        pad.SetControl(InControl.InputControlType.DPadLeft, 0);
+        Chain.Frames(2);
+        Assert.Equal(0.8f, UnityEngine.Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0].CurrentValue, 3);
 
         Submit(GameObject.Find("OPTIONS/Credits"));
         Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
@@ -307,7 +314,7 @@ public class MenuTests : IDisposable
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         Chain.Frames(1);
-        Assert.Equal(0.4f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
         NoExceptions();
     }
 }
