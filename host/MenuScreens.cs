@@ -128,7 +128,7 @@ public static class MenuScreens
         Label(trials, "TotalScore", "TotalScore");
         Legend(trials, "select", "PlayRace");
         GameObject trialTracks = Child(trials, "Tracks", typeof(LiveTrialTracksViewModel));
-        Collection(trialTracks, "List", "Tracks", null);
+        Collection(trialTracks, "List", "Tracks", "OnThisSelected");
         Legend(trialTracks, "back", "ReturnToModeSelection");
         Legend(trials, "show_friends", "ShowFriends");
         Legend(trials, "show_global", "ShowGlobal");
@@ -150,7 +150,7 @@ public static class MenuScreens
         Legend(extra, "select", "PlayRace");
         GameObject extraTracks = Child(extra, "Tracks");
         extraTracks.AddComponent<ExtraCampaignTracksViewModel>().TrackParent = extraTracks.GetComponent<RectTransform>();
-        Collection(extraTracks, "List", "Tracks", null);
+        Collection(extraTracks, "List", "Tracks", "OnThisSelected");
         Legend(extraTracks, "back", "ReturnToModeSelection");
         Legend(extra, "show_friends", "ShowFriends");
         Legend(extra, "show_global", "ShowGlobal");

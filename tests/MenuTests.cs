@@ -9,6 +9,7 @@ using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.HorizonChase.Replay.Util;
 using Branevia.Pattern.Singleton;
 using Steamworks;
 using UnityEngine;
@@ -22,7 +23,14 @@ public class MenuTests : IDisposable
 {
     readonly List<string> _exceptions = new List<string>();
 
-    public MenuTests() => Application.logMessageReceived += OnLog;
+    public MenuTests()
+    {
+        Application.logMessageReceived += OnLog;
+        // The icon loader of a former test: its loop and its textures went with that test's objects.
+        LocalWeb.SetStatic(typeof(AvatarDownloader), "_isInitialized", false);
+        foreach (string cache in new[] { "_bigAvatarCache", "_smallAvatarCache" })
+            ((System.Collections.IDictionary)typeof(AvatarDownloader).GetField(cache, System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null)).Clear();
+    }
 
     public void Dispose()
     {
