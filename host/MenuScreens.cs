@@ -186,10 +186,14 @@ public static class MenuScreens
         optionsMenu.NavigableStateToggle = tabs;
         Button(menu, "Credits", "ShowCredits");
         OptionItems(Screen(root, options, "OPTIONS_GENERAL", typeof(GeneralOptionsViewModel)));
-        Screen(root, options, "OPTIONS_CONTROLS", typeof(ControlsOptionsViewModel));
+        // Controls: the players (pick one to see and rebind its inputs), and the options of the chosen one.
+        GameObject controls = Screen(root, options, "OPTIONS_CONTROLS", typeof(ControlsOptionsViewModel));
+        Collection(controls, "Players", "Players", "SelectPlayer", "PlayerAndDeviceName");
+        OptionItems(controls);
+        OptionItems(controls, "InputBindings", tabs);
         OptionItems(Screen(root, options, "OPTIONS_GRAPHICS", typeof(GraphicsOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_SOUND", typeof(SoundOptionsViewModel)));
-        Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel));
+        OptionItems(Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel)));
 
         GameObject credits = Screen(root, options, "CREDITS_MENU");
         credits.AddComponent<Animator>();
@@ -303,15 +307,19 @@ public static class MenuScreens
     /// The list of an options tab: each row shows the option's name and, by the option's kind, a left/right chooser, a dotted
     /// slider or a dropdown; left/right on the selected control change the value.
     /// </summary>
-    static void OptionItems(GameObject screen)
+    static void OptionItems(GameObject screen, string property = "Items", NavigableStateToggleGroup tabs = null)
     {
-        GameObject item = Collection(screen, "Items", "Items", null, "Name");
-        var kinds = Bind<GenericOptionsItemBinding>(item, "{\"_bindingProperty\":\"Items.<object>\"}");
+        GameObject item = Collection(screen, property, property, null, "Name");
+        var kinds = Bind<GenericOptionsItemBinding>(item, "{\"_bindingProperty\":\"" + property + ".<object>\"}");
+        // An input's binding listens for the next key or button on submit, the tabs held still meanwhile.
+        var binding = Child(item, "Binding", typeof(Button), typeof(Animator), typeof(InputBindingOptionsItemBinding)).GetComponent<InputBindingOptionsItemBinding>();
+        binding.BumperController = tabs;
         kinds.TargetBindings = new GenericOptionsItemBinding.OptionsItemDictionary
         {
             [EOptionsItemType.LeftRight] = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding)).GetComponent<LeftRightOptionsItemBinding>(),
             [EOptionsItemType.DottedSlider] = Child(item, "Slider", typeof(Button), typeof(Animator), typeof(DottedSliderOptionsItemBinding)).GetComponent<DottedSliderOptionsItemBinding>(),
             [EOptionsItemType.Dropdown] = Child(item, "Dropdown", typeof(Dropdown), typeof(DropdownOptionsItemBinding)).GetComponent<DropdownOptionsItemBinding>(),
+            [EOptionsItemType.InputButtonList] = binding,
         };
     }
 
