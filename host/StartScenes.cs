@@ -56,7 +56,6 @@ public static class StartScenes
         UIServices(root);
 
         View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
-        View(root, UILayers.Base, "PLAYERCOUNT_SELECTION");
         Popups(root);
         MenuScreens.Build(root);
         RaceScreens.Build(root);
