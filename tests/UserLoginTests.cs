@@ -1,5 +1,4 @@
 using System.Linq;
-using Branevia.HorizonChase;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Model;
 using Branevia.HorizonChase.Input.Platform.Pc;
@@ -8,9 +7,7 @@ using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.Base;
 using InControl;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.StandIn;
-using UnityEngine.UI;
 using Xunit;
 
 // J3: the multiplayer login screen binds each device to a local profile through the PC platform.
