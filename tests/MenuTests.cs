@@ -292,6 +292,30 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void TheSpecialWhatsNewShowsOverTheModeMenu_AndConfirmClosesIt()
+    {
+        ToModeMenu();
+        SpecialWhatIsNewViewModel.ShowWhatIsNew();
+        Assert.Equal("SPECIAL_WHATS_NEW", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Legend("confirm");
+        Assert.True(Chain.Run(() => !UIStateManager.IsStateActive("SPECIAL_WHATS_NEW"), 10));
+        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void AVideoPlaysOnItsScreen_AndCallsBackWhenItEnds()
+    {
+        ToModeMenu();
+        bool ended = false;
+        VideoPlayerViewModel.Instance.PlayVideo("trailer.mp4", () => ended = true);
+        Assert.True(Chain.Run(() => Chain.TopState == "VIDEO_PLAYER", 60));
+        Assert.True(Chain.Run(() => ended, 120));
+        Assert.Equal(System.IO.Path.Combine(Application.streamingAssetsPath, "trailer.mp4"), GameObject.Find("VIDEO_PLAYER/Video").GetComponent<UnityEngine.Video.VideoPlayer>().url);
+        NoExceptions();
+    }
+
+    [Fact]
     public void OptionsFromTheModeMenu_PageKeysStepThroughTheTabs_APadLowersTheMusic_CreditsAndBackSave()
     {
         ToModeMenu();
