@@ -95,25 +95,14 @@ public class InputTests : System.IDisposable
         StartGame();
         Tap(KeyCode.Return); // the title takes the key: on to the player count
         Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION" && !InputHandler.IsInputBlocked, 60));
-        // Two buttons of the menu, one above the other.
-        var screen = GameObject.Find("PLAYERCOUNT_SELECTION").transform;
-        Button top = MenuButton(screen, "top"), bottom = MenuButton(screen, "bottom");
-        top.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = bottom };
-        int pressed = 0;
-        bottom.onClick.AddListener(() => pressed++);
-        top.Select();
+        // The player count menu: Single is selected, Multi below it.
+        var menu = PlayerSelectionViewModel.Instance;
+        Assert.True(Chain.Run(() => EventSystem.current.currentSelectedGameObject == menu.Single, 10));
 
         Tap(KeyCode.DownArrow);
-        Assert.Same(bottom.gameObject, EventSystem.current.currentSelectedGameObject);
+        Assert.Same(menu.Multi, EventSystem.current.currentSelectedGameObject);
         Tap(KeyCode.Return);
-        Assert.Equal(1, pressed);
-    }
-
-    static Button MenuButton(Transform screen, string name)
-    {
-        var button = new GameObject(name).AddComponent<Button>();
-        button.transform.SetParent(screen, false);
-        return button;
+        Assert.True(Chain.Run(() => UIStateManager.IsStateActive("USER_LOGIN"), 10));
     }
 
     [Fact]

@@ -144,7 +144,7 @@ namespace UnityEngine.EventSystems
             if (m_CurrentInputModule == null)
                 foreach (var m in modules)
                     if (m.IsModuleSupported()) { ChangeEventModule(m); changed = true; break; }
-            if (!changed && m_CurrentInputModule != null) m_CurrentInputModule.Process();
+            if (!changed && m_CurrentInputModule != null && m_CurrentInputModule.IsActive()) m_CurrentInputModule.Process();
         }
 
         private void ChangeEventModule(BaseInputModule module)

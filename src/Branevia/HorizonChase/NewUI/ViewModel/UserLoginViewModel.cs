@@ -81,8 +81,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         private void OnAfterViewStateChange(string fromState, string toState, int layer, object context)
         {
             // The screen is filled one frame after it shows, once ShowUserLogin has set IsReconfiguration.
-            if (toState == "USER_LOGIN")
-                UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null); // devices answer here, not the menu beneath
+            // Devices answer here, not the menu beneath.
+            if ((toState == "USER_LOGIN" || fromState == "USER_LOGIN") && UIUtils.InControlInputModule != null)
+                UIUtils.InControlInputModule.enabled = toState != "USER_LOGIN";
             if (toState == "USER_LOGIN")
                 EventProxy.InvokeNextFrame(() => Refresh(IsReconfiguration ? Platform.LoggedInUsers.Cast<PcInputUser>() : new PcInputUser[0]));
         }
