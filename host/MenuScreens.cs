@@ -91,6 +91,7 @@ public static class MenuScreens
         GameObject tournament = Screen(root, UILayers.Base, "TOURNAMENT");
         tournament.AddComponent<TournamentSelectorViewModel>();
         tournament.AddComponent<TournamentRacesViewModel>();
+        Animators.TournamentRaces(tournament);
         ModeTitle(tournament);
         Label(tournament, "CupName", "SelectedCupCompoundName");
         Label(tournament, "UnlockCondition", "UnlockCondition");
@@ -198,6 +199,7 @@ public static class MenuScreens
         GameObject credits = Screen(root, options, "CREDITS_MENU");
         credits.AddComponent<Animator>();
         credits.AddComponent<CreditsViewModel>();
+        Animators.Credits(credits);
         Legend(credits, "back", "Back");
 
         GameObject news = Screen(root, options, "WHAT_IS_NEW");
@@ -314,6 +316,7 @@ public static class MenuScreens
         // An input's binding listens for the next key or button on submit, the tabs held still meanwhile.
         var binding = Child(item, "Binding", typeof(Button), typeof(Animator), typeof(InputBindingOptionsItemBinding)).GetComponent<InputBindingOptionsItemBinding>();
         binding.BumperController = tabs;
+        Animators.InputBindingItem(binding.gameObject);
         kinds.TargetBindings = new GenericOptionsItemBinding.OptionsItemDictionary
         {
             [EOptionsItemType.LeftRight] = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding)).GetComponent<LeftRightOptionsItemBinding>(),

@@ -77,14 +77,12 @@ public class AnimationTests : IDisposable
     public void TheCreditsEndByThemselvesAndGoBackToTheOptions()
     {
         ToMenu();
-        var options = View<OptionsMenuViewModel>(UILayers.OptionsUnlocksDefeat, "OPTIONS_GENERAL"); // until the host's screen holds it
-        var credits = View<CreditsViewModel>(UILayers.OptionsUnlocksDefeat, "CREDITS_MENU"); // until the host's screen holds it
-        Animators.Credits(credits.gameObject);
         UIStateManager.ShowOptions();
         Chain.Frames(2);
 
-        options.ShowCredits();
+        UnityEngine.Object.FindObjectOfType<OptionsMenuViewModel>().ShowCredits();
         Assert.True(Chain.Run(() => UIStateManager.GetTopActiveState() == "CREDITS_MENU", 30));
+        var credits = GameObject.Find("CREDITS_MENU").GetComponent<CreditsViewModel>();
         Assert.False(Chain.Run(() => UIStateManager.GetTopActiveState() != "CREDITS_MENU", 29 * 60));
         Assert.True(Chain.Run(() => UIStateManager.GetTopActiveState() == "OPTIONS_GENERAL", 2 * 60));
         Assert.False(credits.isActiveAndEnabled);
@@ -129,15 +127,13 @@ public class AnimationTests : IDisposable
     public void TheTournamentRacesScreenTakesAKeyAfterItsAnimation()
     {
         ToMenu();
-        GameObject.Find("EventSystem").AddComponent<InputModuleController>(); // until the host's UI scene holds it
         new GameObject("Globe").AddComponent<WorldAnimationViewModel>(); // until the host's map scene holds it
-        var races = View<TournamentSelectorViewModel>(UILayers.Base, "TOURNAMENT").gameObject.AddComponent<TournamentRacesViewModel>(); // until the host's screen holds it
-        Animators.TournamentRaces(races.gameObject);
-        var animator = races.GetComponent<Animator>();
         StaticData.StartGameMode(EGameMode.Tournament);
         ((TournamentGameModeData)StaticData.GameModeData).Difficulty = UserProfile.ETournamentMode.Easy;
         UIStateManager.ChangeState("TOURNAMENT");
         Chain.Frames(2);
+        var races = GameObject.Find("TOURNAMENT").GetComponent<TournamentRacesViewModel>();
+        var animator = races.GetComponent<Animator>();
         var first = races.RaceDataList.Value.Select(r => r.RaceName).ToList();
 
         Keys.Press(KeyCode.RightArrow);

@@ -42,6 +42,8 @@ namespace UnityEngine
             finally { SceneManager.s_Target = previous; }
             foreach (var pair in new List<KeyValuePair<object, object>>(map))
                 if (pair.Key is Component c) CopyFields(c, pair.Value, map);
+            foreach (var copy in map.Values)
+                if (copy is Animator animator) animator.runtimeAnimatorController = animator.runtimeAnimatorController; // its graph joins the frames
             root.name = source.name + "(Clone)";
 
             Transform to = root.transform, from = source.transform;
