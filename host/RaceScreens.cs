@@ -1,10 +1,183 @@
 // The race screens of the UI scene, as the engine would read them from the scene file (the host plays the engine's part): plain objects, blank art.
+using System;
+using System.Reflection;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.Utilities;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.MVVM;
+using Branevia.UI.MVVM.Bindings.Button;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>The UI scene's race screens (loading, track name, gameplay HUD, results, rewards, podiums, endings).</summary>
 public static class RaceScreens
 {
     public static void Build(Transform root)
     {
+        const int Base = UILayers.Base, Top = UILayers.OptionsUnlocksDefeat;
+        Screen<LoadingViewModel>(root, Base, "LOADING");
+        // One card for every mode: its view model shows the state of the mode once the race has loaded.
+        Screen<TrackNameViewModel>(root, Base, "TRACK_NAME", "TRACK_NAME_TOURNAMENT", "TRACK_NAME_ENDURANCE");
+        Gameplay(root);
+
+        // The board in both results states; the online times beside it in the campaign's.
+        GameObject results = Screen<ResultsBoardViewModel>(root, Base, "RESULTS", "RESULTS_CAMPAIGN");
+        results.AddComponent<ResultsTitleViewModel>();
+        Actions(results, ETargetPlayer.FocusedPlayer, "next:NextScreen");
+        Online(Screen<ResultsOnlineViewModel>(root, Base, "RESULTS_CAMPAIGN"));
+
+        GameObject score = Screen<RewardsScoreViewModel>(root, Base, "REWARDS_SCORE");
+        score.AddComponent<RewardsScoreTotalViewModel>();
+        Actions(score, ETargetPlayer.FocusedPlayer, "next:NextScreen");
+        Multiplayer(Screen<RewardsMultiplayerController>(root, Base, "REWARDS_SCORE_MULTIPLAYER"));
+        StartScenes.View(root, Base, "REWARDS_NEW_CAR");
+        Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE");
+        UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Base, "REWARDS_SELECT_UPGRADE"));
+        GameObject cup = Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL");
+        cup.AddComponent<CupCompleteBackgroundViewModel>();
+        cup.AddComponent<CupTrophiesViewModel>();
+        Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS");
+
+        StartScenes.View(root, Top, "UNLOCK_BG");
+        Screen<PopupUnlockEvent>(root, Top, "UNLOCK_POPUP");
+        Screen<PopupUnlockEventSpecial>(root, Top, "UNLOCK_POPUP_SPECIAL");
+        Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE");
+        UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Top, "UNLOCK_SELECT_UPGRADE"));
+        CarReveal(Screen<RewardsNewCarViewModel>(root, Top, "UNLOCK_CAR"));
+        CarReveal(Screen<RewardsNewSkinViewModel>(root, Top, "UNLOCK_SKIN"));
+        // The tutorial's kind (its private TutorialPopupType: score, trophy, bonus race) in the order of the states.
+        string[] tutorials = { "TUTORIAL_SCORE", "TUTORIAL_SCORE_PRO", "TUTORIAL_BONUS" };
+        for (int i = 0; i < tutorials.Length; i++)
+            Set(Screen<TutorialPopupGenericViewModel>(root, Top, tutorials[i]).GetComponent<TutorialPopupGenericViewModel>(), "_type", i);
+
+        // Over the endurance series' menu when its last race was lost.
+        StartScenes.View(root, Top, "ENDURANCE_DISQUALIFIED");
+        foreach (string podium in new[] { "ENDURANCE_PODIUM", "TOURNAMENT_PODIUM" })
+        {
+            GameObject screen = Screen<PodiumViewModel>(root, Base, podium);
+            screen.AddComponent<PodiumTitleViewModel>();
+            screen.AddComponent<MultiRacePodiumRacesViewModel>();
+        }
+        Screen<EnduranceDefeatTitleViewModel>(root, Top, "ENDURANCE_DEFEAT");
+        StartScenes.View(root, Top, "TOURNAMENT_DEFEAT");
+        Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE").AddComponent<CampaignCompletePercentageViewModel>();
+        Screen<CampaignCompleteSpecialViewModel>(root, Base, "CAMPAIGN_COMPLETE_GOLD");
+        Screen<CreditsViewModel>(root, Base, "CREDITS_ENDING").AddComponent<Animator>();
+        Screen<EndingCutsceneViewModel>(root, Base, "ENDING_CUTSCENE");
+    }
+
+    /// <summary>
+    /// The race's screen: the HUD manager with one HUD per screen size (full, half, quarter), each with its animator, its pause
+    /// menu's actions for the player it belongs to (resume, quick restart, quit) and their key legend.
+    /// </summary>
+    static void Gameplay(Transform root)
+    {
+        GameObject gameplay = StartScenes.View(root, UILayers.Base, "GAMEPLAY");
+        var hud = gameplay.AddComponent<HudManager>();
+        hud.TempUiManager = gameplay.AddComponent<TempUIObjectsManager>();
+        hud.TemplateFull = Hud(gameplay, "hud_full");
+        hud.TemplateHalf = Hud(gameplay, "hud_half");
+        hud.TemplateQuarter = Hud(gameplay, "hud_quarter");
+    }
+
+    static PlayerHudViewModel Hud(GameObject parent, string name)
+    {
+        GameObject go = Child(parent, name, typeof(RectTransform), typeof(Animator));
+        var hud = go.AddComponent<PlayerHudViewModel>();
+        GameObject pause = Child(go, "pause_menu");
+        Actions(pause, ETargetPlayer.PlayerOne, "resume:ResumeGame", "quick_restart:QuickRetry");
+        foreach (string button in new[] { "ResumeGame", "RetryGame", "QuitGame" })
+            Set(Child(pause, button, typeof(Button)).AddComponent<SubmitBinding>(), "_methodName", button);
+        hud.ActionsLegendViewModel = Child(go, "legend").AddComponent<ScreenMappedLegendViewModel>();
+        return hud;
+    }
+
+    /// <summary>The times list: its scroll view with its content, the row templates, the ghost's row and the ellipsis.</summary>
+    static void Online(GameObject screen)
+    {
+        var online = screen.GetComponent<ResultsOnlineViewModel>();
+        GameObject scroll = Child(screen, "times", typeof(RectTransform), typeof(ScrollRect));
+        GameObject content = Child(scroll, "content", typeof(RectTransform));
+        online.PlayerTemplate = Child(content, "player", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
+        online.OtherTemplate = Child(content, "other", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
+        online.Ghost = Child(screen, "ghost", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
+        online.Ellipsis = Child(content, "ellipsis");
+    }
+
+    static void Multiplayer(GameObject screen)
+    {
+        var controller = screen.GetComponent<RewardsMultiplayerController>();
+        controller.ScoreTotalViewModel = screen.AddComponent<RewardsScoreTotalViewModel>();
+        controller.ViewModelContainer = Child(screen, "players", typeof(RectTransform), typeof(HorizontalLayoutGroup)).transform;
+        controller.LayoutGroup = controller.ViewModelContainer.GetComponent<HorizontalLayoutGroup>();
+        controller.Template = Child(controller.ViewModelContainer.gameObject, "player", typeof(RectTransform)).AddComponent<RewardsMultiplayerViewModel>();
+    }
+
+    /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel.</summary>
+    static void UpgradeList(GameObject screen)
+    {
+        GameObject panel = Child(screen, "panel", typeof(ToggleGroup));
+        GameObject list = Child(panel, "upgrade_list");
+        var binding = list.AddComponent<CollectionBinding>();
+        Set(binding, "_bindingProperty", "Upgrades");
+        binding.ItemPrefab = Child(list, "upgrade", typeof(Toggle));
+    }
+
+    /// <summary>Where the new car's model is put and the camera that shows it.</summary>
+    static void CarReveal(GameObject screen)
+    {
+        var model = new GameObject("car_model");
+        model.transform.SetParent(screen.transform, false);
+        var camera = Child(screen, "camera", typeof(Camera)).transform;
+        foreach (Component vm in screen.GetComponents<Branevia.UI.MVVM.ViewModel>())
+        {
+            Set(vm, "CarModelParent", model);
+            Set(vm, "CameraTransform", camera);
+            Set(vm, "ShadowMaterial", new Material((Shader)null) { name = "shadow" });
+        }
+    }
+
+    /// <summary>Key-mapped actions ("command:Method") of a screen, for the given player.</summary>
+    static void Actions(GameObject parent, ETargetPlayer player, params string[] actions)
+    {
+        parent.AddComponent<ScreenMappedActionsRoot>().TargetPlayer = player;
+        foreach (string action in actions)
+        {
+            string[] parts = action.Split(':');
+            var mapped = Child(parent, parts[0]).AddComponent<ScreenMappedAction>();
+            mapped.KeyDisplayCommand = parts[0];
+            Set(mapped, "_methodName", parts[1]);
+        }
+    }
+
+    static GameObject Screen<T>(Transform root, int layer, params string[] states) where T : Component
+    {
+        GameObject screen = StartScenes.View(root, layer, states);
+        screen.AddComponent<RectTransform>();
+        screen.AddComponent<T>();
+        return screen;
+    }
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static void Set(object target, string field, object value)
+    {
+        for (Type type = target.GetType(); type != null; type = type.BaseType)
+        {
+            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (info != null)
+            {
+                info.SetValue(target, info.FieldType.IsEnum ? Enum.ToObject(info.FieldType, value) : value);
+                return;
+            }
+        }
+        throw new MissingFieldException(target.GetType().Name, field);
     }
 }

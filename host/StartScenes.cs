@@ -64,6 +64,11 @@ public static class StartScenes
                 Type = EPopupType.ExitGame, TitleLocalizationKey = "exit_game_title", TextLocalizationKey = "exit_game_text",
                 Commands = EPopupCommands.ConfirmCancel,
             });
+        // The button legends (the ui helper's; here only so the race screens' legends and pause keys find it). Inactive: its PreLoad turns it on.
+        var legends = new GameObject("Legends");
+        legends.SetActive(false);
+        legends.transform.SetParent(root, false);
+        legends.AddComponent<Branevia.HorizonChase.NewUI.ScreenMappedActions.ScreenMappedActionsManager>().KeyDisplayForStates = new List<Branevia.HorizonChase.NewUI.ScreenMappedActions.ScreenMappedActionsManager.StateKeyDisplayMapItem>();
         MenuScreens.Build(root);
         RaceScreens.Build(root);
         MapScenes.BuildScreens(root);
