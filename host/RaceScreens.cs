@@ -28,10 +28,14 @@ public static class RaceScreens
         Actions(results, ETargetPlayer.FocusedPlayer, "next:NextScreen");
         Online(Screen<ResultsOnlineViewModel>(root, Base, "RESULTS_CAMPAIGN"));
 
-        GameObject score = Screen<RewardsScoreViewModel>(root, Base, "REWARDS_SCORE");
-        score.AddComponent<RewardsScoreTotalViewModel>();
-        Actions(score, ETargetPlayer.FocusedPlayer, "next:NextScreen");
-        Multiplayer(Screen<RewardsMultiplayerController>(root, Base, "REWARDS_SCORE_MULTIPLAYER"));
+        Actions(Screen<RewardsScoreViewModel>(root, Base, "REWARDS_SCORE"), ETargetPlayer.FocusedPlayer, "next:Next", "retry:Retry", "go_to_map:LeaveToMap");
+        // The total's count-up, shared by the one-player and the multiplayer score screens.
+        var total = Screen<RewardsScoreTotalViewModel>(root, Base, "REWARDS_SCORE", "REWARDS_SCORE_MULTIPLAYER").GetComponent<RewardsScoreTotalViewModel>();
+        foreach (string trophy in new[] { "trophy_1st", "trophy_2nd", "trophy_3rd", "trophy_qualified", "trophy_any" })
+            total.TrophyList.Add(Child(total.gameObject, trophy));
+        // The player's coins, counting up as the score's total lands.
+        Screen<CoinCountViewModel>(root, Base, "REWARDS_SCORE", "REWARDS_SCORE_MULTIPLAYER");
+        Multiplayer(Screen<RewardsMultiplayerController>(root, Base, "REWARDS_SCORE_MULTIPLAYER"), total);
         StartScenes.View(root, Base, "REWARDS_NEW_CAR");
         Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Base, "REWARDS_SELECT_UPGRADE"));
@@ -106,10 +110,10 @@ public static class RaceScreens
         online.Ellipsis = Child(content, "ellipsis");
     }
 
-    static void Multiplayer(GameObject screen)
+    static void Multiplayer(GameObject screen, RewardsScoreTotalViewModel total)
     {
         var controller = screen.GetComponent<RewardsMultiplayerController>();
-        controller.ScoreTotalViewModel = screen.AddComponent<RewardsScoreTotalViewModel>();
+        controller.ScoreTotalViewModel = total;
         controller.ViewModelContainer = Child(screen, "players", typeof(RectTransform), typeof(HorizontalLayoutGroup)).transform;
         controller.LayoutGroup = controller.ViewModelContainer.GetComponent<HorizontalLayoutGroup>();
         controller.Template = Child(controller.ViewModelContainer.gameObject, "player", typeof(RectTransform)).AddComponent<RewardsMultiplayerViewModel>();

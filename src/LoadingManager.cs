@@ -11,8 +11,10 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
-/// other scene is unloaded and the target scene is loaded additively and made active. A race is
-/// the scene named after its race item id.
+/// other scene is unloaded and the target scene is loaded additively and made active. The title
+/// alone is loaded on its own, UI scene included, as at the first boot: its LoadUIScene loads the
+/// UI anew, whose UIStarter then picks the menu state after a race. A race is the scene named after
+/// its race item id.
 /// </summary>
 public class LoadingManager : MonoBehaviour
 {
@@ -127,6 +129,7 @@ public class LoadingManager : MonoBehaviour
         yield return null;
 
         OnUnloadAllScenes.Invoke();
+        UpdateableManager.Cleanup();
         for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             Scene loaded = SceneManager.GetSceneAt(i);
@@ -143,7 +146,7 @@ public class LoadingManager : MonoBehaviour
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
-        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
+        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, scene.Name == HorizonScene.Title.Name ? LoadSceneMode.Single : LoadSceneMode.Additive);
         loading.completed += done => SceneManager.SetActiveScene(scene);
         yield return loading;
         CurrentLoadedScene = scene;
@@ -155,6 +158,7 @@ public class LoadingManager : MonoBehaviour
 
         if (scene.IsRace)
         {
+            UpdateableManager.StartWorkers();
             OnRaceLoadingExit.SafeCall();
         }
 

@@ -13,6 +13,15 @@ public static class TimeManager
     public static bool isPaused { get; private set; }
 
     /// <summary>
+    /// A pause belongs to the race: leaving it (retry, quit, any scene load) ends the pause.
+    /// </summary>
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void Initialize()
+    {
+        LoadingManager.AddListener(Unpause, null);
+    }
+
+    /// <summary>
     /// Set once per frame by the update loop, so cars can cache values per frame.
     /// </summary>
     public static int frameCount { get; set; }

@@ -638,7 +638,7 @@ namespace Branevia.HorizonChase.Model.Game
             data.IsValid = true;
             data.Difficulty = Difficulty;
             data.RacesList = RaceList.Select(race => race.ItemId).ToList();
-            data.CurrentRaceIndex = _currentRaceIndex;
+            data.CurrentRaceIndex = NextRaceIndex - 1;
             data.BestPositions = new List<int>(_bestPositions);
             data.LastPlayedMusicName = LastPlayedMusicName;
             data.NumPlayers = NumPlayers;

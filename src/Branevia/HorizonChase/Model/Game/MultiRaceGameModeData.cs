@@ -77,12 +77,12 @@ namespace Branevia.HorizonChase.Model.Game {
                 return;
             }
 
-            Race race = RaceList[_currentRaceIndex + 1];
+            Race race = RaceList[NextRaceIndex];
 
             // The index moves on only after a one-second delay, so for that second HasNextRace and
             // NextRaceIndex still describe the previous race.
             EventProxy.InvokeLater(1.0f, () => {
-                _currentRaceIndex++;
+                _currentRaceIndex = NextRaceIndex;
             });
             LoadingManager.Instance.CacheTrack(race.ItemId);
             LoadingManager.Instance.LoadCachedTrack();
