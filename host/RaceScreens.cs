@@ -45,8 +45,6 @@ public static class RaceScreens
         Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS");
 
         StartScenes.View(root, Top, "UNLOCK_BG");
-        Screen<PopupUnlockEvent>(root, Top, "UNLOCK_POPUP");
-        Screen<PopupUnlockEventSpecial>(root, Top, "UNLOCK_POPUP_SPECIAL");
         Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Top, "UNLOCK_SELECT_UPGRADE"));
         CarReveal(Screen<RewardsNewCarViewModel>(root, Top, "UNLOCK_CAR"));

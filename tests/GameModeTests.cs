@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Data;
@@ -77,6 +78,38 @@ static class Play
     }
 
     /// <summary>
+    /// The host's scenes behind Steam's launch check (Chain.PassLaunchCheck, then the start-up hooks and the first scene, as the host
+    /// runs them) up to the title, where a key claims the save profile; the race scenes are registered first (the car list takes
+    /// their car models when it loads).
+    /// </summary>
+    public static void LaunchToMenu()
+    {
+        Chain.Reset();
+        Leave();
+        StartScenes.Register();
+        RaceScene.RegisterAll();
+        Chain.PassLaunchCheck();
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
+        SceneManager.LoadScene(0);
+        Until(() => Chain.TopState == "TITLE" && !CustomSplashScreen.PlayingCustomSplash && StaticData.HasLoadedMainScenes);
+        Keys.Press(KeyCode.Return);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Return);
+        Until(() => UserProfilePersistence.Instance.UserProfileReady);
+    }
+
+    /// <summary>What the player loop logs as exceptions while the run goes on.</summary>
+    public static List<string> Exceptions(Action run)
+    {
+        var exceptions = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
+        Application.logMessageReceived += onLog;
+        try { run(); }
+        finally { Application.logMessageReceived -= onLog; }
+        return exceptions;
+    }
+
+    /// <summary>
     /// The "UI" scene, which scene loads keep: an event system, the button legends, and a root whose UIPreLoader preloads the
     /// screens that build puts under it, as the game's UI scene does.
     /// </summary>
@@ -145,6 +178,17 @@ static class Play
         {
             UIStateManager.ShowResults();
         }
+    }
+
+    /// <summary>
+    /// In the host's UI scene: the race ends with the player at the given place, as the game ends it once every player is through
+    /// (driving the laps is the race's own test), and the HUD shows the mode's results screen.
+    /// </summary>
+    public static void End(int position)
+    {
+        StaticData.CurrentRaceData.PlayerData[0].RaceFinished(position);
+        RRApplication.Instance.Game.RaceFinishedEndGame();
+        Until(() => TopState == "RESULTS" || TopState == "RESULTS_CAMPAIGN");
     }
 
     /// <summary>Asks the mode for its next race and waits for the loading screen to finish; answers the race scene.</summary>
@@ -336,16 +380,14 @@ public class GameModeTests : IDisposable
     [Fact]
     public void TournamentPointsFollowTheFinishingPlaceAndTheSeriesGoesOn()
     {
-        RaceScene.RegisterAll();
-        Play.Launch();
-        Play.Ui(root => Play.View(root, "RESULTS"));
+        Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Tournament);
         var tournament = (TournamentGameModeData)StaticData.GameModeData;
         tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
         tournament.Difficulty = UserProfile.ETournamentMode.Easy;
         tournament.PlayerCars[0] = "cruiser";
         Play.Race();
-        Play.Finish(2);
+        Play.End(2);
 
         // The standings give every car on the track a place, the player the 2nd; after the results the place's points
         // (TournamentConfigData: 20, 17, 15, ...) go to the table and the cup's next race loads.
@@ -360,10 +402,7 @@ public class GameModeTests : IDisposable
     [Fact]
     public void AnEnduranceFinishBelowTheQualifyingPlaceDisqualifiesAndTheRaceIsRunAgain()
     {
-        RaceScene.RegisterAll();
-        Scenes.Register(HorizonScene.Title, scene => { });
-        Play.Launch();
-        Play.Ui(root => Play.View(root, "RESULTS"));
+        Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
         endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
@@ -371,12 +410,21 @@ public class GameModeTests : IDisposable
         endurance.StartNew();
         var first = endurance.NextRace;
 
-        // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next.
-        Play.Race();
-        Play.Finish(6);
-        Assert.True(endurance.WasDisqualified);
-        UIStateManager.ShowNext();
-        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene);
+        // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next, and
+        // the menu's start runs that race again.
+        var exceptions = Play.Exceptions(() =>
+        {
+            Play.Race();
+            Play.End(6);
+            Assert.True(endurance.WasDisqualified);
+            UIStateManager.ShowNext();
+            // The title brings the UI scene back, whose start picks the series' menu.
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Last() == "ENDURANCE");
+            Assert.Same(first, endurance.NextRace);
+            Play.Race();
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(first.ItemId, SceneManager.GetActiveScene().name);
         Assert.Same(first, endurance.NextRace);
     }
 }

@@ -1,0 +1,92 @@
+using System.Linq;
+using System.Reflection;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI;
+using com.branevia.retroracers.model.item.game.cup;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using Xunit;
+
+// Issues 18 and 19: a race from the host's UI scene, behind the launch check: its loading and track card, the pause menu's retry
+// and quit, and what follows the last race of a series.
+public class AfterRaceTests : System.IDisposable
+{
+    public void Dispose()
+    {
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Escape, KeyCode.R }) Keys.Release(key);
+        Play.Leave();
+    }
+
+    static void Press(KeyCode key)
+    {
+        Keys.Press(key);
+        PlayerLoop.Frame();
+        Keys.Release(key);
+    }
+
+    /// <summary>A World Tour race picked as the track screen picks it: the car, the cup and the track.</summary>
+    static void LoadWorldTourRace(string raceId)
+    {
+        StaticData.StartGameMode(EGameMode.Campaign);
+        StaticData.GameModeData.PlayerCars[0] = "cruiser";
+        StaticData.LastSelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        LoadingManager.Instance.CacheTrack(raceId);
+        LoadingManager.Instance.LoadCachedTrack();
+    }
+
+    [Fact]
+    public void ARaceLoad_ShowsTheTrackCard_ThenTheRaceWithoutTheLoadingScreen()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            LoadWorldTourRace("san_francisco_01");
+            Play.Until(() => Play.TopState == "TRACK_NAME");
+            Assert.False(LoadingManager.IsLoadingScene);
+            Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.False(UIStateManager.IsStateActive("LOADING"));
+        Assert.Equal("san_francisco_01", SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
+    public void RetriedFromPause_TheRaceRestartsItsCountdown_AndQuitFromPause_ReturnsToTheModesMenuUnpaused()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The pause key, then the pause menu's quick restart key.
+            LoadWorldTourRace("san_francisco_01");
+            Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
+            var first = RRApplication.Instance;
+            Press(KeyCode.Escape);
+            Play.Until(() => TimeManager.isPaused, 30);
+            Press(KeyCode.R);
+            Play.Until(() => RRApplication.Instance != null && RRApplication.Instance != first && Play.TopState == "GAMEPLAY");
+            Assert.False(TimeManager.isPaused);
+            Assert.False(RRApplication.Instance.Game.HasGameStarted);
+            Play.Until(() => RRApplication.Instance.Game.HasGameStarted);
+
+            // A tournament race left from the pause menu, as its quit popup confirms.
+            StaticData.StartGameMode(EGameMode.Tournament);
+            var tournament = (TournamentGameModeData)StaticData.GameModeData;
+            tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+            tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+            tournament.PlayerCars[0] = "cruiser";
+            Play.Race();
+            Play.Until(() => Play.TopState == "GAMEPLAY");
+            Press(KeyCode.Escape);
+            Play.Until(() => TimeManager.isPaused, 30);
+            typeof(RRApplication).GetMethod("OnConfirmationClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(RRApplication.Instance, new object[] { ConfirmationType.Quit });
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Last() == "TOURNAMENT");
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.False(TimeManager.isPaused);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Null(Object.FindObjectOfType<UpdateableManager>());
+    }
+}
