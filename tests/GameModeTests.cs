@@ -98,6 +98,15 @@ static class Play
         Until(() => UserProfilePersistence.Instance.UserProfileReady);
     }
 
+    /// <summary>The host's UI scene, loaded as the title's LoadUIScene loads it, once its screens are preloaded.</summary>
+    public static void HostUi()
+    {
+        StartScenes.Register();
+        UIPreLoader.IsDone = false;
+        SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
+        Until(() => UIPreLoader.IsDone);
+    }
+
     /// <summary>What the player loop logs as exceptions while the run goes on.</summary>
     public static List<string> Exceptions(Action run)
     {

@@ -141,27 +141,24 @@ public class SteamTests
     public void FinishingARaceUnlocksItsAchievementAndTheResultsWriteTheCupStats()
     {
         Online.LaunchThroughSteam();
-        // The UI scene's results and reward screens, which the achievements listen to.
-        Play.Ui(root =>
-        {
-            Play.View(root, "RESULTS_CAMPAIGN");
-            Play.View(root, "REWARDS_NEW_CAR").AddComponent<RewardsNewCarViewModel>();
-            Play.View(root, "REWARDS_SCORE_TOTAL").AddComponent<RewardsScoreTotalViewModel>();
-            Play.View(root, "REWARDS_SELECT_UPGRADE").AddComponent<RewardsSelectUpgradeBaseViewModel>();
-        });
+        // The UI scene, whose start makes the achievements' manager (a new process has none yet) and whose results and reward
+        // screens it listens to.
         typeof(AchievementManager).GetProperty("Instance").SetValue(null, null);
         typeof(AchievementManager).GetField("_assignOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        AchievementManager.CreateInstance();
+        Play.HostUi();
         var cup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
         StaticData.LastSelectedCup = cup;
 
         Online.Finish(Online.LoadRace("san_francisco_01"));
-        // The results screen, and the player moving on from it.
-        UIStateManager.ShowResultsCampaign();
-        UIStateManager.ShowNext();
-        // The unlock's flush stores the stats on Steam 3 s later.
+        // The unlock's flush stores the achievements on Steam 3 s later, before the HUD's results screen comes up.
         string stored = Path.Combine(Application.persistentDataPath, "steam_store.json");
         Online.Frames(() => File.Exists(stored) && File.ReadAllText(stored).Contains("FirstRaceWorldTour"));
+        // The player moves on from the results; the cup stats it sets go to Steam with its next store (the next unlock's flush).
+        Online.Frames(() => Play.TopState == "RESULTS_CAMPAIGN");
+        for (int i = 0; i < 120; i++) Online.Frame(); // the board's names come up first
+        UIStateManager.ShowNext();
+        Online.Frames(() => Play.TopState == "REWARDS_SCORE");
+        SteamUserStats.StoreStats();
 
         var steam = JsonDocument.Parse(File.ReadAllText(stored)).RootElement;
         // The cruiser passes 370 km/h on the way, and it is the player's first world tour race.
