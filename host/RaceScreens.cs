@@ -25,7 +25,7 @@ public static class RaceScreens
         // The board in both results states; the online times beside it in the campaign's.
         GameObject results = Screen<ResultsBoardViewModel>(root, Base, "RESULTS", "RESULTS_CAMPAIGN");
         results.AddComponent<ResultsTitleViewModel>();
-        Actions(results, ETargetPlayer.FocusedPlayer, "next:NextScreen");
+        Actions(results, ETargetPlayer.FocusedPlayer, "next:NextScreen", "back:BackToPodium");
         Online(Screen<ResultsOnlineViewModel>(root, Base, "RESULTS_CAMPAIGN"));
 
         Actions(Screen<RewardsScoreViewModel>(root, Base, "REWARDS_SCORE"), ETargetPlayer.FocusedPlayer, "next:Next", "retry:Retry", "go_to_map:LeaveToMap");
@@ -56,12 +56,15 @@ public static class RaceScreens
 
         // Over the endurance series' menu when its last race was lost.
         StartScenes.View(root, Top, "ENDURANCE_DISQUALIFIED");
-        foreach (string podium in new[] { "ENDURANCE_PODIUM", "TOURNAMENT_PODIUM" })
-        {
-            GameObject screen = Screen<PodiumViewModel>(root, Base, podium);
-            screen.AddComponent<PodiumTitleViewModel>();
-            screen.AddComponent<MultiRacePodiumRacesViewModel>();
-        }
+        // One podium for both series (its title tells which): the three places, the way back to the menu.
+        GameObject podium = Screen<PodiumViewModel>(root, Base, "TOURNAMENT_PODIUM", "ENDURANCE_PODIUM");
+        podium.AddComponent<PodiumTitleViewModel>();
+        podium.AddComponent<MultiRacePodiumRacesViewModel>();
+        var places = podium.GetComponent<PodiumViewModel>();
+        places.PodiumFirstPlayer = Child(podium, "first", typeof(RectTransform)).AddComponent<PodiumPlayerViewModel>();
+        places.PodiumSecondPlayer = Child(podium, "second", typeof(RectTransform)).AddComponent<PodiumPlayerViewModel>();
+        places.PodiumThirdPlayer = Child(podium, "third", typeof(RectTransform)).AddComponent<PodiumPlayerViewModel>();
+        Actions(podium, ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
         Screen<EnduranceDefeatTitleViewModel>(root, Top, "ENDURANCE_DEFEAT");
         StartScenes.View(root, Top, "TOURNAMENT_DEFEAT");
         Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE").AddComponent<CampaignCompletePercentageViewModel>();

@@ -87,11 +87,16 @@ public class LoadingManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes raceId the race to play; the menus read it from StaticData.Race until it loads.
+    /// Makes raceId the race to play; the menus read it from StaticData.Race until it loads, the
+    /// mode as its SelectedRace (a series' podium names the cup by it).
     /// </summary>
     public void CacheTrack(string raceId)
     {
         StaticData.Race = GameItemContainer.Instance.GetGameItem<Race>(raceId);
+        if (StaticData.GameModeData != null)
+        {
+            StaticData.GameModeData.SelectedRace = StaticData.Race;
+        }
     }
 
     /// <summary>
@@ -137,6 +142,12 @@ public class LoadingManager : MonoBehaviour
             {
                 yield return SceneManager.UnloadSceneAsync(loaded.name);
             }
+        }
+
+        // The race has gone with its scene: what the next scene enables (a podium's cars) is not in a race.
+        if (StaticData.GameModeData != null)
+        {
+            StaticData.GameModeData.IsInRace = false;
         }
 
         // A race starts with fresh race data once the previous scenes, and the race that read it, are gone.

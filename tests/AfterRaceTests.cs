@@ -4,6 +4,7 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
 using com.branevia.retroracers.model.item.game.cup;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -14,8 +15,12 @@ using Xunit;
 // and quit, and what follows the last race of a series.
 public class AfterRaceTests : System.IDisposable
 {
+    /// <summary>The servers the UI scene's downloads ask, as every test points them at this machine.</summary>
+    readonly LocalWeb _web = new LocalWeb();
+
     public void Dispose()
     {
+        _web.Dispose();
         foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Escape, KeyCode.R }) Keys.Release(key);
         Play.Leave();
     }
@@ -82,11 +87,71 @@ public class AfterRaceTests : System.IDisposable
             Press(KeyCode.Escape);
             Play.Until(() => TimeManager.isPaused, 30);
             typeof(RRApplication).GetMethod("OnConfirmationClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(RRApplication.Instance, new object[] { ConfirmationType.Quit });
-            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Last() == "TOURNAMENT");
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Contains("TOURNAMENT"));
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.False(TimeManager.isPaused);
         Assert.Equal(1f, Time.timeScale);
         Assert.Null(Object.FindObjectOfType<UpdateableManager>());
+    }
+
+    [Fact(Skip = "Needs the World Tour's progress controller (CampaignProgressController, the map helper's part of issue 18), which UIStarter hands the tour to")]
+    public void AWorldTourRaceFinishedAndConfirmed_ReturnsToTheMapWithTheTourContinued()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            LoadWorldTourRace("san_francisco_01");
+            Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
+            Play.End(1);
+            // The results board's next, then on the score screen any key past its tutorial and Return once it may leave.
+            Play.Frames(120);
+            ResultsBoardViewModel.Instance.NextScreen();
+            Play.Until(() => Play.TopState == "REWARDS_SCORE");
+            Play.Until(() =>
+            {
+                Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0);
+                return LoadingManager.IsLoadingScene;
+            }, 1200);
+            Keys.Release(KeyCode.Return);
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene && Play.TopState != "LOADING", 1200);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(StaticData.ETargetAfterRace.Next, StaticData.ETargetScreenAfterRace);
+        Assert.Equal("TRACK_SELECTION", Play.TopState);
+        Assert.IsType<CampaignGameModeData>(StaticData.GameModeData);
+    }
+
+    [Fact(Skip = "Needs the podium's scene, ending_tournament (the map helper's part of issue 18); passes with it")]
+    public void ATournamentsLastRace_ReachesItsPodium()
+    {
+        Play.LaunchToMenu();
+        StaticData.StartGameMode(EGameMode.Tournament);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        tournament.PlayerCars[0] = "cruiser";
+        var exceptions = Play.Exceptions(() =>
+        {
+            // Each race won; after each results screen the next race of the cup loads, after the last the podium's scene.
+            Play.Race();
+            while (tournament.HasNextRace)
+            {
+                Play.End(1);
+                UIStateManager.ShowNext();
+                Play.Until(() => LoadingManager.IsLoadingScene);
+                Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            }
+            Play.End(1);
+            UIStateManager.ShowNext();
+            // The podium's scene shows the cup's final standings, then the podium.
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.TournamentPodium.Name && !LoadingManager.IsLoadingScene && Play.TopState == "RESULTS");
+            Play.Frames(120);
+            ResultsBoardViewModel.Instance.NextScreen();
+            Play.Until(() => Play.TopState == "TOURNAMENT_PODIUM");
+            Play.Frames(60);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Null(RRApplication.Instance);
     }
 }

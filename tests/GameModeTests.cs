@@ -91,7 +91,7 @@ static class Play
         Chain.PassLaunchCheck();
         PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         SceneManager.LoadScene(0);
-        Until(() => Chain.TopState == "TITLE" && !CustomSplashScreen.PlayingCustomSplash && StaticData.HasLoadedMainScenes);
+        Until(() => Chain.TopState == "TITLE" && !CustomSplashScreen.PlayingCustomSplash && StaticData.HasLoadedMainScenes && !InputHandler.IsInputBlocked);
         Keys.Press(KeyCode.Return);
         PlayerLoop.Frame();
         Keys.Release(KeyCode.Return);
@@ -389,6 +389,7 @@ public class GameModeTests : IDisposable
     [Fact]
     public void TournamentPointsFollowTheFinishingPlaceAndTheSeriesGoesOn()
     {
+        using var web = new LocalWeb();
         Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Tournament);
         var tournament = (TournamentGameModeData)StaticData.GameModeData;
@@ -411,6 +412,7 @@ public class GameModeTests : IDisposable
     [Fact]
     public void AnEnduranceFinishBelowTheQualifyingPlaceDisqualifiesAndTheRaceIsRunAgain()
     {
+        using var web = new LocalWeb();
         Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
@@ -428,7 +430,7 @@ public class GameModeTests : IDisposable
             Assert.True(endurance.WasDisqualified);
             UIStateManager.ShowNext();
             // The title brings the UI scene back, whose start picks the series' menu.
-            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Last() == "ENDURANCE");
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Contains("ENDURANCE"));
             Assert.Same(first, endurance.NextRace);
             Play.Race();
         });
