@@ -39,9 +39,11 @@ public static class RaceScreens
         StartScenes.View(root, Base, "REWARDS_NEW_CAR");
         Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Base, "REWARDS_SELECT_UPGRADE"));
-        GameObject cup = Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL");
-        cup.AddComponent<CupCompleteBackgroundViewModel>();
+        // The cup's screens share its background and its trophy counts.
+        GameObject cup = Screen<CupCompleteBackgroundViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL", "CUP_PROGRESS");
+        cup.GetComponent<CupCompleteBackgroundViewModel>().BackgroundMaterial = Child(cup, "background", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         cup.AddComponent<CupTrophiesViewModel>();
+        Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL");
         Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS");
 
         StartScenes.View(root, Top, "UNLOCK_BG");
@@ -118,6 +120,8 @@ public static class RaceScreens
         controller.ViewModelContainer = Child(screen, "players", typeof(RectTransform), typeof(HorizontalLayoutGroup)).transform;
         controller.LayoutGroup = controller.ViewModelContainer.GetComponent<HorizontalLayoutGroup>();
         controller.Template = Child(controller.ViewModelContainer.gameObject, "player", typeof(RectTransform)).AddComponent<RewardsMultiplayerViewModel>();
+        foreach (string trophy in new[] { "trophy_1st", "trophy_2nd", "trophy_3rd" })
+            controller.Template.TrophyList.Add(Child(controller.Template.gameObject, trophy).transform);
     }
 
     /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel.</summary>
