@@ -103,7 +103,7 @@ public class AfterRaceTests : System.IDisposable
         {
             LoadWorldTourRace("san_francisco_01");
             Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
-            Play.End(1);
+            Play.Finish(1);
             // The results board's next, then on the score screen any key past its tutorial and Return once it may leave.
             Play.Frames(120);
             ResultsBoardViewModel.Instance.NextScreen();
@@ -137,12 +137,12 @@ public class AfterRaceTests : System.IDisposable
             Play.Race();
             while (tournament.HasNextRace)
             {
-                Play.End(1);
+                Play.Finish(1);
                 UIStateManager.ShowNext();
                 Play.Until(() => LoadingManager.IsLoadingScene);
                 Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
             }
-            Play.End(1);
+            Play.Finish(1);
             UIStateManager.ShowNext();
             // The podium's scene shows the cup's final standings, then the podium.
             Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.TournamentPodium.Name && !LoadingManager.IsLoadingScene && Play.TopState == "RESULTS");

@@ -172,14 +172,19 @@ static class Play
     }
 
     /// <summary>
-    /// The race ends with the player at the given place, as the game ends it once every player is through, then the HUD shows the
-    /// results screen of the mode (driving the laps is the race's own test).
+    /// The race ends with the player at the given place, as the game ends it once every player is through (driving the laps is the
+    /// race's own test); the UI scene's HUD then shows the mode's results screen. Without that HUD (a test without the host's UI
+    /// scene) the results are shown as it would show them.
     /// </summary>
     public static void Finish(int position)
     {
         StaticData.CurrentRaceData.PlayerData[0].RaceFinished(position);
         RRApplication.Instance.Game.RaceFinishedEndGame();
-        if (StaticData.SelectedGameMode == EGameMode.Campaign)
+        if (HudManager.Instance != null)
+        {
+            Until(() => TopState == "RESULTS" || TopState == "RESULTS_CAMPAIGN");
+        }
+        else if (StaticData.SelectedGameMode == EGameMode.Campaign)
         {
             UIStateManager.ShowResultsCampaign();
         }
@@ -187,17 +192,6 @@ static class Play
         {
             UIStateManager.ShowResults();
         }
-    }
-
-    /// <summary>
-    /// In the host's UI scene: the race ends with the player at the given place, as the game ends it once every player is through
-    /// (driving the laps is the race's own test), and the HUD shows the mode's results screen.
-    /// </summary>
-    public static void End(int position)
-    {
-        StaticData.CurrentRaceData.PlayerData[0].RaceFinished(position);
-        RRApplication.Instance.Game.RaceFinishedEndGame();
-        Until(() => TopState == "RESULTS" || TopState == "RESULTS_CAMPAIGN");
     }
 
     /// <summary>Asks the mode for its next race and waits for the loading screen to finish; answers the race scene.</summary>
@@ -397,7 +391,7 @@ public class GameModeTests : IDisposable
         tournament.Difficulty = UserProfile.ETournamentMode.Easy;
         tournament.PlayerCars[0] = "cruiser";
         Play.Race();
-        Play.End(2);
+        Play.Finish(2);
 
         // The standings give every car on the track a place, the player the 2nd; after the results the place's points
         // (TournamentConfigData: 20, 17, 15, ...) go to the table and the cup's next race loads.
@@ -426,7 +420,7 @@ public class GameModeTests : IDisposable
         var exceptions = Play.Exceptions(() =>
         {
             Play.Race();
-            Play.End(6);
+            Play.Finish(6);
             Assert.True(endurance.WasDisqualified);
             UIStateManager.ShowNext();
             // The title brings the UI scene back, whose start picks the series' menu.
