@@ -182,7 +182,7 @@ static class Play
         RRApplication.Instance.Game.RaceFinishedEndGame();
         if (HudManager.Instance != null)
         {
-            Until(() => TopState == "RESULTS" || TopState == "RESULTS_CAMPAIGN");
+            Until(() => UIStateManager.IsStateActive("RESULTS") || UIStateManager.IsStateActive("RESULTS_CAMPAIGN"));
         }
         else if (StaticData.SelectedGameMode == EGameMode.Campaign)
         {
