@@ -56,7 +56,7 @@ public static class RaceScreens
         for (int i = 0; i < tutorials.Length; i++)
             Set(Screen<TutorialPopupGenericViewModel>(root, Top, tutorials[i]).GetComponent<TutorialPopupGenericViewModel>(), "_type", i);
 
-        // Over the endurance series' menu when its last race was lost.
+        // Over the endurance series' menu when the race just run disqualified the player.
         StartScenes.View(root, Top, "ENDURANCE_DISQUALIFIED");
         // One podium for both series (its title tells which): the three places, the way back to the menu.
         GameObject podium = Screen<PodiumViewModel>(root, Base, "TOURNAMENT_PODIUM", "ENDURANCE_PODIUM");
