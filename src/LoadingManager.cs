@@ -11,8 +11,10 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
-/// other scene is unloaded and the target scene is loaded additively and made active. A race is
-/// the scene named after its race item id.
+/// other scene is unloaded and the target scene is loaded additively and made active. The title
+/// alone is loaded on its own, UI scene included, as at the first boot: its LoadUIScene loads the
+/// UI anew, whose UIStarter then picks the menu state after a race. A race is the scene named after
+/// its race item id.
 /// </summary>
 public class LoadingManager : MonoBehaviour
 {
@@ -85,11 +87,16 @@ public class LoadingManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes raceId the race to play; the menus read it from StaticData.Race until it loads.
+    /// Makes raceId the race to play; the menus read it from StaticData.Race until it loads, the
+    /// mode as its SelectedRace (a series' podium names the cup by it).
     /// </summary>
     public void CacheTrack(string raceId)
     {
         StaticData.Race = GameItemContainer.Instance.GetGameItem<Race>(raceId);
+        if (StaticData.GameModeData != null)
+        {
+            StaticData.GameModeData.SelectedRace = StaticData.Race;
+        }
     }
 
     /// <summary>
@@ -127,6 +134,7 @@ public class LoadingManager : MonoBehaviour
         yield return null;
 
         OnUnloadAllScenes.Invoke();
+        UpdateableManager.Cleanup();
         for (int i = SceneManager.sceneCount - 1; i >= 0; i--)
         {
             Scene loaded = SceneManager.GetSceneAt(i);
@@ -136,6 +144,12 @@ public class LoadingManager : MonoBehaviour
             }
         }
 
+        // The race has gone with its scene: what the next scene enables (a podium's cars) is not in a race.
+        if (StaticData.GameModeData != null)
+        {
+            StaticData.GameModeData.IsInRace = false;
+        }
+
         // A race starts with fresh race data once the previous scenes, and the race that read it, are gone.
         if (scene.IsRace)
         {
@@ -143,7 +157,7 @@ public class LoadingManager : MonoBehaviour
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
-        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
+        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, scene.Name == HorizonScene.Title.Name ? LoadSceneMode.Single : LoadSceneMode.Additive);
         loading.completed += done => SceneManager.SetActiveScene(scene);
         yield return loading;
         CurrentLoadedScene = scene;
@@ -155,6 +169,7 @@ public class LoadingManager : MonoBehaviour
 
         if (scene.IsRace)
         {
+            UpdateableManager.StartWorkers();
             OnRaceLoadingExit.SafeCall();
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Data;
@@ -77,6 +78,47 @@ static class Play
     }
 
     /// <summary>
+    /// The host's scenes behind Steam's launch check (Chain.PassLaunchCheck, then the start-up hooks and the first scene, as the host
+    /// runs them) up to the title, where a key claims the save profile; the race scenes are registered first (the car list takes
+    /// their car models when it loads).
+    /// </summary>
+    public static void LaunchToMenu()
+    {
+        Chain.Reset();
+        Leave();
+        StartScenes.Register();
+        RaceScene.RegisterAll();
+        Chain.PassLaunchCheck();
+        PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
+        SceneManager.LoadScene(0);
+        Until(() => Chain.TopState == "TITLE" && !CustomSplashScreen.PlayingCustomSplash && StaticData.HasLoadedMainScenes && !InputHandler.IsInputBlocked);
+        Keys.Press(KeyCode.Return);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Return);
+        Until(() => UserProfilePersistence.Instance.UserProfileReady);
+    }
+
+    /// <summary>The host's UI scene, loaded as the title's LoadUIScene loads it, once its screens are preloaded.</summary>
+    public static void HostUi()
+    {
+        StartScenes.Register();
+        UIPreLoader.IsDone = false;
+        SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
+        Until(() => UIPreLoader.IsDone);
+    }
+
+    /// <summary>What the player loop logs as exceptions while the run goes on.</summary>
+    public static List<string> Exceptions(Action run)
+    {
+        var exceptions = new List<string>();
+        Application.LogCallback onLog = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message + "\n" + stack); };
+        Application.logMessageReceived += onLog;
+        try { run(); }
+        finally { Application.logMessageReceived -= onLog; }
+        return exceptions;
+    }
+
+    /// <summary>
     /// The "UI" scene, which scene loads keep: an event system, the button legends, and a root whose UIPreLoader preloads the
     /// screens that build puts under it, as the game's UI scene does.
     /// </summary>
@@ -130,14 +172,19 @@ static class Play
     }
 
     /// <summary>
-    /// The race ends with the player at the given place, as the game ends it once every player is through, then the HUD shows the
-    /// results screen of the mode (driving the laps is the race's own test).
+    /// The race ends with the player at the given place, as the game ends it once every player is through (driving the laps is the
+    /// race's own test); the UI scene's HUD then shows the mode's results screen. Without that HUD (a test without the host's UI
+    /// scene) the results are shown as it would show them.
     /// </summary>
     public static void Finish(int position)
     {
         StaticData.CurrentRaceData.PlayerData[0].RaceFinished(position);
         RRApplication.Instance.Game.RaceFinishedEndGame();
-        if (StaticData.SelectedGameMode == EGameMode.Campaign)
+        if (HudManager.Instance != null)
+        {
+            Until(() => UIStateManager.IsStateActive("RESULTS") || UIStateManager.IsStateActive("RESULTS_CAMPAIGN"));
+        }
+        else if (StaticData.SelectedGameMode == EGameMode.Campaign)
         {
             UIStateManager.ShowResultsCampaign();
         }
@@ -339,9 +386,8 @@ public class GameModeTests : IDisposable
     [Fact]
     public void TournamentPointsFollowTheFinishingPlaceAndTheSeriesGoesOn()
     {
-        RaceScene.RegisterAll();
-        Play.Launch();
-        Play.Ui(root => Play.View(root, "RESULTS"));
+        using var web = new LocalWeb();
+        Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Tournament);
         var tournament = (TournamentGameModeData)StaticData.GameModeData;
         tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
@@ -363,10 +409,8 @@ public class GameModeTests : IDisposable
     [Fact]
     public void AnEnduranceFinishBelowTheQualifyingPlaceDisqualifiesAndTheRaceIsRunAgain()
     {
-        RaceScene.RegisterAll();
-        Scenes.Register(HorizonScene.Title, scene => { });
-        Play.Launch();
-        Play.Ui(root => Play.View(root, "RESULTS"));
+        using var web = new LocalWeb();
+        Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
         endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
@@ -374,12 +418,21 @@ public class GameModeTests : IDisposable
         endurance.StartNew();
         var first = endurance.NextRace;
 
-        // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next.
-        Play.Race();
-        Play.Finish(6);
-        Assert.True(endurance.WasDisqualified);
-        UIStateManager.ShowNext();
-        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene);
+        // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next, and
+        // the menu's start runs that race again.
+        var exceptions = Play.Exceptions(() =>
+        {
+            Play.Race();
+            Play.Finish(6);
+            Assert.True(endurance.WasDisqualified);
+            UIStateManager.ShowNext();
+            // The title brings the UI scene back, whose start picks the series' menu.
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Contains("ENDURANCE"));
+            Assert.Same(first, endurance.NextRace);
+            Play.Race();
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(first.ItemId, SceneManager.GetActiveScene().name);
         Assert.Same(first, endurance.NextRace);
     }
 }
