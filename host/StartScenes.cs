@@ -91,6 +91,8 @@ public static class StartScenes
             Legends(legends, state, "select", "back");
         foreach (string state in new[] { "CREDITS_MENU", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW" })
             Legends(legends, state, "back");
+        foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
+            Legends(legends, state, "next", "back");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
         var content = new GameObject("ContentUpdater");
