@@ -129,11 +129,11 @@ namespace UnityEngine
         public int childCount => m_Children.Count;
         public Transform GetChild(int index) => m_Children[index];
 
-        /// <summary>A child by name, or a path of names separated by '/'; inactive children included.</summary>
+        /// <summary>A child by name, or a path of names separated by '/' (empty parts, as after a trailing '/', are skipped); inactive children included.</summary>
         public Transform Find(string n)
         {
             var current = this;
-            foreach (var part in n.Split('/'))
+            foreach (var part in n.Split('/', System.StringSplitOptions.RemoveEmptyEntries))
             {
                 current = current.m_Children.Find(c => c.gameObject.name == part);
                 if (current == null) return null;
