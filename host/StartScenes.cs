@@ -4,6 +4,7 @@ using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.Base.Config;
 using Minofen.Dithering;
@@ -53,6 +54,10 @@ public static class StartScenes
         root.gameObject.AddComponent<UIStarter>();
         new GameObject("DisableInputStateBased").AddComponent<DisableInputStateBased>();
         RaceScene.Audio(); // the music player, as the race scenes have it
+        // The button legends (the ui helper's; here only so the car screen's legends find it). Inactive: its PreLoad turns it on.
+        var legends = RaceScene.Child(root.gameObject, "Legends");
+        legends.SetActive(false);
+        legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
         var events = new GameObject("EventSystem", typeof(EventSystem));
         events.AddComponent<HorizonInputModule>();
 

@@ -14,60 +14,12 @@ using Xunit;
 // J10: the car selection screen, driven with the keyboard, and the upgrades a car shows.
 public class GarageTests : System.IDisposable
 {
-    public void Dispose() => Play.Leave();
+    readonly Logged _logged = new Logged();
 
-    /// <summary>Car models as the car list names them (Cars/&lt;name&gt;), with the shadow the selection screen retints.</summary>
-    static void CarModels()
+    public void Dispose()
     {
-        foreach (string name in new[] { "cruiser", "bliss", "infinity", "summer", "rookie" })
-        {
-            Prefabs.Register("Cars/" + name, () =>
-            {
-                var model = new GameObject(name);
-                new GameObject("shadow", typeof(MeshRenderer)).transform.SetParent(model.transform, false);
-                return model;
-            });
-        }
-    }
-
-    /// <summary>
-    /// The car selection screen: its manager with the "content" holder, the per-player view template (carousel, camera, upgrade
-    /// slots, button legend and its "select" command) and the carousel slot template.
-    /// </summary>
-    static CarSelectionManager CarSelection(Transform root)
-    {
-        var manager = Play.View(root, "CAR_SELECTION").AddComponent<CarSelectionManager>();
-        new GameObject("content").transform.SetParent(manager.transform, false);
-        manager.CarModelDataListAsset = CarModelDataList.Instance;
-        manager.PlayerCarData = Resources.Load<CarData>("Race/PlayerCarData");
-        manager.CarTemplateQuarter = Scenes.BuildAsset(() =>
-        {
-            var slot = new GameObject("slot", typeof(RectTransform));
-            new GameObject("holder").transform.SetParent(slot.transform, false);
-            return slot;
-        });
-        manager.Full = manager.Half = manager.Quarter = Scenes.BuildAsset(() =>
-        {
-            var screen = new GameObject("PlayerScreen", typeof(RectTransform), typeof(CanvasGroup));
-            var view = screen.AddComponent<CarSelectionViewModel>();
-            view.Manager = manager;
-            view.CarModelDataListAsset = CarModelDataList.Instance;
-            view.CarModelContainer = new GameObject("Cars");
-            view.CarModelContainer.transform.SetParent(screen.transform, false);
-            new GameObject("Camera", typeof(Camera)).transform.SetParent(screen.transform, false);
-            view.UpgradeTemplate = new GameObject("Upgrade", typeof(Animator)).AddComponent<CarSelectionUpgradeViewModel>();
-            view.UpgradeContainer = screen.transform;
-            view.UpgradeViewModelList = new List<CarSelectionUpgradeViewModel>();
-            view.VictoryLockAnimator = screen.GetComponent<Animator>();
-            view.ActionsRoot = screen.AddComponent<ScreenMappedActionsRoot>();
-            view.ActionsLegendViewModel = screen.AddComponent<ScreenMappedLegendViewModel>();
-            // The "select" legend's command: the view's submit.
-            var select = new GameObject("Select");
-            select.transform.SetParent(screen.transform, false);
-            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"HandleSubmit\", \"KeyDisplayCommand\": \"select\"}", select.AddComponent<ScreenMappedAction>());
-            return view;
-        });
-        return manager;
+        _logged.Dispose();
+        Play.Leave();
     }
 
     static void Key(KeyCode key)
@@ -81,11 +33,11 @@ public class GarageTests : System.IDisposable
     [Fact]
     public void OnlyAnUnlockedCarCanBePickedAndThePickStartsTheRaceWithIt()
     {
-        CarModels();
-        Play.Launch();
-        Play.RaceScenes();
-        CarSelectionManager manager = null;
-        Play.Ui(root => manager = CarSelection(root));
+        RaceScene.RegisterAll();
+        Chain.ToTitle();
+        // The profile claimed as the title does, before any key gives the player a device.
+        InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
+        var manager = GameObject.Find("UIRoot").GetComponentInChildren<CarSelectionManager>(true);
         StaticData.StartGameMode(EGameMode.Campaign);
         // An upgrade won earlier (+15 km/h top speed), then the race picked on the track screen.
         StaticData.GameModeData.InstallUpgrade(GameItemContainer.Instance.GetGameItem<Upgrade>("upgrade_max_speed"));
@@ -94,7 +46,7 @@ public class GarageTests : System.IDisposable
         // The first key press gives the player its device and the screen opens.
         Key(KeyCode.LeftShift);
         CarSelectionViewModel selection = manager.FullList[0];
-        Play.Until(() => selection.CanvasGroup.interactable);
+        Play.Until(() => selection.HasInputBinding.Value);
 
         // The owned cruiser comes first, its top speed shown with the upgrade in the profile's unit (mph for English):
         // (500 + 15) km/h = 320 mph, times 0.55 rounded up; 171 without the upgrade.
@@ -111,6 +63,7 @@ public class GarageTests : System.IDisposable
         Key(KeyCode.LeftArrow);
         Key(KeyCode.Return);
         Assert.True(selection.ReadyBinding.Value);
+        _logged.AssertNoException();
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene);
         Assert.Equal("cruiser", StaticData.GameModeData.PlayerCars[0]);
     }
