@@ -1,15 +1,84 @@
 // The map, car-selection and ending scenes, and their screens in the UI scene, as the engine would read them from the scene files (the host plays the engine's part): plain objects, blank art.
 using System.Collections.Generic;
+using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using Minofen.Dithering;
 using UnityEngine;
 using UnityEngine.StandIn;
 
 /// <summary>The World Tour map and its screens, the car-selection scene and screen, the ending scenes.</summary>
 public static class MapScenes
 {
+    public static void Register()
+    {
+        Scenes.Register(HorizonScene.Map, BuildMap);
+        Scenes.Register(HorizonScene.CarSelection, BuildCarSelection);
+        Scenes.Register(HorizonScene.CampaignEnding, BuildCampaignEnding);
+        Scenes.Register(HorizonScene.TournamentPodium, BuildPodium);
+        Scenes.Register(HorizonScene.EndurancePodium, BuildPodium);
+    }
+
+    /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
+    static void BuildMap(UnityEngine.SceneManagement.Scene scene)
+    {
+        var camera = new GameObject("MainCamera", typeof(Camera));
+        var post = camera.AddComponent<CameraPostProcessController>();
+        post.RetroModePostProcess = camera.AddComponent<Stylizer>();
+        post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
+        post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
+    }
+
+    /// <summary>The stage the car selection views film the cars on: the environment that shows the picked track's sky behind them.</summary>
+    static void BuildCarSelection(UnityEngine.SceneManagement.Scene scene)
+    {
+        RaceScene.Environment(new GameObject("CarSelectionStage"));
+    }
+
+    /// <summary>
+    /// The World Tour's ending: the cutscene's manager (its animator, music and source, the podium shadow) and the car on show, a
+    /// placeholder model under car_model that the best finisher's car replaces, its wheels turned by AnimateCarWheels.
+    /// </summary>
+    static void BuildCampaignEnding(UnityEngine.SceneManagement.Scene scene)
+    {
+        new GameObject("EndingCamera", typeof(Camera));
+        GameObject ending = RaceScene.Node("CampaignEnding", typeof(Animator), typeof(AudioSource));
+        GameObject car = RaceScene.Child(ending, "car", typeof(AnimateCarWheels));
+        car.GetComponent<AnimateCarWheels>().Wheels = new Transform[0];
+        Object.Instantiate(CarModelDataList.Instance.GetNamedModel("cruiser").ModelPrefab, RaceScene.Child(car, "car_model").transform);
+        var manager = ending.AddComponent<CampaignEndingManager>();
+        RaceScene.Set(manager, "_carParent", car);
+        RaceScene.Set(manager, "_endingShadow", new Material((Shader)null) { name = "ending_shadow" });
+        RaceScene.Set(manager, "_music", Resources.Load<AudioClip>("Audio/ending_campaign"));
+        RaceScene.Set(manager, "_musicAudioSource", ending.GetComponent<AudioSource>());
+    }
+
+    /// <summary>
+    /// The tournament's and the endurance's podium: the manager with its animator, three podium slots, the flags, the shadow materials
+    /// (the cars' own and the podium's), win and defeat music with their source, and the environment the tournament's cup retints.
+    /// </summary>
+    static void BuildPodium(UnityEngine.SceneManagement.Scene scene)
+    {
+        new GameObject("PodiumCamera", typeof(Camera));
+        GameObject podium = RaceScene.Node("MultiRaceEnding", typeof(Animator), typeof(AudioSource));
+        var manager = podium.AddComponent<MultiRaceEndingManager>();
+        manager.car_transforms = new Transform[3];
+        manager.material_flags = new MeshRenderer[3];
+        for (int i = 0; i < 3; i++)
+        {
+            manager.car_transforms[i] = RaceScene.Child(podium, "podium_" + (i + 1)).transform;
+            manager.material_flags[i] = RaceScene.Child(podium, "flag_" + (i + 1), typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            manager.material_flags[i].sharedMaterial = new Material((Shader)null) { name = "flag_" + (i + 1) };
+        }
+        manager.DefaultShadowMaterial = RaceScene.ShadowMaterial;
+        manager.PodiumShadowMaterial = new Material((Shader)null) { name = "podium_shadow" };
+        manager.MusicWin = Resources.Load<AudioClip>("Audio/podium_win");
+        manager.MusicFailed = Resources.Load<AudioClip>("Audio/podium_failed");
+        manager.MusicAudioSource = podium.GetComponent<AudioSource>();
+        manager.EnvironmentManager = RaceScene.Environment(podium);
+    }
     /// <summary>The screens of the UI scene that show the map and the cars.</summary>
     public static void BuildScreens(Transform root)
     {

@@ -7,7 +7,6 @@ using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.Base.Config;
-using Minofen.Dithering;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -28,8 +27,7 @@ public static class StartScenes
         Scenes.Register(HorizonScene.Splash, BuildSplash);
         Scenes.Register(HorizonScene.Title, BuildTitle);
         Scenes.Register(HorizonScene.UI, BuildUI);
-        Scenes.Register(HorizonScene.Map, BuildMap);
-        Scenes.Register(HorizonScene.CarSelection, scene => { });
+        MapScenes.Register();
         Scenes.Register(HorizonScene.EmptyHolder, scene => { });
     }
 
@@ -72,16 +70,6 @@ public static class StartScenes
         MenuScreens.Build(root);
         RaceScreens.Build(root);
         MapScenes.BuildScreens(root);
-    }
-
-    /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
-    static void BuildMap(UnityEngine.SceneManagement.Scene scene)
-    {
-        var camera = new GameObject("MainCamera", typeof(Camera));
-        var post = camera.AddComponent<CameraPostProcessController>();
-        post.RetroModePostProcess = camera.AddComponent<Stylizer>();
-        post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
-        post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
     }
 
     /// <summary>A screen of the UI: shown by the UIManager in the given states of its layer.</summary>
