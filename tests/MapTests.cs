@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.UI.Base.Config;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -42,6 +45,38 @@ public class MapTests : IDisposable
         RaceScene.RegisterAll();
         Chain.ToTitle();
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
+    }
+
+    /// <summary>A plain screen for a state the host's UI scene doesn't show yet (another part's screen).</summary>
+    static void Screen(string state)
+    {
+        Transform root = GameObject.Find("UIRoot").transform;
+        if (!root.GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state)))
+            StartScenes.View(root, UILayers.Base, state);
+    }
+
+    [Fact]
+    public void AnEndurancePrizeRaceWonOffersUpgradesOnTheCarScreen()
+    {
+        ToTitle();
+        Screen("RESULTS");
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        // The 12-race series' prize is on its third race (index 2): won, its results lead to the car screen's upgrade picker.
+        for (int race = 0; race < 3; race++)
+        {
+            Play.Race();
+            Play.Finish(1);
+            UIStateManager.ShowNext();
+            Play.Until(() => !LoadingManager.IsLoadingScene && (Play.TopState == "CAR_SELECTION" || !StaticData.IsInRace));
+        }
+        var picker = GameObject.Find("UIRoot").GetComponentInChildren<RewardsNewUpgradeEnduranceViewModel>();
+        Play.Until(() => picker != null && picker.Upgrades.Value != null);
+        Assert.Equal(new[] { "upgrade_max_speed", "upgrade_acceleration", "upgrade_nitro_uses" }, picker.Upgrades.Value.Select(u => u.Upgrade.ItemId));
+        _logged.AssertNoException();
     }
 
     [Fact]
