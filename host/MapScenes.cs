@@ -1,13 +1,19 @@
 // The map, car-selection and ending scenes, and their screens in the UI scene, as the engine would read them from the scene files (the host plays the engine's part): plain objects, blank art.
 using System.Collections.Generic;
+using System.Linq;
+using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.HorizonChase.PlanetMap;
+using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.cup;
 using Minofen.Dithering;
 using UnityEngine;
 using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 /// <summary>The World Tour map and its screens, the car-selection scene and screen, the ending scenes.</summary>
 public static class MapScenes
@@ -21,7 +27,12 @@ public static class MapScenes
         Scenes.Register(HorizonScene.EndurancePodium, BuildPodium);
     }
 
-    /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
+    /// <summary>
+    /// The World Tour's globe: the menu's camera (its post-processing follows the profile's retro mode), and the planet with its
+    /// animator, state, cup and city selectors, the cups in catalogue order (a container named after the cup with the slot its view
+    /// is placed in, the stick and pad targets, the arrows), each cup's cities (a slot named after the city with its view placed in it
+    /// by CityPlacementManager) and the legends' select and back on the campaign states.
+    /// </summary>
     static void BuildMap(UnityEngine.SceneManagement.Scene scene)
     {
         var camera = new GameObject("MainCamera", typeof(Camera));
@@ -29,6 +40,67 @@ public static class MapScenes
         post.RetroModePostProcess = camera.AddComponent<Stylizer>();
         post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
         post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
+
+        GameObject planet = RaceScene.Node("Planet", typeof(Animator), typeof(GlobeState), typeof(GlobeArrowData));
+        var cups = RaceScene.Child(planet, "CupSelector", typeof(CupSelectorController)).GetComponent<CupSelectorController>();
+        var cities = RaceScene.Child(planet, "CitySelector", typeof(CitySelectorController)).GetComponent<CitySelectorController>();
+        var globe = planet.GetComponent<GlobeState>();
+        globe.CupController = cups;
+        globe.CityController = cities;
+        globe.WorldAnimator = planet.GetComponent<Animator>();
+        cups.CitySelector = cities;
+        cups.FreeControl = RaceScene.Child(planet, "FreeControl", typeof(GlobeFreeModeControl)).GetComponent<GlobeFreeModeControl>();
+        cups.FreeControl.CupController = cups;
+        cups.FreeControl.LookAtTransform = camera.transform;
+        cities.CupSelector = cups;
+        cities.CityParents = new List<Transform>();
+        planet.GetComponent<GlobeArrowData>().Cups = new List<GameObject>();
+
+        var cupPlacement = planet.AddComponent<CupPlacementManager>();
+        cupPlacement.CupTemplate = Scenes.BuildAsset(() => RaceScene.Node("cup_view", typeof(Button), typeof(CupViewModel)));
+        var cityPlacement = planet.AddComponent<CityPlacementManager>();
+        cityPlacement.Template = cityPlacement.TemplateFinal = cityPlacement.TemplateRookie = Scenes.BuildAsset(() =>
+        {
+            GameObject city = RaceScene.Node("city_view", typeof(Toggle), typeof(CityViewModel));
+            city.GetComponent<Toggle>().onValueChanged.AddListener(city.GetComponent<CityViewModel>().OnToggle);
+            return city;
+        });
+        // A cup's view reads its three cities and the bonus city fourth (CupViewModel.HasFirstPlaceInBonus): a catalogue cup without
+        // them has no place on the globe yet. The globe's cups keep the catalogue's order (CupSelectorController picks by index).
+        foreach (Cup cup in GameItemContainer.Instance.GetCupsList().TakeWhile(cup => cup.CityIds.Count >= 4))
+        {
+            GameObject container = RaceScene.Child(planet, "cups/" + cup.ItemId, typeof(GlobeCupAngle), typeof(GlobeArrowTargets));
+            cupPlacement.CupDataList.Add(new CupPlacementManager.CupData { ItemId = cup.ItemId, Parent = RaceScene.Child(container, "cup").transform });
+            cups.CupDataList.Add(new CupSelectorController.CupData { ContainerGameObject = container });
+            planet.GetComponent<GlobeArrowData>().Cups.Add(container);
+            var cupCities = new CityPlacementManager.CupCities { Name = cup.ItemId };
+            foreach (string city in cup.CityIds)
+            {
+                cupCities.CityList.Add(new CityPlacementManager.CityData { Parent = RaceScene.Child(container, "cities/" + city).transform });
+                RaceScene.Child(container, "cities/" + city + "/angle", typeof(GlobeCupAngle));
+            }
+            cityPlacement.CampaignCitiesList.Add(cupCities);
+            cities.CityParents.Add(container.transform);
+        }
+        // The selectors take input only on their own states: the cup selector on the globe, the city selector inside a cup.
+        foreach (var selector in new[] { new { State = "CAMPAIGN", Object = cups.gameObject }, new { State = "CAMPAIGN_CUP", Object = cities.gameObject } })
+        {
+            selector.Object.SetActive(false);
+            var switcher = planet.AddComponent<CupInteractionSwitcher>();
+            switcher.TriggerState = selector.State;
+            switcher.TargetObjects.Add(new CupInteractionSwitcher.TargetObjectData { Object = selector.Object });
+        }
+        var starter = planet.AddComponent<CupSelectorStarter>();
+        starter.SelectorController = cups;
+        starter.PlacementManager = cupPlacement;
+        // Last: its Awake finds the selectors below it.
+        planet.AddComponent<WorldAnimationViewModel>();
+
+        GameObject legends = RaceScene.Child(planet, "Legends", typeof(ScreenMappedActionsRoot));
+        legends.AddComponent<ViewConfiguration>().ShowOnStateList.AddRange(new[] { "CAMPAIGN", "CAMPAIGN_CUP" });
+        foreach (string[] command in new[] { new[] { "select", "Select" }, new[] { "back", "Back" } })
+            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"" + command[1] + "\", \"KeyDisplayCommand\": \"" + command[0] + "\"}",
+                RaceScene.Child(legends, command[0]).AddComponent<ScreenMappedAction>());
     }
 
     /// <summary>The stage the car selection views film the cars on: the environment that shows the picked track's sky behind them.</summary>
@@ -82,6 +154,11 @@ public static class MapScenes
     /// <summary>The screens of the UI scene that show the map and the cars.</summary>
     public static void BuildScreens(Transform root)
     {
+        // The World Tour's and the rookie season's progress: what unlocks after a race plays out on the map.
+        RaceScene.Child(root.gameObject, "ProgressControllers", typeof(CampaignProgressController), typeof(RookieProgressController));
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN");
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN_TRANSITION");
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN_CUP");
         CarSelection(root);
     }
 

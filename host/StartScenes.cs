@@ -55,7 +55,10 @@ public static class StartScenes
         // The button legends (the ui helper's; here only so the car screen's legends find it). Inactive: its PreLoad turns it on.
         var legends = RaceScene.Child(root.gameObject, "Legends");
         legends.SetActive(false);
-        legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
+        legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>
+        {
+            new ScreenMappedActionsManager.StateKeyDisplayMapItem { StateName = "CAMPAIGN", Commands = new List<string> { "select", "back" } },
+        };
         var events = new GameObject("EventSystem", typeof(EventSystem));
         events.AddComponent<HorizonInputModule>();
 

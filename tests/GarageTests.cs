@@ -22,6 +22,13 @@ public class GarageTests : System.IDisposable
         Play.Leave();
     }
 
+    /// <summary>Behind the launch check on the title (MapTests.ToTitle); answers the host's car screen.</summary>
+    static CarSelectionManager Open()
+    {
+        MapTests.ToTitle();
+        return GameObject.Find("UIRoot").GetComponentInChildren<CarSelectionManager>(true);
+    }
+
     static void Key(KeyCode key)
     {
         Keys.Press(key);
@@ -33,11 +40,7 @@ public class GarageTests : System.IDisposable
     [Fact]
     public void OnlyAnUnlockedCarCanBePickedAndThePickStartsTheRaceWithIt()
     {
-        RaceScene.RegisterAll();
-        Chain.ToTitle();
-        // The profile claimed as the title does, before any key gives the player a device.
-        InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
-        var manager = GameObject.Find("UIRoot").GetComponentInChildren<CarSelectionManager>(true);
+        var manager = Open();
         StaticData.StartGameMode(EGameMode.Campaign);
         // An upgrade won earlier (+15 km/h top speed), then the race picked on the track screen.
         StaticData.GameModeData.InstallUpgrade(GameItemContainer.Instance.GetGameItem<Upgrade>("upgrade_max_speed"));

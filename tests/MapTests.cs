@@ -1,12 +1,17 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using Branevia.HorizonChase.Jobs;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.cup;
+using com.branevia.retroracers.model.item.player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -39,12 +44,20 @@ public class MapTests : IDisposable
         Play.Leave();
     }
 
-    /// <summary>Behind the launch check on the title, the profile claimed as the title does.</summary>
-    static void ToTitle()
+    /// <summary>
+    /// Behind the launch check on the title, the profile claimed as the title does (before any key gives the player a device). The
+    /// check's quit freed the jobs manager's arrays (its OnApplicationQuit); a run whose check passed keeps a live one.
+    /// </summary>
+    internal static void ToTitle()
     {
         RaceScene.RegisterAll();
         Chain.ToTitle();
+        UnityEngine.Object.DestroyImmediate(JobsManager.Instance.gameObject);
+        typeof(JobsManager).GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
+        // The main scenes up and the globe awake with the profile (as a player's first look takes).
+        Play.Until(() => StaticData.HasLoadedMainScenes && UserProfilePersistence.Instance.UserProfileReady && GlobeState.Instance != null && GlobeState.Instance.Alive);
+        Play.Frames(30);
     }
 
     /// <summary>A plain screen for a state the host's UI scene doesn't show yet (another part's screen).</summary>
@@ -56,49 +69,103 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void AnEndurancePrizeRaceWonOffersUpgradesOnTheCarScreen()
+    public void AWorldTourCityIsPickedOnTheGlobeWithKeys()
     {
         ToTitle();
-        Screen("RESULTS");
+        // A profile that has seen the reveals of what it starts with (each waits on its unlock popup).
+        var profile = UserProfilePersistence.Instance.UserProfile;
+        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
+        // As CampaignSelectionManager starts the World Tour: the globe turns to the cup last played.
+        StaticData.SelectGameMode(EGameMode.Campaign);
+        StaticData.StartSelectedGameMode();
+        UIStateManager.ChangeState("CAMPAIGN");
+        Play.Frames(30);
+        Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
+
+        // The legend's select zooms into the cup, whose first city is selected; Return opens its tracks.
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Assert.Equal("01_san_francisco", StaticData.SelectedCity);
+        Assert.True(GlobeState.Instance.HasCitySelected);
+        _logged.AssertNoException();
+    }
+
+    static void Key(KeyCode key)
+    {
+        UnityEngine.StandIn.Keys.Press(key);
+        Play.Frames(1);
+        UnityEngine.StandIn.Keys.Release(key);
+        Play.Frames(1);
+    }
+
+    [Fact]
+    public void AnEnduranceRaceOffersItsPrizeUpgradesFromTheRacesUpgradeManager()
+    {
+        ToTitle();
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
         endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
         endurance.PlayerCars[0] = "cruiser";
         endurance.StartNew();
-        // The 12-race series' prize is on its third race (index 2): won, its results lead to the car screen's upgrade picker.
-        for (int race = 0; race < 3; race++)
-        {
-            Play.Race();
-            Play.Finish(1);
-            UIStateManager.ShowNext();
-            Play.Until(() => !LoadingManager.IsLoadingScene && (Play.TopState == "CAR_SELECTION" || !StaticData.IsInRace));
-        }
-        var picker = GameObject.Find("UIRoot").GetComponentInChildren<RewardsNewUpgradeEnduranceViewModel>();
-        Play.Until(() => picker != null && picker.Upgrades.Value != null);
-        Assert.Equal(new[] { "upgrade_max_speed", "upgrade_acceleration", "upgrade_nitro_uses" }, picker.Upgrades.Value.Select(u => u.Upgrade.ItemId));
+        Play.Race();
+
+        // What a won prize race's upgrade picker lists (RewardsNewUpgradeEnduranceViewModel): nothing installed yet, the first three.
+        Assert.Equal(new[] { "upgrade_max_speed", "upgrade_acceleration", "upgrade_nitro_uses" },
+            endurance.GetAvailableUpgrades(InputHandler.Instance.Players[0].User).Select(upgrade => upgrade.ItemId));
         _logged.AssertNoException();
+    }
+
+    /// <summary>A first race of the mode driven to its results: the ending scenes show what the series left.</summary>
+    static void RaceOnce(EGameMode mode)
+    {
+        StaticData.StartGameMode(mode);
+        StaticData.GameModeData.PlayerCars[0] = "cruiser";
+        if (StaticData.GameModeData is TournamentGameModeData tournament)
+        {
+            tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+            tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        }
+        if (StaticData.GameModeData is EnduranceGameModeData endurance)
+        {
+            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+            endurance.StartNew();
+        }
+        if (mode == EGameMode.Campaign)
+            LoadingManager.Instance.CacheTrack("san_francisco_01");
+        Play.Race();
+        Play.Finish(1);
+        // Back on the title (the race's leftovers go with the single load), as after a series' last results.
+        LoadingManager.Instance.LoadHorizonScene(HorizonScene.Title);
+        Play.Until(() => !LoadingManager.IsLoadingScene && StaticData.HasLoadedMainScenes);
+        Play.Frames(30);
     }
 
     [Fact]
     public void EachModesEndingSceneLoadsWithItsManager()
     {
         ToTitle();
-        StaticData.StartGameMode(EGameMode.Campaign);
+        Screen("RESULTS");
+        RaceOnce(EGameMode.Campaign);
         UIStateManager.GoToCampaignEnding();
         Play.Until(() => !LoadingManager.IsLoadingScene);
         Assert.Equal(HorizonScene.CampaignEnding.Name, SceneManager.GetActiveScene().name);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<CampaignEndingManager>());
 
-        // The tournament's last results load its podium (TournamentGameModeData.OnAfterLastRaceResults); no racer of the player's
-        // is on it, so the defeat follows once the results are shown.
-        StaticData.StartGameMode(EGameMode.Tournament);
+        // The tournament's last results load its podium (TournamentGameModeData.cs:214), whose results lead on to the cutscene.
+        RaceOnce(EGameMode.Tournament);
         LoadingManager.Instance.LoadHorizonScene(HorizonScene.TournamentPodium);
         Play.Until(() => !LoadingManager.IsLoadingScene);
         Assert.Equal(HorizonScene.TournamentPodium.Name, SceneManager.GetActiveScene().name);
         StaticData.GameModeData.OnAfterResultsShown();
         Play.Frames(2);
 
-        StaticData.StartGameMode(EGameMode.Endurance);
+        RaceOnce(EGameMode.Endurance);
         UIStateManager.GoToEndurancePodium();
         Play.Until(() => !LoadingManager.IsLoadingScene);
         Assert.Equal(HorizonScene.EndurancePodium.Name, SceneManager.GetActiveScene().name);

@@ -99,6 +99,10 @@ namespace UnityEngine
                 bool engine = t.Assembly == Engine;
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
+                    // An event's listeners on objects of the clone stand for the engine's persistent ones: the clone's own get them.
+                    if (engine && f.GetValue(source) is List<Delegate> calls)
+                        foreach (var d in calls)
+                            if (d.Target != null && map.TryGetValue(d.Target, out var target)) ((List<Delegate>)f.GetValue(copy)).Add(Delegate.CreateDelegate(d.GetType(), target, d.Method));
                     if (engine ? HoldsDelegates(f.FieldType)
                         : f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || !Serializable(f.FieldType)) continue;
                     f.SetValue(copy, CopyValue(f.GetValue(source), map));

@@ -50,7 +50,15 @@ namespace Branevia.HorizonChase.Data
 		public static ETargetAfterRace ETargetScreenAfterRace { get; set; }
 		public static IProgressController CurrentProgressController { get; set; }
 
-		public static Cup LastSelectedCup { get; set; }
+		private static Cup _lastSelectedCup;
+		/// <summary>
+		/// The cup last picked on the globe; until one is picked, the cup the profile last played.
+		/// </summary>
+		public static Cup LastSelectedCup
+		{
+			get { return _lastSelectedCup ?? UserProfilePersistence.Instance.GetLastPlayedCup(); }
+			set { _lastSelectedCup = value; }
+		}
 		public static int LastSelectedCityIndex { get; set; }
 		public static int LastSelectedRaceIndex { get; set; }
 		public static int LastSelectedCupAnimIndex { get; set; }
