@@ -42,6 +42,8 @@ public class MapTests : IDisposable
     {
         _logged.Dispose();
         Play.Leave();
+        // The campaign ending's credits handler, which the game never removes; a new process starts without it.
+        typeof(CreditsViewModel).GetField("OnEndedCredits", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>
