@@ -41,6 +41,7 @@ public class GarageTests : System.IDisposable
     public void OnlyAnUnlockedCarCanBePickedAndThePickStartsTheRaceWithIt()
     {
         var manager = Open();
+        _logged.Clear();
         StaticData.StartGameMode(EGameMode.Campaign);
         // An upgrade won earlier (+15 km/h top speed), then the race picked on the track screen.
         StaticData.GameModeData.InstallUpgrade(GameItemContainer.Instance.GetGameItem<Upgrade>("upgrade_max_speed"));

@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Jobs;
+using Branevia.HorizonChase.Replay;
+using Branevia.HorizonChase.Replay.Platform;
+using Branevia.HorizonChase.Replay.Platform.Local;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
@@ -28,6 +31,9 @@ sealed class Logged : IDisposable
         if (type == LogType.Exception) _exceptions.Add(message + "\n" + stack);
     }
 
+    /// <summary>Forgets what came before (the last test's objects going with a fresh start).</summary>
+    public void Clear() => _exceptions.Clear();
+
     public void AssertNoException() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
 
     public void Dispose() => Application.logMessageReceived -= OnLog;
@@ -37,10 +43,12 @@ sealed class Logged : IDisposable
 public class MapTests : IDisposable
 {
     readonly Logged _logged = new Logged();
+    readonly LocalWeb _web = new LocalWeb(); // the game's servers the UI scene's content updater asks
 
     public void Dispose()
     {
         _logged.Dispose();
+        _web.Dispose();
         Play.Leave();
         // The campaign ending's credits handler, which the game never removes; a new process starts without it.
         typeof(CreditsViewModel).GetField("OnEndedCredits", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -74,6 +82,7 @@ public class MapTests : IDisposable
     public void AWorldTourCityIsPickedOnTheGlobeWithKeys()
     {
         ToTitle();
+        _logged.Clear();
         // A profile that has seen the reveals of what it starts with (each waits on its unlock popup).
         var profile = UserProfilePersistence.Instance.UserProfile;
         foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
@@ -107,9 +116,40 @@ public class MapTests : IDisposable
     }
 
     [Fact]
+    public void ASecondRunOfATrackRacesTheFirstRunsGhost()
+    {
+        // A new process holds no replay platform nor cached runs yet.
+        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ToTitle();
+        _logged.Clear();
+        // Signed in to Steam, where the run's ghost goes (as the title's key signs the default user in).
+        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
+        platform.LoginDefaultUser();
+        Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
+        // Driven to the finish: the replay manager keeps the run (locally and on the replay platforms).
+        Online.Finish(Online.LoadRace("san_francisco_01"));
+        for (int i = 0; i < 10; i++) Online.Frame(); // Steam answers the upload's calls
+
+        // The run picked as the track screen picks a ghost, then the same track again.
+        List<ReplayMetadata> ghosts = null;
+        ReplayManager.Platform.GetMetadata(EOnlineUserFilter.Global, "san_francisco_01", 1, 5, result => ghosts = result);
+        Online.Frames(() => ghosts != null);
+        StaticData.GhostEnabled = true;
+        StaticData.ReplayMetadata = ghosts[0];
+        StaticData.HasReplayData = true;
+        Online.LoadRace("san_francisco_01");
+        Online.Frames(() => RRApplication.Instance.ReplayManager.GhostCurve != null);
+        Play.Frames(60);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<GhostCarTrackView>());
+        _logged.AssertNoException();
+    }
+
+    [Fact]
     public void AnEnduranceRaceOffersItsPrizeUpgradesFromTheRacesUpgradeManager()
     {
         ToTitle();
+        _logged.Clear();
         StaticData.StartGameMode(EGameMode.Endurance);
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
         endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
@@ -152,6 +192,7 @@ public class MapTests : IDisposable
     public void EachModesEndingSceneLoadsWithItsManager()
     {
         ToTitle();
+        _logged.Clear();
         Screen("RESULTS");
         RaceOnce(EGameMode.Campaign);
         UIStateManager.GoToCampaignEnding();
