@@ -151,6 +151,7 @@ public static class MapScenes
         manager.MusicAudioSource = podium.GetComponent<AudioSource>();
         manager.EnvironmentManager = RaceScene.Environment(podium);
     }
+
     /// <summary>The screens of the UI scene that show the map and the cars.</summary>
     public static void BuildScreens(Transform root)
     {

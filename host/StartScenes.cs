@@ -52,7 +52,7 @@ public static class StartScenes
         root.gameObject.AddComponent<UIStarter>();
         new GameObject("DisableInputStateBased").AddComponent<DisableInputStateBased>();
         RaceScene.Audio(); // the music player, as the race scenes have it
-        // The button legends (the ui helper's; here only so the car screen's legends find it). Inactive: its PreLoad turns it on.
+        // The button legends (the ui helper's; here only so the car screen's and the globe's legends find it). Inactive: its PreLoad turns it on.
         var legends = RaceScene.Child(root.gameObject, "Legends");
         legends.SetActive(false);
         legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>
