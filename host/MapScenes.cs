@@ -1,11 +1,207 @@
 // The map, car-selection and ending scenes, and their screens in the UI scene, as the engine would read them from the scene files (the host plays the engine's part): plain objects, blank art.
+using System.Collections.Generic;
+using System.Linq;
+using Branevia.HorizonChase;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.HorizonChase.PlanetMap;
+using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.cup;
+using Minofen.Dithering;
 using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
 
 /// <summary>The World Tour map and its screens, the car-selection scene and screen, the ending scenes.</summary>
 public static class MapScenes
 {
+    public static void Register()
+    {
+        Scenes.Register(HorizonScene.Map, BuildMap);
+        Scenes.Register(HorizonScene.CarSelection, BuildCarSelection);
+        Scenes.Register(HorizonScene.CampaignEnding, BuildCampaignEnding);
+        Scenes.Register(HorizonScene.TournamentPodium, BuildPodium);
+        Scenes.Register(HorizonScene.EndurancePodium, BuildPodium);
+    }
+
+    /// <summary>
+    /// The World Tour's globe: the menu's camera (its post-processing follows the profile's retro mode), and the planet with its
+    /// animator, state, cup and city selectors, the cups in catalogue order (a container named after the cup with the slot its view
+    /// is placed in, the stick and pad targets, the arrows), each cup's cities (a slot named after the city with its view placed in it
+    /// by CityPlacementManager) and the legends' select and back on the campaign states.
+    /// </summary>
+    static void BuildMap(UnityEngine.SceneManagement.Scene scene)
+    {
+        var camera = new GameObject("MainCamera", typeof(Camera));
+        var post = camera.AddComponent<CameraPostProcessController>();
+        post.RetroModePostProcess = camera.AddComponent<Stylizer>();
+        post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
+        post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
+
+        GameObject planet = RaceScene.Node("Planet", typeof(Animator), typeof(GlobeState), typeof(GlobeArrowData));
+        var cups = RaceScene.Child(planet, "CupSelector", typeof(CupSelectorController)).GetComponent<CupSelectorController>();
+        var cities = RaceScene.Child(planet, "CitySelector", typeof(CitySelectorController)).GetComponent<CitySelectorController>();
+        var globe = planet.GetComponent<GlobeState>();
+        globe.CupController = cups;
+        globe.CityController = cities;
+        globe.WorldAnimator = planet.GetComponent<Animator>();
+        cups.CitySelector = cities;
+        cups.FreeControl = RaceScene.Child(planet, "FreeControl", typeof(GlobeFreeModeControl)).GetComponent<GlobeFreeModeControl>();
+        cups.FreeControl.CupController = cups;
+        cups.FreeControl.LookAtTransform = camera.transform;
+        cities.CupSelector = cups;
+        cities.CityParents = new List<Transform>();
+        planet.GetComponent<GlobeArrowData>().Cups = new List<GameObject>();
+
+        var cupPlacement = planet.AddComponent<CupPlacementManager>();
+        cupPlacement.CupTemplate = Scenes.BuildAsset(() => RaceScene.Node("cup_view", typeof(Button), typeof(CupViewModel)));
+        var cityPlacement = planet.AddComponent<CityPlacementManager>();
+        cityPlacement.Template = cityPlacement.TemplateFinal = cityPlacement.TemplateRookie = Scenes.BuildAsset(() =>
+        {
+            GameObject city = RaceScene.Node("city_view", typeof(Toggle), typeof(CityViewModel));
+            city.GetComponent<Toggle>().onValueChanged.AddListener(city.GetComponent<CityViewModel>().OnToggle);
+            return city;
+        });
+        // A cup's view reads its three cities and the bonus city fourth (CupViewModel.HasFirstPlaceInBonus): a catalogue cup without
+        // them has no place on the globe yet. The globe's cups keep the catalogue's order (CupSelectorController picks by index).
+        foreach (Cup cup in GameItemContainer.Instance.GetCupsList().TakeWhile(cup => cup.CityIds.Count >= 4))
+        {
+            GameObject container = RaceScene.Child(planet, "cups/" + cup.ItemId, typeof(GlobeCupAngle), typeof(GlobeArrowTargets));
+            cupPlacement.CupDataList.Add(new CupPlacementManager.CupData { ItemId = cup.ItemId, Parent = RaceScene.Child(container, "cup").transform });
+            cups.CupDataList.Add(new CupSelectorController.CupData { ContainerGameObject = container });
+            planet.GetComponent<GlobeArrowData>().Cups.Add(container);
+            var cupCities = new CityPlacementManager.CupCities { Name = cup.ItemId };
+            foreach (string city in cup.CityIds)
+            {
+                cupCities.CityList.Add(new CityPlacementManager.CityData { Parent = RaceScene.Child(container, "cities/" + city).transform });
+                RaceScene.Child(container, "cities/" + city + "/angle", typeof(GlobeCupAngle));
+            }
+            cityPlacement.CampaignCitiesList.Add(cupCities);
+            cities.CityParents.Add(container.transform);
+        }
+        // The selectors take input only on their own states: the cup selector on the globe, the city selector inside a cup.
+        foreach (var selector in new[] { new { State = "CAMPAIGN", Object = cups.gameObject }, new { State = "CAMPAIGN_CUP", Object = cities.gameObject } })
+        {
+            selector.Object.SetActive(false);
+            var switcher = planet.AddComponent<CupInteractionSwitcher>();
+            switcher.TriggerState = selector.State;
+            switcher.TargetObjects.Add(new CupInteractionSwitcher.TargetObjectData { Object = selector.Object });
+        }
+        var starter = planet.AddComponent<CupSelectorStarter>();
+        starter.SelectorController = cups;
+        starter.PlacementManager = cupPlacement;
+        // Last: its Awake finds the selectors below it.
+        planet.AddComponent<WorldAnimationViewModel>();
+
+        GameObject legends = RaceScene.Child(planet, "Legends", typeof(ScreenMappedActionsRoot));
+        legends.AddComponent<ViewConfiguration>().ShowOnStateList.AddRange(new[] { "CAMPAIGN", "CAMPAIGN_CUP" });
+        foreach (string[] command in new[] { new[] { "select", "Select" }, new[] { "back", "Back" } })
+            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"" + command[1] + "\", \"KeyDisplayCommand\": \"" + command[0] + "\"}",
+                RaceScene.Child(legends, command[0]).AddComponent<ScreenMappedAction>());
+    }
+
+    /// <summary>The stage the car selection views film the cars on: the environment that shows the picked track's sky behind them.</summary>
+    static void BuildCarSelection(UnityEngine.SceneManagement.Scene scene)
+    {
+        RaceScene.Environment(new GameObject("CarSelectionStage"));
+    }
+
+    /// <summary>
+    /// The World Tour's ending: the cutscene's manager (its animator, music and source, the podium shadow) and the car on show, a
+    /// placeholder model under car_model that the best finisher's car replaces, its wheels turned by AnimateCarWheels.
+    /// </summary>
+    static void BuildCampaignEnding(UnityEngine.SceneManagement.Scene scene)
+    {
+        new GameObject("EndingCamera", typeof(Camera));
+        GameObject ending = RaceScene.Node("CampaignEnding", typeof(Animator), typeof(AudioSource));
+        GameObject car = RaceScene.Child(ending, "car", typeof(AnimateCarWheels));
+        car.GetComponent<AnimateCarWheels>().Wheels = new Transform[0];
+        Object.Instantiate(CarModelDataList.Instance.GetNamedModel("cruiser").ModelPrefab, RaceScene.Child(car, "car_model").transform);
+        var manager = ending.AddComponent<CampaignEndingManager>();
+        RaceScene.Set(manager, "_carParent", car);
+        RaceScene.Set(manager, "_endingShadow", new Material((Shader)null) { name = "ending_shadow" });
+        RaceScene.Set(manager, "_music", Resources.Load<AudioClip>("Audio/ending_campaign"));
+        RaceScene.Set(manager, "_musicAudioSource", ending.GetComponent<AudioSource>());
+    }
+
+    /// <summary>
+    /// The tournament's and the endurance's podium: the manager with its animator, three podium slots, the flags, the shadow materials
+    /// (the cars' own and the podium's), win and defeat music with their source, and the environment the tournament's cup retints.
+    /// </summary>
+    static void BuildPodium(UnityEngine.SceneManagement.Scene scene)
+    {
+        new GameObject("PodiumCamera", typeof(Camera));
+        GameObject podium = RaceScene.Node("MultiRaceEnding", typeof(Animator), typeof(AudioSource));
+        var manager = podium.AddComponent<MultiRaceEndingManager>();
+        manager.car_transforms = new Transform[3];
+        manager.material_flags = new MeshRenderer[3];
+        for (int i = 0; i < 3; i++)
+        {
+            manager.car_transforms[i] = RaceScene.Child(podium, "podium_" + (i + 1)).transform;
+            manager.material_flags[i] = RaceScene.Child(podium, "flag_" + (i + 1), typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            manager.material_flags[i].sharedMaterial = new Material((Shader)null) { name = "flag_" + (i + 1) };
+        }
+        manager.DefaultShadowMaterial = RaceScene.ShadowMaterial;
+        manager.PodiumShadowMaterial = new Material((Shader)null) { name = "podium_shadow" };
+        manager.MusicWin = Resources.Load<AudioClip>("Audio/podium_win");
+        manager.MusicFailed = Resources.Load<AudioClip>("Audio/podium_failed");
+        manager.MusicAudioSource = podium.GetComponent<AudioSource>();
+        manager.EnvironmentManager = RaceScene.Environment(podium);
+    }
+
     /// <summary>The screens of the UI scene that show the map and the cars.</summary>
     public static void BuildScreens(Transform root)
     {
+        // The World Tour's and the rookie season's progress: what unlocks after a race plays out on the map.
+        RaceScene.Child(root.gameObject, "ProgressControllers", typeof(CampaignProgressController), typeof(RookieProgressController));
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN");
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN_TRANSITION");
+        StartScenes.View(root, UILayers.Base, "CAMPAIGN_CUP");
+        CarSelection(root);
+    }
+
+    /// <summary>
+    /// The car selection screen: its manager with the "content" holder, the per-player view template (carousel, camera and light,
+    /// upgrade slots, the endurance upgrade picker, button legend and its "select" command) and the carousel slot template.
+    /// </summary>
+    static void CarSelection(Transform root)
+    {
+        var manager = StartScenes.View(root, UILayers.Base, "CAR_SELECTION").AddComponent<CarSelectionManager>();
+        RaceScene.Child(manager.gameObject, "content");
+        manager.CarModelDataListAsset = CarModelDataList.Instance;
+        manager.PlayerCarData = Resources.Load<CarData>("Race/PlayerCarData");
+        manager.ShadowFixMaterial = new Material((Shader)null) { name = "shadow_fix" };
+        manager.CarTemplateQuarter = Scenes.BuildAsset(() =>
+        {
+            var slot = new GameObject("slot", typeof(RectTransform));
+            RaceScene.Child(slot, "holder");
+            return slot;
+        });
+        manager.Full = manager.Half = manager.Quarter = Scenes.BuildAsset(() =>
+        {
+            var screen = new GameObject("PlayerScreen", typeof(RectTransform), typeof(CanvasGroup));
+            var view = screen.AddComponent<CarSelectionViewModel>();
+            view.Manager = manager;
+            view.CarModelDataListAsset = CarModelDataList.Instance;
+            view.CarModelContainer = RaceScene.Child(screen, "Cars");
+            view.CarSelectionCamera = RaceScene.Child(screen, "Camera", typeof(Camera));
+            view.DirectionaLight = RaceScene.Child(screen, "Light", typeof(Light)).GetComponent<Light>();
+            view.UpgradeTemplate = RaceScene.Child(screen, "Upgrade", typeof(Animator)).AddComponent<CarSelectionUpgradeViewModel>();
+            view.UpgradeTemplate.gameObject.SetActive(false);
+            view.UpgradeContainer = screen.transform;
+            view.UpgradeViewModelList = new List<CarSelectionUpgradeViewModel>();
+            view.UpgradesAnimator = screen.AddComponent<Animator>();
+            view.VictoryLockAnimator = view.UpgradesAnimator;
+            view.ActionsRoot = screen.AddComponent<ScreenMappedActionsRoot>();
+            view.ActionsLegendViewModel = screen.AddComponent<ScreenMappedLegendViewModel>();
+            RaceScene.Child(screen, "EnduranceUpgrades", typeof(RewardsNewUpgradeEnduranceViewModel));
+            // The "select" legend's command: the view's submit.
+            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"HandleSubmit\", \"KeyDisplayCommand\": \"select\"}",
+                RaceScene.Child(screen, "Select").AddComponent<ScreenMappedAction>());
+            return view;
+        });
     }
 }

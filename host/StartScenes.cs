@@ -8,7 +8,6 @@ using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.UI.Base.Config;
-using Minofen.Dithering;
 using UnityEngine;
 using UnityEngine.Audio;
 using UnityEngine.EventSystems;
@@ -29,8 +28,7 @@ public static class StartScenes
         Scenes.Register(HorizonScene.Splash, BuildSplash);
         Scenes.Register(HorizonScene.Title, BuildTitle);
         Scenes.Register(HorizonScene.UI, BuildUI);
-        Scenes.Register(HorizonScene.Map, BuildMap);
-        Scenes.Register(HorizonScene.CarSelection, scene => { });
+        MapScenes.Register();
         Scenes.Register(HorizonScene.EmptyHolder, scene => { });
     }
 
@@ -170,16 +168,6 @@ public static class StartScenes
             action.KeyDisplayCommand = pairs[i];
             typeof(Branevia.UI.MVVM.CommandBinding).GetField("_methodName", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(action, pairs[i + 1]);
         }
-    }
-
-    /// <summary>The menu's camera, whose post-processing follows the profile's retro mode (it reads the input users at Start).</summary>
-    static void BuildMap(UnityEngine.SceneManagement.Scene scene)
-    {
-        var camera = new GameObject("MainCamera", typeof(Camera));
-        var post = camera.AddComponent<CameraPostProcessController>();
-        post.RetroModePostProcess = camera.AddComponent<Stylizer>();
-        post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
-        post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
     }
 
     /// <summary>A screen of the UI: shown by the UIManager in the given states of its layer.</summary>

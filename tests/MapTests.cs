@@ -1,0 +1,218 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Branevia.HorizonChase.Jobs;
+using Branevia.HorizonChase.Replay;
+using Branevia.HorizonChase.Replay.Platform;
+using Branevia.HorizonChase.Replay.Platform.Local;
+using Branevia.HorizonChase.Data;
+using Branevia.HorizonChase.Manager;
+using Branevia.HorizonChase.Model.Game;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.ViewModel;
+using Branevia.HorizonChase.PlanetMap;
+using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.cup;
+using com.branevia.retroracers.model.item.player;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+/// <summary>The exceptions the player loop logs while a test runs (a logged exception is a defect even when the run goes on).</summary>
+sealed class Logged : IDisposable
+{
+    readonly List<string> _exceptions = new List<string>();
+
+    public Logged() => Application.logMessageReceived += OnLog;
+
+    void OnLog(string message, string stack, LogType type)
+    {
+        if (type == LogType.Exception) _exceptions.Add(message + "\n" + stack);
+    }
+
+    /// <summary>Forgets what came before (the last test's objects going with a fresh start).</summary>
+    public void Clear() => _exceptions.Clear();
+
+    public void AssertNoException() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
+
+    public void Dispose() => Application.logMessageReceived -= OnLog;
+}
+
+/// <summary>J5-J7: the map, car-selection and ending scenes of the host, reached behind the launch check by the game's own calls.</summary>
+public class MapTests : IDisposable
+{
+    readonly Logged _logged = new Logged();
+    readonly LocalWeb _web = new LocalWeb(); // the game's servers the UI scene's content updater asks
+
+    public void Dispose()
+    {
+        _logged.Dispose();
+        _web.Dispose();
+        Play.Leave();
+        // The campaign ending's credits handler, which the game never removes; a new process starts without it.
+        typeof(CreditsViewModel).GetField("OnEndedCredits", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    /// <summary>
+    /// Behind the launch check on the title, the profile claimed as the title does (before any key gives the player a device). The
+    /// check's quit freed the jobs manager's arrays (its OnApplicationQuit); a run whose check passed keeps a live one.
+    /// </summary>
+    internal static void ToTitle()
+    {
+        RaceScene.RegisterAll();
+        Chain.ToTitle();
+        UnityEngine.Object.DestroyImmediate(JobsManager.Instance.gameObject);
+        typeof(JobsManager).GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+        InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
+        // The main scenes up and the globe awake with the profile (as a player's first look takes).
+        Play.Until(() => StaticData.HasLoadedMainScenes && UserProfilePersistence.Instance.UserProfileReady && GlobeState.Instance != null && GlobeState.Instance.Alive);
+        Play.Frames(30);
+    }
+
+    /// <summary>A plain screen for a state the host's UI scene doesn't show yet (another part's screen).</summary>
+    static void Screen(string state)
+    {
+        Transform root = GameObject.Find("UIRoot").transform;
+        if (!root.GetComponentsInChildren<ViewConfiguration>(true).Any(view => view.ShowOnStateList.Contains(state)))
+            StartScenes.View(root, UILayers.Base, state);
+    }
+
+    [Fact]
+    public void AWorldTourCityIsPickedOnTheGlobeWithKeys()
+    {
+        ToTitle();
+        _logged.Clear();
+        // A profile that has seen the reveals of what it starts with (each waits on its unlock popup).
+        var profile = UserProfilePersistence.Instance.UserProfile;
+        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
+        // As CampaignSelectionManager starts the World Tour: the globe turns to the cup last played.
+        StaticData.SelectGameMode(EGameMode.Campaign);
+        StaticData.StartSelectedGameMode();
+        UIStateManager.ChangeState("CAMPAIGN");
+        Play.Frames(30);
+        Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
+
+        // The legend's select zooms into the cup, whose first city is selected; Return opens its tracks.
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Assert.Equal("01_san_francisco", StaticData.SelectedCity);
+        Assert.True(GlobeState.Instance.HasCitySelected);
+        _logged.AssertNoException();
+    }
+
+    static void Key(KeyCode key)
+    {
+        UnityEngine.StandIn.Keys.Press(key);
+        Play.Frames(1);
+        UnityEngine.StandIn.Keys.Release(key);
+        Play.Frames(1);
+    }
+
+    [Fact]
+    public void ASecondRunOfATrackRacesTheFirstRunsGhost()
+    {
+        // A new process holds no replay platform nor cached runs yet.
+        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ToTitle();
+        _logged.Clear();
+        // Signed in to Steam, where the run's ghost goes (as the title's key signs the default user in).
+        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
+        platform.LoginDefaultUser();
+        Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
+        // Driven to the finish: the replay manager keeps the run (locally and on the replay platforms).
+        Online.Finish(Online.LoadRace("san_francisco_01"));
+        for (int i = 0; i < 10; i++) Online.Frame(); // Steam answers the upload's calls
+
+        // The run picked as the track screen picks a ghost, then the same track again.
+        List<ReplayMetadata> ghosts = null;
+        ReplayManager.Platform.GetMetadata(EOnlineUserFilter.Global, "san_francisco_01", 1, 5, result => ghosts = result);
+        Online.Frames(() => ghosts != null);
+        StaticData.GhostEnabled = true;
+        StaticData.ReplayMetadata = ghosts[0];
+        StaticData.HasReplayData = true;
+        Online.LoadRace("san_francisco_01");
+        Online.Frames(() => RRApplication.Instance.ReplayManager.GhostCurve != null);
+        Play.Frames(60);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<GhostCarTrackView>());
+        _logged.AssertNoException();
+    }
+
+    [Fact]
+    public void AnEnduranceRaceOffersItsPrizeUpgradesFromTheRacesUpgradeManager()
+    {
+        ToTitle();
+        _logged.Clear();
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        Play.Race();
+
+        // What a won prize race's upgrade picker lists (RewardsNewUpgradeEnduranceViewModel): nothing installed yet, the first three.
+        Assert.Equal(new[] { "upgrade_max_speed", "upgrade_acceleration", "upgrade_nitro_uses" },
+            endurance.GetAvailableUpgrades(InputHandler.Instance.Players[0].User).Select(upgrade => upgrade.ItemId));
+        _logged.AssertNoException();
+    }
+
+    /// <summary>A first race of the mode driven to its results: the ending scenes show what the series left.</summary>
+    static void RaceOnce(EGameMode mode)
+    {
+        StaticData.StartGameMode(mode);
+        StaticData.GameModeData.PlayerCars[0] = "cruiser";
+        if (StaticData.GameModeData is TournamentGameModeData tournament)
+        {
+            tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+            tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+        }
+        if (StaticData.GameModeData is EnduranceGameModeData endurance)
+        {
+            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+            endurance.StartNew();
+        }
+        if (mode == EGameMode.Campaign)
+            LoadingManager.Instance.CacheTrack("san_francisco_01");
+        Play.Race();
+        Play.Finish(1);
+        // Back on the title (the race's leftovers go with the single load), as after a series' last results.
+        LoadingManager.Instance.LoadHorizonScene(HorizonScene.Title);
+        Play.Until(() => !LoadingManager.IsLoadingScene && StaticData.HasLoadedMainScenes);
+        Play.Frames(30);
+    }
+
+    [Fact]
+    public void EachModesEndingSceneLoadsWithItsManager()
+    {
+        ToTitle();
+        _logged.Clear();
+        Screen("RESULTS");
+        RaceOnce(EGameMode.Campaign);
+        UIStateManager.GoToCampaignEnding();
+        Play.Until(() => !LoadingManager.IsLoadingScene);
+        Assert.Equal(HorizonScene.CampaignEnding.Name, SceneManager.GetActiveScene().name);
+        Assert.NotNull(UnityEngine.Object.FindObjectOfType<CampaignEndingManager>());
+
+        // The tournament's last results load its podium (TournamentGameModeData.cs:214), whose results lead on to the cutscene.
+        RaceOnce(EGameMode.Tournament);
+        LoadingManager.Instance.LoadHorizonScene(HorizonScene.TournamentPodium);
+        Play.Until(() => !LoadingManager.IsLoadingScene);
+        Assert.Equal(HorizonScene.TournamentPodium.Name, SceneManager.GetActiveScene().name);
+        StaticData.GameModeData.OnAfterResultsShown();
+        Play.Frames(2);
+
+        RaceOnce(EGameMode.Endurance);
+        UIStateManager.GoToEndurancePodium();
+        Play.Until(() => !LoadingManager.IsLoadingScene);
+        Assert.Equal(HorizonScene.EndurancePodium.Name, SceneManager.GetActiveScene().name);
+        Assert.Same(UnityEngine.Object.FindObjectOfType<MultiRaceEndingManager>(), MultiRaceEndingManager.Instance);
+        _logged.AssertNoException();
+    }
+}
