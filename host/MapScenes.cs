@@ -41,7 +41,7 @@ public static class MapScenes
         post.UISetNoiseTileBehaviour = camera.AddComponent<UISetNoiseTile>();
         post.RetroModeCamera = new GameObject("RetroModeCamera", typeof(Camera));
 
-        GameObject planet = RaceScene.Node("Planet", typeof(Animator), typeof(GlobeState), typeof(GlobeArrowData));
+        GameObject planet = RaceScene.Node("Planet", typeof(Animator), typeof(GlobeState), typeof(GlobeArrowData), typeof(MeshFilter), typeof(GlobeReference));
         var cups = RaceScene.Child(planet, "CupSelector", typeof(CupSelectorController)).GetComponent<CupSelectorController>();
         var cities = RaceScene.Child(planet, "CitySelector", typeof(CitySelectorController)).GetComponent<CitySelectorController>();
         var globe = planet.GetComponent<GlobeState>();
@@ -57,11 +57,17 @@ public static class MapScenes
         planet.GetComponent<GlobeArrowData>().Cups = new List<GameObject>();
 
         var cupPlacement = planet.AddComponent<CupPlacementManager>();
-        cupPlacement.CupTemplate = Scenes.BuildAsset(() => RaceScene.Node("cup_view", typeof(Button), typeof(CupViewModel)));
+        cupPlacement.CupTemplate = Scenes.BuildAsset(() =>
+        {
+            GameObject cup = RaceScene.Node("cup_view", typeof(Button), typeof(CupViewModel));
+            cup.GetComponent<Button>().navigation = new Navigation(); // the cup selector moves between them, not the menus' arrows
+            return cup;
+        });
         var cityPlacement = planet.AddComponent<CityPlacementManager>();
         cityPlacement.Template = cityPlacement.TemplateFinal = cityPlacement.TemplateRookie = Scenes.BuildAsset(() =>
         {
             GameObject city = RaceScene.Node("city_view", typeof(Toggle), typeof(CityViewModel));
+            city.GetComponent<Toggle>().navigation = new Navigation(); // likewise the city selector
             city.GetComponent<Toggle>().onValueChanged.AddListener(city.GetComponent<CityViewModel>().OnToggle);
             return city;
         });

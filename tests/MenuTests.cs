@@ -50,30 +50,10 @@ public class MenuTests : IDisposable
 
     void NoExceptions() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
 
-    /// <summary>
-    /// What other parts of the scenes add (the ui part's button legends manager and input module controller, the map scene's
-    /// globe), made here only while the host's scenes lack them.
-    /// </summary>
-    internal static void Pending()
-    {
-        if (UnityEngine.Object.FindObjectOfType<ScreenMappedActionsManager>() == null)
-        {
-            var legends = new GameObject("Legends");
-            legends.SetActive(false);
-            legends.AddComponent<ScreenMappedActionsManager>().KeyDisplayForStates = new List<ScreenMappedActionsManager.StateKeyDisplayMapItem>();
-            legends.GetComponent<ScreenMappedActionsManager>().PreLoad();
-        }
-        if (EventSystem.current.GetComponent<InputModuleController>() == null)
-            EventSystem.current.gameObject.AddComponent<InputModuleController>();
-        if (WorldAnimationViewModel.Instance == null)
-            new GameObject("Globe", typeof(MeshFilter), typeof(GlobeReference)).AddComponent<WorldAnimationViewModel>();
-    }
-
     /// <summary>Title, a key for the player count screen, one player (its button's submit): the mode menu.</summary>
     static ModeSelectionViewModel ToModeMenu()
     {
         Chain.ToTitle();
-        Pending();
         Tap(KeyCode.Return);
         Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
         Submit(GameObject.Find("PLAYERCOUNT_SELECTION/Single"));
@@ -278,7 +258,6 @@ public class MenuTests : IDisposable
         Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
         Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<WhatIsNewUpdater>().Download());
         Assert.True(LocalWeb.Until(() => WhatIsNewViewModel.IsWhatIsNewReady()));
-        Pending();
         Tap(KeyCode.Return);
         Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
         Submit(GameObject.Find("PLAYERCOUNT_SELECTION/Single"));
