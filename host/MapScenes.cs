@@ -131,6 +131,7 @@ public static class MapScenes
         RaceScene.Set(manager, "_endingShadow", new Material((Shader)null) { name = "ending_shadow" });
         RaceScene.Set(manager, "_music", Resources.Load<AudioClip>("Audio/ending_campaign"));
         RaceScene.Set(manager, "_musicAudioSource", ending.GetComponent<AudioSource>());
+        Animators.CampaignEnding(ending);
     }
 
     /// <summary>
@@ -156,6 +157,7 @@ public static class MapScenes
         manager.MusicFailed = Resources.Load<AudioClip>("Audio/podium_failed");
         manager.MusicAudioSource = podium.GetComponent<AudioSource>();
         manager.EnvironmentManager = RaceScene.Environment(podium);
+        Animators.MultiRaceEnding(podium);
     }
 
     /// <summary>The screens of the UI scene that show the map and the cars.</summary>

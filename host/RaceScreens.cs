@@ -25,6 +25,7 @@ public static class RaceScreens
         // The board in both results states; the online times beside it in the campaign's.
         GameObject results = Screen<ResultsBoardViewModel>(root, Base, "RESULTS", "RESULTS_CAMPAIGN");
         results.AddComponent<ResultsTitleViewModel>();
+        Animators.ResultsBoard(results);
         Actions(results, ETargetPlayer.FocusedPlayer, "next:NextScreen", "back:BackToPodium");
         Online(Screen<ResultsOnlineViewModel>(root, Base, "RESULTS_CAMPAIGN"));
 
@@ -71,7 +72,7 @@ public static class RaceScreens
         StartScenes.View(root, Top, "TOURNAMENT_DEFEAT");
         Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE").AddComponent<CampaignCompletePercentageViewModel>();
         Screen<CampaignCompleteSpecialViewModel>(root, Base, "CAMPAIGN_COMPLETE_GOLD");
-        Screen<CreditsViewModel>(root, Base, "CREDITS_ENDING").AddComponent<Animator>();
+        Animators.Credits(Screen<CreditsViewModel>(root, Base, "CREDITS_ENDING"));
         Screen<EndingCutsceneViewModel>(root, Base, "ENDING_CUTSCENE");
     }
 

@@ -122,7 +122,7 @@ public class AfterRaceTests : System.IDisposable
         Assert.IsType<CampaignGameModeData>(StaticData.GameModeData);
     }
 
-    [Fact(Skip = "Needs the podium's scene, ending_tournament (the map helper's part of issue 18); passes with it")]
+    [Fact]
     public void ATournamentsLastRace_ReachesItsPodium()
     {
         Play.LaunchToMenu();

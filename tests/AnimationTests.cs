@@ -43,33 +43,13 @@ public class AnimationTests : IDisposable
         Application.logMessageReceived += OnLog;
     }
 
-    /// <summary>A screen of the UI scene, built inactive as the UI shows it, with the game's view model on it.</summary>
-    static T View<T>(int layer, string state) where T : Component
-    {
-        var screen = StartScenes.View(GameObject.Find("UIRoot").transform, layer, state);
-        screen.SetActive(false);
-        return screen.AddComponent<T>();
-    }
-
     [Fact]
     public void TheWorldTourEndingGoesOnToItsCredits()
     {
         ToMenu();
-        var credits = View<CreditsViewModel>(UILayers.Base, "CREDITS_ENDING"); // until the host's screen holds it
-        Animators.Credits(credits.gameObject);
-        Scenes.Register(HorizonScene.CampaignEnding.Name, scene => // until the host's scene holds it
-        {
-            var ending = new GameObject("Ending", typeof(AudioSource));
-            ending.SetActive(false);
-            var manager = ending.AddComponent<CampaignEndingManager>();
-            typeof(CampaignEndingManager).GetField("_musicAudioSource", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(manager, ending.GetComponent<AudioSource>());
-            Animators.CampaignEnding(ending);
-            ending.SetActive(true);
-        });
-
         UIStateManager.GoToCampaignEnding();
         Assert.True(Chain.Run(() => Chain.TopState == "CREDITS_ENDING", 1200));
-        Assert.True(credits.isActiveAndEnabled);
+        Assert.True(GameObject.Find("CREDITS_ENDING").GetComponent<CreditsViewModel>().isActiveAndEnabled);
         Assert.Empty(_exceptions);
     }
 
@@ -99,8 +79,6 @@ public class AnimationTests : IDisposable
         UIPreLoader.IsDone = false;
         SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
         Play.Until(() => UIPreLoader.IsDone);
-        var board = View<ResultsBoardViewModel>(UILayers.Base, "RESULTS"); // until the host's screen holds it
-        Animators.ResultsBoard(board.gameObject);
         StaticData.StartGameMode(EGameMode.Tournament);
         var tournament = (TournamentGameModeData)StaticData.GameModeData;
         tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
@@ -111,6 +89,7 @@ public class AnimationTests : IDisposable
         // Points from the cup's earlier races: 10 and the 17 of a 2nd place put the player ahead of the winner's 20.
         tournament.RacerData.Single(r => r.IsPlayer).CurrentScore = 10;
         Play.Finish(2);
+        var board = ResultsBoardViewModel.Instance;
         Assert.True(Chain.Run(() => board.isActiveAndEnabled, 60));
         Assert.Equal("2", board.Items.Value.Single(row => row.RacerData.IsPlayer).Position);
 
@@ -127,7 +106,6 @@ public class AnimationTests : IDisposable
     public void TheTournamentRacesScreenTakesAKeyAfterItsAnimation()
     {
         ToMenu();
-        new GameObject("Globe").AddComponent<WorldAnimationViewModel>(); // until the host's map scene holds it
         StaticData.StartGameMode(EGameMode.Tournament);
         ((TournamentGameModeData)StaticData.GameModeData).Difficulty = UserProfile.ETournamentMode.Easy;
         UIStateManager.ChangeState("TOURNAMENT");

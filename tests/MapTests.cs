@@ -50,8 +50,6 @@ public class MapTests : IDisposable
         _logged.Dispose();
         _web.Dispose();
         Play.Leave();
-        // The campaign ending's credits handler, which the game never removes; a new process starts without it.
-        typeof(CreditsViewModel).GetField("OnEndedCredits", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
     /// <summary>

@@ -31,6 +31,8 @@ static class Fresh
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", stat).GetValue(null));
         typeof(AudioManager).GetProperty("Instance").SetValue(null, null); // the last test's manager is gone with its objects
         foreach (var listener in new[] { "s_onLoadStart", "s_onLoadFinish" }) typeof(LoadingManager).GetField(listener, stat).SetValue(null, null);
+        // The campaign ending's credits handler, which the game never removes.
+        typeof(Branevia.HorizonChase.NewUI.ViewModel.CreditsViewModel).GetField("OnEndedCredits", stat).SetValue(null, null);
         // No screen open, no pad plugged in, and no last test's platform listening for pads.
         foreach (var e in new[] { "OnDeviceAttached", "OnDeviceDetached", "OnActiveDeviceChanged" }) typeof(InputManager).GetField(e, stat).SetValue(null, null);
         foreach (var device in InputManager.Devices.ToArray()) InputManager.DetachDevice(device);
