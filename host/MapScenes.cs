@@ -206,9 +206,10 @@ public static class MapScenes
             view.ActionsRoot = screen.AddComponent<ScreenMappedActionsRoot>();
             view.ActionsLegendViewModel = screen.AddComponent<ScreenMappedLegendViewModel>();
             RaceScene.Child(screen, "EnduranceUpgrades", typeof(RewardsNewUpgradeEnduranceViewModel));
-            // The "select" legend's command: the view's submit.
+            // The "select" and "back" legends' commands: the view's submit and cancel.
             JsonUtility.FromJsonOverwrite("{\"_methodName\": \"HandleSubmit\", \"KeyDisplayCommand\": \"select\"}",
                 RaceScene.Child(screen, "Select").AddComponent<ScreenMappedAction>());
+            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"HandleCancel\", \"KeyDisplayCommand\": \"back\"}", RaceScene.Child(screen, "Back").AddComponent<ScreenMappedAction>());
             return view;
         });
     }

@@ -103,7 +103,7 @@ public static class MenuScreens
         GameObject endurances = Screen(root, UILayers.Base, "ENDURANCE_SELECTION");
         endurances.AddComponent<EnduranceSelectorViewModel>();
         ModeTitle(endurances);
-        Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName");
+        Bind<SetFocusBinding>(Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName"), "{\"_bindingProperty\":\"EndurancesDataList.SetFocus\"}");
         Legend(endurances, "back", "Back");
 
         GameObject endurance = Screen(root, UILayers.Base, "ENDURANCE");

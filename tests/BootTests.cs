@@ -47,6 +47,7 @@ static class Chain
         Reset();
         if (keepSaves) Environment.SetEnvironmentVariable("UNITY_STANDIN_PERSISTENT_DATA_PATH", saves);
         StartScenes.Register();
+        RaceScene.RegisterAll();
         PlayerLoop.RunInitializers(typeof(InputHandler).Assembly);
         SceneManager.LoadScene(0);
     }

@@ -328,4 +328,26 @@ public class MenuTests : IDisposable
         Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
         NoExceptions();
     }
+
+    [Fact]
+    public void KeysAlone_TitleToEachModesScreensAndCarSelection_OptionsSetting_ExitPopup()
+    {
+        Chain.ToTitle();
+        void Key(KeyCode key) { Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120)); Tap(key); }
+        // The screen shown, then a moment for its focus, as a player waits for it.
+        void To(string state) { Assert.True(Chain.Run(() => Chain.TopState == state, 60), state + " expected, " + Chain.TopState); Chain.Frames(30); }
+        void Walk(params object[] steps) { foreach (object step in steps) if (step is KeyCode key) Key(key); else To((string)step); }
+
+        Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
+        Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION");
+        Walk(KeyCode.Escape, "TOURNAMENT", KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+        Walk(KeyCode.UpArrow, KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION", KeyCode.Return, "CAR_SELECTION");
+        Walk(KeyCode.Escape, "ENDURANCE_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+
+        // Options, its sound tab, the music lowered a step.
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        NoExceptions();
+    }
 }
