@@ -312,6 +312,9 @@ public static class MenuScreens
     static void OptionItems(GameObject screen, string property = "Items", NavigableStateToggleGroup tabs = null)
     {
         GameObject item = Collection(screen, property, property, null, "Name");
+        // Under the tabs, so that down moves from them to the rows' controls (the row itself takes no focus).
+        item.transform.parent.localPosition = new Vector3(0f, -100f, 0f);
+        item.GetComponent<Button>().navigation = new Navigation();
         var kinds = Bind<GenericOptionsItemBinding>(item, "{\"_bindingProperty\":\"" + property + ".<object>\"}");
         // An input's binding listens for the next key or button on submit, the tabs held still meanwhile.
         var binding = Child(item, "Binding", typeof(Button), typeof(Animator), typeof(InputBindingOptionsItemBinding)).GetComponent<InputBindingOptionsItemBinding>();

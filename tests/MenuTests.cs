@@ -340,14 +340,34 @@ public class MenuTests : IDisposable
 
         Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
         Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION");
+        Assert.Equal(UserProfile.ETournamentMode.Easy, ((TournamentGameModeData)StaticData.GameModeData).Difficulty);
         Walk(KeyCode.Escape, "TOURNAMENT", KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.Escape, "MODE_SELECTION");
         Walk(KeyCode.UpArrow, KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.Escape, "MODE_SELECTION");
         Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION", KeyCode.Return, "CAR_SELECTION");
+        Assert.Equal(UserProfile.EEnduranceMode.Races12, ((EnduranceGameModeData)StaticData.GameModeData).Difficulty);
         Walk(KeyCode.Escape, "ENDURANCE_SELECTION", KeyCode.Escape, "MODE_SELECTION");
 
         // Options, its sound tab, the music lowered a step.
         Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
         Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Chain.Frames(30);
+        foreach (string tab in new[] { "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND" })
+        {
+            Key(KeyCode.PageDown);
+            Assert.Equal(tab, Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        }
+        Walk(KeyCode.DownArrow, KeyCode.LeftArrow);
+        Assert.Equal(0.8f, UnityEngine.Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0].CurrentValue, 3);
+        Walk(KeyCode.Escape, "MODE_SELECTION");
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+
+        // Back to the title; Escape there asks whether to leave the game, and Escape answers no.
+        Walk(KeyCode.Escape, "PLAYERCOUNT_SELECTION", KeyCode.Backspace, "TITLE", KeyCode.Escape);
+        Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Walk(KeyCode.Escape);
+        Assert.True(Chain.Run(() => Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup] == null, 10));
+        Assert.Equal("TITLE", Chain.TopState);
         NoExceptions();
     }
 }
