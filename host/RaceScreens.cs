@@ -96,8 +96,16 @@ public static class RaceScreens
         var hud = go.AddComponent<PlayerHudViewModel>();
         GameObject pause = Child(go, "pause_menu");
         Actions(pause, ETargetPlayer.PlayerOne, "resume:ResumeGame", "quick_restart:QuickRetry");
-        foreach (string button in new[] { "ResumeGame", "RetryGame", "QuitGame" })
-            Set(Child(pause, button, typeof(Button)).AddComponent<SubmitBinding>(), "_methodName", button);
+        // One under the other, up/down move between them; the menu opens on Resume.
+        string[] buttons = { "ResumeGame", "RetryGame", "QuitGame" };
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            GameObject button = Child(pause, buttons[i], typeof(Button));
+            button.transform.localPosition = new Vector3(0f, -100f * i, 0f);
+            Set(button.AddComponent<SubmitBinding>(), "_methodName", buttons[i]);
+            if (i == 0)
+                button.AddComponent<ButtonStartsSelected>();
+        }
         hud.ActionsLegendViewModel = Child(go, "legend").AddComponent<ScreenMappedLegendViewModel>();
         return hud;
     }

@@ -92,6 +92,22 @@ public class MenuTests : IDisposable
         Chain.Frames(2);
     }
 
+    /// <summary>Keys as a player presses them, each once keys are taken again; a state name waits for that screen and its focus.</summary>
+    static void Walk(params object[] steps)
+    {
+        foreach (object step in steps)
+        {
+            if (step is KeyCode key)
+            {
+                Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120));
+                Tap(key);
+                continue;
+            }
+            Assert.True(Chain.Run(() => Chain.TopState == (string)step, 600), step + " expected, " + Chain.TopState);
+            Chain.Frames(30);
+        }
+    }
+
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
     [Fact]
@@ -333,10 +349,6 @@ public class MenuTests : IDisposable
     public void KeysAlone_TitleToEachModesScreensAndCarSelection_OptionsSetting_ExitPopup()
     {
         Chain.ToTitle();
-        void Key(KeyCode key) { Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120)); Tap(key); }
-        // The screen shown, then a moment for its focus, as a player waits for it.
-        void To(string state) { Assert.True(Chain.Run(() => Chain.TopState == state, 60), state + " expected, " + Chain.TopState); Chain.Frames(30); }
-        void Walk(params object[] steps) { foreach (object step in steps) if (step is KeyCode key) Key(key); else To((string)step); }
 
         Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
         Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION");
@@ -353,7 +365,7 @@ public class MenuTests : IDisposable
         Chain.Frames(30);
         foreach (string tab in new[] { "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND" })
         {
-            Key(KeyCode.PageDown);
+            Walk(KeyCode.PageDown);
             Assert.Equal(tab, Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         }
         Walk(KeyCode.DownArrow, KeyCode.LeftArrow);
@@ -368,6 +380,27 @@ public class MenuTests : IDisposable
         Walk(KeyCode.Escape);
         Assert.True(Chain.Run(() => Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup] == null, 10));
         Assert.Equal("TITLE", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void KeysAlone_ATournamentRace_QuitFromItsPauseMenuByItsPopup()
+    {
+        using var web = new LocalWeb();
+        Play.LaunchToMenu();
+
+        Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+        Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
+
+        // The pause key, down to Quit, Return: the tournament's quit popup, and Return confirms it.
+        Walk(KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        Assert.True(TimeManager.isPaused);
+        Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Assert.Equal(TextLocalization.Localize("quit_tournament_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
+        Walk(KeyCode.Return, "TOURNAMENT");
+        Assert.False(TimeManager.isPaused);
+        Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         NoExceptions();
     }
 }
