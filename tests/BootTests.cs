@@ -38,7 +38,7 @@ static class Chain
     }
 
     /// <summary>
-    /// A fresh start as the host makes it: the start scenes registered, the initializers run and "splash" asked for; a restart keeps
+    /// A fresh start as the host makes it: the start and race scenes registered, the initializers run and "splash" asked for; a restart keeps
     /// the last run's saves.
     /// </summary>
     public static void Start(bool keepSaves = false)
