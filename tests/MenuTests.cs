@@ -92,6 +92,22 @@ public class MenuTests : IDisposable
         Chain.Frames(2);
     }
 
+    /// <summary>Keys as a player presses them, each once keys are taken again; a state name waits for that screen and its focus.</summary>
+    static void Walk(params object[] steps)
+    {
+        foreach (object step in steps)
+        {
+            if (step is KeyCode key)
+            {
+                Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120));
+                Tap(key);
+                continue;
+            }
+            Assert.True(Chain.Run(() => Chain.TopState == (string)step, 600), step + " expected, " + Chain.TopState);
+            Chain.Frames(30);
+        }
+    }
+
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
     [Fact]
@@ -326,6 +342,65 @@ public class MenuTests : IDisposable
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         Chain.Frames(1);
         Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void KeysAlone_TitleToEachModesScreensAndCarSelection_OptionsSetting_ExitPopup()
+    {
+        Chain.ToTitle();
+
+        Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
+        Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION");
+        Assert.Equal(UserProfile.ETournamentMode.Easy, ((TournamentGameModeData)StaticData.GameModeData).Difficulty);
+        Walk(KeyCode.Escape, "TOURNAMENT", KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+        Walk(KeyCode.UpArrow, KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION", KeyCode.Return, "CAR_SELECTION");
+        Assert.Equal(UserProfile.EEnduranceMode.Races12, ((EnduranceGameModeData)StaticData.GameModeData).Difficulty);
+        Walk(KeyCode.Escape, "ENDURANCE_SELECTION", KeyCode.Escape, "MODE_SELECTION");
+
+        // Options, its sound tab, the music lowered a step.
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Chain.Frames(30);
+        foreach (string tab in new[] { "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND" })
+        {
+            Walk(KeyCode.PageDown);
+            Assert.Equal(tab, Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        }
+        Walk(KeyCode.DownArrow, KeyCode.LeftArrow);
+        Assert.Equal(0.8f, UnityEngine.Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0].CurrentValue, 3);
+        Walk(KeyCode.Escape, "MODE_SELECTION");
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+
+        // Back to the title; Escape there asks whether to leave the game, and Escape answers no.
+        Walk(KeyCode.Escape, "PLAYERCOUNT_SELECTION", KeyCode.Backspace, "TITLE", KeyCode.Escape);
+        Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Walk(KeyCode.Escape);
+        Assert.True(Chain.Run(() => Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup] == null, 10));
+        Assert.Equal("TITLE", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void KeysAlone_ATournamentRace_QuitFromItsPauseMenuByItsPopup()
+    {
+        using var web = new LocalWeb();
+        Play.LaunchToMenu();
+
+        Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+        Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
+
+        // The pause key, down to Quit, Return: the tournament's quit popup, and Return confirms it.
+        Walk(KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        Assert.True(TimeManager.isPaused);
+        Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Assert.Equal(TextLocalization.Localize("quit_tournament_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
+        Walk(KeyCode.Return, "TOURNAMENT");
+        Assert.False(TimeManager.isPaused);
+        Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         NoExceptions();
     }
 }
