@@ -100,19 +100,36 @@ public class LiveTrialsTests : System.IDisposable
     public void LoadingScreenLoadsTheDownloadedSeasonNotAnExtraCampaigns()
     {
         using var web = Cdn();
-        Play.Launch();
-        var rookie = ExtraCampaign.RookieModeCampaign.Data.Configuration; // read by the launch's validation
-        LiveTrialsSeason.Initialize();
-        Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
-        Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
-        var season = LiveTrialsService.LoadedSeason;
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The title, a key, one player: the mode menu, while the UI scene downloads the texts and then the season.
+            Chain.ToTitle();
+            Tap(KeyCode.Return);
+            Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+            Tap(KeyCode.Return);
+            Assert.True(Chain.Run(() => Chain.TopState == "MODE_SELECTION", 30));
+            Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
+            var season = LiveTrialsService.LoadedSeason;
 
-        // The live trials loading screen (a screen of the UI scene, which the host doesn't hold yet) finds the season to load by its tag.
-        new GameObject("LIVE_TRIALS_LOADING").AddComponent<Branevia.HorizonChase.NewUI.ViewModel.LiveTrialLoadingViewModel>();
-        Play.Frames(1);
-        Assert.Same(season, LiveTrialsService.LoadedSeason);
-        Assert.Same(season, LiveTrialsSeason.Instance);
-        Assert.NotSame(rookie, LiveTrialsSeason.Instance);
+            // The modes cheat opens Live Trials; down to its button, and on.
+            foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return }) Tap(key);
+            Assert.True(Chain.Run(() => Chain.TopState == "LIVE_TRIALS_LOADING", 30));
+            Assert.True(Chain.Run(() => Chain.TopState == "LIVE_TRIALS"));
+            Assert.Same(season, LiveTrialsService.LoadedSeason);
+            Assert.Same(season, LiveTrialsSeason.Instance);
+            Assert.NotSame(ExtraCampaign.RookieModeCampaign.Data.Configuration, LiveTrialsSeason.Instance);
+        });
+        // The next screen's race panel reads TrackSelectionManager, which the track part's TRACK_SELECTION screen brings; drop this then.
+        exceptions.RemoveAll(e => e.Contains("LiveTrialMainTrackViewModel.SetCurrentRace"));
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
+    }
+
+    static void Tap(KeyCode key)
+    {
+        UnityEngine.StandIn.Keys.Press(key);
+        Chain.Frames(1);
+        UnityEngine.StandIn.Keys.Release(key);
+        Chain.Frames(2);
     }
 
     /// <summary>The UI camera's retro effect (scene-placed in the game), which live trial races switch.</summary>
