@@ -108,10 +108,24 @@ public static class RaceScreens
         var online = screen.GetComponent<ResultsOnlineViewModel>();
         GameObject scroll = Child(screen, "times", typeof(RectTransform), typeof(ScrollRect));
         GameObject content = Child(scroll, "content", typeof(RectTransform));
-        online.PlayerTemplate = Child(content, "player", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
-        online.OtherTemplate = Child(content, "other", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
-        online.Ghost = Child(screen, "ghost", typeof(GhostSelectionButton)).GetComponent<GhostSelectionButton>();
+        online.PlayerTemplate = Row(content, "player");
+        online.OtherTemplate = Row(content, "other");
+        online.Ghost = Row(screen, "ghost");
         online.Ellipsis = Child(content, "ellipsis");
+    }
+
+    /// <summary>A times row: time, name, place, pictures, and a background per player colour (blue, red, green, pink).</summary>
+    static GhostSelectionButton Row(GameObject parent, string name)
+    {
+        var row = Child(parent, name, typeof(RectTransform)).AddComponent<GhostSelectionButton>();
+        row.Time = Child(row.gameObject, "Time", typeof(Text)).GetComponent<Text>();
+        row.Name = Child(row.gameObject, "Name", typeof(Text)).GetComponent<Text>();
+        row.Position = Child(row.gameObject, "Position", typeof(Text)).GetComponent<Text>();
+        row.PlayerPicture = Child(row.gameObject, "Picture", typeof(RawImage)).GetComponent<RawImage>();
+        row.CarPicture = Child(row.gameObject, "Car", typeof(RawImage)).GetComponent<RawImage>();
+        row.PlayerBg = Child(row.gameObject, "Bg", typeof(Image)).GetComponent<Image>();
+        for (int colour = 0; colour < 4; colour++) row.PlayerColorSprites.Add(Resources.Load<Sprite>("UI/player_bg_" + colour));
+        return row;
     }
 
     static void Multiplayer(GameObject screen, RewardsScoreTotalViewModel total)

@@ -4,6 +4,8 @@ using System.Linq;
 using System.Reflection;
 using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Input.Platform.Pc;
+using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.Replay;
 using Branevia.HorizonChase.Replay.Platform;
@@ -178,26 +180,22 @@ public class ReplayTests
     [Fact]
     public void OnlineBoardAfterARaceWithoutAGhostRanksTheRace()
     {
-        var user = Online.LaunchThroughSteam();
-        var game = Online.LoadRace(Track, "bliss");
-        Online.Finish(game);
-        for (int i = 0; i < 10; i++) Online.Frame(); // Steam answers the upload's calls
-        Assert.False(StaticData.HasReplayData);
-
-        // The results' online board (a screen the host doesn't hold yet, so its Awake is not run): its list as RefreshData asks for
-        // it and ShowResults ranks it before it is laid out.
-        var screen = new GameObject("ResultsOnline");
-        screen.SetActive(false);
-        var board = screen.AddComponent<ResultsOnlineViewModel>();
-        List<ReplayMetadata> listed = null;
-        ReplayManager.Platform.GetMetadata(StaticData.GhostFilter, StaticData.Race.ItemId, 1, 50, result => listed = result);
-        Online.Frames(() => listed != null);
-        ReplayUtils.CalculateLeaderboardPositions(listed, 1, 50);
-        const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance;
-        typeof(ResultsOnlineViewModel).GetField("_lastResults", Private).SetValue(board, listed);
-        typeof(ResultsOnlineViewModel).GetMethod("SetNullPositionToRepeatedPlayer", Private).Invoke(board, null);
-
-        var entry = Assert.Single(listed);
-        Assert.Equal((1, user), (entry.PositionAtLeaderboard, entry.LocalUser));
+        using var web = new LocalWeb(); // the UI scene's downloads
+        Play.LaunchToMenu();
+        var platform = (PcInputPlatform)InputHandler.Instance.Platform;
+        var exceptions = Play.Exceptions(() =>
+        {
+            // Signed in to Steam, a World Tour race driven to the finish without a ghost: the HUD shows the campaign's results.
+            platform.LoginDefaultUser();
+            Online.Frames(() => ((PcInputUser)platform.DefaultUser).SteamId != 0);
+            Online.Finish(Online.LoadRace(Track, "bliss"));
+            Assert.False(StaticData.HasReplayData);
+            Online.Frames(() => UIStateManager.IsStateActive("RESULTS_CAMPAIGN"));
+            var board = UnityEngine.Object.FindObjectOfType<ResultsOnlineViewModel>();
+            Online.Frames(() => !board.IsLoading.Value);
+            var row = Assert.Single(board.GetComponentsInChildren<GhostSelectionButton>(), b => b.name != "ghost");
+            Assert.Equal(("1", platform.DefaultUser.Name), (row.Position.text, row.Name.text));
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
     }
 }
