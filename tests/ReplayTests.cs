@@ -181,6 +181,9 @@ public class ReplayTests
     public void OnlineBoardAfterARaceWithoutAGhostRanksTheRace()
     {
         using var web = new LocalWeb(); // the UI scene's downloads
+        // A new process holds no replay platform nor cached runs yet.
+        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         Play.LaunchToMenu();
         var platform = (PcInputPlatform)InputHandler.Instance.Platform;
         var exceptions = Play.Exceptions(() =>
