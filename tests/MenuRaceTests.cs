@@ -11,11 +11,16 @@ public class MenuRaceTests : System.IDisposable
     [Fact]
     public void TheMenusBackgroundRaceDrivesTheCarItPickedFromThePlayersOwn()
     {
-        RaceScene.RegisterAll();
-        Play.Launch();
-        // Placed in a menu scene in the game; the host's menu scenes don't hold it yet.
-        new GameObject("BackgroundRace").AddComponent<LoadBackgroundRace>();
-        Play.Until(() => RRApplication.Instance != null && RRApplication.Instance.Initialized && RRApplication.Instance.Game.TotalLaps == int.MaxValue);
+        using var web = new LocalWeb(); // the UI scene's downloads
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // Placed in a menu scene in the game. The host's scenes don't hold it: which scene is not known, and the scenes the title
+            // loads come before a profile owns the cars and races its Start picks from.
+            new GameObject("BackgroundRace").AddComponent<LoadBackgroundRace>();
+            Play.Until(() => RRApplication.Instance != null && RRApplication.Instance.Initialized && RRApplication.Instance.Game.TotalLaps == int.MaxValue);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
 
         string driven = RRApplication.Instance.CarModelManager.GetPlayerCarId(0);
         Assert.NotNull(UserProfilePersistence.Instance.GetPlayerCar(driven));
