@@ -212,7 +212,7 @@ public static class MenuScreens
         Legend(special, "confirm", "Confirm");
 
         GameObject video = Screen(root, UILayers.Base, "VIDEO_PLAYER");
-        Set(video.AddComponent<VideoPlayerViewModel>(), "_videoPlayer", Child(video, "Video", typeof(VideoPlayer)).GetComponent<VideoPlayer>());
+        RaceScene.Set(video.AddComponent<VideoPlayerViewModel>(), "_videoPlayer", Child(video, "Video", typeof(VideoPlayer)).GetComponent<VideoPlayer>());
     }
 
     static GameObject Screen(Transform root, int layer, string state, Type viewModel)
@@ -356,21 +356,21 @@ public static class MenuScreens
         ghost.NamePanel = ghost.Name.GetComponent<RectTransform>();
         ghost.PlayerBg = Child(row, "Bg", typeof(Image)).GetComponent<Image>();
         ghost.TimeComponents = new[] { ghost.Time };
-        Set(panel, "MiniMapParent", map.GetComponent<RectTransform>());
-        Set(panel, "MiniMap", Line(map, "Line"));
-        Set(panel, "MiniMapShadow", Line(map, "Shadow"));
-        Set(panel, "GhostRect", list.GetComponent<ScrollRect>());
-        Set(panel, "GhostTemplate", ghost);
-        Set(panel, "GhostCreatedList", new List<GhostSelectionButton>());
-        Set(panel, "Ellipsis", Child(list.transform.GetChild(0).gameObject, "Ellipsis"));
+        RaceScene.Set(panel, "MiniMapParent", map.GetComponent<RectTransform>());
+        RaceScene.Set(panel, "MiniMap", Line(map, "Line"));
+        RaceScene.Set(panel, "MiniMapShadow", Line(map, "Shadow"));
+        RaceScene.Set(panel, "GhostRect", list.GetComponent<ScrollRect>());
+        RaceScene.Set(panel, "GhostTemplate", ghost);
+        RaceScene.Set(panel, "GhostCreatedList", new List<GhostSelectionButton>());
+        RaceScene.Set(panel, "Ellipsis", Child(list.transform.GetChild(0).gameObject, "Ellipsis"));
         GameObject bar = Child(screen, "PrizeBar");
-        Set(panel, "PrizeFillBar", bar.GetComponent<RectTransform>());
-        Set(panel, "PrizeFillBarTop", Child(bar, "Top").GetComponent<RectTransform>());
+        RaceScene.Set(panel, "PrizeFillBar", bar.GetComponent<RectTransform>());
+        RaceScene.Set(panel, "PrizeFillBarTop", Child(bar, "Top").GetComponent<RectTransform>());
         // The friends/global keys are those of their legends.
-        Set(panel, "ShowFriendsButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_friends").Button);
-        Set(panel, "ShowGlobalButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_global").Button);
-        Set(panel, "ShowFriendsButtonSecondary", new InputButton());
-        Set(panel, "ShowGlobalButtonSecondary", new InputButton());
+        RaceScene.Set(panel, "ShowFriendsButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_friends").Button);
+        RaceScene.Set(panel, "ShowGlobalButton", SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData("show_global").Button);
+        RaceScene.Set(panel, "ShowFriendsButtonSecondary", new InputButton());
+        RaceScene.Set(panel, "ShowGlobalButtonSecondary", new InputButton());
     }
 
     static LineRenderer Line(GameObject parent, string name)
@@ -387,18 +387,4 @@ public static class MenuScreens
             yield return key == 'U' ? KeyCode.UpArrow : key == 'D' ? KeyCode.DownArrow : key == 'L' ? KeyCode.LeftArrow : KeyCode.RightArrow;
     }
 
-    /// <summary>A serialized field as the scene file sets it (public or private).</summary>
-    static void Set(object target, string field, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
-    }
 }

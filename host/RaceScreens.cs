@@ -55,7 +55,7 @@ public static class RaceScreens
         // The tutorial's kind (its private TutorialPopupType: score, trophy, bonus race) in the order of the states.
         string[] tutorials = { "TUTORIAL_SCORE", "TUTORIAL_SCORE_PRO", "TUTORIAL_BONUS" };
         for (int i = 0; i < tutorials.Length; i++)
-            Set(Screen<TutorialPopupGenericViewModel>(root, Top, tutorials[i]).GetComponent<TutorialPopupGenericViewModel>(), "_type", i);
+            RaceScene.Set(Screen<TutorialPopupGenericViewModel>(root, Top, tutorials[i]).GetComponent<TutorialPopupGenericViewModel>(), "_type", i);
 
         // Over the endurance series' menu when the race just run disqualified the player.
         StartScenes.View(root, Top, "ENDURANCE_DISQUALIFIED");
@@ -102,7 +102,7 @@ public static class RaceScreens
         {
             GameObject button = Child(pause, buttons[i], typeof(Button));
             button.transform.localPosition = new Vector3(0f, -100f * i, 0f);
-            Set(button.AddComponent<SubmitBinding>(), "_methodName", buttons[i]);
+            RaceScene.Set(button.AddComponent<SubmitBinding>(), "_methodName", buttons[i]);
             if (i == 0)
                 button.AddComponent<ButtonStartsSelected>();
         }
@@ -153,7 +153,7 @@ public static class RaceScreens
         GameObject panel = Child(screen, "panel", typeof(ToggleGroup));
         GameObject list = Child(panel, "upgrade_list");
         var binding = list.AddComponent<CollectionBinding>();
-        Set(binding, "_bindingProperty", "Upgrades");
+        RaceScene.Set(binding, "_bindingProperty", "Upgrades");
         binding.ItemPrefab = Child(list, "upgrade", typeof(Toggle));
     }
 
@@ -165,9 +165,9 @@ public static class RaceScreens
         var camera = Child(screen, "camera", typeof(Camera)).transform;
         foreach (Component vm in screen.GetComponents<Branevia.UI.MVVM.ViewModel>())
         {
-            Set(vm, "CarModelParent", model);
-            Set(vm, "CameraTransform", camera);
-            Set(vm, "ShadowMaterial", new Material((Shader)null) { name = "shadow" });
+            RaceScene.Set(vm, "CarModelParent", model);
+            RaceScene.Set(vm, "CameraTransform", camera);
+            RaceScene.Set(vm, "ShadowMaterial", new Material((Shader)null) { name = "shadow" });
         }
     }
 
@@ -180,7 +180,7 @@ public static class RaceScreens
             string[] parts = action.Split(':');
             var mapped = Child(parent, parts[0]).AddComponent<ScreenMappedAction>();
             mapped.KeyDisplayCommand = parts[0];
-            Set(mapped, "_methodName", parts[1]);
+            RaceScene.Set(mapped, "_methodName", parts[1]);
         }
     }
 
@@ -197,19 +197,5 @@ public static class RaceScreens
         var go = new GameObject(name, components);
         go.transform.SetParent(parent.transform, false);
         return go;
-    }
-
-    static void Set(object target, string field, object value)
-    {
-        for (Type type = target.GetType(); type != null; type = type.BaseType)
-        {
-            FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-            if (info != null)
-            {
-                info.SetValue(target, info.FieldType.IsEnum ? Enum.ToObject(info.FieldType, value) : value);
-                return;
-            }
-        }
-        throw new MissingFieldException(target.GetType().Name, field);
     }
 }
