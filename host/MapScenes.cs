@@ -9,7 +9,10 @@ using Branevia.HorizonChase.NewUI.ScreenMappedActions;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
+using Branevia.HorizonChase.NewUI.ModelBinding;
+using Branevia.HorizonChase.NewUI.Utilities;
 using com.branevia.retroracers.model.item.game.cup;
+using com.branevia.retroracers.model.item.game.race.ui;
 using Minofen.Dithering;
 using UnityEngine;
 using UnityEngine.StandIn;
@@ -65,9 +68,8 @@ public static class MapScenes
             city.GetComponent<Toggle>().onValueChanged.AddListener(city.GetComponent<CityViewModel>().OnToggle);
             return city;
         });
-        // A cup's view reads its three cities and the bonus city fourth (CupViewModel.HasFirstPlaceInBonus): a catalogue cup without
-        // them has no place on the globe yet. The globe's cups keep the catalogue's order (CupSelectorController picks by index).
-        foreach (Cup cup in GameItemContainer.Instance.GetCupsList().TakeWhile(cup => cup.CityIds.Count >= 4))
+        // The globe's cups keep the catalogue's order (CupSelectorController picks by index).
+        foreach (Cup cup in GameItemContainer.Instance.GetCupsList())
         {
             GameObject container = RaceScene.Child(planet, "cups/" + cup.ItemId, typeof(GlobeCupAngle), typeof(GlobeArrowTargets));
             cupPlacement.CupDataList.Add(new CupPlacementManager.CupData { ItemId = cup.ItemId, Parent = RaceScene.Child(container, "cup").transform });
@@ -160,7 +162,96 @@ public static class MapScenes
         StartScenes.View(root, UILayers.Base, "CAMPAIGN");
         StartScenes.View(root, UILayers.Base, "CAMPAIGN_TRANSITION");
         StartScenes.View(root, UILayers.Base, "CAMPAIGN_CUP");
+        TrackSelection(root);
         CarSelection(root);
+    }
+
+    /// <summary>
+    /// The track selection screen: its manager on the canvas (the fading group, the city's name; beside it the backdrop environment
+    /// the picked track's sky is shown on), the normal and the bonus card templates, the icons, trophies and render textures the cards take, and
+    /// each race's UI data (named by the race's RaceUIDataPath: its backdrop textures and environment clip, and the locked track's
+    /// tutorial_ui); the legends' select, back and the ghost commands.
+    /// </summary>
+    static void TrackSelection(Transform root)
+    {
+        GameObject screen = StartScenes.View(root, UILayers.Base, "TRACK_SELECTION");
+        screen.AddComponent<Canvas>();
+        screen.AddComponent<CanvasGroup>();
+        var manager = screen.AddComponent<TrackSelectionManager>();
+        manager.CityName = RaceScene.Child(screen, "CityName", typeof(Text)).GetComponent<Text>();
+        RaceScene.Environment(RaceScene.Child(root.gameObject, "TrackSelectionBackdrop")); // beside the screens: the manager finds it at its preload
+        manager.NormalTemplate = TrackCard(screen, "NormalTemplate");
+        manager.BonusTemplate = TrackCard(screen, "BonusTemplate");
+        manager.UiData = GameItemContainer.Instance.GetRacesList().Select(race => race.RaceUIDataPath).Append("tutorial_ui").Select(name =>
+        {
+            var data = ScriptableObject.CreateInstance<RaceUIData>();
+            data.name = name;
+            data.DayTexture = Resources.Load<Texture2D>("Environments/" + name + "_day");
+            data.NightTexture = Resources.Load<Texture2D>("Environments/" + name + "_night");
+            data.AlphaTexture = Resources.Load<Texture2D>("Environments/" + name + "_alpha");
+            data.EnvironmentAnimation = Resources.Load<AnimationClip>("Animations/" + name);
+            return data;
+        }).ToList();
+        manager.EnvData = RaceConditionsMapping.Instance.Conditions.Select(condition => Resources.Load<AnimationClip>("Animations/" + condition.Environment)).ToList();
+        manager.SnowySprite = Resources.Load<Sprite>("UI/snowy");
+        manager.RainSprite = Resources.Load<Sprite>("UI/rain");
+        manager.CloudySprite = Resources.Load<Sprite>("UI/cloudy");
+        manager.DaySprite = Resources.Load<Sprite>("UI/day");
+        manager.NightSprite = Resources.Load<Sprite>("UI/night");
+        manager.SunsetSprite = Resources.Load<Sprite>("UI/sunset");
+        for (int i = 0; i < 4; i++)
+        {
+            manager.RenderTextureList.Add(new RenderTexture(512, 256, 16) { name = "track_" + i });
+            manager.TrophySpriteList.Add(Resources.Load<Sprite>("UI/trophy_" + i));
+            manager.TrophyColorList.Add(Color.white);
+        }
+        GameObject legends = RaceScene.Child(screen, "Legends", typeof(ScreenMappedActionsRoot));
+        foreach (string[] command in new[] { new[] { "back", "BackToMap" }, new[] { "enable_ghost", "EnableGhost" }, new[] { "disable_ghost", "DisableGhost" },
+            new[] { "show_friends", "ShowFriends" }, new[] { "show_global", "ShowGlobal" } })
+            JsonUtility.FromJsonOverwrite("{\"_methodName\": \"" + command[1] + "\", \"KeyDisplayCommand\": \"" + command[0] + "\"}",
+                RaceScene.Child(legends, command[0]).AddComponent<ScreenMappedAction>());
+    }
+
+    /// <summary>
+    /// A track card: the button whose select, submit and deselect the card handles, its minimap (camera and render target, the line
+    /// and its shadow), the ghost list with its button template (time, name, position, pictures, name panel, background) and the
+    /// bonus cars' holder.
+    /// </summary>
+    static TrackSelectionViewModel TrackCard(GameObject screen, string name)
+    {
+        GameObject card = RaceScene.Child(screen, "Cards/" + name, typeof(RectTransform), typeof(Animator), typeof(Button), typeof(TrackSelectionButton));
+        var view = card.AddComponent<TrackSelectionViewModel>();
+        card.GetComponent<RectTransform>().sizeDelta = new Vector2(864f, 600f);
+        var button = card.GetComponent<TrackSelectionButton>();
+        button.Select.AddListener(view.HandleSelect);
+        button.Submit.AddListener(view.HandlePressed);
+        button.Deselect.AddListener(view.HandleDeselect);
+        view.Binding = new TrackSelectionModelBinding();
+        view.MiniMapCamera = RaceScene.Child(card, "MiniMapCamera", typeof(Camera)).GetComponent<Camera>();
+        view.RenderTarget = RaceScene.Child(card, "RenderTarget", typeof(RawImage)).GetComponent<RawImage>();
+        view.MiniMapParent = RaceScene.Child(card, "MiniMap", typeof(RectTransform)).GetComponent<RectTransform>();
+        view.MiniMap = RaceScene.Child(card, "MiniMap/Line", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        view.MiniMapShadow = RaceScene.Child(card, "MiniMap/Shadow", typeof(LineRenderer)).GetComponent<LineRenderer>();
+        foreach (LineRenderer line in new[] { view.MiniMap, view.MiniMapShadow })
+            line.sharedMaterial = new Material((Shader)null) { name = "minimap" };
+        view.GhostRect = RaceScene.Child(card, "Ghosts", typeof(ScrollRect)).GetComponent<ScrollRect>();
+        view.GhostContainer = RaceScene.Child(card, "Ghosts/Content").transform;
+        GameObject ghost = RaceScene.Child(card, "Ghosts/Content/Ghost", typeof(Button));
+        ghost.SetActive(false); // its Awake reads its picture
+        var entry = ghost.AddComponent<GhostSelectionButton>();
+        entry.Time = RaceScene.Child(ghost, "Time", typeof(Text)).GetComponent<Text>();
+        entry.Name = RaceScene.Child(ghost, "Name", typeof(Text)).GetComponent<Text>();
+        entry.Position = RaceScene.Child(ghost, "Position", typeof(Text)).GetComponent<Text>();
+        entry.PlayerPicture = RaceScene.Child(ghost, "PlayerPicture", typeof(RawImage)).GetComponent<RawImage>();
+        entry.CarPicture = RaceScene.Child(ghost, "CarPicture", typeof(RawImage)).GetComponent<RawImage>();
+        entry.NamePanel = RaceScene.Child(ghost, "NamePanel", typeof(RectTransform)).GetComponent<RectTransform>();
+        entry.PlayerBg = RaceScene.Child(ghost, "PlayerBg", typeof(Image)).GetComponent<Image>();
+        ghost.SetActive(true);
+        view.GhostTemplate = ghost.GetComponent<Button>();
+        view.GhostCreatedList = new List<Button>();
+        view.CarsParent = RaceScene.Child(card, "Cars").transform;
+        view.BonusCars = new List<GameObject>();
+        return view;
     }
 
     /// <summary>

@@ -126,7 +126,7 @@ public class ContentTests : IDisposable
 
         // Rookie: its cities race the season's races in order, cup by cup.
         var rookie = Assert.IsType<RookieExtraCampaignData>(ExtraCampaign.RookieModeCampaign.Data);
-        Assert.Equal(new[] { "santiago_01", "santiago_02", "santiago_03", "valparaiso_01", "valparaiso_02", "atacama_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
+        Assert.Equal(new[] { "santiago_01", "santiago_02", "santiago_03", "valparaiso_01", "valparaiso_02", "la_serena_01", "atacama_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
 
         // Summer, as the campaign picker starts it; each race gets a save entry, not finished yet.
         StaticData.SelectGameMode(EGameMode.ExtraCampaign);
@@ -172,8 +172,8 @@ public class ContentTests : IDisposable
             Play.Finish(3);
         }
 
-        // The licence (RookieCampaignViewModel, RookieProgressController) asks for 24 finished rookie races.
-        Assert.Equal(24, rookie.GetCompletedRacesNumber());
+        // All 27 finished (the licence, RookieCampaignViewModel, asks for 24).
+        Assert.Equal(27, rookie.GetCompletedRacesNumber());
     }
 }
 

@@ -96,6 +96,7 @@ static class Play
         PlayerLoop.Frame();
         Keys.Release(KeyCode.Return);
         Until(() => UserProfilePersistence.Instance.UserProfileReady);
+        Frames(10); // the map's cups refresh one a frame once the profile is up (CupSelectorController.UpdateCompletedStatus)
     }
 
     /// <summary>The host's UI scene, loaded as the title's LoadUIScene loads it, once its screens are preloaded.</summary>
@@ -429,6 +430,7 @@ public class GameModeTests : IDisposable
             // The title brings the UI scene back, whose start picks the series' menu.
             Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Contains("ENDURANCE"));
             Assert.Same(first, endurance.NextRace);
+            Play.Frames(10); // as after the launch: the map that came back refreshes its cups first
             Play.Race();
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));

@@ -10,6 +10,7 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
@@ -79,7 +80,7 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void AWorldTourCityIsPickedOnTheGlobeWithKeys()
+    public void AWorldTourRaceIsPickedOnTheMapWithKeys_AndLoaded()
     {
         ToTitle();
         _logged.Clear();
@@ -104,6 +105,17 @@ public class MapTests : IDisposable
         Key(KeyCode.Return);
         Assert.Equal("01_san_francisco", StaticData.SelectedCity);
         Assert.True(GlobeState.Instance.HasCitySelected);
+
+        // The city's tracks, the first selected (the second locked until the first is raced): Return picks it, then the car.
+        Play.Until(() => Play.TopState == "TRACK_SELECTION");
+        Play.Frames(30);
+        Assert.Equal(new[] { "san_francisco_01", "san_francisco_02" }, TrackSelectionManager.Instance.ActiveTemplates.Select(card => card.CurrentRace.ItemId));
+        Assert.True(TrackSelectionManager.Instance.ActiveTemplates[1].IsBlocked);
+        Key(KeyCode.Return);
+        Assert.Equal("CAR_SELECTION", Play.TopState);
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
         _logged.AssertNoException();
     }
 

@@ -173,7 +173,7 @@ namespace Branevia.HorizonChase.NewUI.Component
             // The canvas begins disabled. From then on Update switches it on and off according to
             // the child CanvasGroup alpha.
             canvas.enabled = false;
-            _canvasGroup = GetComponentInChildren<CanvasGroup>();
+            _canvasGroup = GetComponentInChildren<CanvasGroup>(true);
         }
 
         private void SetupEventTrigger(GameObject template, int index)
