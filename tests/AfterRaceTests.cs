@@ -4,8 +4,10 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using com.branevia.retroracers.model.item.game.cup;
+using com.branevia.retroracers.model.item.player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -95,10 +97,17 @@ public class AfterRaceTests : System.IDisposable
         Assert.Null(Object.FindObjectOfType<UpdateableManager>());
     }
 
-    [Fact(Skip = "Needs the World Tour's progress controller (CampaignProgressController, the map helper's part of issue 18), which UIStarter hands the tour to")]
+    [Fact]
     public void AWorldTourRaceFinishedAndConfirmed_ReturnsToTheMapWithTheTourContinued()
     {
         Play.LaunchToMenu();
+        // A profile that has been on the map before: it has seen the reveals of what it starts with.
+        var profile = UserProfilePersistence.Instance.UserProfile;
+        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
         var exceptions = Play.Exceptions(() =>
         {
             LoadWorldTourRace("san_francisco_01");
@@ -115,11 +124,19 @@ public class AfterRaceTests : System.IDisposable
             }, 1200);
             Keys.Release(KeyCode.Return);
             Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene && Play.TopState != "LOADING", 1200);
+            // Back on the map the tour goes on inside the cup, the city raced in focus; Return opens its tracks.
+            Play.Until(() => Play.TopState == "CAMPAIGN_CUP" && UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.GetComponent<CityViewModel>()?.CityId == "01_san_francisco", 600);
+            Play.Frames(120);
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "TRACK_SELECTION", 60);
+            Play.Frames(30);
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Equal(StaticData.ETargetAfterRace.Next, StaticData.ETargetScreenAfterRace);
-        Assert.Equal("TRACK_SELECTION", Play.TopState);
         Assert.IsType<CampaignGameModeData>(StaticData.GameModeData);
+        // San Francisco's tracks, the second now open.
+        Assert.Equal(new[] { "san_francisco_01", "san_francisco_02" }, TrackSelectionManager.Instance.ActiveTemplates.Select(card => card.CurrentRace.ItemId));
+        Assert.False(TrackSelectionManager.Instance.ActiveTemplates[1].IsBlocked);
     }
 
     [Fact(Skip = "Needs the podium's scene, ending_tournament (the map helper's part of issue 18); passes with it")]

@@ -133,7 +133,7 @@ public class MenuTests : IDisposable
         NoExceptions();
     }
 
-    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    [Fact]
     public void AnOwnedAddOnCampaignOpensItsRaceScreen()
     {
         var summer = new AppId_t(1137940);
@@ -237,7 +237,7 @@ public class MenuTests : IDisposable
         NoExceptions();
     }
 
-    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    [Fact]
     public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
     {
         using var web = new LocalWeb()
