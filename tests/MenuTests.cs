@@ -254,8 +254,8 @@ public class MenuTests : IDisposable
         foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.RightArrow }) Tap(key);
         Assert.False(modes.LiveTrialsLocked.Value);
 
+        // The season the title downloaded: its loading screen passes at once to the season's popup.
         StartMode("LiveTrials");
-        Assert.True(Chain.Run(() => Chain.TopState == "LIVE_TRIALS_LOADING", 30));
         Assert.True(LocalWeb.Until(() => UIStateManager.IsStateActive("LIVE_TRIALS_POPUP")));
         Assert.Equal("LIVE_TRIALS", Chain.TopState);
         Assert.Equal("Season Seven", Text("LIVE_TRIALS_POPUP/Title"));

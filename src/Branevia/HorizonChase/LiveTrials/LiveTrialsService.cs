@@ -300,6 +300,7 @@ public static LiveTrialsSeason DebugSeason = null;
 
         // Images are loaded before race validation so validation sees a complete season.
         yield return Branevia.Util.EventProxy.StartCoroutine(LoadSeasonBundle());
+        yield return new WaitUntil(() => UserProfilePersistence.Instance.UserProfileReady);
         PlayerItemValidator.ValidateLiveTrialsRaces();
     }
 
