@@ -5,12 +5,12 @@ using Branevia.HorizonChase;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
+using Branevia.HorizonChase.NewUI.ModelBinding;
 using Branevia.HorizonChase.NewUI.ScreenMappedActions;
+using Branevia.HorizonChase.NewUI.Utilities;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
-using Branevia.HorizonChase.NewUI.ModelBinding;
-using Branevia.HorizonChase.NewUI.Utilities;
 using com.branevia.retroracers.model.item.game.cup;
 using com.branevia.retroracers.model.item.game.race.ui;
 using Minofen.Dithering;
@@ -171,10 +171,10 @@ public static class MapScenes
     }
 
     /// <summary>
-    /// The track selection screen: its manager on the canvas (the fading group, the city's name; beside it the backdrop environment
-    /// the picked track's sky is shown on), the normal and the bonus card templates, the icons, trophies and render textures the cards take, and
-    /// each race's UI data (named by the race's RaceUIDataPath: its backdrop textures and environment clip, and the locked track's
-    /// tutorial_ui); the legends' select, back and the ghost commands.
+    /// The track selection screen: its manager on the canvas (the fading group, the city's name; beside the screens the backdrop
+    /// environment the picked track's sky is shown on), the normal and the bonus card templates, the icons, trophies and render
+    /// textures the cards take, and each race's UI data (named by the race's RaceUIDataPath: its backdrop textures and environment
+    /// clip, and the locked track's tutorial_ui); the legends' back and ghost commands (select submits the selected card).
     /// </summary>
     static void TrackSelection(Transform root)
     {

@@ -40,6 +40,7 @@ public class AnimationTests : IDisposable
         PlayerLoop.Frame();
         Keys.Release(KeyCode.Return);
         Assert.True(Chain.Run(() => Chain.TopState == "PLAYERCOUNT_SELECTION", 30));
+        Chain.Frames(10); // the map's cups refresh one a frame once the profile is up (CupSelectorController.UpdateCompletedStatus)
         Application.logMessageReceived += OnLog;
     }
 
