@@ -172,8 +172,8 @@ public class ContentTests : IDisposable
             Play.Finish(3);
         }
 
-        // All 27 finished (the licence, RookieCampaignViewModel, asks for 24).
-        Assert.Equal(27, rookie.GetCompletedRacesNumber());
+        // All 28 finished (the licence, RookieCampaignViewModel, asks for 24).
+        Assert.Equal(28, rookie.GetCompletedRacesNumber());
     }
 }
 
