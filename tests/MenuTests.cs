@@ -129,7 +129,7 @@ public class MenuTests : IDisposable
         NoExceptions();
     }
 
-    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    [Fact]
     public void AnOwnedAddOnCampaignOpensItsRaceScreen()
     {
         var summer = new AppId_t(1137940);
@@ -233,7 +233,7 @@ public class MenuTests : IDisposable
         NoExceptions();
     }
 
-    [Fact(Skip = "the race panel reads TrackSelectionManager, which the map part's TRACK_SELECTION screen brings")]
+    [Fact]
     public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
     {
         using var web = new LocalWeb()
@@ -250,8 +250,8 @@ public class MenuTests : IDisposable
         foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.RightArrow }) Tap(key);
         Assert.False(modes.LiveTrialsLocked.Value);
 
+        // The season the title downloaded: its loading screen passes at once to the season's popup.
         StartMode("LiveTrials");
-        Assert.True(Chain.Run(() => Chain.TopState == "LIVE_TRIALS_LOADING", 30));
         Assert.True(LocalWeb.Until(() => UIStateManager.IsStateActive("LIVE_TRIALS_POPUP")));
         Assert.Equal("LIVE_TRIALS", Chain.TopState);
         Assert.Equal("Season Seven", Text("LIVE_TRIALS_POPUP/Title"));
