@@ -167,10 +167,6 @@ public static class MapScenes
     {
         // The World Tour's and the rookie season's progress: what unlocks after a race plays out on the map.
         RaceScene.Child(root.gameObject, "ProgressControllers", typeof(CampaignProgressController), typeof(RookieProgressController));
-        // The unlock popups it shows over the map take their confirm from the keys.
-        foreach (string state in new[] { "UNLOCK_POPUP", "UNLOCK_POPUP_SPECIAL" })
-            root.GetComponentInChildren<ScreenMappedActionsManager>(true).KeyDisplayForStates.Add(
-                new ScreenMappedActionsManager.StateKeyDisplayMapItem { StateName = state, Commands = new List<string> { "confirm" } });
         StartScenes.View(root, UILayers.Base, "CAMPAIGN");
         StartScenes.View(root, UILayers.Base, "CAMPAIGN_TRANSITION");
         StartScenes.View(root, UILayers.Base, "CAMPAIGN_CUP");

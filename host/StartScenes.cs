@@ -91,6 +91,9 @@ public static class StartScenes
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
             Legends(legends, state, "next", "back");
+        // The unlock popups over the map: their confirm stays through the map's own state changes beneath them.
+        foreach (string state in new[] { "UNLOCK_POPUP", "UNLOCK_POPUP_SPECIAL" })
+            Legends(legends, state, "confirm");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
         var content = new GameObject("ContentUpdater");

@@ -690,8 +690,8 @@ public static class PlayerItemValidator
 
 	public static void ValidateLiveTrialsRaces()
 	{
-		// Outside play mode, with no season loaded, or before a profile is loaded (its load validates again), nothing is unlocked.
-		if (!Application.isPlaying || LiveTrialsSeason.Instance == null || UserProfilePersistence.Instance.UserProfile == null)
+		// Outside play mode, or with no season loaded, nothing is unlocked.
+		if (!Application.isPlaying || LiveTrialsSeason.Instance == null)
 		{
 			return;
 		}

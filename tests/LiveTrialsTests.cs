@@ -119,8 +119,6 @@ public class LiveTrialsTests : System.IDisposable
             Assert.Same(season, LiveTrialsSeason.Instance);
             Assert.NotSame(ExtraCampaign.RookieModeCampaign.Data.Configuration, LiveTrialsSeason.Instance);
         });
-        // The next screen's race panel reads TrackSelectionManager, which the track part's TRACK_SELECTION screen brings; drop this then.
-        exceptions.RemoveAll(e => e.Contains("LiveTrialMainTrackViewModel.SetCurrentRace"));
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
     }
 
