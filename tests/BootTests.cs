@@ -75,6 +75,9 @@ static class Chain
         Start(keepSaves);
         PlayerLoop.RunUntil(() => PlayerLoop.QuitRequested, 600);
         PassLaunchCheck();
+        // The check's quit freed the jobs manager's arrays (its OnApplicationQuit); a run whose check passed keeps a live one.
+        UnityEngine.Object.DestroyImmediate(Branevia.HorizonChase.Jobs.JobsManager.Instance.gameObject);
+        typeof(Branevia.HorizonChase.Jobs.JobsManager).GetMethod("CreateInstance", Private).Invoke(null, null);
         var title = GameObject.Find("UIRoot").GetComponentInChildren<TitleViewModel>(true);
         Assert.True(Run(() => TopState == "TITLE" && title.AllScenesLoaded.Value && !CustomSplashScreen.PlayingCustomSplash));
         return title;

@@ -53,16 +53,10 @@ public class MapTests : IDisposable
         Play.Leave();
     }
 
-    /// <summary>
-    /// Behind the launch check on the title, the profile claimed as the title does (before any key gives the player a device). The
-    /// check's quit freed the jobs manager's arrays (its OnApplicationQuit); a run whose check passed keeps a live one.
-    /// </summary>
+    /// <summary>Behind the launch check on the title, the profile claimed as the title does (before any key gives the player a device).</summary>
     internal static void ToTitle()
     {
-        RaceScene.RegisterAll();
         Chain.ToTitle();
-        UnityEngine.Object.DestroyImmediate(JobsManager.Instance.gameObject);
-        typeof(JobsManager).GetMethod("CreateInstance", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
         InputHandler.Instance.SetSaveDataUser(InputHandler.Instance.Players[0].User);
         // The main scenes up and the globe awake with the profile (as a player's first look takes).
         Play.Until(() => StaticData.HasLoadedMainScenes && UserProfilePersistence.Instance.UserProfileReady && GlobeState.Instance != null && GlobeState.Instance.Alive);
