@@ -7,7 +7,6 @@ using Branevia.HorizonChase.NewUI;
 using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using com.branevia.retroracers.model.item.game.cup;
-using com.branevia.retroracers.model.item.player;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
@@ -101,15 +100,17 @@ public class AfterRaceTests : System.IDisposable
     public void AWorldTourRaceFinishedAndConfirmed_ReturnsToTheMapWithTheTourContinued()
     {
         Play.LaunchToMenu();
-        // A profile that has been on the map before: it has seen the reveals of what it starts with.
-        var profile = UserProfilePersistence.Instance.UserProfile;
-        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
-        {
-            item.SetUnlockAnimationAsSeen();
-            item.SetUnlockNotificationAsSeen();
-        }
         var exceptions = Play.Exceptions(() =>
         {
+            // A new profile's first visit to the map, as CampaignSelectionManager starts the World Tour, reveals the endurance
+            // it starts with; Return confirms once the popup takes input.
+            StaticData.SelectGameMode(EGameMode.Campaign);
+            StaticData.StartSelectedGameMode();
+            UIStateManager.ChangeState("CAMPAIGN");
+            Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL");
+            Play.Frames(240);
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "CAMPAIGN", 60);
             LoadWorldTourRace("san_francisco_01");
             Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
             Play.Finish(1);
