@@ -103,7 +103,7 @@ public class AfterRaceTests : System.IDisposable
         var exceptions = Play.Exceptions(() =>
         {
             // A new profile's first visit to the map, as CampaignSelectionManager starts the World Tour, reveals the endurance
-            // it starts with; Return confirms once the popup takes input.
+            // it starts with; Return confirms it once its first three seconds are past.
             StaticData.SelectGameMode(EGameMode.Campaign);
             StaticData.StartSelectedGameMode();
             UIStateManager.ChangeState("CAMPAIGN");
