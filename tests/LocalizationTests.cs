@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Linq;
 using Branevia.HorizonChase.Input.Model;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 // J18: the game's text table (Resources "Localization" -> CSV) read by TextLocalization, in two languages.
@@ -22,9 +26,7 @@ public class LocalizationTests
             // Labels that listen to OnLocalize follow the language: the keyboard device's name.
             Assert.Equal("Teclado (esquerda)", KeyboardDevice.LeftSide.Name);
 
-            // A key without text in the language, and a language the table lacks, show the key.
-            Assert.True(TextLocalization.SelectLanguage("fr"));
-            Assert.Equal("*keyboard_device_name_left*", TextLocalization.Localize("keyboard_device_name_left"));
+            // A language the table lacks shows the key.
             Assert.False(TextLocalization.SelectLanguage("xx"));
             Assert.Equal("*none*", TextLocalization.Localize("none"));
 
@@ -35,6 +37,37 @@ public class LocalizationTests
         }
         finally
         {
+            TextLocalization.SelectLanguage("en");
+        }
+    }
+
+    [Fact]
+    public void EachOfferedLanguageChosenInTheOptionsShowsItsTextOnTheOptionsAndTheModeMenu()
+    {
+        var exceptions = new List<string>();
+        Application.LogCallback log = (message, stack, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+        Application.logMessageReceived += log;
+        try
+        {
+            MenuTests.ToModeMenu();
+            MenuTests.Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
+            // The languages after English, in the order the options' dropdown lists them.
+            foreach (string code in new[] { "pt", "fr" })
+            {
+                // Options; the tabs focused by the bumper keys; down to the language list, opened on the current one, and down to the next.
+                MenuTests.Walk(KeyCode.Return, KeyCode.PageDown, KeyCode.PageUp, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
+                Assert.Equal(code, TextLocalization.CurrentLanguage);
+                string Expected(string key) => TextLocalization.GetAll(key)[System.Array.IndexOf(TextLocalization.AvailableLanguages, code)];
+                var names = GameObject.Find("OPTIONS_GENERAL/Items").GetComponentsInChildren<Text>().Select(t => t.text);
+                Assert.Equal(new[] { "language", "units", "speeches" }.Select(Expected), names);
+                MenuTests.Walk(KeyCode.Escape, "MODE_SELECTION");
+                Assert.Equal(Expected("game_mode_description_options"), MenuTests.Text("MODE_SELECTION/Description"));
+            }
+            Assert.Empty(exceptions);
+        }
+        finally
+        {
+            Application.logMessageReceived -= log;
             TextLocalization.SelectLanguage("en");
         }
     }

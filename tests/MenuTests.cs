@@ -51,7 +51,7 @@ public class MenuTests : IDisposable
     void NoExceptions() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
 
     /// <summary>Title, a key for the player count screen, one player (its button's submit): the mode menu.</summary>
-    static ModeSelectionViewModel ToModeMenu()
+    internal static ModeSelectionViewModel ToModeMenu()
     {
         Chain.ToTitle();
         Tap(KeyCode.Return);
@@ -93,7 +93,7 @@ public class MenuTests : IDisposable
     }
 
     /// <summary>Keys as a player presses them, each once keys are taken again; a state name waits for that screen and its focus.</summary>
-    static void Walk(params object[] steps)
+    internal static void Walk(params object[] steps)
     {
         foreach (object step in steps)
         {
@@ -108,7 +108,7 @@ public class MenuTests : IDisposable
         }
     }
 
-    static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+    internal static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
     [Fact]
     public void WorldTourOpensTheCampaignPicker_ArrowsMoveOverTheLockedAddOns_AndBackReturns()
