@@ -52,7 +52,7 @@ public class LocalizationTests
             MenuTests.ToModeMenu();
             MenuTests.Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.DownArrow);
             // The languages after English, in the order the options' dropdown lists them.
-            foreach (string code in new[] { "pt", "fr", "es", "de", "it", "ru" })
+            foreach (string code in new[] { "pt", "fr", "es", "de", "it", "ru", "jp", "cs", "tw", "kr" })
             {
                 // Options; the tabs focused by the bumper keys; down to the language list, opened on the current one, and down to the next.
                 MenuTests.Walk(KeyCode.Return, KeyCode.PageDown, KeyCode.PageUp, KeyCode.DownArrow, KeyCode.Return, KeyCode.DownArrow, KeyCode.Return);
