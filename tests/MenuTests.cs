@@ -208,6 +208,25 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void KeysAlone_TheTournamentsRaceCardsShowTheirTrackIcons_WithNoErrorLogged()
+    {
+        var errors = new List<string>();
+        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Chain.ToTitle();
+        Application.logMessageReceived += onError;
+        try
+        {
+            Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
+            Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.RightArrow);
+            Func<List<TournamentRaceModelBinding>> cards = () => TournamentRacesViewModel.Instance.RaceDataList.Value;
+            Assert.True(Chain.Run(() => cards().Count > 0 && cards().All(card => card.RaceBackground != null), 600));
+        }
+        finally { Application.logMessageReceived -= onError; }
+        Assert.Empty(errors);
+        NoExceptions();
+    }
+
+    [Fact]
     public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_AndBackReturns()
     {
         ToModeMenu();

@@ -31,6 +31,9 @@ static class Fresh
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", stat).GetValue(null));
         typeof(AudioManager).GetProperty("Instance").SetValue(null, null); // the last test's manager is gone with its objects
         foreach (var listener in new[] { "s_onLoadStart", "s_onLoadFinish" }) typeof(LoadingManager).GetField(listener, stat).SetValue(null, null);
+        // The image loader's cache and loading routines: the last test's textures and routines went with its objects.
+        ((System.Collections.IDictionary)typeof(ImageLoader).GetField("_textureCache", stat).GetValue(null)).Clear();
+        foreach (var routine in new[] { "_integrationRoutine", "_bundleLoadRoutine", "_resourcesLoadRoutine" }) typeof(ImageLoader).GetField(routine, stat).SetValue(null, null);
         // The campaign ending's credits handler, which the game never removes.
         typeof(Branevia.HorizonChase.NewUI.ViewModel.CreditsViewModel).GetField("OnEndedCredits", stat).SetValue(null, null);
         // No screen open, no pad plugged in, and no last test's platform listening for pads.
