@@ -45,7 +45,7 @@ public class CampaignTests : System.IDisposable
         Assert.False(Profile.IsLiveTrialsModeUnlocked());
         Assert.Null(Profile.GetPlayerCar("bliss"));
 
-        // 150 tokens (a win's 20 plus 130 fuel) buy the Chile cup, whose opening brings Live Trials and the 36-race endurance;
+        // 150 tokens (a win's 20 plus 130 fuel) buy the Chile cup, whose opening brings Live Trials (not the 36-race endurance);
         // the tokens also buy the 40-token bliss. Gold in the California tournament opens Chile's.
         var race = Profile.GetPlayerRace("san_francisco_01");
         race.BestPosition = 1;
@@ -54,8 +54,7 @@ public class CampaignTests : System.IDisposable
         PlayerItemValidator.Validate(false);
         Assert.True(Profile.HasCupUnlocked("02_chile"));
         Assert.True(Profile.IsLiveTrialsModeUnlocked());
-        Assert.True(Profile.IsEnduranceUnlocked(UserProfile.EEnduranceMode.Races36));
-        Assert.False(Profile.IsEnduranceUnlocked(UserProfile.EEnduranceMode.RacesAll));
+        Assert.False(Profile.IsEnduranceUnlocked(UserProfile.EEnduranceMode.Races36));
         Assert.NotNull(Profile.GetPlayerCar("bliss"));
         Assert.True(Profile.HasCupUnlockedForTournament("02_chile", UserProfile.ETournamentMode.Easy));
     }

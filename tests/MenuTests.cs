@@ -253,6 +253,35 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void EnduranceLengthsOpenAsTheirLockTextsSay_GoldInTheShorterOneOpensTheLonger()
+    {
+        var conditions = new[] { "", "Win gold in the 12 races endurance", "Win gold in the 36 races endurance" };
+        Chain.ToTitle();
+        for (int open = 1; ; open++)
+        {
+            Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            var lengths = GameObject.Find("ENDURANCE_SELECTION").GetComponent<EnduranceSelectorViewModel>().EndurancesDataList.Value;
+            Assert.Equal(conditions.Select((text, i) => i < open ? "" : text), lengths.Select(l => l.IsAvailable ? "" : l.UnlockCondition));
+            if (open == lengths.Count) break;
+
+            // The first locked length takes no press; the one above it opens its car selection.
+            var items = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Button>().Select(b => b.gameObject).ToArray();
+            Submit(items[open]);
+            Assert.Equal("ENDURANCE_SELECTION", Chain.TopState);
+            Submit(items[open - 1]);
+            Assert.True(Chain.Run(() => Chain.TopState == "CAR_SELECTION", 60));
+            Assert.Equal(lengths[open - 1].Difficulty, ((EnduranceGameModeData)StaticData.GameModeData).Difficulty);
+
+            // Gold in it, as its series' end records it; the next launch's profile check opens what that gold unlocks.
+            UserProfilePersistence.Instance.SetBestPositionInEndurance(lengths[open - 1].Difficulty, 1);
+            UserProfilePersistence.Instance.CommitProfile();
+            Chain.Frames(1);
+            Chain.ToTitle(keepSaves: true);
+        }
+        NoExceptions();
+    }
+
+    [Fact]
     public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
     {
         using var web = new LocalWeb()
