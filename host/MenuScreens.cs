@@ -148,9 +148,9 @@ public static class MenuScreens
         GameObject extra = Screen(root, UILayers.Base, "EXTRA_CAMPAIGN");
         Ghosts(extra, extra.AddComponent<ExtraCampaignViewModel>());
         Label(extra, "RaceName", "RaceName");
-        Legend(extra, "select", "PlayRace");
         GameObject extraTracks = Child(extra, "Tracks");
         extraTracks.AddComponent<ExtraCampaignTracksViewModel>().TrackParent = extraTracks.GetComponent<RectTransform>();
+        Legend(extraTracks, "select", "PlayRace"); // the strip's, which plays its race once (Return reaches the strip too)
         Collection(extraTracks, "List", "Tracks", "OnThisSelected");
         Legend(extraTracks, "back", "ReturnToModeSelection");
         Legend(extra, "show_friends", "ShowFriends");

@@ -156,6 +156,44 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void OwnedAddOnRacesAreRacedWithTheCarTheirDataAllows_AndNoOther()
+    {
+        var owned = new[] { new AppId_t(1137940), new AppId_t(1174880) };
+        foreach (var dlc in owned) SteamApps.StandInSetDlcOwned(dlc, true);
+        try
+        {
+            using var web = new LocalWeb();
+            // Rookie Series: a city picked on its globe opens car selection for the city's race (CityViewModel.OnToggleRookieModeCity).
+            Play.LaunchToMenu();
+            Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow, KeyCode.Return, "ROOKIE_CAMPAIGN");
+            Branevia.UI.MVVM.SingletonViewModel<ExtraCampaignViewModel>.Instance.SetCurrentRace(3, false);
+            UIStateManager.ChangeState("CAR_SELECTION");
+            RaceWith("rookie", "los_angeles_01");
+
+            // Summer Vibes: Return on its strip opens car selection for the race selected.
+            Play.LaunchToMenu();
+            Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.Return, "EXTRA_CAMPAIGN", KeyCode.Return);
+            RaceWith("summer", "san_francisco_02");
+            NoExceptions();
+        }
+        finally { foreach (var dlc in owned) SteamApps.StandInSetDlcOwned(dlc, false); }
+    }
+
+    /// <summary>The campaign's car is the one offered: the arrows find no other, and Return races the race with it.</summary>
+    static void RaceWith(string car, string race)
+    {
+        Walk("CAR_SELECTION");
+        foreach (var key in new[] { KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow })
+        {
+            Walk(key);
+            Assert.Equal(car, StaticData.GameModeData.PlayerCars[0]);
+        }
+        Walk(KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900));
+        Assert.Equal((race, car), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, StaticData.GameModeData.PlayerCars[0]));
+    }
+
+    [Fact]
     public void TheOwnedRookieSeriesOpensItsGlobe_ItsDriversLicenseOpensAndCloses()
     {
         var rookie = new AppId_t(1174880);
