@@ -246,7 +246,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void KeysAlone_TheTournamentsRaceCardsShowTheirTrackIcons_WithNoErrorLogged()
+    public void KeysAlone_TheTournamentAndEnduranceRaceCardsShowTheirTrackIcons_WithNoErrorLogged()
     {
         var errors = new List<string>();
         Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
@@ -258,6 +258,12 @@ public class MenuTests : IDisposable
             Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.RightArrow);
             Func<List<TournamentRaceModelBinding>> cards = () => TournamentRacesViewModel.Instance.RaceDataList.Value;
             Assert.True(Chain.Run(() => cards().Count > 0 && cards().All(card => card.RaceBackground != null), 600));
+
+            // The endurance series' strip, after its length and car.
+            Walk(KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.Escape, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            Walk(KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
+            var series = UnityEngine.Object.FindObjectOfType<EnduranceRacesViewModel>().RaceDataList;
+            Assert.True(Chain.Run(() => series.Value.Count > 0 && series.Value.All(card => card.RaceBackground != null), 600));
         }
         finally { Application.logMessageReceived -= onError; }
         Assert.Empty(errors);
