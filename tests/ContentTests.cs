@@ -211,16 +211,22 @@ sealed class LocalWeb : IDisposable
         {
             HttpListenerContext c;
             try { c = _listener.GetContext(); } catch { return; }
-            Requests.Enqueue((c.Request.HttpMethod, c.Request.Url.AbsolutePath, new StreamReader(c.Request.InputStream).ReadToEnd()));
-            byte[] data;
-            lock (_files) _files.TryGetValue(c.Request.Url.AbsolutePath, out data);
-            c.Response.StatusCode = data != null || c.Request.HttpMethod == "POST" ? 200 : 404;
-            c.Response.Headers["Last-Modified"] = LastModified;
-            data ??= new byte[0];
-            c.Response.ContentLength64 = data.Length;
-            if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(data, 0, data.Length);
-            c.Response.Close();
+            try { Reply(c); }
+            catch { } // a request cut off by the test's end (Dispose closes the listener): the process goes on
         }
+    }
+
+    void Reply(HttpListenerContext c)
+    {
+        Requests.Enqueue((c.Request.HttpMethod, c.Request.Url.AbsolutePath, new StreamReader(c.Request.InputStream).ReadToEnd()));
+        byte[] data;
+        lock (_files) _files.TryGetValue(c.Request.Url.AbsolutePath, out data);
+        c.Response.StatusCode = data != null || c.Request.HttpMethod == "POST" ? 200 : 404;
+        c.Response.Headers["Last-Modified"] = LastModified;
+        data ??= new byte[0];
+        c.Response.ContentLength64 = data.Length;
+        if (c.Request.HttpMethod != "HEAD") c.Response.OutputStream.Write(data, 0, data.Length);
+        c.Response.Close();
     }
 
     public void Dispose()
