@@ -254,6 +254,8 @@ public static class MapScenes
         entry.CarPicture = RaceScene.Child(ghost, "CarPicture", typeof(RawImage)).GetComponent<RawImage>();
         entry.NamePanel = RaceScene.Child(ghost, "NamePanel", typeof(RectTransform)).GetComponent<RectTransform>();
         entry.PlayerBg = RaceScene.Child(ghost, "PlayerBg", typeof(Image)).GetComponent<Image>();
+        // Return on a ghost's row starts the race with it, as on the card.
+        RaceScene.Set(ghost.AddComponent<Branevia.UI.MVVM.Bindings.Button.SubmitBinding>(), "_methodName", "HandlePressed");
         ghost.SetActive(true);
         view.GhostTemplate = ghost.GetComponent<Button>();
         view.GhostCreatedList = new List<Button>();

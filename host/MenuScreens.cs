@@ -70,7 +70,7 @@ public static class MenuScreens
         cheats.UnlockAllExtrasCombo.AddRange(Keys("UDUD"));
         cheats.UnlockAllWorldTourCombo.AddRange(Keys("LRLR"));
         cheats.UnlockAllUpgradesCombo.AddRange(Keys("URDL"));
-        cheats.UnlockEverythingCombo.AddRange(Keys("UUDDLRLR"));
+        cheats.UnlockEverythingCombo.AddRange(Keys("DDUU")); // none begins another: the first full match fires
 
         GameObject campaigns = Screen(root, UILayers.Base, "CAMPAIGN_SELECTION");
         var picker = campaigns.AddComponent<CampaignSelectionManager>();
@@ -127,7 +127,6 @@ public static class MenuScreens
         Ghosts(trials, trials.AddComponent<LiveTrialMainTrackViewModel>());
         Label(trials, "RaceName", "RaceName");
         Label(trials, "TotalScore", "TotalScore");
-        Legend(trials, "select", "PlayRace");
         GameObject trialTracks = Child(trials, "Tracks", typeof(LiveTrialTracksViewModel));
         Collection(trialTracks, "List", "Tracks", "OnThisSelected");
         Legend(trialTracks, "back", "ReturnToModeSelection");
@@ -148,7 +147,6 @@ public static class MenuScreens
         GameObject extra = Screen(root, UILayers.Base, "EXTRA_CAMPAIGN");
         Ghosts(extra, extra.AddComponent<ExtraCampaignViewModel>());
         Label(extra, "RaceName", "RaceName");
-        Legend(extra, "select", "PlayRace");
         GameObject extraTracks = Child(extra, "Tracks");
         extraTracks.AddComponent<ExtraCampaignTracksViewModel>().TrackParent = extraTracks.GetComponent<RectTransform>();
         Collection(extraTracks, "List", "Tracks", "OnThisSelected");
@@ -192,6 +190,7 @@ public static class MenuScreens
         Collection(controls, "Players", "Players", "SelectPlayer", "PlayerAndDeviceName");
         OptionItems(controls);
         OptionItems(controls, "InputBindings", tabs);
+        Legend(controls, "reset_bindings", "ResetBindings"); // the chosen player's, once one is
         OptionItems(Screen(root, options, "OPTIONS_GRAPHICS", typeof(GraphicsOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_SOUND", typeof(SoundOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel)));

@@ -50,15 +50,18 @@ public static class RaceScreens
         StartScenes.View(root, Top, "UNLOCK_BG");
         Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Top, "UNLOCK_SELECT_UPGRADE"));
-        CarReveal(Screen<RewardsNewCarViewModel>(root, Top, "UNLOCK_CAR"));
-        CarReveal(Screen<RewardsNewSkinViewModel>(root, Top, "UNLOCK_SKIN"));
+        foreach (GameObject reveal in new[] { Screen<RewardsNewCarViewModel>(root, Top, "UNLOCK_CAR"), Screen<RewardsNewSkinViewModel>(root, Top, "UNLOCK_SKIN") })
+        {
+            CarReveal(reveal);
+            Actions(reveal, ETargetPlayer.FocusedPlayer, "next:NextScreen");
+        }
         // The tutorial's kind (its private TutorialPopupType: score, trophy, bonus race) in the order of the states.
         string[] tutorials = { "TUTORIAL_SCORE", "TUTORIAL_SCORE_PRO", "TUTORIAL_BONUS" };
         for (int i = 0; i < tutorials.Length; i++)
             RaceScene.Set(Screen<TutorialPopupGenericViewModel>(root, Top, tutorials[i]).GetComponent<TutorialPopupGenericViewModel>(), "_type", i);
 
-        // Over the endurance series' menu when the race just run disqualified the player.
-        StartScenes.View(root, Top, "ENDURANCE_DISQUALIFIED");
+        // Over the endurance series' menu when the race just run disqualified the player: its subtitle, and back to the modes.
+        Actions(Screen<MultiRacePodiumRacesViewModel>(root, Top, "ENDURANCE_DISQUALIFIED"), ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
         // One podium for both series (its title tells which): the three places, the way back to the menu.
         GameObject podium = Screen<PodiumViewModel>(root, Base, "TOURNAMENT_PODIUM", "ENDURANCE_PODIUM");
         podium.AddComponent<PodiumTitleViewModel>();
@@ -70,15 +73,17 @@ public static class RaceScreens
         Actions(podium, ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
         Screen<EnduranceDefeatTitleViewModel>(root, Top, "ENDURANCE_DEFEAT");
         StartScenes.View(root, Top, "TOURNAMENT_DEFEAT");
-        Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE").AddComponent<CampaignCompletePercentageViewModel>();
-        Screen<CampaignCompleteSpecialViewModel>(root, Base, "CAMPAIGN_COMPLETE_GOLD");
+        GameObject complete = Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE");
+        complete.AddComponent<CampaignCompletePercentageViewModel>();
+        Actions(complete, ETargetPlayer.FocusedPlayer, "confirm:BackToMenu");
+        Actions(Screen<CampaignCompleteSpecialViewModel>(root, Base, "CAMPAIGN_COMPLETE_GOLD"), ETargetPlayer.FocusedPlayer, "confirm:BackToMenu");
         Animators.Credits(Screen<CreditsViewModel>(root, Base, "CREDITS_ENDING"));
-        Screen<EndingCutsceneViewModel>(root, Base, "ENDING_CUTSCENE");
+        Actions(Screen<EndingCutsceneViewModel>(root, Base, "ENDING_CUTSCENE"), ETargetPlayer.FocusedPlayer, "skip:Skip");
     }
 
     /// <summary>
     /// The race's screen: the HUD manager with one HUD per screen size (full, half, quarter), each with its animator, its pause
-    /// menu's actions for the player it belongs to (resume, quick restart, quit) and their key legend.
+    /// menu's actions for the player it belongs to (resume, quick restart, options, quit; retry where the mode offers it) and their key legend.
     /// </summary>
     static void Gameplay(Transform root)
     {
@@ -97,7 +102,7 @@ public static class RaceScreens
         GameObject pause = Child(go, "pause_menu");
         Actions(pause, ETargetPlayer.PlayerOne, "resume:ResumeGame", "quick_restart:QuickRetry");
         // One under the other, up/down move between them; the menu opens on Resume.
-        string[] buttons = { "ResumeGame", "RetryGame", "QuitGame" };
+        string[] buttons = { "ResumeGame", "RetryGame", "ShowOptions", "QuitGame" };
         for (int i = 0; i < buttons.Length; i++)
         {
             GameObject button = Child(pause, buttons[i], typeof(Button));
@@ -105,6 +110,8 @@ public static class RaceScreens
             RaceScene.Set(button.AddComponent<SubmitBinding>(), "_methodName", buttons[i]);
             if (i == 0)
                 button.AddComponent<ButtonStartsSelected>();
+            if (i == 1)
+                RaceScene.Set(button.AddComponent<Branevia.UI.MVVM.Bindings.GameObject.ActiveBinding>(), "_bindingProperty", "ShowRetryButton");
         }
         hud.ActionsLegendViewModel = Child(go, "legend").AddComponent<ScreenMappedLegendViewModel>();
         return hud;

@@ -69,7 +69,12 @@ public static class StartScenes
         var blocker = new GameObject("DisableInputStateBased");
         blocker.SetActive(false); // its Awake reads the list
         // Back to the title: the key that went back must not claim the profile on the title at once.
-        blocker.AddComponent<DisableInputStateBased>().DelayList.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "TITLE", Delay = 0.5f });
+        var delays = blocker.AddComponent<DisableInputStateBased>().DelayList;
+        delays.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "TITLE", Delay = 0.5f });
+        // Into car selection: the Return that picked the track or the race must not ready the car too.
+        delays.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "CAR_SELECTION", Delay = 0.3f });
+        // The season's popup closed: the strip beneath reads Return itself and must not play a race with the Return that closed it.
+        delays.Add(new DisableInputStateBased.TransitionDelay { From = "LIVE_TRIALS_POPUP", To = Branevia.UI.Base.UIManager.NoState, Delay = 0.3f });
         blocker.SetActive(true);
         RaceScene.Audio(); // the music player, as the race scenes have it
         var events = new GameObject("EventSystem", typeof(EventSystem));
@@ -84,15 +89,24 @@ public static class StartScenes
         {
             "PLAYERCOUNT_SELECTION", "USER_LOGIN", "MODE_SELECTION", "CAMPAIGN_SELECTION", "CAMPAIGN", "TRACK_SELECTION",
             "TOURNAMENT_SELECTION", "TOURNAMENT", "ENDURANCE_SELECTION", "ENDURANCE", "LIVE_TRIALS", "SEASON_SELECTION", "EXTRA_CAMPAIGN",
-            "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS",
+            "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS", "CAMPAIGN_CUP",
         })
             Legends(legends, state, "select", "back");
-        foreach (string state in new[] { "CREDITS_MENU", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW" })
+        foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
+            Legends(legends, state, "back");
+        // The rookie globe's license key shows once its view model finds the license earned.
+        foreach (string state in new[] { "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP" })
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
             Legends(legends, state, "next", "back");
-        // The unlock popups over the map: their confirm stays through the map's own state changes beneath them.
-        foreach (string state in new[] { "UNLOCK_POPUP", "UNLOCK_POPUP_SPECIAL" })
+        foreach (string state in new[] { "UNLOCK_CAR", "UNLOCK_SKIN" })
+            Legends(legends, state, "next");
+        // The popups and the screens that end a run: the unlock popups' confirm stays through the map's own state changes beneath them.
+        foreach (string state in new[]
+        {
+            "UNLOCK_POPUP", "UNLOCK_POPUP_SPECIAL", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW", "LIVE_TRIALS_POPUP", "TOURNAMENT_PODIUM", "ENDURANCE_PODIUM",
+            "CAMPAIGN_COMPLETE", "CAMPAIGN_COMPLETE_GOLD", "ENDURANCE_DISQUALIFIED",
+        })
             Legends(legends, state, "confirm");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();

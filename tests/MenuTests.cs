@@ -76,12 +76,11 @@ public class MenuTests : IDisposable
         Chain.Frames(3);
     }
 
-    /// <summary>A button legend pressed (the legends manager runs the screen's action for it).</summary>
+    /// <summary>A button legend's key pressed once keys are taken (the legends manager runs the screen's action for it).</summary>
     static void Legend(string id)
     {
-        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120));
-        ScreenMappedActionsManager.Invoke(ETargetPlayer.FocusedPlayer, SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData(id));
-        Chain.Frames(3);
+        Walk(Enum.Parse<KeyCode>(SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData(id).Button.KeyboardKey.ToString()));
+        Chain.Frames(1);
     }
 
     static void Tap(KeyCode key)
@@ -171,6 +170,10 @@ public class MenuTests : IDisposable
             Assert.Equal(ExtraCampaign.RookieModeCampaign, ExtraCampaignGameModeData.GetLoadedCampaign());
             Assert.StartsWith("globe_rookie", GlobeReference.GlobeRenderer.mesh.name);
 
+            // Every rookie race run: the globe's second look finds the license earned, and its key shows.
+            foreach (var race in UserProfilePersistence.Instance.UserProfile.GetExtraCampaignSaveData(ExtraCampaign.RookieModeCampaign).RaceDataList)
+                race.BestPosition = 1;
+            Chain.Frames(150);
             Legend("drivers_license_button");
             Assert.True(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
             Assert.Equal(InputHandler.Instance.Players[0].User.Name, Text("ROOKIE_DRIVERS_LICENSE/Name"));
