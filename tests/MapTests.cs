@@ -106,6 +106,8 @@ public class MapTests : IDisposable
         Key(KeyCode.Return);
         Assert.Equal("CAR_SELECTION", Play.TopState);
         Play.Frames(30);
+        // The Return that picked the track has not readied the car: the car is chosen here, by its own Return.
+        Assert.False(UnityEngine.Object.FindObjectOfType<CarSelectionViewModel>().ReadyBinding.Value);
         Key(KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
         _logged.AssertNoException();
