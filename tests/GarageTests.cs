@@ -50,7 +50,7 @@ public class GarageTests : System.IDisposable
         // The first key press gives the player its device and the screen opens.
         Key(KeyCode.LeftShift);
         CarSelectionViewModel selection = manager.FullList[0];
-        Play.Until(() => selection.HasInputBinding.Value);
+        Play.Until(() => selection.HasInputBinding.Value && !InputHandler.IsInputBlocked);
 
         // The owned cruiser comes first, its top speed shown with the upgrade in the profile's unit (mph for English):
         // (500 + 15) km/h = 320 mph, times 0.55 rounded up; 171 without the upgrade.

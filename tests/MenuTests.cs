@@ -109,6 +109,14 @@ public class MenuTests : IDisposable
 
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
+    /// <summary>The music the player hears once its fade is through: the louder of the two sources playing.</summary>
+    static string Music()
+    {
+        Chain.Frames(120);
+        var audio = AudioManager.Instance;
+        return new[] { audio.SourceA, audio.SourceB }.Where(source => source.isPlaying).OrderByDescending(source => source.volume).FirstOrDefault()?.clip.name;
+    }
+
     [Fact]
     public void WorldTourOpensTheCampaignPicker_ArrowsMoveOverTheLockedAddOns_AndBackReturns()
     {
@@ -338,13 +346,55 @@ public class MenuTests : IDisposable
 
         Submit(GameObject.Find("OPTIONS/Credits"));
         Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
+        Assert.Equal("music_credits", Music());
         Legend("back");
         Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+        Assert.Equal("music_menu", Music());
         Legend("back");
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         Chain.Frames(1);
         Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void TheControlsTab_APlayersResetKeyAsksFirst_AndReturnPutsBackItsBindings()
+    {
+        ToModeMenu();
+        Submit(GameObject.Find("MODE_SELECTION/Options"));
+        Walk(KeyCode.PageDown);
+        Assert.Equal("OPTIONS_CONTROLS", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        // Nitro moved off its key, then the player picked: its reset key asks, and Return resets.
+        var nitro = InputHandler.Instance.Players[0].User.InputMapping.ActionMap[Branevia.HorizonChase.Input.Model.EInputAction.Nitro];
+        int defaults = nitro.Bindings.Count;
+        nitro.ClearBindings();
+        Submit(GameObject.Find("OPTIONS_CONTROLS/Players/Item(Clone)"));
+        Legend("reset_bindings");
+        Assert.Equal(TextLocalization.Localize("reset_input_binding_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
+        Legend("confirm");
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Assert.Equal(defaults, nitro.Bindings.Count);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void ThePadsDPad_TypesTheEverythingCheatOnTheModeMenu()
+    {
+        var modes = ToModeMenu();
+        var cars = CarModelDataList.Instance.CarModelsExceptIgnoredAndDLC().ConvertAll(car => car.ItemId);
+        Assert.True(modes.LiveTrialsLocked.Value);
+        var pad = new InControl.InputDevice("Pad", InControl.InputDeviceStyle.XboxOne);
+        InControl.InputManager.AttachDevice(pad);
+        foreach (var button in new[] { InControl.InputControlType.DPadDown, InControl.InputControlType.DPadDown, InControl.InputControlType.DPadUp, InControl.InputControlType.DPadUp })
+        {
+            pad.SetControl(button, 1);
+            PlayerLoop.Frame();
+            pad.SetControl(button, 0);
+            Chain.Frames(2);
+        }
+        Assert.False(modes.LiveTrialsLocked.Value);
+        Assert.True(cars.TrueForAll(UserProfilePersistence.Instance.UserProfile.UnlockedCarModels.Contains));
         NoExceptions();
     }
 
@@ -396,14 +446,25 @@ public class MenuTests : IDisposable
         Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
         Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
 
-        // The pause key, down to Quit, Return: the tournament's quit popup, and Return confirms it.
-        Walk(KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        // The pause key: a tournament offers no Retry; down to Options, Return opens them over the paused race, Escape closes them.
+        Walk(KeyCode.Escape);
+        var hud = UnityEngine.Object.FindObjectOfType<PlayerHudViewModel>();
+        Assert.False(hud.GetComponentsInChildren<Button>(true).First(button => button.name == "RetryGame").gameObject.activeSelf);
+        Walk(KeyCode.DownArrow, KeyCode.Return);
+        Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Walk(KeyCode.Escape);
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Assert.True(TimeManager.isPaused);
+
+        // Down to Quit, Return: the tournament's quit popup, and Return confirms it.
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
         Assert.True(TimeManager.isPaused);
         Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
         Assert.Equal(TextLocalization.Localize("quit_tournament_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
         Walk(KeyCode.Return, "TOURNAMENT");
         Assert.False(TimeManager.isPaused);
         Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("music_menu", Music());
         NoExceptions();
     }
 }
