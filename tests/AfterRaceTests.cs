@@ -22,7 +22,7 @@ public class AfterRaceTests : System.IDisposable
     public void Dispose()
     {
         _web.Dispose();
-        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Escape, KeyCode.R }) Keys.Release(key);
+        foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Escape, KeyCode.R, KeyCode.Return }) Keys.Release(key);
         Play.Leave();
     }
 
@@ -141,7 +141,7 @@ public class AfterRaceTests : System.IDisposable
     }
 
     [Fact]
-    public void ATournamentsLastRace_ReachesItsPodium()
+    public void ATournamentsLastRace_ReachesItsPodium_ItsCutsceneSkippedAndThePodiumLeftByReturn()
     {
         Play.LaunchToMenu();
         StaticData.StartGameMode(EGameMode.Tournament);
@@ -166,10 +166,20 @@ public class AfterRaceTests : System.IDisposable
             Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.TournamentPodium.Name && !LoadingManager.IsLoadingScene && Play.TopState == "RESULTS");
             Play.Frames(120);
             ResultsBoardViewModel.Instance.NextScreen();
+            // Return on the cutscene offers its skip, and a second skips the cars' drive to the podium's end; Return on the
+            // podium leaves for the menu.
+            Play.Until(() => Play.TopState == "ENDING_CUTSCENE");
+            Press(KeyCode.Return);
+            Play.Frames(2);
+            Press(KeyCode.Return);
+            Play.Frames(2);
+            Assert.True(Object.FindObjectOfType<MultiRaceEndingManager>().GetComponent<Animator>().GetCurrentAnimatorStateInfo(0).IsName("End"));
             Play.Until(() => Play.TopState == "TOURNAMENT_PODIUM");
-            Play.Frames(60);
+            Assert.Null(RRApplication.Instance);
+            Play.Until(() => !InputHandler.IsInputBlocked);
+            Press(KeyCode.Return);
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
-        Assert.Null(RRApplication.Instance);
     }
 }

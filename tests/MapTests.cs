@@ -94,6 +94,13 @@ public class MapTests : IDisposable
         Key(KeyCode.Return);
         Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
         Play.Frames(30);
+        // Escape leaves the cup for the globe; Return zooms in again.
+        Key(KeyCode.Escape);
+        Play.Until(() => Play.TopState == "CAMPAIGN");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
         Key(KeyCode.Return);
         Assert.Equal("01_san_francisco", StaticData.SelectedCity);
         Assert.True(GlobeState.Instance.HasCitySelected);
