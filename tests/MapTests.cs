@@ -76,17 +76,7 @@ public class MapTests : IDisposable
     {
         ToTitle();
         _logged.Clear();
-        // A profile that has seen the reveals of what it starts with (each waits on its unlock popup).
-        var profile = UserProfilePersistence.Instance.UserProfile;
-        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
-        {
-            item.SetUnlockAnimationAsSeen();
-            item.SetUnlockNotificationAsSeen();
-        }
-        // As CampaignSelectionManager starts the World Tour: the globe turns to the cup last played.
-        StaticData.SelectGameMode(EGameMode.Campaign);
-        StaticData.StartSelectedGameMode();
-        UIStateManager.ChangeState("CAMPAIGN");
+        ToWorldTour();
         Play.Frames(30);
         Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
 
@@ -117,6 +107,38 @@ public class MapTests : IDisposable
         Assert.False(UnityEngine.Object.FindObjectOfType<CarSelectionViewModel>().ReadyBinding.Value);
         Key(KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
+        _logged.AssertNoException();
+    }
+
+    /// <summary>
+    /// A profile that has seen the reveals of what it starts with (each waits on its unlock popup), on the World Tour's globe as
+    /// CampaignSelectionManager starts it: the globe turns to the cup last played.
+    /// </summary>
+    static void ToWorldTour()
+    {
+        var profile = UserProfilePersistence.Instance.UserProfile;
+        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
+        StaticData.SelectGameMode(EGameMode.Campaign);
+        StaticData.StartSelectedGameMode();
+        UIStateManager.ChangeState("CAMPAIGN");
+    }
+
+    [Fact]
+    public void ACarWonIsRevealedOverTheMap_AndReturnTakesTheRevealAway()
+    {
+        ToTitle();
+        _logged.Clear();
+        PlayerItemValidator.GiveCar("bliss");
+        ToWorldTour();
+        Play.Until(() => Play.TopState == "UNLOCK_CAR", 900);
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => !UIStateManager.IsStateActive("UNLOCK_CAR"), 120);
+        Assert.True(UserProfilePersistence.Instance.GetPlayerCar("bliss").HasSeenUnlockAnimation());
         _logged.AssertNoException();
     }
 
