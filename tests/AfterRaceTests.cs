@@ -141,6 +141,30 @@ public class AfterRaceTests : System.IDisposable
     }
 
     [Fact]
+    public void AfterARaceOutOfTheQualifyingPlaces_TheDisqualifiedOverlayOverTheSeries_LeavesForTheModesByReturn()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The series as its first race, out of the qualifying places, leaves it (its welcome already shown), back on its screen.
+            StaticData.StartGameMode(EGameMode.Endurance);
+            var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+            endurance.StartNew();
+            endurance.JustStarted = false;
+            typeof(MultiRaceGameModeData).GetField("_currentRaceIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(endurance, 0);
+            typeof(EnduranceGameModeData).GetProperty("WasDisqualified").SetValue(endurance, true);
+            UIStateManager.ChangeState("ENDURANCE");
+            Assert.True(UIStateManager.IsStateActive("ENDURANCE_DISQUALIFIED"));
+            Play.Until(() => !InputHandler.IsInputBlocked);
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "MODE_SELECTION", 60);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.False(UIStateManager.IsStateActive("ENDURANCE_DISQUALIFIED"));
+    }
+
+    [Fact]
     public void ATournamentsLastRace_ReachesItsPodium_ItsCutsceneSkippedAndThePodiumLeftByReturn()
     {
         Play.LaunchToMenu();
