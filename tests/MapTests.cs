@@ -110,11 +110,8 @@ public class MapTests : IDisposable
         _logged.AssertNoException();
     }
 
-    /// <summary>
-    /// A profile that has seen the reveals of what it starts with (each waits on its unlock popup), on the World Tour's globe as
-    /// CampaignSelectionManager starts it: the globe turns to the cup last played.
-    /// </summary>
-    static void ToWorldTour()
+    /// <summary>A profile that has seen the reveals of what it starts with (each waits on its unlock popup).</summary>
+    static void SeenReveals()
     {
         var profile = UserProfilePersistence.Instance.UserProfile;
         foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
@@ -122,6 +119,12 @@ public class MapTests : IDisposable
             item.SetUnlockAnimationAsSeen();
             item.SetUnlockNotificationAsSeen();
         }
+    }
+
+    /// <summary>Such a profile on the World Tour's globe as CampaignSelectionManager starts it: the globe turns to the cup last played.</summary>
+    static void ToWorldTour()
+    {
+        SeenReveals();
         StaticData.SelectGameMode(EGameMode.Campaign);
         StaticData.StartSelectedGameMode();
         UIStateManager.ChangeState("CAMPAIGN");
@@ -222,6 +225,22 @@ public class MapTests : IDisposable
         LoadingManager.Instance.LoadHorizonScene(HorizonScene.Title);
         Play.Until(() => !LoadingManager.IsLoadingScene && StaticData.HasLoadedMainScenes);
         Play.Frames(30);
+    }
+
+    [Fact]
+    public void TheWorldToursEnding_RollsItsCredits_ThenItsCompletionScreenLeavesForTheMenuByReturn()
+    {
+        ToTitle();
+        _logged.Clear();
+        SeenReveals();
+        Screen("RESULTS");
+        RaceOnce(EGameMode.Campaign);
+        UIStateManager.GoToCampaignEnding();
+        Play.Until(() => Play.TopState == "CAMPAIGN_COMPLETE", 4000);
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+        _logged.AssertNoException();
     }
 
     [Fact]
