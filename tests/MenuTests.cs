@@ -155,6 +155,10 @@ public class MenuTests : IDisposable
             Assert.Equal(EGameMode.ExtraCampaign, StaticData.SelectedGameMode);
             Chain.Frames(30);
             Assert.NotEmpty(Text("EXTRA_CAMPAIGN/RaceName"));
+            // The second race, locked until the first is run, refuses Return.
+            Walk(KeyCode.RightArrow, KeyCode.Return);
+            Chain.Frames(30);
+            Assert.Equal("EXTRA_CAMPAIGN", Chain.TopState);
             Legend("back");
             Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
             NoExceptions();
@@ -245,14 +249,16 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
+    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeason_ItsLockedRaceRefusedAndItsOpenOneOnToTheCar()
     {
         using var web = new LocalWeb()
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\nlt_race_1,Golden Gate\n"))
             .Serve("/season_gata/pc", LocalWeb.Gzip64(@"{""SeasonId"": 7, ""SeasonNameKey"": ""lt_season_7"", ""SeasonBannerUrl"": ""https://cdn.livetrials.example/img/b.png"",
  ""RaceList"": [
   {""RaceItemId"": ""san_francisco_01"", ""RaceName"": ""lt_race_1"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
-   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0}
+   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0},
+  {""RaceItemId"": ""kilauea_02"", ""RaceName"": ""lt_race_2"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
+   ""OnlineLeaderboardId"": 202, ""UnlockCondition"": 1}
  ]}"))
             .Serve("/img/b.png", LocalWeb.Png(64, 20)).Serve("/img/r.png", LocalWeb.Png(8, 8)).Serve("/img/m.png", LocalWeb.Png(8, 8));
         var modes = ToModeMenu();
@@ -270,6 +276,12 @@ public class MenuTests : IDisposable
         Assert.False(UIStateManager.IsStateActive("LIVE_TRIALS_POPUP"));
         Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
 
+        // The second race, locked until the World Tour is beaten, refuses Return; the first goes on to its car, and back.
+        Walk(KeyCode.RightArrow, KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("LIVE_TRIALS", Chain.TopState);
+        Assert.NotEqual("Golden Gate", Text("LIVE_TRIALS/RaceName"));
+        Walk(KeyCode.LeftArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Escape, "LIVE_TRIALS");
         Legend("back");
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         NoExceptions();
