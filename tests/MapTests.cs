@@ -184,6 +184,47 @@ public class MapTests : IDisposable
     }
 
     [Fact]
+    public void AGhostListedOnTheTrackCard_IsRacedByReturnOnItsRow()
+    {
+        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ToTitle();
+        _logged.Clear();
+        // Signed in to Steam, a run of the track driven to the finish (its ghost kept), and back to the menu.
+        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
+        platform.LoginDefaultUser();
+        Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
+        Online.Finish(Online.LoadRace("san_francisco_01"));
+        for (int i = 0; i < 10; i++) Online.Frame();
+        com.branevia.platform.PlayerItemContainer.Instance.GetPlayerItem<com.branevia.retroracers.model.item.player.race.PlayerRace>("san_francisco_01").BestPosition = 1;
+        UIStateManager.BackToMenu();
+        Online.Frames(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+
+        // The city's tracks: the ghost key lists the track's ghosts and focuses the first, whose Return goes on to the car.
+        ToWorldTour();
+        // What the run unlocked is revealed over the globe first: Return confirms each.
+        Online.Frames(() =>
+        {
+            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && UIStateManager.GetTopActiveLayer() > 0);
+            return Play.TopState == "CAMPAIGN" && UIStateManager.GetTopActiveLayer() == 0 && !BaseProgressController<CampaignProgressController>.IsPlayingUnlockEvent;
+        }, 2400);
+        UnityEngine.StandIn.Keys.Release(KeyCode.Return);
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "TRACK_SELECTION");
+        Play.Frames(30);
+        Key(KeyCode.DownArrow);
+        Online.Frames(() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.GetComponent<Branevia.HorizonChase.NewUI.Utilities.GhostSelectionButton>() != null, 300);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "CAR_SELECTION", 60);
+        Assert.True(StaticData.HasReplayData);
+        _logged.AssertNoException();
+    }
+
+    [Fact]
     public void AnEnduranceRaceOffersItsPrizeUpgradesFromTheRacesUpgradeManager()
     {
         ToTitle();
