@@ -92,10 +92,8 @@ public static class StartScenes
             "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS", "CAMPAIGN_CUP",
         })
             Legends(legends, state, "select", "back");
-        foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
-            Legends(legends, state, "back");
         // The rookie globe's license key shows once its view model finds the license earned.
-        foreach (string state in new[] { "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP" })
+        foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
             Legends(legends, state, "next", "back");
