@@ -38,17 +38,17 @@ public static class RaceScreens
         Screen<CoinCountViewModel>(root, Base, "REWARDS_SCORE", "REWARDS_SCORE_MULTIPLAYER");
         Multiplayer(Screen<RewardsMultiplayerController>(root, Base, "REWARDS_SCORE_MULTIPLAYER"), total);
         StartScenes.View(root, Base, "REWARDS_NEW_CAR");
-        Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE");
+        Actions(Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE"), ETargetPlayer.FocusedPlayer, "next:Next");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Base, "REWARDS_SELECT_UPGRADE"));
         // The cup's screens share its background and its trophy counts.
         GameObject cup = Screen<CupCompleteBackgroundViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL", "CUP_PROGRESS");
         cup.GetComponent<CupCompleteBackgroundViewModel>().BackgroundMaterial = Child(cup, "background", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         cup.AddComponent<CupTrophiesViewModel>();
-        Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL");
-        Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS");
+        Actions(Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL"), ETargetPlayer.FocusedPlayer, "next:Next");
+        Actions(Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS"), ETargetPlayer.FocusedPlayer, "next:Next");
 
         StartScenes.View(root, Top, "UNLOCK_BG");
-        Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE");
+        Actions(Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE"), ETargetPlayer.FocusedPlayer, "next:Next");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Top, "UNLOCK_SELECT_UPGRADE"));
         foreach (GameObject reveal in new[] { Screen<RewardsNewCarViewModel>(root, Top, "UNLOCK_CAR"), Screen<RewardsNewSkinViewModel>(root, Top, "UNLOCK_SKIN") })
         {

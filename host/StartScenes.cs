@@ -97,7 +97,7 @@ public static class StartScenes
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
             Legends(legends, state, "next", "back");
-        foreach (string state in new[] { "UNLOCK_CAR", "UNLOCK_SKIN" })
+        foreach (string state in new[] { "UNLOCK_CAR", "UNLOCK_SKIN", "REWARDS_NEW_UPGRADE", "UNLOCK_NEW_UPGRADE", "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL", "CUP_PROGRESS" })
             Legends(legends, state, "next");
         // The popups and the screens that end a run: the unlock popups' confirm stays through the map's own state changes beneath them.
         foreach (string state in new[]
