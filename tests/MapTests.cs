@@ -76,21 +76,18 @@ public class MapTests : IDisposable
     {
         ToTitle();
         _logged.Clear();
-        // A profile that has seen the reveals of what it starts with (each waits on its unlock popup).
-        var profile = UserProfilePersistence.Instance.UserProfile;
-        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
-        {
-            item.SetUnlockAnimationAsSeen();
-            item.SetUnlockNotificationAsSeen();
-        }
-        // As CampaignSelectionManager starts the World Tour: the globe turns to the cup last played.
-        StaticData.SelectGameMode(EGameMode.Campaign);
-        StaticData.StartSelectedGameMode();
-        UIStateManager.ChangeState("CAMPAIGN");
+        ToWorldTour();
         Play.Frames(30);
         Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
 
         // The legend's select zooms into the cup, whose first city is selected; Return opens its tracks.
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        // Escape leaves the cup for the globe; Return zooms in again.
+        Key(KeyCode.Escape);
+        Play.Until(() => Play.TopState == "CAMPAIGN");
+        Play.Frames(30);
         Key(KeyCode.Return);
         Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
         Play.Frames(30);
@@ -106,8 +103,45 @@ public class MapTests : IDisposable
         Key(KeyCode.Return);
         Assert.Equal("CAR_SELECTION", Play.TopState);
         Play.Frames(30);
+        // The Return that picked the track has not readied the car: the car is chosen here, by its own Return.
+        Assert.False(UnityEngine.Object.FindObjectOfType<CarSelectionViewModel>().ReadyBinding.Value);
         Key(KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
+        _logged.AssertNoException();
+    }
+
+    /// <summary>A profile that has seen the reveals of what it starts with (each waits on its unlock popup).</summary>
+    static void SeenReveals()
+    {
+        var profile = UserProfilePersistence.Instance.UserProfile;
+        foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
+    }
+
+    /// <summary>Such a profile on the World Tour's globe as CampaignSelectionManager starts it: the globe turns to the cup last played.</summary>
+    static void ToWorldTour()
+    {
+        SeenReveals();
+        StaticData.SelectGameMode(EGameMode.Campaign);
+        StaticData.StartSelectedGameMode();
+        UIStateManager.ChangeState("CAMPAIGN");
+    }
+
+    [Fact]
+    public void ACarWonIsRevealedOverTheMap_AndReturnTakesTheRevealAway()
+    {
+        ToTitle();
+        _logged.Clear();
+        PlayerItemValidator.GiveCar("bliss");
+        ToWorldTour();
+        Play.Until(() => Play.TopState == "UNLOCK_CAR", 900);
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => !UIStateManager.IsStateActive("UNLOCK_CAR"), 120);
+        Assert.True(UserProfilePersistence.Instance.GetPlayerCar("bliss").HasSeenUnlockAnimation());
         _logged.AssertNoException();
     }
 
@@ -146,6 +180,47 @@ public class MapTests : IDisposable
         Online.Frames(() => RRApplication.Instance.ReplayManager.GhostCurve != null);
         Play.Frames(60);
         Assert.NotNull(UnityEngine.Object.FindObjectOfType<GhostCarTrackView>());
+        _logged.AssertNoException();
+    }
+
+    [Fact]
+    public void AGhostListedOnTheTrackCard_IsRacedByReturnOnItsRow()
+    {
+        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        ToTitle();
+        _logged.Clear();
+        // Signed in to Steam, a run of the track driven to the finish (its ghost kept), and back to the menu.
+        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
+        platform.LoginDefaultUser();
+        Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
+        Online.Finish(Online.LoadRace("san_francisco_01"));
+        for (int i = 0; i < 10; i++) Online.Frame();
+        com.branevia.platform.PlayerItemContainer.Instance.GetPlayerItem<com.branevia.retroracers.model.item.player.race.PlayerRace>("san_francisco_01").BestPosition = 1;
+        UIStateManager.BackToMenu();
+        Online.Frames(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+
+        // The city's tracks: the ghost key lists the track's ghosts and focuses the first, whose Return goes on to the car.
+        ToWorldTour();
+        // What the run unlocked is revealed over the globe first: Return confirms each.
+        Online.Frames(() =>
+        {
+            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && UIStateManager.GetTopActiveLayer() > 0);
+            return Play.TopState == "CAMPAIGN" && UIStateManager.GetTopActiveLayer() == 0 && !BaseProgressController<CampaignProgressController>.IsPlayingUnlockEvent;
+        }, 2400);
+        UnityEngine.StandIn.Keys.Release(KeyCode.Return);
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "TRACK_SELECTION");
+        Play.Frames(30);
+        Key(KeyCode.DownArrow);
+        Online.Frames(() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.GetComponent<Branevia.HorizonChase.NewUI.Utilities.GhostSelectionButton>() != null, 300);
+        Key(KeyCode.Return);
+        Online.Frames(() => Play.TopState == "CAR_SELECTION", 60);
+        Assert.True(StaticData.HasReplayData);
         _logged.AssertNoException();
     }
 
@@ -191,6 +266,22 @@ public class MapTests : IDisposable
         LoadingManager.Instance.LoadHorizonScene(HorizonScene.Title);
         Play.Until(() => !LoadingManager.IsLoadingScene && StaticData.HasLoadedMainScenes);
         Play.Frames(30);
+    }
+
+    [Fact]
+    public void TheWorldToursEnding_RollsItsCredits_ThenItsCompletionScreenLeavesForTheMenuByReturn()
+    {
+        ToTitle();
+        _logged.Clear();
+        SeenReveals();
+        Screen("RESULTS");
+        RaceOnce(EGameMode.Campaign);
+        UIStateManager.GoToCampaignEnding();
+        Play.Until(() => Play.TopState == "CAMPAIGN_COMPLETE", 4000);
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+        _logged.AssertNoException();
     }
 
     [Fact]

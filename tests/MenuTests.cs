@@ -76,12 +76,11 @@ public class MenuTests : IDisposable
         Chain.Frames(3);
     }
 
-    /// <summary>A button legend pressed (the legends manager runs the screen's action for it).</summary>
+    /// <summary>A button legend's key pressed once keys are taken (the legends manager runs the screen's action for it).</summary>
     static void Legend(string id)
     {
-        Assert.True(Chain.Run(() => !InputHandler.IsInputBlocked, 120));
-        ScreenMappedActionsManager.Invoke(ETargetPlayer.FocusedPlayer, SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData(id));
-        Chain.Frames(3);
+        Walk(Enum.Parse<KeyCode>(SingletonResourceScriptableObject<KeyDisplayConfigData>.Instance.GetKeyDisplayData(id).Button.KeyboardKey.ToString()));
+        Chain.Frames(1);
     }
 
     static void Tap(KeyCode key)
@@ -109,6 +108,14 @@ public class MenuTests : IDisposable
     }
 
     internal static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+
+    /// <summary>The music the player hears once its fade is through: the louder of the two sources playing.</summary>
+    static string Music()
+    {
+        Chain.Frames(120);
+        var audio = AudioManager.Instance;
+        return new[] { audio.SourceA, audio.SourceB }.Where(source => source.isPlaying).OrderByDescending(source => source.volume).FirstOrDefault()?.clip.name;
+    }
 
     [Fact]
     public void WorldTourOpensTheCampaignPicker_ArrowsMoveOverTheLockedAddOns_AndBackReturns()
@@ -148,6 +155,10 @@ public class MenuTests : IDisposable
             Assert.Equal(EGameMode.ExtraCampaign, StaticData.SelectedGameMode);
             Chain.Frames(30);
             Assert.NotEmpty(Text("EXTRA_CAMPAIGN/RaceName"));
+            // The second race, locked until the first is run, refuses Return.
+            Walk(KeyCode.RightArrow, KeyCode.Return);
+            Chain.Frames(30);
+            Assert.Equal("EXTRA_CAMPAIGN", Chain.TopState);
             Legend("back");
             Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
             NoExceptions();
@@ -209,6 +220,10 @@ public class MenuTests : IDisposable
             Assert.Equal(ExtraCampaign.RookieModeCampaign, ExtraCampaignGameModeData.GetLoadedCampaign());
             Assert.StartsWith("globe_rookie", GlobeReference.GlobeRenderer.mesh.name);
 
+            // Every rookie race run: the globe's second look finds the license earned, and its key shows.
+            foreach (var race in UserProfilePersistence.Instance.UserProfile.GetExtraCampaignSaveData(ExtraCampaign.RookieModeCampaign).RaceDataList)
+                race.BestPosition = 1;
+            Chain.Frames(150);
             Legend("drivers_license_button");
             Assert.True(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
             Assert.Equal(InputHandler.Instance.Players[0].User.Name, Text("ROOKIE_DRIVERS_LICENSE/Name"));
@@ -326,14 +341,16 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
+    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeason_ItsLockedRaceRefusedAndItsOpenOneOnToTheCar()
     {
         using var web = new LocalWeb()
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\nlt_race_1,Golden Gate\n"))
             .Serve("/season_gata/pc", LocalWeb.Gzip64(@"{""SeasonId"": 7, ""SeasonNameKey"": ""lt_season_7"", ""SeasonBannerUrl"": ""https://cdn.livetrials.example/img/b.png"",
  ""RaceList"": [
   {""RaceItemId"": ""san_francisco_01"", ""RaceName"": ""lt_race_1"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
-   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0}
+   ""OnlineLeaderboardId"": 201, ""UnlockCondition"": 0},
+  {""RaceItemId"": ""kilauea_02"", ""RaceName"": ""lt_race_2"", ""RaceIconUrl"": ""https://cdn.livetrials.example/img/r.png"", ""RaceModeIconUrl"": ""https://cdn.livetrials.example/img/m.png"",
+   ""OnlineLeaderboardId"": 202, ""UnlockCondition"": 1}
  ]}"))
             .Serve("/img/b.png", LocalWeb.Png(64, 20)).Serve("/img/r.png", LocalWeb.Png(8, 8)).Serve("/img/m.png", LocalWeb.Png(8, 8));
         var modes = ToModeMenu();
@@ -351,6 +368,12 @@ public class MenuTests : IDisposable
         Assert.False(UIStateManager.IsStateActive("LIVE_TRIALS_POPUP"));
         Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
 
+        // The second race, locked until the World Tour is beaten, refuses Return; the first goes on to its car, and back.
+        Walk(KeyCode.RightArrow, KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("LIVE_TRIALS", Chain.TopState);
+        Assert.NotEqual("Golden Gate", Text("LIVE_TRIALS/RaceName"));
+        Walk(KeyCode.LeftArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Escape, "LIVE_TRIALS");
         Legend("back");
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         NoExceptions();
@@ -427,13 +450,55 @@ public class MenuTests : IDisposable
 
         Submit(GameObject.Find("OPTIONS/Credits"));
         Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
+        Assert.Equal("music_credits", Music());
         Legend("back");
         Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+        Assert.Equal("music_menu", Music());
         Legend("back");
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         Assert.Equal("MODE_SELECTION", Chain.TopState);
         Chain.Frames(1);
         Assert.Equal(0.8f, UserProfilePersistence.Instance.UserProfile.MusicVolume, 3);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void TheControlsTab_APlayersResetKeyAsksFirst_AndReturnPutsBackItsBindings()
+    {
+        ToModeMenu();
+        Submit(GameObject.Find("MODE_SELECTION/Options"));
+        Walk(KeyCode.PageDown);
+        Assert.Equal("OPTIONS_CONTROLS", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        // Nitro moved off its key, then the player picked: its reset key asks, and Return resets.
+        var nitro = InputHandler.Instance.Players[0].User.InputMapping.ActionMap[Branevia.HorizonChase.Input.Model.EInputAction.Nitro];
+        int defaults = nitro.Bindings.Count;
+        nitro.ClearBindings();
+        Submit(GameObject.Find("OPTIONS_CONTROLS/Players/Item(Clone)"));
+        Legend("reset_bindings");
+        Assert.Equal(TextLocalization.Localize("reset_input_binding_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
+        Legend("confirm");
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
+        Assert.Equal(defaults, nitro.Bindings.Count);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void ThePadsDPad_TypesTheEverythingCheatOnTheModeMenu()
+    {
+        var modes = ToModeMenu();
+        var cars = CarModelDataList.Instance.CarModelsExceptIgnoredAndDLC().ConvertAll(car => car.ItemId);
+        Assert.True(modes.LiveTrialsLocked.Value);
+        var pad = new InControl.InputDevice("Pad", InControl.InputDeviceStyle.XboxOne);
+        InControl.InputManager.AttachDevice(pad);
+        foreach (var button in new[] { InControl.InputControlType.DPadDown, InControl.InputControlType.DPadDown, InControl.InputControlType.DPadUp, InControl.InputControlType.DPadUp })
+        {
+            pad.SetControl(button, 1);
+            PlayerLoop.Frame();
+            pad.SetControl(button, 0);
+            Chain.Frames(2);
+        }
+        Assert.False(modes.LiveTrialsLocked.Value);
+        Assert.True(cars.TrueForAll(UserProfilePersistence.Instance.UserProfile.UnlockedCarModels.Contains));
         NoExceptions();
     }
 
@@ -485,14 +550,25 @@ public class MenuTests : IDisposable
         Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
         Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
 
-        // The pause key, down to Quit, Return: the tournament's quit popup, and Return confirms it.
-        Walk(KeyCode.Escape, KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
+        // The pause key: a tournament offers no Retry; down to Options, Return opens them over the paused race, Escape closes them.
+        Walk(KeyCode.Escape);
+        var hud = UnityEngine.Object.FindObjectOfType<PlayerHudViewModel>();
+        Assert.False(hud.GetComponentsInChildren<Button>(true).First(button => button.name == "RetryGame").gameObject.activeSelf);
+        Walk(KeyCode.DownArrow, KeyCode.Return);
+        Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Walk(KeyCode.Escape);
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        Assert.True(TimeManager.isPaused);
+
+        // Down to Quit, Return: the tournament's quit popup, and Return confirms it.
+        Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
         Assert.True(TimeManager.isPaused);
         Assert.Equal("POPUP_GENERIC", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.Popup]);
         Assert.Equal(TextLocalization.Localize("quit_tournament_title"), GameObject.Find("POPUP_GENERIC").GetComponent<PopupGenericViewModel>().Title.Value);
         Walk(KeyCode.Return, "TOURNAMENT");
         Assert.False(TimeManager.isPaused);
         Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.Equal("music_menu", Music());
         NoExceptions();
     }
 }
