@@ -103,7 +103,9 @@ public static class MenuScreens
         GameObject endurances = Screen(root, UILayers.Base, "ENDURANCE_SELECTION");
         endurances.AddComponent<EnduranceSelectorViewModel>();
         ModeTitle(endurances);
-        Bind<SetFocusBinding>(Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName"), "{\"_bindingProperty\":\"EndurancesDataList.SetFocus\"}");
+        GameObject length = Collection(endurances, "Endurances", "EndurancesDataList", "Select", "DifficultyName");
+        length.transform.parent.gameObject.AddComponent<VerticalLayoutGroup>(); // one under the other
+        Bind<SetFocusBinding>(length, "{\"_bindingProperty\":\"EndurancesDataList.SetFocus\"}");
         Legend(endurances, "back", "Back");
 
         GameObject endurance = Screen(root, UILayers.Base, "ENDURANCE");
@@ -178,20 +180,31 @@ public static class MenuScreens
         foreach (var tab in new[] { "GENERAL", "CONTROLS", "GRAPHICS", "SOUND", "EXTRAS" })
         {
             tabs.Members.Add(Child(tabs.gameObject, tab, typeof(Toggle)).GetComponent<Toggle>());
+            tabs.Members[tabs.Members.Count - 1].navigation = new Navigation(); // the group takes the focus, not its toggles
             tabs.States.Add("OPTIONS_" + tab);
         }
+        // The menu opens on the tabs; the extras tab is there only while the menu doesn't hide it.
+        tabs.gameObject.AddComponent<ButtonStartsSelected>();
+        Bind<Branevia.UI.MVVM.Bindings.GameObject.ActiveBinding>(tabs.Members[4].gameObject, "{\"_bindingProperty\":\"HideExtrasOptions\",\"_inverse\":true}");
         tabs.DefaultSelection = tabs.Members[0];
         tabs.WrapNavigation = true;
         tabs.PreviousButton = new InputButton { Button = InputControlType.LeftBumper, KeyboardKey = Key.PageUp };
         tabs.NextButton = new InputButton { Button = InputControlType.RightBumper, KeyboardKey = Key.PageDown };
         optionsMenu.NavigableStateToggle = tabs;
-        Button(menu, "Credits", "ShowCredits");
+        Button(menu, "Credits", "ShowCredits").transform.localPosition = new Vector3(-400f, 0f, 0f); // beside the tabs
         OptionItems(Screen(root, options, "OPTIONS_GENERAL", typeof(GeneralOptionsViewModel)));
-        // Controls: the players (pick one to see and rebind its inputs), and the options of the chosen one.
+        // Controls: the players under the tabs (pick one to see and rebind its inputs; the entry calls its own player, not the one
+        // the screen shows), and beside them the chosen one's device (submit listens for the device to assign), options and bindings.
         GameObject controls = Screen(root, options, "OPTIONS_CONTROLS", typeof(ControlsOptionsViewModel));
-        Collection(controls, "Players", "Players", "SelectPlayer", "PlayerAndDeviceName");
-        OptionItems(controls);
-        OptionItems(controls, "InputBindings", tabs);
+        GameObject entries = Collection(controls, "Players", "Players", "Players.SelectPlayer", "PlayerAndDeviceName").transform.parent.gameObject;
+        entries.AddComponent<VerticalLayoutGroup>();
+        entries.transform.localPosition = new Vector3(0f, -100f, 0f);
+        var device = Bind<InputDeviceOptionsItemBinding>(Child(controls, "Device", typeof(Button), typeof(Animator)), "{\"_bindingProperty\":\"CurrentPlayer\"}");
+        device.BumperController = tabs;
+        device.transform.localPosition = new Vector3(400f, -100f, 0f);
+        Animators.InputBindingItem(device.gameObject);
+        OptionItems(controls, "Items", null, new Vector3(400f, -200f, 0f));
+        OptionItems(controls, "InputBindings", tabs, new Vector3(400f, -400f, 0f));
         OptionItems(Screen(root, options, "OPTIONS_GRAPHICS", typeof(GraphicsOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_SOUND", typeof(SoundOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel)));
@@ -309,11 +322,12 @@ public static class MenuScreens
     /// The list of an options tab: each row shows the option's name and, by the option's kind, a left/right chooser, a dotted
     /// slider or a dropdown; left/right on the selected control change the value.
     /// </summary>
-    static void OptionItems(GameObject screen, string property = "Items", NavigableStateToggleGroup tabs = null)
+    static void OptionItems(GameObject screen, string property = "Items", NavigableStateToggleGroup tabs = null, Vector3? at = null)
     {
         GameObject item = Collection(screen, property, property, null, "Name");
-        // Under the tabs, so that down moves from them to the rows' controls (the row itself takes no focus).
-        item.transform.parent.localPosition = new Vector3(0f, -100f, 0f);
+        // Under the tabs, rows one under the other, so that down moves from them through the rows' controls (the row itself takes no focus).
+        item.transform.parent.localPosition = at ?? new Vector3(0f, -100f, 0f);
+        item.transform.parent.gameObject.AddComponent<VerticalLayoutGroup>();
         item.GetComponent<Button>().navigation = new Navigation();
         var kinds = Bind<GenericOptionsItemBinding>(item, "{\"_bindingProperty\":\"" + property + ".<object>\"}");
         // An input's binding listens for the next key or button on submit, the tabs held still meanwhile.

@@ -137,6 +137,10 @@ public static class StartScenes
         resolution.CountdownSeconds = 15f;
         data.Add(resolution);
         PopupButtons(generic, "confirm", "Confirm", "cancel", "Cancel");
+        // It takes the focus while shown, so its keys don't also reach the screen beneath (the focus goes back there after it).
+        var focus = new GameObject("Focus", typeof(RectTransform), typeof(UnityEngine.UI.Button));
+        focus.transform.SetParent(generic.transform, false);
+        focus.AddComponent<ButtonStartsSelected>();
 
         var unlock = View(root, UILayers.OptionsUnlocksDefeat, "UNLOCK_POPUP");
         data = unlock.AddComponent<PopupUnlockEvent>().PopupData;

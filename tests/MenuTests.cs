@@ -51,7 +51,7 @@ public class MenuTests : IDisposable
     void NoExceptions() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions.Distinct()));
 
     /// <summary>Title, a key for the player count screen, one player (its button's submit): the mode menu.</summary>
-    static ModeSelectionViewModel ToModeMenu()
+    internal static ModeSelectionViewModel ToModeMenu()
     {
         Chain.ToTitle();
         Tap(KeyCode.Return);
@@ -84,7 +84,7 @@ public class MenuTests : IDisposable
         Chain.Frames(3);
     }
 
-    static void Tap(KeyCode key)
+    internal static void Tap(KeyCode key)
     {
         Keys.Press(key);
         PlayerLoop.Frame();
@@ -215,6 +215,14 @@ public class MenuTests : IDisposable
         Assert.True(Chain.Run(() => Chain.TopState == "ENDURANCE_SELECTION", 30));
         var lengths = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         Assert.Equal(SingletonResourceScriptableObject<EnduranceConfigData>.Instance.EndurancesData.Select(e => LocalizationManager.GetDifficultyName(e.Difficulty)), lengths);
+        // One under the other: down walks them, up comes back.
+        var items = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Button>().Select(b => b.gameObject).ToArray();
+        Assert.True(Chain.Run(() => EventSystem.current.currentSelectedGameObject == items[0], 30));
+        foreach (var item in items.Skip(1).Concat(items.Reverse().Skip(1)))
+        {
+            Tap(item.transform.GetSiblingIndex() > EventSystem.current.currentSelectedGameObject.transform.GetSiblingIndex() ? KeyCode.DownArrow : KeyCode.UpArrow);
+            Assert.Same(item, EventSystem.current.currentSelectedGameObject);
+        }
 
         Submit(GameObject.Find("ENDURANCE_SELECTION/Endurances/Item(Clone)"));
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;

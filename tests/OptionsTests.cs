@@ -123,4 +123,67 @@ public class OptionsTests : System.IDisposable
         Assert.True(AllCars());
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");
     }
+
+    static GameObject Focus => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+
+    /// <summary>The focused control of each row of a shown list, in order.</summary>
+    static GameObject[] Rows(string list) => GameObject.Find(list).GetComponentsInChildren<UnityEngine.UI.Selectable>().Where(s => s.navigation.mode != UnityEngine.UI.Navigation.Mode.None).Select(s => s.gameObject).ToArray();
+
+    [Fact]
+    public void OptionsOpenOnTheTabs_DownWalksEachTabsRows_TheHiddenExtrasAreSkipped_AndTheResolutionPopupTakesReturn()
+    {
+        using var logged = new Logged();
+        MenuTests.ToModeMenu();
+        logged.Clear();
+        while (Focus.name != "Options") MenuTests.Tap(KeyCode.DownArrow);
+        MenuTests.Tap(KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("OPTIONS_GENERAL", Play.TopState);
+        var tabs = GameObject.Find("OPTIONS/Tabs");
+        Assert.Same(tabs, Focus);
+
+        foreach (string tab in new[] { "GENERAL", "GRAPHICS", "SOUND" })
+        {
+            if (tab != "GENERAL")
+                MenuTests.Tap(KeyCode.PageDown);
+            if (tab == "GRAPHICS")
+                MenuTests.Tap(KeyCode.PageDown); // past the controls
+            Chain.Frames(5);
+            Assert.Equal("OPTIONS_" + tab, Play.TopState);
+            var rows = Rows("OPTIONS_" + tab + "/Items");
+            Assert.True(rows.Length > 1);
+            foreach (var row in rows)
+            {
+                MenuTests.Tap(KeyCode.DownArrow);
+                Assert.Same(row, Focus);
+            }
+            foreach (var row in rows)
+                MenuTests.Tap(KeyCode.UpArrow);
+            Assert.Same(tabs, Focus);
+        }
+        // No extras seen yet: the next tab after sound is the first again.
+        MenuTests.Tap(KeyCode.PageDown);
+        Chain.Frames(5);
+        Assert.Equal("OPTIONS_GENERAL", Play.TopState);
+
+        // A resolution picked from the graphics tab's list asks to be kept: Return on its popup keeps it and opens no list again.
+        MenuTests.Tap(KeyCode.PageDown);
+        MenuTests.Tap(KeyCode.PageDown);
+        MenuTests.Tap(KeyCode.DownArrow);
+        var resolution = Focus;
+        int width = Screen.width;
+        MenuTests.Tap(KeyCode.Return);
+        MenuTests.Tap(KeyCode.UpArrow);
+        MenuTests.Tap(KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("POPUP_GENERIC", Play.TopState);
+        Assert.NotEqual(width, Screen.width);
+        MenuTests.Tap(KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("OPTIONS_GRAPHICS", Play.TopState);
+        Assert.Equal(0, resolution.transform.childCount);
+        Assert.NotEqual(width, Screen.width);
+        Assert.Same(resolution, Focus);
+        logged.AssertNoException();
+    }
 }

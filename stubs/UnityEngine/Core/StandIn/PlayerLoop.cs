@@ -111,6 +111,7 @@ namespace UnityEngine.StandIn
                 Animator.UpdateGraphs();
                 Animation.SendEvents();
                 Each(m => m.LateUpdate);
+                UI.LayoutGroup.LayoutAll();
                 Render();
                 Resume(true);
                 ProcessDestroys();

@@ -223,17 +223,52 @@ namespace UnityEngine.UI
         public virtual float preferredHeight { get; set; } = -1f;
     }
 
+    /// <summary>The enabled groups lay out their children at the canvas update (the player loop's, before the cameras render).</summary>
     public abstract class LayoutGroup : UIBehaviour
     {
+        private static readonly List<LayoutGroup> s_Enabled = new List<LayoutGroup>();
+
+        protected override void OnEnable() { base.OnEnable(); s_Enabled.Add(this); }
+        protected override void OnDisable() { s_Enabled.Remove(this); base.OnDisable(); }
+
+        internal static void LayoutAll()
+        {
+            foreach (var group in s_Enabled.ToArray()) if (group != null) group.Layout();
+        }
+
+        protected abstract void Layout();
     }
 
+    /// <summary>Active children one after the other from the upper left, each by its size (a LayoutElement's preferred size first), spacing between.</summary>
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup
     {
         public float spacing { get; set; }
+
+        protected void Layout(bool vertical)
+        {
+            var parent = transform as RectTransform;
+            if (parent == null) return;
+            Rect area = parent.rect;
+            float at = 0f;
+            for (int i = 0; i < transform.childCount; i++)
+            {
+                var child = transform.GetChild(i) as RectTransform;
+                if (child == null || !child.gameObject.activeSelf) continue;
+                var element = child.GetComponent<LayoutElement>();
+                if (element != null && element.ignoreLayout) continue;
+                Rect r = child.rect;
+                float preferred = element == null ? -1f : vertical ? element.preferredHeight : element.preferredWidth;
+                float size = preferred >= 0f ? preferred : vertical ? r.height : r.width;
+                child.localPosition = vertical
+                    ? new Vector3(area.x - r.x, area.y + area.height - at - r.y - r.height, child.localPosition.z)
+                    : new Vector3(area.x + at - r.x, area.y + area.height - r.y - r.height, child.localPosition.z);
+                at += size + spacing;
+            }
+        }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
+    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override void Layout() { Layout(false); } }
+    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { protected override void Layout() { Layout(true); } }
 
     /// <summary>Sizes its RectTransform to the preferred or minimum size of the object's layout elements (LayoutElement first, then Text, then Image).</summary>
     public class ContentSizeFitter : UIBehaviour
