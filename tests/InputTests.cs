@@ -214,4 +214,60 @@ public class InputTests : System.IDisposable
         Assert.Equal(1f, SteeringWhileHeld(1, KeyCode.RightArrow));
         Assert.Equal(0f, SteeringWhileHeld(0, KeyCode.RightArrow));
     }
+
+    [Fact]
+    public void TheControlsTabWalksItsPlayersAndRows_TheSecondPlayersControlsShow_AndTheirDeviceIsReassigned()
+    {
+        using var logged = new Logged();
+        MenuTests.ToModeMenu();
+        var platform = (PcInputPlatform)InputHandler.Instance.Platform;
+        var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
+        var other = new InputDevice("Other pad", InputDeviceStyle.XboxOne);
+        InputManager.AttachDevice(pad);
+        InputManager.AttachDevice(other);
+        var second = platform.CreateNewUser();
+        platform.LogInUser(second, pad);
+        logged.Clear();
+        OptionsTests.OpenOptions();
+        MenuTests.Tap(KeyCode.PageDown);
+        Assert.Equal("OPTIONS_CONTROLS", Play.TopState);
+
+        // Down walks the players; Return on each shows theirs.
+        var entries = OptionsTests.Rows("OPTIONS_CONTROLS/Players");
+        Assert.Equal(2, entries.Length);
+        MenuTests.Tap(KeyCode.DownArrow);
+        Assert.Same(entries[0], OptionsTests.Focus);
+        MenuTests.Tap(KeyCode.Return);
+        Assert.Same(platform.DefaultUser, ControlsOptionsViewModel.Instance.CurrentPlayer.Value.User);
+        MenuTests.Tap(KeyCode.DownArrow);
+        Assert.Same(entries[1], OptionsTests.Focus);
+        MenuTests.Tap(KeyCode.Return);
+        Assert.Same(second, ControlsOptionsViewModel.Instance.CurrentPlayer.Value.User);
+
+        // Beside them the device row, then down through the player's options and bindings.
+        MenuTests.Tap(KeyCode.RightArrow);
+        MenuTests.Tap(KeyCode.UpArrow);
+        var device = GameObject.Find("OPTIONS_CONTROLS/Device");
+        Assert.Same(device, OptionsTests.Focus);
+        var rows = OptionsTests.Rows("OPTIONS_CONTROLS/Items").Concat(OptionsTests.Rows("OPTIONS_CONTROLS/InputBindings")).ToArray();
+        Assert.Equal(1 + ControlsOptionsViewModel.Instance.InputBindings.Value.Count, rows.Length);
+        foreach (var row in rows)
+        {
+            MenuTests.Tap(KeyCode.DownArrow);
+            Assert.Same(row, OptionsTests.Focus);
+        }
+        foreach (var row in rows)
+            MenuTests.Tap(KeyCode.UpArrow);
+        Assert.Same(device, OptionsTests.Focus);
+
+        // Return on the device row listens: the next device pressed becomes the player's.
+        MenuTests.Tap(KeyCode.Return);
+        other.SetControl(InputControlType.Action1, 1f);
+        Frames(2);
+        other.SetControl(InputControlType.Action1, 0f);
+        Frames(2);
+        Assert.Same(other, second.CurrentDevice);
+        Assert.EndsWith("Other pad", entries[1].GetComponentInChildren<Text>().text);
+        logged.AssertNoException();
+    }
 }

@@ -124,10 +124,19 @@ public class OptionsTests : System.IDisposable
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");
     }
 
-    static GameObject Focus => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+    internal static GameObject Focus => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
 
     /// <summary>The focused control of each row of a shown list, in order.</summary>
-    static GameObject[] Rows(string list) => GameObject.Find(list).GetComponentsInChildren<UnityEngine.UI.Selectable>().Where(s => s.navigation.mode != UnityEngine.UI.Navigation.Mode.None).Select(s => s.gameObject).ToArray();
+    internal static GameObject[] Rows(string list) => GameObject.Find(list).GetComponentsInChildren<UnityEngine.UI.Selectable>().Where(s => s.navigation.mode != UnityEngine.UI.Navigation.Mode.None).Select(s => s.gameObject).ToArray();
+
+    /// <summary>From the mode menu: down to its Options button, Return.</summary>
+    internal static void OpenOptions()
+    {
+        while (Focus.name != "Options") MenuTests.Tap(KeyCode.DownArrow);
+        MenuTests.Tap(KeyCode.Return);
+        Chain.Frames(30);
+        Assert.Equal("OPTIONS_GENERAL", Play.TopState);
+    }
 
     [Fact]
     public void OptionsOpenOnTheTabs_DownWalksEachTabsRows_TheHiddenExtrasAreSkipped_AndTheResolutionPopupTakesReturn()
@@ -135,10 +144,7 @@ public class OptionsTests : System.IDisposable
         using var logged = new Logged();
         MenuTests.ToModeMenu();
         logged.Clear();
-        while (Focus.name != "Options") MenuTests.Tap(KeyCode.DownArrow);
-        MenuTests.Tap(KeyCode.Return);
-        Chain.Frames(30);
-        Assert.Equal("OPTIONS_GENERAL", Play.TopState);
+        OpenOptions();
         var tabs = GameObject.Find("OPTIONS/Tabs");
         Assert.Same(tabs, Focus);
 
