@@ -81,17 +81,19 @@ public static class MapScenes
             cupPlacement.CupDataList.Add(new CupPlacementManager.CupData { ItemId = cup.ItemId, Parent = RaceScene.Child(container, "cup").transform });
             cups.CupDataList.Add(new CupSelectorController.CupData { ContainerGameObject = container });
             planet.GetComponent<GlobeArrowData>().Cups.Add(container);
-            var cupCities = new CityPlacementManager.CupCities { Name = cup.ItemId };
-            foreach (string city in cup.CityIds)
-            {
-                cupCities.CityList.Add(new CityPlacementManager.CityData { Parent = RaceScene.Child(container, "cities/" + city).transform });
-                RaceScene.Child(container, "cities/" + city + "/angle", typeof(GlobeCupAngle));
-            }
-            cityPlacement.CampaignCitiesList.Add(cupCities);
+            cityPlacement.CampaignCitiesList.Add(Cities(container, "cities", cup));
             cities.CityParents.Add(container.transform);
         }
-        // The selectors take input only on their own states: the cup selector on the globe, the city selector inside a cup.
-        foreach (var selector in new[] { new { State = "CAMPAIGN", Object = cups.gameObject }, new { State = "CAMPAIGN_CUP", Object = cities.gameObject } })
+        // The rookie season's cities, in the same cups under "cities_rookie".
+        foreach (Cup cup in ((RookieExtraCampaignData)ExtraCampaign.RookieModeCampaign.Data).CampaignCups)
+            cityPlacement.RookieModeCitiesList.Add(Cities(planet.transform.Find("cups/" + cup.ItemId).gameObject, "cities_rookie", cup));
+        // The d-pad moves to the cup before or after (left or up, right or down), in the globe's order.
+        for (int i = 0; i < cups.CupDataList.Count; i++)
+            Arrows(cups.CupDataList[i].ContainerGameObject.GetComponent<GlobeCupAngle>(), cups.CupDataList, data => data.ContainerGameObject.transform, i);
+        // The selectors take input only on their own states (the World Tour's and the rookie season's): the cup selector on the globe,
+        // the city selector inside a cup.
+        foreach (var selector in new[] { new { State = "CAMPAIGN", Object = cups.gameObject }, new { State = "CAMPAIGN_CUP", Object = cities.gameObject },
+            new { State = "ROOKIE_CAMPAIGN", Object = cups.gameObject }, new { State = "ROOKIE_CAMPAIGN_CUP", Object = cities.gameObject } })
         {
             selector.Object.SetActive(false);
             var switcher = planet.AddComponent<CupInteractionSwitcher>();
@@ -105,10 +107,32 @@ public static class MapScenes
         planet.AddComponent<WorldAnimationViewModel>();
 
         GameObject legends = RaceScene.Child(planet, "Legends", typeof(ScreenMappedActionsRoot));
-        legends.AddComponent<ViewConfiguration>().ShowOnStateList.AddRange(new[] { "CAMPAIGN", "CAMPAIGN_CUP" });
+        legends.AddComponent<ViewConfiguration>().ShowOnStateList.AddRange(new[] { "CAMPAIGN", "CAMPAIGN_CUP", "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP" });
         foreach (string[] command in new[] { new[] { "select", "Select" }, new[] { "back", "Back" } })
             JsonUtility.FromJsonOverwrite("{\"_methodName\": \"" + command[1] + "\", \"KeyDisplayCommand\": \"" + command[0] + "\"}",
                 RaceScene.Child(legends, command[0]).AddComponent<ScreenMappedAction>());
+    }
+
+    /// <summary>A cup's city slots under the named node (each with its d-pad angle to the city before or after), as the placement lists them.</summary>
+    static CityPlacementManager.CupCities Cities(GameObject container, string node, Cup cup)
+    {
+        var cupCities = new CityPlacementManager.CupCities { Name = cup.ItemId };
+        foreach (string city in cup.CityIds)
+            cupCities.CityList.Add(new CityPlacementManager.CityData { Parent = RaceScene.Child(container, node + "/" + city).transform });
+        for (int i = 0; i < cupCities.CityList.Count; i++)
+            Arrows(RaceScene.Child(cupCities.CityList[i].Parent.gameObject, "angle", typeof(GlobeCupAngle)).GetComponent<GlobeCupAngle>(), cupCities.CityList, data => data.Parent, i);
+        return cupCities;
+    }
+
+    static void Arrows<T>(GlobeCupAngle angle, List<T> list, System.Func<T, Transform> target, int i)
+    {
+        angle.DPadTargets = new GlobeCupAngle.DPadTarget
+        {
+            Left = i > 0 ? target(list[i - 1]) : null,
+            Up = i > 0 ? target(list[i - 1]) : null,
+            Right = i + 1 < list.Count ? target(list[i + 1]) : null,
+            Down = i + 1 < list.Count ? target(list[i + 1]) : null,
+        };
     }
 
     /// <summary>The stage the car selection views film the cars on: the environment that shows the picked track's sky behind them.</summary>

@@ -151,8 +151,9 @@ public class InputTests : System.IDisposable
     {
         StartGame();
         Tap(KeyCode.D);
-        UIStateManager.ChangeState("OPTIONS_CONTROLS");
+        UIStateManager.ShowOptions();
         Frames(2);
+        Tap(KeyCode.PageDown); // the controls tab
         var controls = ControlsOptionsViewModel.Instance;
         Assert.Single(controls.Players.Value).SelectPlayer();
         Frames(2);
@@ -180,11 +181,13 @@ public class InputTests : System.IDisposable
     public void APadPlayersRumbleChoiceIsKeptInTheirProfile()
     {
         var platform = StartGame();
+        Tap(KeyCode.D);
         var pad = new InputDevice("Pad", InputDeviceStyle.XboxOne);
         InputManager.AttachDevice(pad);
         platform.LogInUser(platform.CreateNewUser(), pad);
-        UIStateManager.ChangeState("OPTIONS_CONTROLS");
+        UIStateManager.ShowOptions();
         Frames(2);
+        Tap(KeyCode.PageDown); // the first player's key: the controls tab
         var controls = ControlsOptionsViewModel.Instance;
         var padPlayer = controls.Players.Value[1];
         padPlayer.SelectPlayer();
@@ -268,6 +271,10 @@ public class InputTests : System.IDisposable
         Frames(2);
         Assert.Same(other, second.CurrentDevice);
         Assert.EndsWith("Other pad", entries[1].GetComponentInChildren<Text>().text);
+        // Back leaves the player's controls (saving them), back again closes the options.
+        MenuTests.Tap(KeyCode.Escape);
+        MenuTests.Tap(KeyCode.Escape);
+        Assert.Equal("MODE_SELECTION", Play.TopState);
         logged.AssertNoException();
     }
 }

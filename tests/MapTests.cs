@@ -111,6 +111,62 @@ public class MapTests : IDisposable
         _logged.AssertNoException();
     }
 
+    [Fact]
+    public void ArrowsMoveTheCupsAndCitiesOfBothGlobes_AndReturnPicksARookieRace()
+    {
+        var rookie = new Steamworks.AppId_t(1174880);
+        Steamworks.SteamApps.StandInSetDlcOwned(rookie, true);
+        try
+        {
+            foreach (string globe in new[] { "CAMPAIGN", "ROOKIE_CAMPAIGN" })
+            {
+                MenuTests.ToModeMenu();
+                Play.Until(() => StaticData.HasLoadedMainScenes && GlobeState.Instance != null && GlobeState.Instance.Alive);
+                _logged.Clear();
+                // From the mode menu's World Tour to the picker, then the World Tour or (right) the rookie season.
+                Key(KeyCode.Return);
+                Play.Until(() => Play.TopState == "CAMPAIGN_SELECTION");
+                Play.Frames(30);
+                if (globe == "ROOKIE_CAMPAIGN")
+                    Key(KeyCode.RightArrow);
+                // A profile that has seen the reveals of what it holds, its cars too.
+                var profile = UserProfilePersistence.Instance.UserProfile;
+                foreach (var item in profile.Cups.Cast<PlayerItem>().Concat(profile.TournamentCups).Concat(profile.Endurances).Concat(profile.Cars))
+                {
+                    item.SetUnlockAnimationAsSeen();
+                    item.SetUnlockNotificationAsSeen();
+                }
+                Key(KeyCode.Return);
+                Play.Until(() => Play.TopState == globe);
+                Play.Frames(60);
+                var cups = GlobeState.Instance.CupController;
+                Key(KeyCode.RightArrow);
+                Assert.Equal(1, cups.CurrentCupIndex);
+                Key(KeyCode.LeftArrow);
+                Assert.Equal(0, cups.CurrentCupIndex);
+
+                // Into the first cup: the arrows move between its cities (the rookie season's its own).
+                Key(KeyCode.Return);
+                Play.Until(() => Play.TopState == globe + "_CUP");
+                Play.Frames(30);
+                string City() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name;
+                string[] cities = globe == "CAMPAIGN" ? new[] { "01_san_francisco", "02_sequoia_national_park" } : new[] { "rookie_san_francisco", "rookie_san_francisco_02" };
+                Assert.Equal(cities[0], City());
+                Key(KeyCode.RightArrow);
+                Assert.Equal(cities[1], City());
+                Key(KeyCode.LeftArrow);
+                Assert.Equal(cities[0], City());
+                _logged.AssertNoException();
+            }
+            // A rookie city holds one race: Return on it picks the race and goes on to the car.
+            Key(KeyCode.Return);
+            Play.Until(() => Play.TopState == "CAR_SELECTION");
+            Assert.Equal("san_francisco_01", ExtraCampaignGameModeData.GetInstance().SelectedLiveTrialRace.RaceItemId);
+            _logged.AssertNoException();
+        }
+        finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
+    }
+
     static void Key(KeyCode key)
     {
         UnityEngine.StandIn.Keys.Press(key);

@@ -344,7 +344,8 @@ public class MenuTests : IDisposable
         Submit(GameObject.Find("OPTIONS/Credits"));
         Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
         Legend("back");
-        Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+        // Back on the tab it was left from: the tabs take the focus again and show their tab.
+        Assert.True(UIStateManager.IsStateActive("OPTIONS_SOUND"));
         Legend("back");
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         Assert.Equal("MODE_SELECTION", Chain.TopState);
