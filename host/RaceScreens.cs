@@ -142,9 +142,11 @@ public static class RaceScreens
         controller.ScoreTotalViewModel = total;
         controller.ViewModelContainer = Child(screen, "players", typeof(RectTransform), typeof(HorizontalLayoutGroup)).transform;
         controller.LayoutGroup = controller.ViewModelContainer.GetComponent<HorizontalLayoutGroup>();
-        controller.Template = Child(controller.ViewModelContainer.gameObject, "player", typeof(RectTransform)).AddComponent<RewardsMultiplayerViewModel>();
+        // The row template, its width laid out by the row's LayoutElement; hidden, its copies are the players' rows.
+        controller.Template = Child(controller.ViewModelContainer.gameObject, "player", typeof(RectTransform), typeof(LayoutElement)).AddComponent<RewardsMultiplayerViewModel>();
         foreach (string trophy in new[] { "trophy_1st", "trophy_2nd", "trophy_3rd" })
             controller.Template.TrophyList.Add(Child(controller.Template.gameObject, trophy).transform);
+        controller.Template.gameObject.SetActive(false);
     }
 
     /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel.</summary>

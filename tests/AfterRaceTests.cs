@@ -112,6 +112,7 @@ public class AfterRaceTests : System.IDisposable
             Press(KeyCode.Return);
             Play.Until(() => Play.TopState == "CAMPAIGN", 60);
             LoadWorldTourRace("san_francisco_01");
+            Play.Frames(600); System.Console.WriteLine("DBG " + Play.TopState + " " + string.Join(",", StaticData.GameModeData.PlayerCars));
             Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
             Play.Finish(1);
             // The results board's next, then on the score screen any key past its tutorial and Return once it may leave.
@@ -171,5 +172,38 @@ public class AfterRaceTests : System.IDisposable
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Null(RRApplication.Instance);
+    }
+
+    [Fact]
+    public void AThreePlayerRaceFinished_ItsScoreScreenShowsARowPerPlayer()
+    {
+        Play.LaunchToMenu();
+        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
+        // Two players more, each on a pad of their own.
+        var pads = new[] { new InControl.InputDevice("Pad 2", InControl.InputDeviceStyle.XboxOne), new InControl.InputDevice("Pad 3", InControl.InputDeviceStyle.XboxOne) };
+        foreach (var pad in pads)
+            InControl.InputManager.AttachDevice(pad);
+        foreach (var pad in pads)
+            platform.LogInUser(platform.CreateNewUser(), pad);
+        var exceptions = Play.Exceptions(() =>
+        {
+            StaticData.StartGameMode(EGameMode.Campaign);
+            for (int i = 0; i < 3; i++) StaticData.GameModeData.PlayerCars[i] = new[] { "cruiser", "bliss", "infinity" }[i];
+            StaticData.LastSelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+            LoadingManager.Instance.CacheTrack("san_francisco_01");
+            LoadingManager.Instance.LoadCachedTrack();
+            Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
+            Play.Finish(1);
+            // The results board's next (Return), on to the players' scores.
+            Play.Frames(120);
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "REWARDS_SCORE_MULTIPLAYER");
+            Play.Frames(60);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        var rows = GameObject.Find("REWARDS_SCORE_MULTIPLAYER/players").GetComponentsInChildren<RewardsMultiplayerViewModel>();
+        Assert.Equal(new[] { "Player", "PLAYER 2", "PLAYER 3" }, rows.Select(row => row.PlayerName.Value));
+        // Side by side, by the width the screen gives three rows.
+        Assert.True(rows[0].transform.localPosition.x < rows[1].transform.localPosition.x && rows[1].transform.localPosition.x < rows[2].transform.localPosition.x);
     }
 }
