@@ -96,6 +96,7 @@ public static class StartScenes
             Legends(legends, state, "confirm");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
+        new GameObject("TakeScreenshot").AddComponent<TakeScreenshot>(); // F9 writes a picture of the screen
         var content = new GameObject("ContentUpdater");
         content.SetActive(false);
         var updater = content.AddComponent<ContentUpdater>();

@@ -122,6 +122,55 @@ public class LiveTrialsTests : System.IDisposable
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
     }
 
+    [Fact]
+    public void F9WritesAPicture_ACarRevealFindsTheCarsLights_AndARetroLiveTrialsRaceSwitchesTheRaceCamerasEffect()
+    {
+        using var web = Cdn();
+        var warnings = new System.Collections.Generic.List<string>();
+        Application.LogCallback onWarning = (message, stack, type) => { if (type == LogType.Warning) warnings.Add(message); };
+        var exceptions = Play.Exceptions(() =>
+        {
+            Play.LaunchToMenu();
+            Application.logMessageReceived += onWarning;
+            // F9: a picture of the screen, named after the ones already there.
+            var before = System.IO.Directory.GetFiles(".", "screenshot*.png");
+            Tap(KeyCode.F9);
+            var pictures = System.IO.Directory.GetFiles(".", "screenshot*.png").Except(before).ToArray();
+            foreach (var picture in pictures) System.IO.File.Delete(picture);
+            Assert.Single(pictures);
+
+            // A car won is revealed over the map with its front lights off.
+            foreach (var item in UserProfilePersistence.Instance.UserProfile.Cars) item.SetUnlockAnimationAsSeen();
+            PlayerItemValidator.GiveCar("bliss");
+            StaticData.SelectGameMode(EGameMode.Campaign);
+            StaticData.StartSelectedGameMode();
+            Branevia.HorizonChase.NewUI.UIStateManager.ChangeState("CAMPAIGN");
+            Play.Until(() => Branevia.HorizonChase.NewUI.UIStateManager.IsStateActive("UNLOCK_CAR"), 900);
+            Play.Frames(30);
+            Application.logMessageReceived -= onWarning;
+            Assert.False(CarModelDataList.Instance.GetNamedModel("bliss").ModelPrefab.transform.Find("root/sub_root/lights").GetComponent<MeshRenderer>().enabled);
+            // Closed as its legend's key closes it (not on the host's legend lists yet).
+            Branevia.UI.Base.UIManager.Instance.DisableLayer(Branevia.HorizonChase.NewUI.UILayers.OptionsUnlocksDefeat);
+
+            // The season's first race is retro: loaded, its camera shows the effect.
+            Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
+            StaticData.StartGameMode(EGameMode.LiveTrials);
+            var mode = (LiveTrialsGameModeData)StaticData.GameModeData;
+            Play.Frames(1);
+            mode.CurrentRaceIndex = 0;
+            mode.PlayerCars[0] = "cruiser";
+            mode.LoadNextRace();
+            Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+        });
+        Application.logMessageReceived -= onWarning;
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions.Distinct()));
+        Assert.DoesNotContain(warnings, w => w.Contains("FrontLight"));
+        Assert.Equal("san_francisco_01", StaticData.Race.ItemId);
+        var race = Object.FindObjectsOfType<CameraPostProcessController>().Single();
+        Assert.True(race.RetroModePostProcess.enabled);
+        Assert.True(race.RetroModeCamera.activeSelf);
+    }
+
     static void Tap(KeyCode key)
     {
         UnityEngine.StandIn.Keys.Press(key);
