@@ -74,12 +74,7 @@ public class LiveTrialsTests : System.IDisposable
         Assert.True(UserProfilePersistence.Instance.HasLiveTrialsRaceUnlocked("san_francisco_01"));
         Assert.False(UserProfilePersistence.Instance.HasLiveTrialsRaceUnlocked("kilauea_02"));
 
-        StaticData.StartGameMode(EGameMode.LiveTrials);
-        var mode = (LiveTrialsGameModeData)StaticData.GameModeData;
-        Play.Frames(1);
-        mode.CurrentRaceIndex = 1;
-        mode.PlayerCars[0] = "cruiser";
-        mode.LoadNextRace();
+        LoadRace(1);
         Assert.True(LocalWeb.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Initialized));
         Assert.Equal("kilauea_02", StaticData.Race.ItemId);
         RaceData race = RRApplication.Instance.RaceDataManager.Data;
@@ -154,12 +149,7 @@ public class LiveTrialsTests : System.IDisposable
 
             // The season's first race is retro: loaded, its camera shows the effect.
             Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
-            StaticData.StartGameMode(EGameMode.LiveTrials);
-            var mode = (LiveTrialsGameModeData)StaticData.GameModeData;
-            Play.Frames(1);
-            mode.CurrentRaceIndex = 0;
-            mode.PlayerCars[0] = "cruiser";
-            mode.LoadNextRace();
+            LoadRace(0);
             Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
         });
         Application.logMessageReceived -= onWarning;
@@ -169,6 +159,17 @@ public class LiveTrialsTests : System.IDisposable
         var race = Object.FindObjectsOfType<CameraPostProcessController>().Single();
         Assert.True(race.RetroModePostProcess.enabled);
         Assert.True(race.RetroModeCamera.activeSelf);
+    }
+
+    /// <summary>The season's race at the index, with the cruiser, loaded as the mode loads its next race.</summary>
+    static void LoadRace(int index)
+    {
+        StaticData.StartGameMode(EGameMode.LiveTrials);
+        var mode = (LiveTrialsGameModeData)StaticData.GameModeData;
+        Play.Frames(1);
+        mode.CurrentRaceIndex = index;
+        mode.PlayerCars[0] = "cruiser";
+        mode.LoadNextRace();
     }
 
     static void Tap(KeyCode key)
