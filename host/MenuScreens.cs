@@ -56,6 +56,12 @@ public static class MenuScreens
             GameObject button = Button(modes, mode, "StartGameMode", "Select" + mode);
             Bind<SelectBinding>(button, "{\"_methodName\":\"UICanvasViewModel.Set" + (mode == "WorldTour" ? "Campaign" : mode) + "\"}");
             Bind<SetFocusBinding>(button, "{\"_bindingProperty\":\"Focus" + mode + "\"}");
+            if (mode == "LiveTrials")
+            {
+                // Shown as the menu says; the pad's bumpers and triggers held together hide or show it again.
+                Bind<Branevia.UI.MVVM.Bindings.GameObject.ActiveBinding>(button, "{\"_bindingProperty\":\"ShowLiveTrials\"}");
+                new GameObject("LiveTrialsHide").AddComponent<LiveTrialsHide>().LiveTrialButton = button;
+            }
         }
         GameObject optionsButton = Button(modes, "Options", "ShowOptions", "UICanvasViewModel.SetOptionsDescription");
         Bind<SetFocusBinding>(optionsButton, "{\"_bindingProperty\":\"FocusOptions\"}");

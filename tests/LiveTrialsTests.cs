@@ -118,7 +118,7 @@ public class LiveTrialsTests : System.IDisposable
     }
 
     [Fact]
-    public void F9WritesAPicture_ACarRevealFindsTheCarsLights_AndARetroLiveTrialsRaceSwitchesTheRaceCamerasEffect()
+    public void APadChordHidesLiveTrials_F9WritesAPicture_ACarRevealFindsTheCarsLights_AndARetroLiveTrialsRaceSwitchesTheRaceCamerasEffect()
     {
         using var web = Cdn();
         var warnings = new System.Collections.Generic.List<string>();
@@ -127,6 +127,20 @@ public class LiveTrialsTests : System.IDisposable
         {
             Play.LaunchToMenu();
             Application.logMessageReceived += onWarning;
+            // One player: on the mode menu a pad's bumpers and triggers held together hide Live Trials.
+            Tap(KeyCode.Return);
+            Play.Until(() => Chain.TopState == "MODE_SELECTION");
+            var liveTrials = GameObject.Find("MODE_SELECTION/LiveTrials");
+            Assert.True(liveTrials.activeSelf);
+            var pad = new InControl.InputDevice("Pad", InControl.InputDeviceStyle.XboxOne);
+            InControl.InputManager.AttachDevice(pad);
+            var chord = new[] { InControl.InputControlType.LeftBumper, InControl.InputControlType.RightBumper, InControl.InputControlType.LeftTrigger, InControl.InputControlType.RightTrigger };
+            foreach (var control in chord) pad.SetControl(control, 1f);
+            Play.Frames(2);
+            foreach (var control in chord) pad.SetControl(control, 0f);
+            Play.Frames(2);
+            Assert.False(liveTrials.activeSelf);
+
             // F9: a picture of the screen, named after the ones already there.
             var before = System.IO.Directory.GetFiles(".", "screenshot*.png");
             Tap(KeyCode.F9);
