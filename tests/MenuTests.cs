@@ -93,7 +93,7 @@ public class MenuTests : IDisposable
     }
 
     /// <summary>Keys as a player presses them, each once keys are taken again; a state name waits for that screen and its focus.</summary>
-    static void Walk(params object[] steps)
+    internal static void Walk(params object[] steps)
     {
         foreach (object step in steps)
         {
@@ -108,7 +108,7 @@ public class MenuTests : IDisposable
         }
     }
 
-    static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+    internal static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
     [Fact]
     public void WorldTourOpensTheCampaignPicker_ArrowsMoveOverTheLockedAddOns_AndBackReturns()
@@ -153,6 +153,44 @@ public class MenuTests : IDisposable
             NoExceptions();
         }
         finally { SteamApps.StandInSetDlcOwned(summer, false); }
+    }
+
+    [Fact]
+    public void OwnedAddOnRacesAreRacedWithTheCarTheirDataAllows_AndNoOther()
+    {
+        var owned = new[] { new AppId_t(1137940), new AppId_t(1174880) };
+        foreach (var dlc in owned) SteamApps.StandInSetDlcOwned(dlc, true);
+        try
+        {
+            using var web = new LocalWeb();
+            // Rookie Series: a city picked on its globe opens car selection for the city's race (CityViewModel.OnToggleRookieModeCity).
+            Play.LaunchToMenu();
+            Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow, KeyCode.Return, "ROOKIE_CAMPAIGN");
+            Branevia.UI.MVVM.SingletonViewModel<ExtraCampaignViewModel>.Instance.SetCurrentRace(3, false);
+            UIStateManager.ChangeState("CAR_SELECTION");
+            RaceWith("rookie", "los_angeles_01");
+
+            // Summer Vibes: Return on its strip opens car selection for the race selected.
+            Play.LaunchToMenu();
+            Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow, KeyCode.RightArrow, KeyCode.Return, "EXTRA_CAMPAIGN", KeyCode.Return);
+            RaceWith("summer", "san_francisco_02");
+            NoExceptions();
+        }
+        finally { foreach (var dlc in owned) SteamApps.StandInSetDlcOwned(dlc, false); }
+    }
+
+    /// <summary>The campaign's car is the one offered: the arrows find no other, and Return races the race with it.</summary>
+    static void RaceWith(string car, string race)
+    {
+        Walk("CAR_SELECTION");
+        foreach (var key in new[] { KeyCode.RightArrow, KeyCode.LeftArrow, KeyCode.LeftArrow })
+        {
+            Walk(key);
+            Assert.Equal(car, StaticData.GameModeData.PlayerCars[0]);
+        }
+        Walk(KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900));
+        Assert.Equal((race, car), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, StaticData.GameModeData.PlayerCars[0]));
     }
 
     [Fact]
@@ -208,6 +246,31 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
+    public void KeysAlone_TheTournamentAndEnduranceRaceCardsShowTheirTrackIcons_WithNoErrorLogged()
+    {
+        var errors = new List<string>();
+        Application.LogCallback onError = (message, stack, type) => { if (type == LogType.Error) errors.Add(message); };
+        Chain.ToTitle();
+        Application.logMessageReceived += onError;
+        try
+        {
+            Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
+            Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.RightArrow);
+            Func<List<TournamentRaceModelBinding>> cards = () => TournamentRacesViewModel.Instance.RaceDataList.Value;
+            Assert.True(Chain.Run(() => cards().Count > 0 && cards().All(card => card.RaceBackground != null), 600));
+
+            // The endurance series' strip, after its length and car.
+            Walk(KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.Escape, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            Walk(KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
+            var series = UnityEngine.Object.FindObjectOfType<EnduranceRacesViewModel>().RaceDataList;
+            Assert.True(Chain.Run(() => series.Value.Count > 0 && series.Value.All(card => card.RaceBackground != null), 600));
+        }
+        finally { Application.logMessageReceived -= onError; }
+        Assert.Empty(errors);
+        NoExceptions();
+    }
+
+    [Fact]
     public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_AndBackReturns()
     {
         ToModeMenu();
@@ -238,6 +301,35 @@ public class MenuTests : IDisposable
 
         Legend("back");
         Assert.Equal("MODE_SELECTION", Chain.TopState);
+        NoExceptions();
+    }
+
+    [Fact]
+    public void EnduranceLengthsOpenAsTheirLockTextsSay_GoldInTheShorterOneOpensTheLonger()
+    {
+        var conditions = new[] { "", "Win gold in the 12 races endurance", "Win gold in the 36 races endurance" };
+        Chain.ToTitle();
+        for (int open = 1; ; open++)
+        {
+            Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            var lengths = GameObject.Find("ENDURANCE_SELECTION").GetComponent<EnduranceSelectorViewModel>().EndurancesDataList.Value;
+            Assert.Equal(conditions.Select((text, i) => i < open ? "" : text), lengths.Select(l => l.IsAvailable ? "" : l.UnlockCondition));
+            if (open == lengths.Count) break;
+
+            // The first locked length takes no press; the one above it opens its car selection.
+            var items = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Button>().Select(b => b.gameObject).ToArray();
+            Submit(items[open]);
+            Assert.Equal("ENDURANCE_SELECTION", Chain.TopState);
+            Submit(items[open - 1]);
+            Assert.True(Chain.Run(() => Chain.TopState == "CAR_SELECTION", 60));
+            Assert.Equal(lengths[open - 1].Difficulty, ((EnduranceGameModeData)StaticData.GameModeData).Difficulty);
+
+            // Gold in it, as its series' end records it; the next launch's profile check opens what that gold unlocks.
+            UserProfilePersistence.Instance.SetBestPositionInEndurance(lengths[open - 1].Difficulty, 1);
+            UserProfilePersistence.Instance.CommitProfile();
+            Chain.Frames(1);
+            Chain.ToTitle(keepSaves: true);
+        }
         NoExceptions();
     }
 
