@@ -112,7 +112,7 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void ArrowsMoveTheCupsAndCitiesOfBothGlobes_AndReturnPicksARookieRace()
+    public void ArrowsMoveTheCupsAndCitiesOfBothGlobes_AndARookieRaceIsPickedAndRaced()
     {
         var rookie = new Steamworks.AppId_t(1174880);
         Steamworks.SteamApps.StandInSetDlcOwned(rookie, true);
@@ -158,10 +158,13 @@ public class MapTests : IDisposable
                 Assert.Equal(cities[0], City());
                 _logged.AssertNoException();
             }
-            // A rookie city holds one race: Return on it picks the race and goes on to the car.
+            // A rookie city holds one race: Return on it picks the race and goes on to the car, Return there races it.
             Key(KeyCode.Return);
             Play.Until(() => Play.TopState == "CAR_SELECTION");
             Assert.Equal("san_francisco_01", ExtraCampaignGameModeData.GetInstance().SelectedLiveTrialRace.RaceItemId);
+            Play.Frames(30);
+            Key(KeyCode.Return);
+            Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted, 900);
             _logged.AssertNoException();
         }
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
