@@ -34,7 +34,8 @@ public static class MapScenes
     /// The World Tour's globe: the menu's camera (its post-processing follows the profile's retro mode), and the planet with its
     /// animator, state, cup and city selectors, the cups in catalogue order (a container named after the cup with the slot its view
     /// is placed in, the stick and pad targets, the arrows), each cup's cities (a slot named after the city with its view placed in it
-    /// by CityPlacementManager) and the legends' select and back on the campaign states.
+    /// by CityPlacementManager, under "cities" for the World Tour and "cities_rookie" for the rookie season) and the legends' select
+    /// and back on the campaign states of both.
     /// </summary>
     static void BuildMap(UnityEngine.SceneManagement.Scene scene)
     {
@@ -124,6 +125,7 @@ public static class MapScenes
         return cupCities;
     }
 
+    /// <summary>The d-pad targets of a cup or city: the one before it (left, up) and the one after it (right, down) in its list.</summary>
     static void Arrows<T>(GlobeCupAngle angle, List<T> list, System.Func<T, Transform> target, int i)
     {
         angle.DPadTargets = new GlobeCupAngle.DPadTarget
