@@ -89,11 +89,11 @@ public static class StartScenes
         {
             "PLAYERCOUNT_SELECTION", "USER_LOGIN", "MODE_SELECTION", "CAMPAIGN_SELECTION", "CAMPAIGN", "TRACK_SELECTION",
             "TOURNAMENT_SELECTION", "TOURNAMENT", "ENDURANCE_SELECTION", "ENDURANCE", "LIVE_TRIALS", "SEASON_SELECTION", "EXTRA_CAMPAIGN",
-            "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS", "CAMPAIGN_CUP",
+            "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS", "CAMPAIGN_CUP", "ROOKIE_CAMPAIGN",
+            "ROOKIE_CAMPAIGN_CUP",
         })
             Legends(legends, state, "select", "back");
-        // The rookie globe's license key shows once its view model finds the license earned.
-        foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
+        foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
             Legends(legends, state, "next", "back");
@@ -108,6 +108,7 @@ public static class StartScenes
             Legends(legends, state, "confirm");
 
         new GameObject("AppPauseChecker").AddComponent<AppPauseChecker>();
+        new GameObject("TakeScreenshot").AddComponent<TakeScreenshot>(); // F9 writes a picture of the screen
         var content = new GameObject("ContentUpdater");
         content.SetActive(false);
         var updater = content.AddComponent<ContentUpdater>();
@@ -149,6 +150,10 @@ public static class StartScenes
         resolution.CountdownSeconds = 15f;
         data.Add(resolution);
         PopupButtons(generic, "confirm", "Confirm", "cancel", "Cancel");
+        // It takes the focus while shown, so its keys don't also reach the screen beneath (the focus goes back there after it).
+        var focus = new GameObject("Focus", typeof(RectTransform), typeof(UnityEngine.UI.Button));
+        focus.transform.SetParent(generic.transform, false);
+        focus.AddComponent<ButtonStartsSelected>();
 
         var unlock = View(root, UILayers.OptionsUnlocksDefeat, "UNLOCK_POPUP");
         data = unlock.AddComponent<PopupUnlockEvent>().PopupData;

@@ -83,7 +83,7 @@ public class MenuTests : IDisposable
         Chain.Frames(1);
     }
 
-    static void Tap(KeyCode key)
+    internal static void Tap(KeyCode key)
     {
         Keys.Press(key);
         PlayerLoop.Frame();
@@ -293,6 +293,14 @@ public class MenuTests : IDisposable
         Assert.True(Chain.Run(() => Chain.TopState == "ENDURANCE_SELECTION", 30));
         var lengths = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Text>().Select(t => t.text).ToArray();
         Assert.Equal(SingletonResourceScriptableObject<EnduranceConfigData>.Instance.EndurancesData.Select(e => LocalizationManager.GetDifficultyName(e.Difficulty)), lengths);
+        // One under the other: down walks them, up comes back.
+        var items = GameObject.Find("ENDURANCE_SELECTION/Endurances").GetComponentsInChildren<Button>().Select(b => b.gameObject).ToArray();
+        Assert.True(Chain.Run(() => EventSystem.current.currentSelectedGameObject == items[0], 30));
+        foreach (var item in items.Skip(1).Concat(items.Reverse().Skip(1)))
+        {
+            Tap(item.transform.GetSiblingIndex() > EventSystem.current.currentSelectedGameObject.transform.GetSiblingIndex() ? KeyCode.DownArrow : KeyCode.UpArrow);
+            Assert.Same(item, EventSystem.current.currentSelectedGameObject);
+        }
 
         Submit(GameObject.Find("ENDURANCE_SELECTION/Endurances/Item(Clone)"));
         var endurance = (EnduranceGameModeData)StaticData.GameModeData;
@@ -452,7 +460,8 @@ public class MenuTests : IDisposable
         Assert.True(UIStateManager.IsStateActive("CREDITS_MENU"));
         Assert.Equal("music_credits", Music());
         Legend("back");
-        Assert.True(UIStateManager.IsStateActive("OPTIONS_GENERAL"));
+        // Back on the tab it was left from: the tabs take the focus again and show their tab.
+        Assert.True(UIStateManager.IsStateActive("OPTIONS_SOUND"));
         Assert.Equal("music_menu", Music());
         Legend("back");
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
