@@ -42,6 +42,8 @@ public static class StartScenes
 
     static void BuildTitle(UnityEngine.SceneManagement.Scene scene)
     {
+        RaceScene.Audio(); // the music player, which UIStarter's Start plays the state's music on
+        new GameObject("UIStarter").AddComponent<UIStarter>(); // the scene entry point: the state to open at launch and after a race
         new GameObject("LoadUIScene").AddComponent<LoadUIScene>();
         new GameObject("LoadSceneList").AddComponent<LoadSceneList>().OrderedList = new List<string>(MainScenes);
     }
@@ -50,7 +52,6 @@ public static class StartScenes
     {
         var root = new GameObject("UIRoot").transform;
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
-        root.gameObject.AddComponent<UIStarter>();
         UIServices(root);
 
         View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
@@ -71,7 +72,6 @@ public static class StartScenes
         // Back to the title: the key that went back must not claim the profile on the title at once.
         blocker.AddComponent<DisableInputStateBased>().DelayList.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "TITLE", Delay = 0.5f });
         blocker.SetActive(true);
-        RaceScene.Audio(); // the music player, as the race scenes have it
         var events = new GameObject("EventSystem", typeof(EventSystem));
         events.AddComponent<HorizonInputModule>();
         events.AddComponent<InputModuleController>();

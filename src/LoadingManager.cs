@@ -11,10 +11,9 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
-/// other scene is unloaded and the target scene is loaded additively and made active. The title
-/// alone is loaded on its own, UI scene included, as at the first boot: its LoadUIScene loads the
-/// UI anew, whose UIStarter then picks the menu state after a race. A race is the scene named after
-/// its race item id.
+/// other scene is unloaded and the target scene is loaded additively and made active. The title's
+/// UIStarter then picks the menu state after a race. A race is the scene named after its race item
+/// id.
 /// </summary>
 public class LoadingManager : MonoBehaviour
 {
@@ -157,7 +156,7 @@ public class LoadingManager : MonoBehaviour
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
-        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, scene.Name == HorizonScene.Title.Name ? LoadSceneMode.Single : LoadSceneMode.Additive);
+        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
         loading.completed += done => SceneManager.SetActiveScene(scene);
         yield return loading;
         CurrentLoadedScene = scene;

@@ -78,6 +78,7 @@ static class Chain
         // The check's quit freed the jobs manager's arrays (its OnApplicationQuit); a run whose check passed keeps a live one.
         UnityEngine.Object.DestroyImmediate(Branevia.HorizonChase.Jobs.JobsManager.Instance.gameObject);
         typeof(Branevia.HorizonChase.Jobs.JobsManager).GetMethod("CreateInstance", Private).Invoke(null, null);
+        Run(() => GameObject.Find("UIRoot") != null, 2); // the UI scene the title asked for loads in the frame after the check
         var title = GameObject.Find("UIRoot").GetComponentInChildren<TitleViewModel>(true);
         Assert.True(Run(() => TopState == "TITLE" && title.AllScenesLoaded.Value && !CustomSplashScreen.PlayingCustomSplash));
         return title;
@@ -119,7 +120,9 @@ public class BootTests
 
         Assert.True(PlayerLoop.QuitRequested);
         Assert.Contains("[Steamworks.NET] Application should be reinitialized!", errors);
-        foreach (var scene in new[] { "splash", "title", "UI" }) Assert.True(SceneManager.GetSceneByName(scene).isLoaded, scene);
+        foreach (var scene in new[] { "splash", "title" }) Assert.True(SceneManager.GetSceneByName(scene).isLoaded, scene);
+        // The title's UIStarter reached the check as it woke; the UI scene its LoadUIScene asked for would load in the next frame.
+        Assert.True(SceneManager.GetSceneByName("UI").IsValid());
         Assert.Equal("title", SceneManager.GetActiveScene().name);
         Assert.IsType<PcInputPlatform>(InputHandler.Instance.Platform);
         Assert.False(PlatformManagerSteam.Instance.IsInitialized());

@@ -99,12 +99,12 @@ static class Play
         Frames(10); // the map's cups refresh one a frame once the profile is up (CupSelectorController.UpdateCompletedStatus)
     }
 
-    /// <summary>The host's UI scene, loaded as the title's LoadUIScene loads it, once its screens are preloaded.</summary>
-    public static void HostUi()
+    /// <summary>The host's title scene (its UIStarter's one-time systems) and the UI scene its LoadUIScene loads, once the screens are preloaded.</summary>
+    public static void HostTitle()
     {
         StartScenes.Register();
         UIPreLoader.IsDone = false;
-        SceneManager.LoadScene(HorizonScene.UI, LoadSceneMode.Additive);
+        SceneManager.LoadScene(HorizonScene.Title, LoadSceneMode.Additive);
         Until(() => UIPreLoader.IsDone);
     }
 

@@ -141,11 +141,11 @@ public class SteamTests
     public void FinishingARaceUnlocksItsAchievementAndTheResultsWriteTheCupStats()
     {
         Online.LaunchThroughSteam();
-        // The UI scene, whose start makes the achievements' manager (a new process has none yet) and whose results and reward
-        // screens it listens to.
+        // The title, whose UIStarter makes the achievements' manager (a new process has none yet), and the UI scene, whose results and
+        // reward screens it listens to.
         typeof(AchievementManager).GetProperty("Instance").SetValue(null, null);
         typeof(AchievementManager).GetField("_assignOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-        Play.HostUi();
+        Play.HostTitle();
         var cup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
         StaticData.LastSelectedCup = cup;
 
