@@ -401,6 +401,8 @@ public class MenuTests : IDisposable
         Walk(KeyCode.Return, "TOURNAMENT");
         Assert.False(TimeManager.isPaused);
         Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        // The UI scene stayed through the loads: the screen's legends are there, and Escape leaves it.
+        Walk(KeyCode.Escape, "TOURNAMENT_SELECTION");
         NoExceptions();
     }
 }
