@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 /// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
 /// other scene is unloaded and the target scene is loaded additively and made active. The title's
 /// UIStarter then picks the menu state after a race. A race is the scene named after its race item
-/// id.
+/// id, loaded with the game and holder scenes.
 /// </summary>
 public class LoadingManager : MonoBehaviour
 {
@@ -153,6 +153,13 @@ public class LoadingManager : MonoBehaviour
         if (scene.IsRace)
         {
             StaticData.CurrentRaceData = new CurrentRaceData();
+        }
+
+        // A race runs with the scenes of what belongs to no one track.
+        if (scene.IsRace)
+        {
+            yield return SceneManager.LoadSceneAsync(HorizonScene.Game, LoadSceneMode.Additive);
+            yield return SceneManager.LoadSceneAsync(HorizonScene.EmptyHolder, LoadSceneMode.Additive);
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.

@@ -172,4 +172,54 @@ public class AfterRaceTests : System.IDisposable
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Null(RRApplication.Instance);
     }
+
+    /// <summary>Return pressed every 20 frames until the condition holds, as a player presses on until the screen moves on.</summary>
+    static void ReturnUntil(System.Func<bool> condition)
+    {
+        Play.Until(() =>
+        {
+            Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0);
+            return condition();
+        }, 1200);
+        Keys.Release(KeyCode.Return);
+    }
+
+    /// <summary>The results of a finished race passed by keys: Return through the board's phases until it leaves.</summary>
+    static void PassResults()
+    {
+        Play.Until(() => Play.TopState == "RESULTS");
+        ReturnUntil(() => Play.TopState != "RESULTS" || LoadingManager.IsLoadingScene);
+    }
+
+    [Fact]
+    public void AnEndurancePrize_IsPickedByKeys()
+    {
+        Play.LaunchToMenu();
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The third race holds the series' prize. Back on the series' screen after each race, Return (past its welcome popup
+            // the first time) runs the next race.
+            Play.Race();
+            for (int race = 0; race < 2; race++)
+            {
+                Play.Finish(1);
+                PassResults();
+                MenuTests.Walk("ENDURANCE");
+                ReturnUntil(() => LoadingManager.IsLoadingScene);
+                Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            }
+            // Won, its results lead to the upgrade picker over the race's scenes; Return takes the upgrade shown first.
+            Play.Finish(1);
+            PassResults();
+            Play.Until(() => Play.TopState == "CAR_SELECTION");
+            ReturnUntil(() => LoadingManager.IsLoadingScene);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
+    }
 }

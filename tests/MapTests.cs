@@ -187,7 +187,7 @@ public class MapTests : IDisposable
         Play.Race();
         Play.Finish(1);
         Play.Frames(5 * 60); // the race's telemetry goes out after 5 s, as the results are read
-        // Back on the title (the race's leftovers go with the single load), as after a series' last results.
+        // Back on the title (the race's scenes unloaded, the UI kept), as after a series' last results.
         LoadingManager.Instance.LoadHorizonScene(HorizonScene.Title);
         Play.Until(() => !LoadingManager.IsLoadingScene && StaticData.HasLoadedMainScenes);
         Play.Frames(30);

@@ -93,7 +93,7 @@ public class MenuTests : IDisposable
     }
 
     /// <summary>Keys as a player presses them, each once keys are taken again; a state name waits for that screen and its focus.</summary>
-    static void Walk(params object[] steps)
+    internal static void Walk(params object[] steps)
     {
         foreach (object step in steps)
         {
