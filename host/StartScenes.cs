@@ -44,6 +44,7 @@ public static class StartScenes
     {
         RaceScene.Audio(); // the music player, which UIStarter's Start plays the state's music on
         new GameObject("UIStarter").AddComponent<UIStarter>(); // the scene entry point: the state to open at launch and after a race
+        new GameObject("ValidatePlayerItems").AddComponent<Branevia.HorizonChase.Misc.ValidatePlayerItems>(); // what a race left won unlocks
         new GameObject("LoadUIScene").AddComponent<LoadUIScene>();
         new GameObject("LoadSceneList").AddComponent<LoadSceneList>().OrderedList = new List<string>(MainScenes);
     }

@@ -149,22 +149,24 @@ public class LoadingManager : MonoBehaviour
             StaticData.GameModeData.IsInRace = false;
         }
 
-        // A race starts with fresh race data once the previous scenes, and the race that read it, are gone.
+        // A race runs with the scenes of what belongs to no one track, loaded before it.
         if (scene.IsRace)
         {
-            StaticData.CurrentRaceData = new CurrentRaceData();
-        }
-
-        // A race runs with the scenes of what belongs to no one track.
-        if (scene.IsRace)
-        {
-            yield return SceneManager.LoadSceneAsync(HorizonScene.Game, LoadSceneMode.Additive);
-            yield return SceneManager.LoadSceneAsync(HorizonScene.EmptyHolder, LoadSceneMode.Additive);
+            SceneManager.LoadSceneAsync(HorizonScene.Game, LoadSceneMode.Additive);
+            SceneManager.LoadSceneAsync(HorizonScene.EmptyHolder, LoadSceneMode.Additive);
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
         AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
-        loading.completed += done => SceneManager.SetActiveScene(scene);
+        loading.completed += done =>
+        {
+            SceneManager.SetActiveScene(scene);
+            // A race sets up with fresh race data; until then the last race's stays for what still reads it (its analytics).
+            if (scene.IsRace && RRApplication.Instance != null)
+            {
+                RRApplication.Instance.OnBeforeInitialization += () => StaticData.CurrentRaceData = new CurrentRaceData();
+            }
+        };
         yield return loading;
         CurrentLoadedScene = scene;
 

@@ -149,7 +149,7 @@ public class RaceTests : IDisposable
             Keys.SetKey(KeyCode.RightControl, car.CurrentLap == 2 && car.Evaluator.CurrentPercent > 0.5f && car.NitrosUsed == 0);
             if (car.IsNitroOn) nitroTime += Time.deltaTime;
             boost = Mathf.Max(boost, car.CarEngine.BoostEngine.CurrentSpeedKPH);
-            if (car.CarEngine.BoostEngine.CurrentSpeed <= 0f) peak = Mathf.Max(peak, car.CurrentSpeedKPH);
+            if (car.CarEngine.BoostEngine.CurrentSpeed <= 0f && !car.IsNitroOn) peak = Mathf.Max(peak, car.CurrentSpeedKPH);
             if (car.FuelTank.FuelLevelNormalized > fuel) refuels++;
             fuel = car.FuelTank.FuelLevelNormalized;
         }));
