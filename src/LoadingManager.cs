@@ -129,6 +129,10 @@ public class LoadingManager : MonoBehaviour
 
     private IEnumerator LoadRoutine(HorizonScene scene, Func<bool> canHideAnim)
     {
+        // A race's loading screen stays up at least the second a multi-race mode takes to move on to the race it loads
+        // (MultiRaceGameModeData.LoadNextRace), so what the race's screens read describes that race.
+        float shownUntil = Time.unscaledTime + 1f;
+
         // One frame for the loading screen to come up.
         yield return null;
 
@@ -186,6 +190,10 @@ public class LoadingManager : MonoBehaviour
         if (canHideAnim != null)
         {
             yield return new WaitUntil(canHideAnim);
+        }
+        if (scene.IsRace)
+        {
+            yield return new WaitUntil(() => Time.unscaledTime >= shownUntil);
         }
 
         IsLoadingScene = false;

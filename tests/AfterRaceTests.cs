@@ -222,4 +222,40 @@ public class AfterRaceTests : System.IDisposable
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
     }
+
+    [Fact]
+    public void ACaliforniaEasyGold_ByKeys_CardsReadTheirRace_EachRaceEndedIsSent_AndChileEasyOpens()
+    {
+        Play.LaunchToMenu();
+        int raceEnded = 0;
+        Application.LogCallback onLog = (message, stack, type) => { if (message == "[Analytics] Race Ended") raceEnded++; };
+        Application.logMessageReceived += onLog;
+        var cards = new System.Collections.Generic.List<string>();
+        var exceptions = Play.Exceptions(() =>
+        {
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return);
+            var card = GameObject.Find("UIRoot").GetComponentInChildren<TrackNameViewModel>(true);
+            // Each race of the cup: its card, the win, and its results passed at once, before its analytics' five seconds are out.
+            for (int race = 0; race < 3; race++)
+            {
+                Play.Until(() => Play.TopState == "TRACK_NAME_TOURNAMENT", 900);
+                cards.Add(card.RaceCurrentNumber.Value + "/" + card.RaceTotal.Value);
+                Play.Until(() => RRApplication.Instance.Game.HasGameStarted, 900);
+                Play.Finish(1);
+                PassResults();
+            }
+            // The cup's standings and its podium, then back on the tournament's screen: Chile, the next cup, opens its car selection.
+            ReturnUntil(() => Play.TopState == "TOURNAMENT_PODIUM");
+            // The podium's confirm key is the legends list's (issue 26): its BackToMenu, then the tournament's screen.
+            UIStateManager.BackToMenu();
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && Play.TopState == "TOURNAMENT", 900);
+            MenuTests.Walk("TOURNAMENT", KeyCode.RightArrow, KeyCode.Return, "CAR_SELECTION");
+            Assert.Equal("02_chile", ((TournamentGameModeData)StaticData.GameModeData).SelectedCup.ItemId);
+        });
+        Application.logMessageReceived -= onLog;
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(new[] { "1/3", "2/3", "3/3" }, cards);
+        Assert.Equal(3, raceEnded);
+    }
 }
