@@ -174,7 +174,7 @@ public class AfterRaceTests : System.IDisposable
     }
 
     /// <summary>Return pressed every 20 frames until the condition holds, as a player presses on until the screen moves on.</summary>
-    static void ReturnUntil(System.Func<bool> condition)
+    internal static void ReturnUntil(System.Func<bool> condition)
     {
         Play.Until(() =>
         {

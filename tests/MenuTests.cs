@@ -130,7 +130,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void AnOwnedAddOnCampaignOpensItsRaceScreen()
+    public void AnOwnedAddOnCampaignOpensItsRaceScreen_AWonRaceReturnsToItWithItsTrophy()
     {
         var summer = new AppId_t(1137940);
         SteamApps.StandInSetDlcOwned(summer, true);
@@ -148,8 +148,16 @@ public class MenuTests : IDisposable
             Assert.Equal(EGameMode.ExtraCampaign, StaticData.SelectedGameMode);
             Chain.Frames(30);
             Assert.NotEmpty(Text("EXTRA_CAMPAIGN/RaceName"));
-            Legend("back");
-            Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
+            // The strip's race, as its car selection starts it (the strip's keys are another issue's): won, Return through its results.
+            StaticData.GameModeData.PlayerCars[0] = "cruiser";
+            LoadingManager.Instance.CacheTrack(ExtraCampaignGameModeData.GetInstance().SelectedLiveTrialRace.RaceItemId);
+            LoadingManager.Instance.LoadCachedTrack();
+            Assert.True(Chain.Run(() => RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900));
+            Play.Finish(1);
+            AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+            Walk("EXTRA_CAMPAIGN");
+            Assert.True(UnityEngine.Object.FindObjectOfType<ExtraCampaignViewModel>().HasTrophy.Value);
+            Walk(KeyCode.Escape, "CAMPAIGN_SELECTION");
             NoExceptions();
         }
         finally { SteamApps.StandInSetDlcOwned(summer, false); }
@@ -234,7 +242,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace()
+    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeasonAndShowsItsRace_AWonRaceReturnsToItWithItsTrophy()
     {
         using var web = new LocalWeb()
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\nlt_race_1,Golden Gate\n"))
@@ -258,9 +266,16 @@ public class MenuTests : IDisposable
         Legend("confirm");
         Assert.False(UIStateManager.IsStateActive("LIVE_TRIALS_POPUP"));
         Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
+        // The race played and won: Return through its results brings back the season's screen with the race's score and its keys.
+        Walk(KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
+        Play.Finish(1);
+        AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+        Walk("LIVE_TRIALS");
+        Assert.True(UnityEngine.Object.FindObjectOfType<LiveTrialMainTrackViewModel>().HasTrophy.Value);
+        Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
 
-        Legend("back");
-        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        Walk(KeyCode.Escape, "MODE_SELECTION");
         NoExceptions();
     }
 
