@@ -166,7 +166,7 @@ public class LoadingManager : MonoBehaviour
         {
             SceneManager.SetActiveScene(scene);
             // A race sets up with fresh race data; until then the last race's stays for what still reads it (its analytics).
-            if (scene.IsRace && RRApplication.Instance != null)
+            if (scene.IsRace)
             {
                 RRApplication.Instance.OnBeforeInitialization += () => StaticData.CurrentRaceData = new CurrentRaceData();
             }
