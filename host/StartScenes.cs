@@ -42,6 +42,9 @@ public static class StartScenes
 
     static void BuildTitle(UnityEngine.SceneManagement.Scene scene)
     {
+        RaceScene.Audio(); // the music player, which UIStarter's Start plays the state's music on
+        new GameObject("UIStarter").AddComponent<UIStarter>(); // the scene entry point: the state to open at launch and after a race
+        new GameObject("ValidatePlayerItems").AddComponent<Branevia.HorizonChase.Misc.ValidatePlayerItems>(); // what a race left won unlocks
         new GameObject("LoadUIScene").AddComponent<LoadUIScene>();
         new GameObject("LoadSceneList").AddComponent<LoadSceneList>().OrderedList = new List<string>(MainScenes);
     }
@@ -50,7 +53,6 @@ public static class StartScenes
     {
         var root = new GameObject("UIRoot").transform;
         root.gameObject.AddComponent<UIPreLoader>().Root = root;
-        root.gameObject.AddComponent<UIStarter>();
         UIServices(root);
 
         View(root, UILayers.Base, "TITLE").AddComponent<TitleViewModel>();
@@ -76,7 +78,6 @@ public static class StartScenes
         // The season's popup closed: the strip beneath reads Return itself and must not play a race with the Return that closed it.
         delays.Add(new DisableInputStateBased.TransitionDelay { From = "LIVE_TRIALS_POPUP", To = Branevia.UI.Base.UIManager.NoState, Delay = 0.3f });
         blocker.SetActive(true);
-        RaceScene.Audio(); // the music player, as the race scenes have it
         var events = new GameObject("EventSystem", typeof(EventSystem));
         events.AddComponent<HorizonInputModule>();
         events.AddComponent<InputModuleController>();

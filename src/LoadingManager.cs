@@ -11,10 +11,9 @@ using UnityEngine.SceneManagement;
 
 /// <summary>
 /// Moves the game between its scenes behind the loading screen. The UI scene stays loaded; every
-/// other scene is unloaded and the target scene is loaded additively and made active. The title
-/// alone is loaded on its own, UI scene included, as at the first boot: its LoadUIScene loads the
-/// UI anew, whose UIStarter then picks the menu state after a race. A race is the scene named after
-/// its race item id.
+/// other scene is unloaded and the target scene is loaded additively and made active. The title's
+/// UIStarter then picks the menu state after a race. A race is the scene named after its race item
+/// id, loaded with the game and holder scenes.
 /// </summary>
 public class LoadingManager : MonoBehaviour
 {
@@ -130,6 +129,10 @@ public class LoadingManager : MonoBehaviour
 
     private IEnumerator LoadRoutine(HorizonScene scene, Func<bool> canHideAnim)
     {
+        // A race's loading screen stays up at least the second a multi-race mode takes to move on to the race it loads
+        // (MultiRaceGameModeData.LoadNextRace), so what the race's screens read describes that race.
+        float shownUntil = Time.unscaledTime + 1f;
+
         // One frame for the loading screen to come up.
         yield return null;
 
@@ -150,15 +153,24 @@ public class LoadingManager : MonoBehaviour
             StaticData.GameModeData.IsInRace = false;
         }
 
-        // A race starts with fresh race data once the previous scenes, and the race that read it, are gone.
+        // A race runs with the scenes of what belongs to no one track, loaded before it.
         if (scene.IsRace)
         {
-            StaticData.CurrentRaceData = new CurrentRaceData();
+            SceneManager.LoadSceneAsync(HorizonScene.Game, LoadSceneMode.Additive);
+            SceneManager.LoadSceneAsync(HorizonScene.EmptyHolder, LoadSceneMode.Additive);
         }
 
         // Active as soon as it has loaded, before its scripts' Start, so what they create belongs to it and goes with it.
-        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, scene.Name == HorizonScene.Title.Name ? LoadSceneMode.Single : LoadSceneMode.Additive);
-        loading.completed += done => SceneManager.SetActiveScene(scene);
+        AsyncOperation loading = SceneManager.LoadSceneAsync(scene.Name, LoadSceneMode.Additive);
+        loading.completed += done =>
+        {
+            SceneManager.SetActiveScene(scene);
+            // A race sets up with fresh race data; until then the last race's stays for what still reads it (its analytics).
+            if (scene.IsRace)
+            {
+                RRApplication.Instance.OnBeforeInitialization += () => StaticData.CurrentRaceData = new CurrentRaceData();
+            }
+        };
         yield return loading;
         CurrentLoadedScene = scene;
 
@@ -178,6 +190,10 @@ public class LoadingManager : MonoBehaviour
         if (canHideAnim != null)
         {
             yield return new WaitUntil(canHideAnim);
+        }
+        if (scene.IsRace)
+        {
+            yield return new WaitUntil(() => Time.unscaledTime >= shownUntil);
         }
 
         IsLoadingScene = false;

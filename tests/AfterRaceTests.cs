@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issues 18 and 19: a race from the host's UI scene, behind the launch check: its loading and track card, the pause menu's retry
+// Issues 18, 19 and 25: a race from the host's UI scene, behind the launch check: its loading and track card, the pause menu's retry
 // and quit, and what follows the last race of a series.
 public class AfterRaceTests : System.IDisposable
 {
@@ -239,5 +239,91 @@ public class AfterRaceTests : System.IDisposable
         Assert.Equal(new[] { "Player", "PLAYER 2", "PLAYER 3" }, rows.Select(row => row.PlayerName.Value));
         // Side by side, by the width the screen gives three rows.
         Assert.True(rows[0].transform.localPosition.x < rows[1].transform.localPosition.x && rows[1].transform.localPosition.x < rows[2].transform.localPosition.x);
+    }
+
+    /// <summary>Return pressed every 20 frames until the condition holds, as a player presses on until the screen moves on.</summary>
+    internal static void ReturnUntil(System.Func<bool> condition)
+    {
+        Play.Until(() =>
+        {
+            Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0);
+            return condition();
+        }, 1200);
+        Keys.Release(KeyCode.Return);
+    }
+
+    /// <summary>The results of a finished race passed by keys: Return through the board's phases until it leaves.</summary>
+    static void PassResults()
+    {
+        Play.Until(() => Play.TopState == "RESULTS");
+        ReturnUntil(() => Play.TopState != "RESULTS" || LoadingManager.IsLoadingScene);
+    }
+
+    [Fact]
+    public void AnEndurancePrize_IsPickedByKeys()
+    {
+        Play.LaunchToMenu();
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The third race holds the series' prize. Back on the series' screen after each race, Return (past its welcome popup
+            // the first time) runs the next race.
+            Play.Race();
+            for (int race = 0; race < 2; race++)
+            {
+                Play.Finish(1);
+                PassResults();
+                MenuTests.Walk("ENDURANCE");
+                ReturnUntil(() => LoadingManager.IsLoadingScene);
+                Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            }
+            // Won, its results lead to the upgrade picker over the race's scenes; Return takes the upgrade shown first.
+            Play.Finish(1);
+            PassResults();
+            Play.Until(() => Play.TopState == "CAR_SELECTION");
+            ReturnUntil(() => LoadingManager.IsLoadingScene);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
+    }
+
+    [Fact]
+    public void ACaliforniaEasyGold_ByKeys_CardsReadTheirRace_EachRaceEndedIsSent_AndChileEasyOpens()
+    {
+        Play.LaunchToMenu();
+        int raceEnded = 0;
+        Application.LogCallback onLog = (message, stack, type) => { if (message == "[Analytics] Race Ended") raceEnded++; };
+        Application.logMessageReceived += onLog;
+        var cards = new System.Collections.Generic.List<string>();
+        var exceptions = Play.Exceptions(() =>
+        {
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return);
+            var card = GameObject.Find("UIRoot").GetComponentInChildren<TrackNameViewModel>(true);
+            // Each race of the cup: its card, the win, and its results passed at once, before its analytics' five seconds are out.
+            for (int race = 0; race < 3; race++)
+            {
+                Play.Until(() => Play.TopState == "TRACK_NAME_TOURNAMENT", 900);
+                cards.Add(card.RaceCurrentNumber.Value + "/" + card.RaceTotal.Value);
+                Play.Until(() => RRApplication.Instance.Game.HasGameStarted, 900);
+                Play.Finish(1);
+                PassResults();
+            }
+            // The cup's standings and its podium, then back on the tournament's screen: Chile, the next cup, opens its car selection.
+            ReturnUntil(() => Play.TopState == "TOURNAMENT_PODIUM");
+            // The podium's confirm (Return), then the tournament's screen.
+            MenuTests.Walk("TOURNAMENT_PODIUM", KeyCode.Return);
+            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && Play.TopState == "TOURNAMENT", 900);
+            MenuTests.Walk("TOURNAMENT", KeyCode.RightArrow, KeyCode.Return, "CAR_SELECTION");
+            Assert.Equal("02_chile", ((TournamentGameModeData)StaticData.GameModeData).SelectedCup.ItemId);
+        });
+        Application.logMessageReceived -= onLog;
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal(new[] { "1/3", "2/3", "3/3" }, cards);
+        Assert.Equal(3, raceEnded);
     }
 }

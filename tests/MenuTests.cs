@@ -137,7 +137,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void AnOwnedAddOnCampaignOpensItsRaceScreen()
+    public void AnOwnedAddOnCampaignOpensItsRaceScreen_AWonRaceReturnsToItWithItsTrophy()
     {
         var summer = new AppId_t(1137940);
         SteamApps.StandInSetDlcOwned(summer, true);
@@ -155,12 +155,18 @@ public class MenuTests : IDisposable
             Assert.Equal(EGameMode.ExtraCampaign, StaticData.SelectedGameMode);
             Chain.Frames(30);
             Assert.NotEmpty(Text("EXTRA_CAMPAIGN/RaceName"));
-            // The second race, locked until the first is run, refuses Return.
+            // The second race, locked until the first is run, refuses Return; the first goes on to its car and is raced.
             Walk(KeyCode.RightArrow, KeyCode.Return);
             Chain.Frames(30);
             Assert.Equal("EXTRA_CAMPAIGN", Chain.TopState);
-            Legend("back");
-            Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
+            Walk(KeyCode.LeftArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
+            Assert.True(Chain.Run(() => RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900));
+            // Won, Return through its results: back on the strip with its trophy, and Escape leaves it.
+            Play.Finish(1);
+            AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+            Walk("EXTRA_CAMPAIGN");
+            Assert.True(UnityEngine.Object.FindObjectOfType<ExtraCampaignViewModel>().HasTrophy.Value);
+            Walk(KeyCode.Escape, "CAMPAIGN_SELECTION");
             NoExceptions();
         }
         finally { SteamApps.StandInSetDlcOwned(summer, false); }
@@ -349,7 +355,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeason_ItsLockedRaceRefusedAndItsOpenOneOnToTheCar()
+    public void LiveTrialsUnlockedByTheModesCheat_LoadsTheSeason_ItsLockedRaceRefused_ItsOpenOneRacedReturnsWithItsTrophy()
     {
         using var web = new LocalWeb()
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\nlt_race_1,Golden Gate\n"))
@@ -375,15 +381,21 @@ public class MenuTests : IDisposable
         Legend("confirm");
         Assert.False(UIStateManager.IsStateActive("LIVE_TRIALS_POPUP"));
         Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
-
-        // The second race, locked until the World Tour is beaten, refuses Return; the first goes on to its car, and back.
+        // The second race, locked until the World Tour is beaten, refuses Return.
         Walk(KeyCode.RightArrow, KeyCode.Return);
         Chain.Frames(30);
         Assert.Equal("LIVE_TRIALS", Chain.TopState);
         Assert.NotEqual("Golden Gate", Text("LIVE_TRIALS/RaceName"));
-        Walk(KeyCode.LeftArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Escape, "LIVE_TRIALS");
-        Legend("back");
-        Assert.Equal("MODE_SELECTION", Chain.TopState);
+        // The first goes on to its car and is raced and won: Return through its results brings back the season's screen with the
+        // race's score and its keys.
+        Walk(KeyCode.LeftArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
+        Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
+        Play.Finish(1);
+        AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+        Walk("LIVE_TRIALS");
+        Assert.True(UnityEngine.Object.FindObjectOfType<LiveTrialMainTrackViewModel>().HasTrophy.Value);
+        Assert.Equal("Golden Gate", Text("LIVE_TRIALS/RaceName"));
+        Walk(KeyCode.Escape, "MODE_SELECTION");
         NoExceptions();
     }
 
@@ -578,6 +590,8 @@ public class MenuTests : IDisposable
         Assert.False(TimeManager.isPaused);
         Assert.Equal(Branevia.HorizonChase.Manager.HorizonScene.Title.Name, UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         Assert.Equal("music_menu", Music());
+        // The UI scene stayed through the loads: the screen's legends are there, and Escape leaves it.
+        Walk(KeyCode.Escape, "TOURNAMENT_SELECTION");
         NoExceptions();
     }
 }
