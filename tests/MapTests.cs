@@ -212,21 +212,28 @@ public class MapTests : IDisposable
         Play.Frames(1);
     }
 
-    [Fact]
-    public void ASecondRunOfATrackRacesTheFirstRunsGhost()
+    /// <summary>
+    /// From the title, signed in to Steam (where the run's ghost goes, as the title's key signs the default user in), a run of
+    /// the track driven to the finish: the replay manager keeps the run (locally and on the replay platforms).
+    /// </summary>
+    void ARunKeptAsAGhost()
     {
         // A new process holds no replay platform nor cached runs yet.
         ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         ToTitle();
         _logged.Clear();
-        // Signed in to Steam, where the run's ghost goes (as the title's key signs the default user in).
         var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
         platform.LoginDefaultUser();
         Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
-        // Driven to the finish: the replay manager keeps the run (locally and on the replay platforms).
         Online.Finish(Online.LoadRace("san_francisco_01"));
         for (int i = 0; i < 10; i++) Online.Frame(); // Steam answers the upload's calls
+    }
+
+    [Fact]
+    public void ASecondRunOfATrackRacesTheFirstRunsGhost()
+    {
+        ARunKeptAsAGhost();
 
         // The run picked as the track screen picks a ghost, then the same track again.
         List<ReplayMetadata> ghosts = null;
@@ -245,16 +252,8 @@ public class MapTests : IDisposable
     [Fact]
     public void AGhostListedOnTheTrackCard_IsRacedByReturnOnItsRow()
     {
-        ((System.Collections.IDictionary)typeof(LocalReplayCache).GetField("_cachedUserData", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-        typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        ToTitle();
-        _logged.Clear();
-        // Signed in to Steam, a run of the track driven to the finish (its ghost kept), and back to the menu.
-        var platform = (Branevia.HorizonChase.Input.Platform.Pc.PcInputPlatform)InputHandler.Instance.Platform;
-        platform.LoginDefaultUser();
-        Online.Frames(() => ((Branevia.HorizonChase.Input.Platform.Pc.PcInputUser)platform.DefaultUser).SteamId != 0);
-        Online.Finish(Online.LoadRace("san_francisco_01"));
-        for (int i = 0; i < 10; i++) Online.Frame();
+        // A run of the track (its ghost kept), and back to the menu.
+        ARunKeptAsAGhost();
         com.branevia.platform.PlayerItemContainer.Instance.GetPlayerItem<com.branevia.retroracers.model.item.player.race.PlayerRace>("san_francisco_01").BestPosition = 1;
         UIStateManager.BackToMenu();
         Online.Frames(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
