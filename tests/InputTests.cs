@@ -205,17 +205,21 @@ public class InputTests : System.IDisposable
     [Fact]
     public void TheKeyboardHalvesAreTwoPlayersThatEachSteerWithTheirOwnHalf()
     {
-        var platform = StartGame();
+        using var logged = new Logged();
+        StartGame();
         Tap(KeyCode.D);
-        platform.LogInUser(platform.CreateNewUser(), KeyboardDevice.RightSide);
+        // Multi on the player count screen; on the login screen D and Space log the left half in on the first profile, Right and
+        // Return the right half on a new one.
+        MenuTests.Walk(KeyCode.DownArrow, KeyCode.Return, KeyCode.D, KeyCode.Space, KeyCode.RightArrow, KeyCode.Return);
         Assert.Equal(2, StaticData.NumPlayers);
-        // In car selection (as in a race) each player's keys are their own half of the keyboard.
-        UIStateManager.ChangeState("CAR_SELECTION");
-        Frames(1);
+        // In car selection (as in a race), reached through a tournament, each player's keys are their own half of the keyboard.
+        MenuTests.Walk(KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION");
+        Assert.Same(KeyboardDevice.RightSide, InputHandler.Instance.Players[1].CurrentDevice);
         Assert.Equal(1f, SteeringWhileHeld(0, KeyCode.D));
         Assert.Equal(0f, SteeringWhileHeld(1, KeyCode.D));
         Assert.Equal(1f, SteeringWhileHeld(1, KeyCode.RightArrow));
         Assert.Equal(0f, SteeringWhileHeld(0, KeyCode.RightArrow));
+        logged.AssertNoException();
     }
 
     [Fact]

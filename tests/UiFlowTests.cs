@@ -26,16 +26,10 @@ public class UiFlowTests
     [Fact]
     public void ShowNextAndShowPrevious_WalkTheTournamentFlow_AndBackToTitle()
     {
-        Chain.ToTitle();
-        var root = GameObject.Find("UIRoot").transform;
-        foreach (var state in new[] { "MODE_SELECTION", "TOURNAMENT_SELECTION", "TOURNAMENT", "CAR_SELECTION" })
-            Chain.Screen(root, UILayers.Base, state);
-        Assert.Equal("PLAYERCOUNT_SELECTION", Next());
-        UIStateManager.ChangeState("MODE_SELECTION");
-        StaticData.SelectGameMode(EGameMode.Tournament);
-
-        Assert.Equal("TOURNAMENT_SELECTION", Next());
-        Assert.Equal("TOURNAMENT", Next());
+        using var logged = new Logged();
+        // Title, player count and the tournament's button and difficulty by keys: each screen's ShowNext.
+        MenuTests.ToModeMenu();
+        MenuTests.Walk(KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION", KeyCode.Return, "TOURNAMENT");
         Assert.Equal("CAR_SELECTION", Next());
         Assert.True(GameObject.Find("CAR_SELECTION").activeInHierarchy);
         Assert.Null(GameObject.Find("TOURNAMENT"));
@@ -48,6 +42,7 @@ public class UiFlowTests
         Assert.Equal("TITLE", Previous());
         Assert.Null(InputHandler.Instance.CurrentSaveDataUser);
         Assert.Equal(new[] { "TITLE" }, UIStateManager.CurrentStack());
+        logged.AssertNoException();
     }
 
     static void Tap(KeyCode key)
