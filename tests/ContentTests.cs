@@ -150,6 +150,7 @@ public class ContentTests : IDisposable
     [Fact]
     public void EveryRaceOfTheRookieSeasonFinishedEarnsTheDriversLicence()
     {
+        using var logged = new Logged();
         RaceScene.RegisterAll();
         Play.Launch();
         Play.Ui(root =>
@@ -162,6 +163,7 @@ public class ContentTests : IDisposable
         StaticData.StartGameMode(EGameMode.ExtraCampaign);
         var season = (ExtraCampaignGameModeData)StaticData.GameModeData;
         var rookie = (RookieExtraCampaignData)ExtraCampaign.RookieModeCampaign.Data;
+        season.PlayerCars[0] = "cruiser"; // the car the car selection screen gives the mode before its races
 
         // Each race raced and finished in the season's order; its result is saved as the results show.
         for (int i = 0; i < season.RaceList.Count; i++)
@@ -174,6 +176,7 @@ public class ContentTests : IDisposable
 
         // All 28 finished (the licence, RookieCampaignViewModel, asks for 24).
         Assert.Equal(28, rookie.GetCompletedRacesNumber());
+        logged.AssertNoException();
     }
 }
 

@@ -97,9 +97,9 @@ public class OptionsTests : System.IDisposable
     [Fact]
     public void ACheatSequenceOnTheModeMenuUnlocksAllCarsOnlyWhenTypedCleanly()
     {
+        using var logged = new Logged();
         Dispose();
-        OptionsUi();
-        UIStateManager.ChangeState("MODE_SELECTION");
+        MenuTests.ToModeMenu();
         var cars = CarModelDataList.Instance.CarModelsExceptIgnoredAndDLC().ConvertAll(c => c.ItemId);
         bool AllCars() => cars.TrueForAll(UserProfilePersistence.Instance.UserProfile.UnlockedCarModels.Contains);
         void Type(params KeyCode[] keys)
@@ -122,6 +122,7 @@ public class OptionsTests : System.IDisposable
         Type(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow);
         Assert.True(AllCars());
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");
+        logged.AssertNoException();
     }
 
     internal static GameObject Focus => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;

@@ -140,12 +140,14 @@ public class SteamTests
     [Fact]
     public void FinishingARaceUnlocksItsAchievementAndTheResultsWriteTheCupStats()
     {
+        using var logged = new Logged();
         Online.LaunchThroughSteam();
         // The title, whose UIStarter makes the achievements' manager (a new process has none yet), and the UI scene, whose results and
         // reward screens it listens to.
         typeof(AchievementManager).GetProperty("Instance").SetValue(null, null);
         typeof(AchievementManager).GetField("_assignOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         Play.HostTitle();
+        Play.Frames(10); // a player's way to a race takes longer than the map's cups take to refresh, one a frame
         var cup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
         StaticData.LastSelectedCup = cup;
 
@@ -165,5 +167,6 @@ public class SteamTests
         Assert.Equal(new[] { "FirstRaceWorldTour", "GetReallyFast" }, steam.GetProperty("Achievements").EnumerateArray().Select(a => a.GetString()).OrderBy(a => a));
         Assert.Equal(GameCompletionUtils.GetCupCompletionPercentage(cup) * 100, steam.GetProperty("FloatStats").GetProperty("cup_california").GetSingle());
         Assert.Equal(GameCompletionUtils.GetGlobalNumberOfGold(), steam.GetProperty("IntStats").GetProperty("gold_races_count").GetInt32());
+        logged.AssertNoException();
     }
 }
