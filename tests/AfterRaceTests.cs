@@ -147,16 +147,15 @@ public class AfterRaceTests : System.IDisposable
         Play.LaunchToMenu();
         var exceptions = Play.Exceptions(() =>
         {
-            // The series as its first race, out of the qualifying places, leaves it (its welcome already shown), back on its screen.
-            StaticData.StartGameMode(EGameMode.Endurance);
-            var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-            endurance.StartNew();
-            endurance.JustStarted = false;
-            typeof(MultiRaceGameModeData).GetField("_currentRaceIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(endurance, 0);
-            typeof(EnduranceGameModeData).GetProperty("WasDisqualified").SetValue(endurance, true);
-            UIStateManager.ChangeState("ENDURANCE");
-            Assert.True(UIStateManager.IsStateActive("ENDURANCE_DISQUALIFIED"));
+            // The 12 races series, its car, and Return on its screen (past its welcome popup) runs its first race, finished out of
+            // the qualifying places; past its results, back on the series' screen, the overlay shows over it and Return leaves.
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
+            ReturnUntil(() => LoadingManager.IsLoadingScene);
+            Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            Play.Finish(6);
+            PassResults();
+            Play.Until(() => Play.TopState == "ENDURANCE_DISQUALIFIED");
             Play.Until(() => !InputHandler.IsInputBlocked);
             Press(KeyCode.Return);
             Play.Until(() => Play.TopState == "MODE_SELECTION", 60);
