@@ -158,8 +158,9 @@ public class LiveTrialsTests : System.IDisposable
             Play.Frames(30);
             Application.logMessageReceived -= onWarning;
             Assert.False(CarModelDataList.Instance.GetNamedModel("bliss").ModelPrefab.transform.Find("root/sub_root/lights").GetComponent<MeshRenderer>().enabled);
-            // Closed as its legend's key closes it (not on the host's legend lists yet).
-            Branevia.UI.Base.UIManager.Instance.DisableLayer(Branevia.HorizonChase.NewUI.UILayers.OptionsUnlocksDefeat);
+            // Closed by its legend's key, Return, once input is taken.
+            MenuTests.Walk(KeyCode.Return);
+            Play.Until(() => !Branevia.HorizonChase.NewUI.UIStateManager.IsStateActive("UNLOCK_CAR"), 60);
 
             // The season's first race is retro: loaded, its camera shows the effect.
             Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
