@@ -165,8 +165,9 @@ public class LoadingManager : MonoBehaviour
         loading.completed += done =>
         {
             SceneManager.SetActiveScene(scene);
-            // A race sets up with fresh race data; until then the last race's stays for what still reads it (its analytics).
-            if (scene.IsRace)
+            // A race sets up with fresh race data, in its application's setup; until then the last race's stays for what still
+            // reads it (its analytics). A scene without a race application has no race to set up.
+            if (RRApplication.Instance != null)
             {
                 RRApplication.Instance.OnBeforeInitialization += () => StaticData.CurrentRaceData = new CurrentRaceData();
             }

@@ -229,28 +229,35 @@ public class GameModeTests : IDisposable
             Assert.Equal(mode, StaticData.GameModeData.Mode);
         }
 
-        // Campaign: the track screen caches the race the player picked.
-        StaticData.StartGameMode(EGameMode.Campaign);
-        LoadingManager.Instance.CacheTrack("los_angeles_01");
-        Assert.Equal("los_angeles_01", Play.LoadNextRace());
-        Assert.True(StaticData.IsInRace);
+        var exceptions = Play.Exceptions(() =>
+        {
+            // Campaign: the track screen caches the race the player picked.
+            StaticData.StartGameMode(EGameMode.Campaign);
+            StaticData.GameModeData.PlayerCars[0] = "cruiser";
+            LoadingManager.Instance.CacheTrack("los_angeles_01");
+            Assert.Equal("los_angeles_01", Play.LoadNextRace());
+            Assert.True(StaticData.IsInRace);
 
-        // Tournament: the first race of the chosen cup's series (TournamentConfigData).
-        StaticData.StartGameMode(EGameMode.Tournament);
-        var tournament = (TournamentGameModeData)StaticData.GameModeData;
-        tournament.SelectedCup = tournament.AvailableCups.First(c => c.Cup.ItemId == "02_chile").Cup;
-        tournament.Difficulty = UserProfile.ETournamentMode.Easy;
-        Assert.Equal("santiago_01", Play.LoadNextRace());
+            // Tournament: the first race of the chosen cup's series (TournamentConfigData).
+            StaticData.StartGameMode(EGameMode.Tournament);
+            var tournament = (TournamentGameModeData)StaticData.GameModeData;
+            tournament.SelectedCup = tournament.AvailableCups.First(c => c.Cup.ItemId == "02_chile").Cup;
+            tournament.Difficulty = UserProfile.ETournamentMode.Easy;
+            tournament.PlayerCars[0] = "cruiser";
+            Assert.Equal("santiago_01", Play.LoadNextRace());
 
-        // Endurance: a drawn series of the length's race groups, raced in order; as many races as the length screen shows
-        // (6 of California's, Santiago's 3).
-        StaticData.StartGameMode(EGameMode.Endurance);
-        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-        endurance.StartNew();
-        Assert.Equal(9, endurance.Races.Count);
-        Assert.Equal(9, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
-        Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
+            // Endurance: a drawn series of the length's race groups, raced in order; as many races as the length screen shows
+            // (6 of California's, Santiago's 3).
+            StaticData.StartGameMode(EGameMode.Endurance);
+            var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+            endurance.PlayerCars[0] = "cruiser";
+            endurance.StartNew();
+            Assert.Equal(9, endurance.Races.Count);
+            Assert.Equal(9, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
+            Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
     }
 
     [Fact]
@@ -339,7 +346,8 @@ public class GameModeTests : IDisposable
         tournament.SelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
         tournament.Difficulty = UserProfile.ETournamentMode.Easy;
         tournament.PlayerCars[0] = "bliss";
-        Play.LoadNextRace();
+        var exceptions = Play.Exceptions(() => Play.LoadNextRace());
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
 
         // The cup's fixed rivals are bliss and infinity; bliss is the player's, so that slot and the rest of the grid draw from
         // the enemy cars other than the player's, each once per round.
