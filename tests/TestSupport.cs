@@ -34,6 +34,10 @@ static class Fresh
         // The image loader's cache and loading routines: the last test's textures and routines went with its objects.
         ((System.Collections.IDictionary)typeof(ImageLoader).GetField("_textureCache", stat).GetValue(null)).Clear();
         foreach (var routine in new[] { "_integrationRoutine", "_bundleLoadRoutine", "_resourcesLoadRoutine" }) typeof(ImageLoader).GetField(routine, stat).SetValue(null, null);
+        // The screen-state handlers of the last test's screens, which some never remove (EnduranceSelectorViewModel's).
+        var stateChange = typeof(UIManager).GetField("OnAfterViewStateChange", BindingFlags.NonPublic | BindingFlags.Instance);
+        var handlers = ((Delegate)stateChange.GetValue(UIManager.Instance))?.GetInvocationList().Where(h => !(h.Target is UnityEngine.Object o) || o != null).ToArray();
+        stateChange.SetValue(UIManager.Instance, handlers == null ? null : Delegate.Combine(handlers));
         // The campaign ending's credits handler, which the game never removes.
         typeof(Branevia.HorizonChase.NewUI.ViewModel.CreditsViewModel).GetField("OnEndedCredits", stat).SetValue(null, null);
         // No screen open, no pad plugged in, and no last test's platform listening for pads.
