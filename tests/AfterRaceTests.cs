@@ -262,11 +262,7 @@ public class AfterRaceTests : System.IDisposable
     public void AnEndurancePrize_IsPickedByKeys()
     {
         Play.LaunchToMenu();
-        StaticData.StartGameMode(EGameMode.Endurance);
-        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-        endurance.PlayerCars[0] = "cruiser";
-        endurance.StartNew();
+        var endurance = Play.StartEndurance();
         var exceptions = Play.Exceptions(() =>
         {
             // The third race holds the series' prize. Back on the series' screen after each race, Return (past its welcome popup

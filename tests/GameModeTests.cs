@@ -165,6 +165,17 @@ static class Play
         }
     }
 
+    /// <summary>A new 12-race endurance series on the cruiser, as its car selection starts it.</summary>
+    public static EnduranceGameModeData StartEndurance()
+    {
+        StaticData.StartGameMode(EGameMode.Endurance);
+        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
+        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
+        endurance.PlayerCars[0] = "cruiser";
+        endurance.StartNew();
+        return endurance;
+    }
+
     /// <summary>Asks the mode for its next race in the race scenes RaceScene builds and waits for the countdown to start it.</summary>
     public static void Race()
     {
@@ -248,11 +259,7 @@ public class GameModeTests : IDisposable
 
             // Endurance: a drawn series of the length's race groups, raced in order; as many races as the length screen shows
             // (6 of California's, Santiago's 3).
-            StaticData.StartGameMode(EGameMode.Endurance);
-            var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-            endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-            endurance.PlayerCars[0] = "cruiser";
-            endurance.StartNew();
+            var endurance = Play.StartEndurance();
             Assert.Equal(9, endurance.Races.Count);
             Assert.Equal(9, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
             Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
@@ -367,11 +374,7 @@ public class GameModeTests : IDisposable
     public void AnEnduranceRunIsSavedAndResumedOnTheNextLaunch()
     {
         Play.Launch();
-        StaticData.StartGameMode(EGameMode.Endurance);
-        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-        endurance.PlayerCars[0] = "cruiser";
-        endurance.StartNew();
+        var endurance = Play.StartEndurance();
         var races = endurance.Races.Select(r => r.ItemId).ToList();
         Play.Frames(1);
 
@@ -420,11 +423,7 @@ public class GameModeTests : IDisposable
     {
         using var web = new LocalWeb();
         Play.LaunchToMenu();
-        StaticData.StartGameMode(EGameMode.Endurance);
-        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-        endurance.PlayerCars[0] = "cruiser";
-        endurance.StartNew();
+        var endurance = Play.StartEndurance();
         var first = endurance.NextRace;
 
         // 6th is below MinPositionToQualify (5): after the results the run goes back to its menu with the same race next, and

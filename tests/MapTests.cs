@@ -287,11 +287,7 @@ public class MapTests : IDisposable
     {
         ToTitle();
         _logged.Clear();
-        StaticData.StartGameMode(EGameMode.Endurance);
-        var endurance = (EnduranceGameModeData)StaticData.GameModeData;
-        endurance.Difficulty = UserProfile.EEnduranceMode.Races12;
-        endurance.PlayerCars[0] = "cruiser";
-        endurance.StartNew();
+        var endurance = Play.StartEndurance();
         Play.Race();
 
         // What a won prize race's upgrade picker lists (RewardsNewUpgradeEnduranceViewModel): nothing installed yet, the first three.
