@@ -340,10 +340,14 @@ public static class MenuScreens
         var binding = Child(item, "Binding", typeof(Button), typeof(Animator), typeof(InputBindingOptionsItemBinding)).GetComponent<InputBindingOptionsItemBinding>();
         binding.BumperController = tabs;
         Animators.InputBindingItem(binding.gameObject);
+        // The chooser and the slider take left/right for their value: their navigation is vertical only, so the focus stays on the row.
+        GameObject chooser = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding));
+        GameObject slider = Child(item, "Slider", typeof(Button), typeof(Animator), typeof(DottedSliderOptionsItemBinding));
+        chooser.GetComponent<Button>().navigation = slider.GetComponent<Button>().navigation = new Navigation { mode = Navigation.Mode.Vertical };
         kinds.TargetBindings = new GenericOptionsItemBinding.OptionsItemDictionary
         {
-            [EOptionsItemType.LeftRight] = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding)).GetComponent<LeftRightOptionsItemBinding>(),
-            [EOptionsItemType.DottedSlider] = Child(item, "Slider", typeof(Button), typeof(Animator), typeof(DottedSliderOptionsItemBinding)).GetComponent<DottedSliderOptionsItemBinding>(),
+            [EOptionsItemType.LeftRight] = chooser.GetComponent<LeftRightOptionsItemBinding>(),
+            [EOptionsItemType.DottedSlider] = slider.GetComponent<DottedSliderOptionsItemBinding>(),
             [EOptionsItemType.Dropdown] = Child(item, "Dropdown", typeof(Dropdown), typeof(DropdownOptionsItemBinding)).GetComponent<DropdownOptionsItemBinding>(),
             [EOptionsItemType.InputButtonList] = binding,
         };

@@ -193,4 +193,41 @@ public class OptionsTests : System.IDisposable
         Assert.Same(resolution, Focus);
         logged.AssertNoException();
     }
+
+    [Fact]
+    public void LeftAndRightStepARowsChooserAndSlider_TheFocusStaysOnTheRow()
+    {
+        using var logged = new Logged();
+        MenuTests.ToModeMenu();
+        logged.Clear();
+        OpenOptions();
+        // General: down past the language list to the units chooser; each Left or Right flips it.
+        var units = Object.FindObjectOfType<GeneralOptionsViewModel>().Items.Value[1];
+        MenuTests.Tap(KeyCode.DownArrow);
+        MenuTests.Tap(KeyCode.DownArrow);
+        var chooser = Focus;
+        Assert.Equal("LeftRight", chooser.name);
+        foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.LeftArrow })
+        {
+            int before = units.SelectedOptionIndex;
+            MenuTests.Tap(key);
+            Assert.Equal(1 - before, units.SelectedOptionIndex);
+            Assert.Same(chooser, Focus);
+        }
+        // Sound: each Left on the music slider lowers the music a step, Right raises it.
+        MenuTests.Tap(KeyCode.UpArrow);
+        MenuTests.Tap(KeyCode.UpArrow);
+        foreach (var key in new[] { KeyCode.PageDown, KeyCode.PageDown, KeyCode.PageDown, KeyCode.DownArrow })
+            MenuTests.Tap(key);
+        var music = Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0];
+        var slider = Focus;
+        Assert.Equal("Slider", slider.name);
+        foreach (var (key, value) in new[] { (KeyCode.LeftArrow, 0.8f), (KeyCode.LeftArrow, 0.7f), (KeyCode.RightArrow, 0.8f) })
+        {
+            MenuTests.Tap(key);
+            Assert.Equal(value, music.CurrentValue, 3);
+            Assert.Same(slider, Focus);
+        }
+        logged.AssertNoException();
+    }
 }
