@@ -204,13 +204,16 @@ public static class MenuScreens
         GameObject entries = Collection(controls, "Players", "Players", "Players.SelectPlayer", "PlayerAndDeviceName").transform.parent.gameObject;
         entries.AddComponent<VerticalLayoutGroup>();
         entries.transform.localPosition = new Vector3(0f, -100f, 0f);
-        var device = Bind<InputDeviceOptionsItemBinding>(Child(controls, "Device", typeof(Button), typeof(Animator)), "{\"_bindingProperty\":\"CurrentPlayer\"}");
+        // The chosen player's panel, shown only while one is chosen (its reset legend calls the player the screen injects).
+        GameObject chosen = Child(controls, "Player");
+        var device = Bind<InputDeviceOptionsItemBinding>(Child(chosen, "Device", typeof(Button), typeof(Animator)), "{\"_bindingProperty\":\"CurrentPlayer\"}");
         device.BumperController = tabs;
         device.transform.localPosition = new Vector3(400f, -100f, 0f);
         Animators.InputBindingItem(device.gameObject);
-        OptionItems(controls, "Items", null, new Vector3(400f, -200f, 0f));
-        OptionItems(controls, "InputBindings", tabs, new Vector3(400f, -400f, 0f));
-        Legend(controls, "reset_bindings", "ResetBindings"); // the chosen player's, once one is
+        OptionItems(chosen, "Items", null, new Vector3(400f, -200f, 0f));
+        OptionItems(chosen, "InputBindings", tabs, new Vector3(400f, -400f, 0f));
+        Legend(chosen, "reset_bindings", "ResetBindings");
+        Bind<Branevia.UI.MVVM.Bindings.GameObject.ActiveBinding>(chosen, "{\"_bindingProperty\":\"IsPlayerSelected\"}");
         OptionItems(Screen(root, options, "OPTIONS_GRAPHICS", typeof(GraphicsOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_SOUND", typeof(SoundOptionsViewModel)));
         OptionItems(Screen(root, options, "OPTIONS_EXTRAS", typeof(ExtrasOptionsViewModel)));

@@ -254,9 +254,9 @@ public class InputTests : System.IDisposable
         // Beside them the device row, then down through the player's options and bindings.
         MenuTests.Tap(KeyCode.RightArrow);
         MenuTests.Tap(KeyCode.UpArrow);
-        var device = GameObject.Find("OPTIONS_CONTROLS/Device");
+        var device = GameObject.Find("OPTIONS_CONTROLS/Player/Device");
         Assert.Same(device, OptionsTests.Focus);
-        var rows = OptionsTests.Rows("OPTIONS_CONTROLS/Items").Concat(OptionsTests.Rows("OPTIONS_CONTROLS/InputBindings")).ToArray();
+        var rows = OptionsTests.Rows("OPTIONS_CONTROLS/Player/Items").Concat(OptionsTests.Rows("OPTIONS_CONTROLS/Player/InputBindings")).ToArray();
         Assert.Equal(1 + ControlsOptionsViewModel.Instance.InputBindings.Value.Count, rows.Length);
         foreach (var row in rows)
         {

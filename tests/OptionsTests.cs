@@ -230,4 +230,38 @@ public class OptionsTests : System.IDisposable
         }
         logged.AssertNoException();
     }
+
+    [Fact]
+    public void TheControlsShowAPlayersRowsOnlyWhileOneIsChosen_AndNoKeyOnThemThrows()
+    {
+        using var logged = new Logged();
+        int missing = 0;
+        Application.LogCallback onLog = (message, stack, type) => missing += message.Contains("Could not find a method") ? 1 : 0;
+        Application.logMessageReceived += onLog;
+        MenuTests.ToModeMenu();
+        logged.Clear();
+        OpenOptions();
+        MenuTests.Tap(KeyCode.PageDown);
+        Assert.Equal("OPTIONS_CONTROLS", Play.TopState);
+        Assert.Null(GameObject.Find("OPTIONS_CONTROLS/Player"));
+
+        // Down to the player, Return: its rows show; right and down to its first binding, Escape leaves the player.
+        MenuTests.Tap(KeyCode.DownArrow);
+        var entry = Focus;
+        MenuTests.Tap(KeyCode.Return);
+        var rows = GameObject.Find("OPTIONS_CONTROLS/Player");
+        MenuTests.Tap(KeyCode.RightArrow);
+        while (!Focus.transform.IsChildOf(GameObject.Find("OPTIONS_CONTROLS/Player/InputBindings").transform))
+            MenuTests.Tap(KeyCode.DownArrow);
+        MenuTests.Tap(KeyCode.Escape);
+        Assert.False(rows.activeInHierarchy);
+        Assert.True(Chain.Run(() => Focus == entry, 10)); // the focus goes back to the entry
+        // Return and a key land on the player's entry, which shows its rows again.
+        MenuTests.Walk(KeyCode.Return, KeyCode.K);
+        Assert.True(rows.activeInHierarchy);
+        Assert.False(InputHandler.IsInputBlocked);
+        Application.logMessageReceived -= onLog;
+        Assert.Equal(0, missing);
+        logged.AssertNoException();
+    }
 }
