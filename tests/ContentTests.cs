@@ -124,9 +124,9 @@ public class ContentTests : IDisposable
             LiveTrialsTests.RetroCamera();
         });
 
-        // Rookie: its cities race the season's races in order, cup by cup.
+        // Rookie: its cities race the season's races in order, two a cup.
         var rookie = Assert.IsType<RookieExtraCampaignData>(ExtraCampaign.RookieModeCampaign.Data);
-        Assert.Equal(new[] { "santiago_01", "santiago_02", "santiago_03", "valparaiso_01", "valparaiso_02", "la_serena_01", "atacama_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
+        Assert.Equal(new[] { "sequoia_national_park_01", "los_angeles_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
 
         // Summer, as the campaign picker starts it; each race gets a save entry, not finished yet.
         StaticData.SelectGameMode(EGameMode.ExtraCampaign);

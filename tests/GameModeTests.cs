@@ -437,7 +437,7 @@ public class GameModeTests : IDisposable
             // The title brings the UI scene back, whose start picks the series' menu.
             Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && UIStateManager.CurrentStack().Contains("ENDURANCE"));
             Assert.Same(first, endurance.NextRace);
-            Play.Frames(10); // as after the launch: the map that came back refreshes its cups first
+            Play.Frames(20); // the map that came back refreshes its twelve cups first, one a frame
             Play.Race();
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
