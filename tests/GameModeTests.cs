@@ -258,10 +258,10 @@ public class GameModeTests : IDisposable
             Assert.Equal("santiago_01", Play.LoadNextRace());
 
             // Endurance: a drawn series of the length's race groups, raced in order; as many races as the length screen shows
-            // (6 of California's, Santiago's 3).
+            // (6 of California's, 6 of Chile's).
             var endurance = Play.StartEndurance();
-            Assert.Equal(9, endurance.Races.Count);
-            Assert.Equal(9, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
+            Assert.Equal(12, endurance.Races.Count);
+            Assert.Equal(12, EnduranceConfigData.Instance.GetEnduranceData(UserProfile.EEnduranceMode.Races12).RaceCount);
             Assert.Equal(endurance.Races[0].ItemId, Play.LoadNextRace());
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));

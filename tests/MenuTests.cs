@@ -319,6 +319,7 @@ public class MenuTests : IDisposable
         Chain.Frames(3);
         var strip = GameObject.Find("ENDURANCE/Series").GetComponentsInChildren<Text>().Select(t => t.text);
         Assert.Equal(endurance.Races.Select(LocalizationManager.GetRaceName), strip);
+        Assert.Equal(12, strip.Count());
 
         Legend("back");
         Assert.Equal("MODE_SELECTION", Chain.TopState);
@@ -335,6 +336,8 @@ public class MenuTests : IDisposable
             Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
             var lengths = GameObject.Find("ENDURANCE_SELECTION").GetComponent<EnduranceSelectorViewModel>().EndurancesDataList.Value;
             Assert.Equal(conditions.Select((text, i) => i < open ? "" : text), lengths.Select(l => l.IsAvailable ? "" : l.UnlockCondition));
+            // Each length as many races as its name says (all: every race of the catalogue).
+            Assert.Equal(new[] { 12, 36, GameItemContainer.Instance.Races.Count }, lengths.Select(l => l.RaceCount));
             if (open == lengths.Count) break;
 
             // The first locked length takes no press; the one above it opens its car selection.
@@ -351,6 +354,9 @@ public class MenuTests : IDisposable
             Chain.Frames(1);
             Chain.ToTitle(keepSaves: true);
         }
+        // The 36 races length (down from the first), past its car, draws its series of 36.
+        Walk(KeyCode.DownArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
+        Assert.Equal(36, ((EnduranceGameModeData)StaticData.GameModeData).Races.Count);
         NoExceptions();
     }
 
