@@ -173,17 +173,19 @@ public class MapTests : IDisposable
                 Key(KeyCode.Return);
                 Play.Until(() => Play.TopState == globe);
                 Play.Frames(60);
-                var cups = GlobeState.Instance.CupController;
-                Key(KeyCode.RightArrow);
-                Assert.Equal(1, cups.CurrentCupIndex);
-                Key(KeyCode.LeftArrow);
-                Assert.Equal(0, cups.CurrentCupIndex);
+                // The arrows walk the twelve cups (UnlockRule's) to the last and back to the first.
+                var walked = new List<string> { Cup() };
+                foreach (var key in Enumerable.Repeat(KeyCode.RightArrow, 11).Concat(Enumerable.Repeat(KeyCode.LeftArrow, 11)))
+                {
+                    Key(key);
+                    walked.Add(Cup());
+                }
+                Assert.Equal(Twelve.Concat(Twelve.Reverse().Skip(1)), walked);
 
                 // Into the first cup: the arrows move between its cities (the rookie season's its own).
                 Key(KeyCode.Return);
                 Play.Until(() => Play.TopState == globe + "_CUP");
                 Play.Frames(30);
-                string City() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name;
                 string[] cities = globe == "CAMPAIGN" ? new[] { "01_san_francisco", "02_sequoia_national_park" } : new[] { "rookie_san_francisco", "rookie_san_francisco_02" };
                 Assert.Equal(cities[0], City());
                 Key(KeyCode.RightArrow);
@@ -192,17 +194,43 @@ public class MapTests : IDisposable
                 Assert.Equal(cities[0], City());
                 _logged.AssertNoException();
             }
-            // A rookie city holds one race: Return on it picks the race and goes on to the car, Return there races it.
+            // A rookie city holds one race: Return on it picks the race and goes on to the car.
             Key(KeyCode.Return);
             Play.Until(() => Play.TopState == "CAR_SELECTION");
             Assert.Equal("san_francisco_01", ExtraCampaignGameModeData.GetInstance().SelectedLiveTrialRace.RaceItemId);
-            Play.Frames(30);
+
+            // With the season's first 23 races run, the last cup's second city races the season's race 1 + 2 * (12 - 1): kilauea_01.
+            var season = ExtraCampaign.RookieModeCampaign.Data.Configuration.RaceList;
+            var saved = UserProfilePersistence.Instance.UserProfile.GetExtraCampaignSaveData(ExtraCampaign.RookieModeCampaign);
+            foreach (var race in season.Take(23))
+                saved.GetRaceData(race.RaceItemId).BestPosition = 1;
+            UserProfilePersistence.Instance.CommitProfile();
+            Play.Frames(1);
+            Chain.ToTitle(keepSaves: true);
+            MenuTests.Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow);
+            var rookieData = UserProfilePersistence.Instance.UserProfile.RookieModeUserData;
+            foreach (var item in rookieData.Cups.Cast<PlayerItem>().Concat(rookieData.Cities))
+                item.SetUnlockAnimationAsSeen();
+            MenuTests.Walk(KeyCode.Return, "ROOKIE_CAMPAIGN");
+            for (int i = 0; i < 11; i++)
+                Key(KeyCode.RightArrow);
+            Assert.Equal("12_hawaii", Cup());
+            MenuTests.Walk(KeyCode.Return, "ROOKIE_CAMPAIGN_CUP", KeyCode.RightArrow);
+            Assert.Equal("rookie_kilauea_01", City());
+            MenuTests.Walk(KeyCode.Return, "CAR_SELECTION");
+            Assert.Equal(("kilauea_01", "kilauea_01"), (season[23].RaceItemId, ExtraCampaignGameModeData.GetInstance().SelectedLiveTrialRace.RaceItemId));
+            // Return there races it.
             Key(KeyCode.Return);
-            Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted, 900);
+            Play.Until(() => SceneManager.GetActiveScene().name == "kilauea_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted, 900);
             _logged.AssertNoException();
         }
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
     }
+
+    static readonly string[] Twelve = { "01_california", "02_chile", "03_brazil", "04_south_africa", "05_greece", "06_iceland",
+        "07_united_arab_emirates", "08_india", "09_australia", "10_china", "11_japan", "12_hawaii" };
+    static string Cup() => GlobeState.Instance.CupController.CupDataList[GlobeState.Instance.CupController.CurrentCupIndex].View.CupItem.ItemId;
+    static string City() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.transform.parent.name;
 
     static void Key(KeyCode key)
     {

@@ -24,6 +24,10 @@ static class Fresh
         PlayerLoop.Reset();
         UnityEngine.Random.InitState(0); // the seed a new process starts with: random delays and picks repeat whatever ran before
         StaticData.Reset();
+        // The globe's last picks, which a new process starts without.
+        StaticData.LastSelectedCup = null;
+        StaticData.LastSelectedCupAnimIndex = StaticData.LastSelectedRookieCupAnimIndex = StaticData.LastSelectedCityIndex = 0;
+        StaticData.SelectedCity = StaticData.LastSelectedCity = null;
         // Frame stamps a new process starts without: the stand-in's frame count starts again at 0 after a reset.
         const BindingFlags stat = BindingFlags.NonPublic | BindingFlags.Static;
         typeof(OnRenderProxy).GetField("_lastFrameDispatched", stat).SetValue(null, -1);
