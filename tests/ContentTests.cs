@@ -126,7 +126,7 @@ public class ContentTests : IDisposable
 
         // Rookie: its cities race the season's races in order, two a cup.
         var rookie = Assert.IsType<RookieExtraCampaignData>(ExtraCampaign.RookieModeCampaign.Data);
-        Assert.Equal(new[] { "sequoia_national_park_01", "los_angeles_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
+        Assert.Equal(new[] { "santiago_01", "valparaiso_01" }, rookie.GetCitiesForCup("02_chile").Select(c => c.ExtraCampaignRace.RaceItemId));
 
         // Summer, as the campaign picker starts it; each race gets a save entry, not finished yet.
         StaticData.SelectGameMode(EGameMode.ExtraCampaign);
@@ -174,8 +174,8 @@ public class ContentTests : IDisposable
             Play.Finish(3);
         }
 
-        // All 28 finished (the licence, RookieCampaignViewModel, asks for 24).
-        Assert.Equal(28, rookie.GetCompletedRacesNumber());
+        // All 24 finished (the licence, RookieCampaignViewModel, asks for 24).
+        Assert.Equal(24, rookie.GetCompletedRacesNumber());
         logged.AssertNoException();
     }
 }

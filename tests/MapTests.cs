@@ -186,7 +186,7 @@ public class MapTests : IDisposable
                 Key(KeyCode.Return);
                 Play.Until(() => Play.TopState == globe + "_CUP");
                 Play.Frames(30);
-                string[] cities = globe == "CAMPAIGN" ? new[] { "01_san_francisco", "02_sequoia_national_park" } : new[] { "rookie_san_francisco", "rookie_san_francisco_02" };
+                string[] cities = globe == "CAMPAIGN" ? new[] { "01_san_francisco", "02_sequoia_national_park" } : new[] { "rookie_san_francisco", "rookie_los_angeles" };
                 Assert.Equal(cities[0], City());
                 Key(KeyCode.RightArrow);
                 Assert.Equal(cities[1], City());
