@@ -185,7 +185,7 @@ public class MenuTests : IDisposable
             Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.RightArrow, KeyCode.Return, "ROOKIE_CAMPAIGN");
             Branevia.UI.MVVM.SingletonViewModel<ExtraCampaignViewModel>.Instance.SetCurrentRace(3, false);
             UIStateManager.ChangeState("CAR_SELECTION");
-            RaceWith("rookie", "los_angeles_01");
+            RaceWith("rookie", "valparaiso_01");
 
             // Summer Vibes: Return on its strip opens car selection for the race selected.
             Play.LaunchToMenu();
