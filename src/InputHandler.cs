@@ -322,7 +322,8 @@ public class InputHandler : MonoBehaviour
     private PlayerInputHandler CreatePlayer(IInputUser user)
     {
         var player = new PlayerInputHandler(user);
-        player.OnPause = p => OnPause.SafeCall(p.PlayerId);
+        // A pause key pressed on a screen shown over the race (options, a popup) is that screen's back key: the race keeps its pause.
+        player.OnPause = p => { if (Branevia.HorizonChase.NewUI.UIStateManager.GetTopActiveLayer() <= Branevia.HorizonChase.NewUI.UILayers.Base) OnPause.SafeCall(p.PlayerId); };
         // A nitro press fires the player's car in a race; the car refuses it before the start or with no nitro left.
         player.OnNitro = p => { if (p.PlayerCar != null) p.PlayerCar.DoNitro(); };
         return player;

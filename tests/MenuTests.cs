@@ -565,9 +565,9 @@ public class MenuTests : IDisposable
     public void KeysAlone_ATournamentRace_QuitFromItsPauseMenuByItsPopup()
     {
         using var web = new LocalWeb();
-        Play.LaunchToMenu();
+        Chain.ToTitle();
 
-        Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+        Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
         Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
         Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
 
@@ -579,7 +579,10 @@ public class MenuTests : IDisposable
         Assert.Equal("OPTIONS_GENERAL", Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
         Walk(KeyCode.Escape);
         Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+        // The race stays paused under its pause menu (a resume would hide it and run the race on after 2.5 s).
+        Chain.Frames(200);
         Assert.True(TimeManager.isPaused);
+        Assert.True(hud.GetComponent<Animator>().GetBool("pause_menu"));
 
         // Down to Quit, Return: the tournament's quit popup, and Return confirms it.
         Walk(KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return);
