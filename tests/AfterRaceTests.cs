@@ -142,15 +142,18 @@ public class AfterRaceTests : System.IDisposable
     }
 
     [Fact]
-    public void AfterARaceOutOfTheQualifyingPlaces_TheDisqualifiedOverlayOverTheSeries_LeavesForTheModesByReturn()
+    public void AfterARaceOutOfTheQualifyingPlaces_TheDisqualifiedOverlayOverTheSeries_LeavesForTheModesByReturn_TheRunKeptWithTheLostRaceNext()
     {
-        Play.LaunchToMenu();
+        Chain.ToTitle();
+        EnduranceGameModeData endurance = null;
+        com.branevia.retroracers.model.item.game.race.Race lost = null;
         var exceptions = Play.Exceptions(() =>
         {
             // The 12 races series, its car, and Return on its screen (past its welcome popup) runs its first race, finished out of
             // the qualifying places; past its results, back on the series' screen, the overlay shows over it and Return leaves.
-            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.DownArrow, KeyCode.Return, "ENDURANCE_SELECTION");
             MenuTests.Walk(KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
+            lost = ((EnduranceGameModeData)StaticData.GameModeData).NextRace;
             ReturnUntil(() => LoadingManager.IsLoadingScene);
             Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
             Play.Finish(6);
@@ -159,9 +162,21 @@ public class AfterRaceTests : System.IDisposable
             Play.Until(() => !InputHandler.IsInputBlocked);
             Press(KeyCode.Return);
             Play.Until(() => Play.TopState == "MODE_SELECTION", 60);
+            // The run is kept: the series again, its lost race next, raced again and won, and the run goes on.
+            MenuTests.Walk("MODE_SELECTION", KeyCode.Return, "ENDURANCE");
+            endurance = (EnduranceGameModeData)StaticData.GameModeData;
+            Assert.Same(lost, endurance.NextRace);
+            ReturnUntil(() => LoadingManager.IsLoadingScene);
+            Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            Assert.Equal(lost.ItemId, SceneManager.GetActiveScene().name);
+            Play.Finish(1);
+            PassResults();
+            MenuTests.Walk("ENDURANCE");
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.False(UIStateManager.IsStateActive("ENDURANCE_DISQUALIFIED"));
+        Assert.Same(endurance.Races[1], endurance.NextRace);
+        Assert.Equal(new[] { 1 }, endurance.BestPositions);
     }
 
     [Fact]

@@ -330,6 +330,11 @@ namespace Branevia.HorizonChase.Model.Game
                     lowestPosition = Mathf.Min(lowestPosition, data.EndingPosition);
                 }
 
+                // A race run again after a disqualification replaces the position it was lost with.
+                if (_bestPositions.Count > _currentRaceIndex)
+                {
+                    _bestPositions.RemoveAt(_currentRaceIndex);
+                }
                 _bestPositions.Add(lowestPosition);
 
                 // If this position is not enough to qualify, set flag

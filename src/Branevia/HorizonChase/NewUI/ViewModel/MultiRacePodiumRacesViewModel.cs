@@ -49,9 +49,12 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             if (Branevia.HorizonChase.Data.StaticData.GameModeData is Branevia.HorizonChase.Model.Game.EnduranceGameModeData)
 			{
 				// Leaving endurance wipes its run progress and saves the profile before any screen
-				// change.
-				UserProfilePersistence.Instance.ClearEnduranceProgress();
-				UserProfilePersistence.Instance.CommitProfile();
+				// change; a disqualified run is kept, its lost race next (NextRaceIndex), to race again.
+				if (!((Branevia.HorizonChase.Model.Game.EnduranceGameModeData)Branevia.HorizonChase.Data.StaticData.GameModeData).WasDisqualified)
+				{
+					UserProfilePersistence.Instance.ClearEnduranceProgress();
+					UserProfilePersistence.Instance.CommitProfile();
+				}
 
 				// From the endurance podium scene a full return to menu is done; otherwise the
 				// world animation is reset and mode selection shown in place.
