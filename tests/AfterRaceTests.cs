@@ -321,4 +321,48 @@ public class AfterRaceTests : System.IDisposable
         Assert.Equal(new[] { "1/3", "2/3", "3/3" }, cards);
         Assert.Equal(3, raceEnded);
     }
+
+    [Fact]
+    public void AfterMOnTheScoreScreen_AndAfterARaceFinishedSixth_TheTrackScreenShowsItsCards_AndReturnStartsARace()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            // The World Tour's first visit (its endurance reveal confirmed by Return), then San Francisco's first race twice.
+            StaticData.SelectGameMode(EGameMode.Campaign);
+            StaticData.StartSelectedGameMode();
+            UIStateManager.ChangeState("CAMPAIGN");
+            Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL");
+            Play.Frames(240);
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "CAMPAIGN", 60);
+            foreach (int place in new[] { 1, 6 })
+            {
+                LoadWorldTourRace("san_francisco_01");
+                Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted, 900);
+                Play.Finish(place);
+                // Past the results (Return), then M (go to map) on the score screen, won and lost.
+                Play.Until(() => Play.TopState == "RESULTS_CAMPAIGN");
+                ReturnUntil(() => Play.TopState == "REWARDS_SCORE");
+                Play.Until(() =>
+                {
+                    Keys.SetKey(KeyCode.M, Time.frameCount % 20 == 0);
+                    return LoadingManager.IsLoadingScene;
+                }, 1200);
+                Keys.Release(KeyCode.M);
+                // Back on the map the city's track screen, its two cards shown after the screen settles.
+                Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene && Play.TopState == "TRACK_SELECTION", 1200);
+                Play.Frames(120);
+                Assert.Equal(2, TrackSelectionManager.Instance.ActiveTemplates.Count(card => card.GetComponent<RectTransform>().sizeDelta.x > 0));
+            }
+            // Return picks the track, Return on the car races it.
+            Press(KeyCode.Return);
+            Play.Until(() => Play.TopState == "CAR_SELECTION", 60);
+            Play.Frames(30);
+            Press(KeyCode.Return);
+            Play.Until(() => LoadingManager.IsLoadingScene, 60);
+            Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+    }
 }

@@ -117,8 +117,8 @@ public class OptionsTests : System.IDisposable
         // A stray press stays in the buffer, so the sequence after it doesn't count...
         Type(KeyCode.A, KeyCode.W, KeyCode.W, KeyCode.S, KeyCode.S);
         Assert.False(AllCars());
-        // ...until the screen changes state and the buffer starts again.
-        UIStateManager.ChangeState("MODE_SELECTION");
+        // ...until the screen changes state and the buffer starts again (back to the player count and on again).
+        MenuTests.Walk(KeyCode.Escape, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION");
         Type(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow);
         Assert.True(AllCars());
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");

@@ -55,7 +55,7 @@ namespace Branevia.UI.Base
         public IDictionary<string, int> PossibleStateMap => _possibleStates;
 
         /// <summary>
-        /// Changing to the state already shown runs the events again. A state no view has declared
+        /// Changing to the state already shown does nothing (no events). A state no view has declared
         /// is ignored.
         /// </summary>
         public void ChangeState(string state)
@@ -67,7 +67,10 @@ namespace Branevia.UI.Base
                 return;
             }
 
-            SetLayerState(layer, state);
+            if (_states[layer] != state)
+            {
+                SetLayerState(layer, state);
+            }
         }
 
         /// <summary>
