@@ -34,7 +34,8 @@ public class RookieDriversLicenseViewModel : Branevia.UI.MVVM.ViewModel
 
 	public void CloseDriversLicense()
 	{
-		UIStateManager.DisableAllLayersExcept(0);
+		// Closed as the other screens of its layer close, so the globe below takes its keys again.
+		UIStateManager.DisableLayer(1);
 	}
 
 	void OnEnable()

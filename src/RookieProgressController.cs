@@ -556,6 +556,9 @@ public class RookieProgressController : BaseProgressController<RookieProgressCon
             UserProfilePersistence.Instance.UserProfile.RookieModeUserData.DriverLicenseID = RandomDriverLicenseID(10);
             
             yield return new WaitForSeconds(2f);
+            // The event ends when the player closes the license screen.
+            yield return new WaitWhile(() => UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE_RECEIVE"));
+            RookieProgressController.GetInstance().FinishEvent<DriverLicenseUnlock>();
         }
 
         public override IEnumerator FinishUnlockEvent()

@@ -365,4 +365,92 @@ public class MapTests : IDisposable
         Assert.Same(UnityEngine.Object.FindObjectOfType<MultiRaceEndingManager>(), MultiRaceEndingManager.Instance);
         _logged.AssertNoException();
     }
+
+    [Fact]
+    public void TheRookieSeasonsTwentyFourthRace_BringsTheLicence_AndOnceItIsClosedTheRookieGlobeMovesAndOpensACupByKeys()
+    {
+        var rookie = new Steamworks.AppId_t(1174880);
+        Steamworks.SteamApps.StandInSetDlcOwned(rookie, true);
+        try
+        {
+            MenuTests.ToModeMenu();
+            Play.Until(() => StaticData.HasLoadedMainScenes && GlobeState.Instance != null && GlobeState.Instance.Alive);
+            _logged.Clear();
+            // From the mode menu's World Tour to the picker, right to the rookie season, its globe.
+            Key(KeyCode.Return);
+            Play.Until(() => Play.TopState == "CAMPAIGN_SELECTION");
+            Play.Frames(30);
+            Key(KeyCode.RightArrow);
+            SeenReveals();
+            Key(KeyCode.Return);
+            var season = (RookieExtraCampaignData)ExtraCampaign.RookieModeCampaign.Data;
+            var catalogue = GameItemContainer.Instance.GetCupsList();
+            string Cup() => catalogue[GlobeState.Instance.CupController.CurrentCupIndex].ItemId; // the map scene loads again after each race
+            string City() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.transform.parent.name;
+            // Each race of the season in its order: its cup and city by arrows and Return, Return on the car, won; the results
+            // passed by Return, back on the rookie globe (its unlock popups confirmed by Return).
+            for (int race = 0; race < 24; race++)
+            {
+                string cup = season.CampaignCups[race / 2].ItemId, city = season.CampaignCups[race / 2].CityIds[race % 2];
+                Settle();
+                if (Play.TopState == "ROOKIE_CAMPAIGN_CUP" && Cup() != cup)
+                {
+                    Key(KeyCode.Escape);
+                    Play.Until(() => Play.TopState == "ROOKIE_CAMPAIGN");
+                    Play.Frames(30);
+                }
+                if (Play.TopState == "ROOKIE_CAMPAIGN")
+                {
+                    for (int i = 0; i < 12 && Cup() != cup; i++)
+                        Key(KeyCode.RightArrow);
+                    Key(KeyCode.Return);
+                    Play.Until(() => Play.TopState == "ROOKIE_CAMPAIGN_CUP");
+                    Play.Frames(30);
+                }
+                for (int i = 0; i < 2 && City() != city; i++)
+                    Key(KeyCode.RightArrow);
+                Assert.Equal(city, City());
+                Key(KeyCode.Return);
+                Play.Until(() => Play.TopState == "CAR_SELECTION");
+                Play.Frames(30);
+                Key(KeyCode.Return);
+                Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+                Assert.Equal(season.CampaignCities.Find(c => c.ItemId == city).RacesIds[0], SceneManager.GetActiveScene().name);
+                Play.Finish(1);
+                Play.Frames(120); // the results' names shown
+                AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+                Play.Until(() => !LoadingManager.IsLoadingScene && SceneManager.GetActiveScene().name == HorizonScene.Title.Name, 1200);
+            }
+            // The 24th race won, the licence is shown over the globe; its back key (Escape) closes it and ends its event.
+            Play.Until(() => UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE_RECEIVE"), 1200);
+            Play.Until(() => !InputHandler.IsInputBlocked);
+            Key(KeyCode.Escape);
+            Assert.False(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE_RECEIVE"));
+            Play.Until(() => !RookieProgressController.GetInstance().PlayingEvent, 300);
+            Play.Frames(30);
+            // The rookie globe answers its keys: the arrows move between the cups, Return opens one, its first city in focus.
+            Assert.Equal("ROOKIE_CAMPAIGN", Play.TopState);
+            Key(KeyCode.LeftArrow);
+            Assert.Equal("11_japan", Cup());
+            Key(KeyCode.Return);
+            Play.Until(() => Play.TopState == "ROOKIE_CAMPAIGN_CUP");
+            Play.Frames(30);
+            Assert.Equal("rookie_honolulu_01", City());
+            _logged.AssertNoException();
+        }
+        finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
+    }
+
+    /// <summary>The rookie globe settled: its unlock popups confirmed by Return, no event playing, the keys taken.</summary>
+    static void Settle()
+    {
+        Play.Until(() =>
+        {
+            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && UIStateManager.GetTopActiveLayer() > 0);
+            return (Play.TopState == "ROOKIE_CAMPAIGN" || Play.TopState == "ROOKIE_CAMPAIGN_CUP") && UIStateManager.GetTopActiveLayer() == 0
+                && !RookieProgressController.GetInstance().PlayingEvent && !InputHandler.IsInputBlocked;
+        }, 2400);
+        UnityEngine.StandIn.Keys.Release(KeyCode.Return);
+        Play.Frames(60);
+    }
 }

@@ -24,6 +24,9 @@ static class Fresh
         PlayerLoop.Reset();
         UnityEngine.Random.InitState(0); // the seed a new process starts with: random delays and picks repeat whatever ran before
         StaticData.Reset();
+        // The globe's picks a new process starts without (the last test's cup and city).
+        StaticData.LastSelectedCup = null;
+        StaticData.LastSelectedCityIndex = 0;
         // Frame stamps a new process starts without: the stand-in's frame count starts again at 0 after a reset.
         const BindingFlags stat = BindingFlags.NonPublic | BindingFlags.Static;
         typeof(OnRenderProxy).GetField("_lastFrameDispatched", stat).SetValue(null, -1);
