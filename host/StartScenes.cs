@@ -75,6 +75,9 @@ public static class StartScenes
         delays.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "TITLE", Delay = 0.5f });
         // Into car selection: the Return that picked the track or the race must not ready the car too.
         delays.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = "CAR_SELECTION", Delay = 0.3f });
+        // Onto the results: the board names its racers from 1.2 s on, and the key that would leave it waits for them.
+        foreach (string results in new[] { "RESULTS", "RESULTS_CAMPAIGN" })
+            delays.Add(new DisableInputStateBased.TransitionDelay { From = "ANY", To = results, Delay = 1.5f });
         // The season's popup closed: the strip beneath reads Return itself and must not play a race with the Return that closed it.
         delays.Add(new DisableInputStateBased.TransitionDelay { From = "LIVE_TRIALS_POPUP", To = Branevia.UI.Base.UIManager.NoState, Delay = 0.3f });
         blocker.SetActive(true);

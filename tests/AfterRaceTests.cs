@@ -358,7 +358,6 @@ public class AfterRaceTests : System.IDisposable
                 Play.Finish(place);
                 // Past the results (Return), then M (go to map) on the score screen, won and lost.
                 Play.Until(() => Play.TopState == "RESULTS_CAMPAIGN");
-                Play.Frames(120); // the results' names shown
                 ReturnUntil(() => Play.TopState == "REWARDS_SCORE");
                 Play.Until(() =>
                 {

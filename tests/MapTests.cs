@@ -445,7 +445,6 @@ public class MapTests : IDisposable
                 Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
                 Assert.Equal(season.CampaignCities.Find(c => c.ItemId == city).RacesIds[0], SceneManager.GetActiveScene().name);
                 Play.Finish(1);
-                Play.Frames(120); // the results' names shown
                 AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
                 Play.Until(() => !LoadingManager.IsLoadingScene && SceneManager.GetActiveScene().name == HorizonScene.Title.Name, 1200);
             }
