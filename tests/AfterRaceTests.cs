@@ -33,6 +33,18 @@ public class AfterRaceTests : System.IDisposable
         Keys.Release(key);
     }
 
+    /// <summary>A new profile's first visit to the World Tour's map; its endurance reveal confirmed by Return.</summary>
+    static void FirstWorldTourVisit()
+    {
+        StaticData.SelectGameMode(EGameMode.Campaign);
+        StaticData.StartSelectedGameMode();
+        UIStateManager.ChangeState("CAMPAIGN");
+        Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL");
+        Play.Frames(240);
+        Press(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN", 60);
+    }
+
     /// <summary>A World Tour race picked as the track screen picks it: the car, the cup and the track.</summary>
     static void LoadWorldTourRace(string raceId)
     {
@@ -104,15 +116,8 @@ public class AfterRaceTests : System.IDisposable
         {
             // A new profile's first visit to the map, as CampaignSelectionManager starts the World Tour, reveals the endurance
             // it starts with; Return confirms it once its first three seconds are past.
-            StaticData.SelectGameMode(EGameMode.Campaign);
-            StaticData.StartSelectedGameMode();
-            UIStateManager.ChangeState("CAMPAIGN");
-            Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL");
-            Play.Frames(240);
-            Press(KeyCode.Return);
-            Play.Until(() => Play.TopState == "CAMPAIGN", 60);
+            FirstWorldTourVisit();
             LoadWorldTourRace("san_francisco_01");
-            Play.Frames(600); System.Console.WriteLine("DBG " + Play.TopState + " " + string.Join(",", StaticData.GameModeData.PlayerCars));
             Play.Until(() => Play.TopState == "GAMEPLAY" && RRApplication.Instance.Game.HasGameStarted);
             Play.Finish(1);
             // The results board's next, then on the score screen any key past its tutorial and Return once it may leave.
@@ -344,13 +349,7 @@ public class AfterRaceTests : System.IDisposable
         var exceptions = Play.Exceptions(() =>
         {
             // The World Tour's first visit (its endurance reveal confirmed by Return), then San Francisco's first race twice.
-            StaticData.SelectGameMode(EGameMode.Campaign);
-            StaticData.StartSelectedGameMode();
-            UIStateManager.ChangeState("CAMPAIGN");
-            Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL");
-            Play.Frames(240);
-            Press(KeyCode.Return);
-            Play.Until(() => Play.TopState == "CAMPAIGN", 60);
+            FirstWorldTourVisit();
             foreach (int place in new[] { 1, 6 })
             {
                 LoadWorldTourRace("san_francisco_01");

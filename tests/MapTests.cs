@@ -154,13 +154,8 @@ public class MapTests : IDisposable
         {
             foreach (string globe in new[] { "CAMPAIGN", "ROOKIE_CAMPAIGN" })
             {
-                MenuTests.ToModeMenu();
-                Play.Until(() => StaticData.HasLoadedMainScenes && GlobeState.Instance != null && GlobeState.Instance.Alive);
-                _logged.Clear();
                 // From the mode menu's World Tour to the picker, then the World Tour or (right) the rookie season.
-                Key(KeyCode.Return);
-                Play.Until(() => Play.TopState == "CAMPAIGN_SELECTION");
-                Play.Frames(30);
+                ToCampaignPicker();
                 if (globe == "ROOKIE_CAMPAIGN")
                     Key(KeyCode.RightArrow);
                 // A profile that has seen the reveals of what it holds, its cars too.
@@ -401,13 +396,8 @@ public class MapTests : IDisposable
         Steamworks.SteamApps.StandInSetDlcOwned(rookie, true);
         try
         {
-            MenuTests.ToModeMenu();
-            Play.Until(() => StaticData.HasLoadedMainScenes && GlobeState.Instance != null && GlobeState.Instance.Alive);
-            _logged.Clear();
             // From the mode menu's World Tour to the picker, right to the rookie season, its globe.
-            Key(KeyCode.Return);
-            Play.Until(() => Play.TopState == "CAMPAIGN_SELECTION");
-            Play.Frames(30);
+            ToCampaignPicker();
             Key(KeyCode.RightArrow);
             SeenReveals();
             Key(KeyCode.Return);
@@ -466,6 +456,17 @@ public class MapTests : IDisposable
             _logged.AssertNoException();
         }
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
+    }
+
+    /// <summary>From the title, by keys, to the mode menu's World Tour and on to the campaign picker.</summary>
+    void ToCampaignPicker()
+    {
+        MenuTests.ToModeMenu();
+        Play.Until(() => StaticData.HasLoadedMainScenes && GlobeState.Instance != null && GlobeState.Instance.Alive);
+        _logged.Clear();
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_SELECTION");
+        Play.Frames(30);
     }
 
     /// <summary>The rookie globe settled: its unlock popups confirmed by Return, no event playing, the keys taken.</summary>
