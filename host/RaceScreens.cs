@@ -41,11 +41,11 @@ public static class RaceScreens
         Actions(Screen<RewardsNewUpgradeViewModel>(root, Base, "REWARDS_NEW_UPGRADE"), ETargetPlayer.FocusedPlayer, "next:Next");
         UpgradeList(Screen<RewardsSelectUpgradeViewModel>(root, Base, "REWARDS_SELECT_UPGRADE"));
         // The cup's screens share its background and its trophy counts.
-        GameObject cup = Screen<CupCompleteBackgroundViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL", "CUP_PROGRESS");
+        GameObject cup = Screen<CupCompleteBackgroundViewModel>(root, Top, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL", "CUP_PROGRESS");
         cup.GetComponent<CupCompleteBackgroundViewModel>().BackgroundMaterial = Child(cup, "background", typeof(MeshRenderer)).GetComponent<MeshRenderer>();
         cup.AddComponent<CupTrophiesViewModel>();
-        Actions(Screen<CupCompleteViewModel>(root, Base, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL"), ETargetPlayer.FocusedPlayer, "next:Next");
-        Actions(Screen<CupProgressViewModel>(root, Base, "CUP_PROGRESS"), ETargetPlayer.FocusedPlayer, "next:Next");
+        Actions(Screen<CupCompleteViewModel>(root, Top, "CUP_COMPLETED", "CUP_COMPLETED_SPECIAL"), ETargetPlayer.FocusedPlayer, "next:Next");
+        Actions(Screen<CupProgressViewModel>(root, Top, "CUP_PROGRESS"), ETargetPlayer.FocusedPlayer, "next:Next");
 
         StartScenes.View(root, Top, "UNLOCK_BG");
         Actions(Screen<RewardsNewUpgradeViewModel>(root, Top, "UNLOCK_NEW_UPGRADE"), ETargetPlayer.FocusedPlayer, "next:Next");

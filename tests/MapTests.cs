@@ -468,6 +468,37 @@ public class MapTests : IDisposable
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
     }
 
+    [Fact]
+    public void ACupWon_ItsCongratulationShowsOverTheGlobe_AndReturnClosesIt()
+    {
+        ToTitle();
+        _logged.Clear();
+        // California's races won (its bonus city's aside) as their results record them, each opening what its tokens reach.
+        var profile = UserProfilePersistence.Instance;
+        for (int pass = 0; pass < 3; pass++)
+            foreach (var race in GameItemContainer.Instance.GetRacesList().Where(r => r.CupId == "01_california" && r.CityId != "04_death_valley"))
+                if (profile.GetPlayerRace(race.ItemId) is var won && won != null)
+                {
+                    won.BestPosition = 1;
+                    PlayerItemValidator.Validate();
+                }
+        profile.CommitProfile();
+        Play.Frames(1);
+        // The next launch's globe shows the cup's congratulation (the reveals before it confirmed by Return), which takes its Return.
+        Chain.ToTitle(keepSaves: true);
+        MenuTests.Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.Return);
+        Play.Until(() =>
+        {
+            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && Play.TopState != "CUP_COMPLETED" && UIStateManager.GetTopActiveLayer() > 0);
+            return Play.TopState == "CUP_COMPLETED";
+        }, 2400);
+        UnityEngine.StandIn.Keys.Release(KeyCode.Return);
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState != "CUP_COMPLETED" && UserProfilePersistence.Instance.GetPlayerCup("01_california").HasSeenCongratulations(), 120);
+        _logged.AssertNoException();
+    }
+
     /// <summary>The rookie globe settled: its unlock popups confirmed by Return, no event playing, the keys taken.</summary>
     static void Settle()
     {
