@@ -118,8 +118,9 @@ public static class MenuScreens
         endurance.AddComponent<EnduranceRacesViewModel>();
         ModeTitle(endurance);
         GameObject card = Collection(endurance, "Series", "RaceDataList", null, "RaceName");
-        card.AddComponent<LayoutElement>();
-        // The strip scrolls to the next race once its cards are laid out.
+        card.AddComponent<LayoutElement>().preferredWidth = 200;
+        // The strip lays its cards out in a row and scrolls to the next race once they are laid out.
+        card.transform.parent.gameObject.AddComponent<HorizontalLayoutGroup>();
         card.transform.parent.gameObject.AddComponent<UIEnduranceList>().InitialDelay = 0.5f;
         Legend(endurance, "select", "GoToRace");
         Legend(endurance, "back", "BackToMenu");

@@ -357,6 +357,15 @@ public class MenuTests : IDisposable
         // The 36 races length (down from the first), past its car, draws its series of 36.
         Walk(KeyCode.DownArrow, KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
         Assert.Equal(36, ((EnduranceGameModeData)StaticData.GameModeData).Races.Count);
+        // Its first race by Return (past the welcome), won; past its results the series' strip, its cards in a row, sits on the second.
+        AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+        Assert.True(Chain.Run(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900));
+        Play.Finish(1);
+        AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
+        Walk("ENDURANCE");
+        Chain.Frames(120);
+        var cards = GameObject.Find("ENDURANCE/Series").GetComponentsInChildren<LayoutElement>().Select(card => card.transform.localPosition.x).ToArray();
+        Assert.Equal((36, -cards[1]), (cards.Distinct().Count(), GameObject.Find("ENDURANCE/Series").GetComponent<RectTransform>().anchoredPosition.x));
         NoExceptions();
     }
 
