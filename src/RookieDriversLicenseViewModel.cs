@@ -34,8 +34,10 @@ public class RookieDriversLicenseViewModel : Branevia.UI.MVVM.ViewModel
 
 	public void CloseDriversLicense()
 	{
-		// Closed as the other screens of its layer close, so the globe below takes its keys again.
+		// Closed as the other screens of its layer close, so the globe below takes its keys again,
+		// its license key too (the globe's legends were refreshed without it).
 		UIStateManager.DisableLayer(1);
+		Branevia.HorizonChase.NewUI.ScreenMappedActions.ScreenMappedActionsManager.ToggleCommand("drivers_license_button", true);
 	}
 
 	void OnEnable()

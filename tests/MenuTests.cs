@@ -235,6 +235,10 @@ public class MenuTests : IDisposable
             Assert.Equal(InputHandler.Instance.Players[0].User.Name, Text("ROOKIE_DRIVERS_LICENSE/Name"));
             Legend("back");
             Assert.False(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
+            // Closed, its key opens it again.
+            Legend("drivers_license_button");
+            Assert.True(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
+            Legend("back");
             Legend("back");
             Assert.Equal("CAMPAIGN_SELECTION", Chain.TopState);
             NoExceptions();
