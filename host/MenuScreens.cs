@@ -164,12 +164,16 @@ public static class MenuScreens
         Legend(extra, "show_global", "ShowGlobal");
         Legend(extra, "show_prize_button", "ShowPrizes");
 
-        GameObject rookie = Screen(root, UILayers.Base, "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP");
-        var rookieGlobe = rookie.AddComponent<RookieCampaignViewModel>();
-        rookieGlobe.GlobeDefaultMesh = new Mesh { name = "globe" };
-        rookieGlobe.GlobeRookieMesh = new Mesh { name = "globe_rookie" };
-        Legend(rookie, "drivers_license_button", "ShowPrize");
-        Legend(rookie, "back", "ShowPrevious", "UICanvasViewModel");
+        // One screen per rookie state: moving between them disables one and enables the other (the view model's licence key).
+        foreach (string state in new[] { "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP" })
+        {
+            GameObject rookie = Screen(root, UILayers.Base, state);
+            var rookieGlobe = rookie.AddComponent<RookieCampaignViewModel>();
+            rookieGlobe.GlobeDefaultMesh = new Mesh { name = "globe" };
+            rookieGlobe.GlobeRookieMesh = new Mesh { name = "globe_rookie" };
+            Legend(rookie, "drivers_license_button", "ShowPrize");
+            Legend(rookie, "back", "ShowPrevious", "UICanvasViewModel");
+        }
         GameObject license = Screen(root, UILayers.OptionsUnlocksDefeat, "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE");
         license.AddComponent<RookieDriversLicenseViewModel>();
         Label(license, "Name", "Name");

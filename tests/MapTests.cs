@@ -463,6 +463,12 @@ public class MapTests : IDisposable
             Play.Until(() => Play.TopState == "ROOKIE_CAMPAIGN_CUP");
             Play.Frames(30);
             Assert.Equal("rookie_tokyo_01", City());
+            // Back on the globe, the licence's key opens it.
+            Key(KeyCode.Escape);
+            Play.Until(() => Play.TopState == "ROOKIE_CAMPAIGN");
+            Play.Frames(30);
+            Key(Enum.Parse<KeyCode>(Branevia.Pattern.Singleton.SingletonResourceScriptableObject<Branevia.HorizonChase.Model.UI.KeyDisplayConfigData>.Instance.GetKeyDisplayData("drivers_license_button").Button.KeyboardKey.ToString()));
+            Assert.True(UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE"));
             _logged.AssertNoException();
         }
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
