@@ -167,6 +167,17 @@ public class SteamTests
         Assert.Equal(new[] { "FirstRaceWorldTour", "GetReallyFast" }, steam.GetProperty("Achievements").EnumerateArray().Select(a => a.GetString()).OrderBy(a => a));
         Assert.Equal(GameCompletionUtils.GetCupCompletionPercentage(cup) * 100, steam.GetProperty("FloatStats").GetProperty("cup_california").GetSingle());
         Assert.Equal(GameCompletionUtils.GetGlobalNumberOfGold(), steam.GetProperty("IntStats").GetProperty("gold_races_count").GetInt32());
+
+        // A race of another cup (Cape Town, South Africa's) writes that cup's completion too, a share of 100 (its bonus city counts).
+        StaticData.LastSelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("04_south_africa");
+        Online.Finish(Online.LoadRace("cape_town_01"));
+        Online.Frames(() => Play.TopState == "RESULTS_CAMPAIGN");
+        for (int i = 0; i < 120; i++) Online.Frame();
+        UIStateManager.ShowNext();
+        Online.Frames(() => Play.TopState == "REWARDS_SCORE");
+        SteamUserStats.StoreStats();
+        float southAfrica = JsonDocument.Parse(File.ReadAllText(stored)).RootElement.GetProperty("FloatStats").GetProperty("cup_south_africa").GetSingle();
+        Assert.InRange(southAfrica, 0f, 100f);
         logged.AssertNoException();
     }
 }
