@@ -92,11 +92,12 @@ public static class StartScenes
         foreach (string state in new[]
         {
             "PLAYERCOUNT_SELECTION", "USER_LOGIN", "MODE_SELECTION", "CAMPAIGN_SELECTION", "CAMPAIGN", "TRACK_SELECTION",
-            "TOURNAMENT_SELECTION", "TOURNAMENT", "ENDURANCE_SELECTION", "ENDURANCE", "LIVE_TRIALS", "SEASON_SELECTION", "EXTRA_CAMPAIGN",
+            "TOURNAMENT_SELECTION", "TOURNAMENT", "ENDURANCE_SELECTION", "LIVE_TRIALS", "SEASON_SELECTION", "EXTRA_CAMPAIGN",
             "OPTIONS_GENERAL", "OPTIONS_CONTROLS", "OPTIONS_GRAPHICS", "OPTIONS_SOUND", "OPTIONS_EXTRAS", "CAMPAIGN_CUP", "ROOKIE_CAMPAIGN",
             "ROOKIE_CAMPAIGN_CUP",
         })
             Legends(legends, state, "select", "back");
+        Legends(legends, "ENDURANCE", "select", "back", "abort_endurance");
         foreach (string state in new[] { "CREDITS_MENU", "ROOKIE_DRIVERS_LICENSE", "ROOKIE_DRIVERS_LICENSE_RECEIVE" })
             Legends(legends, state, "back");
         foreach (string state in new[] { "RESULTS", "RESULTS_CAMPAIGN" })

@@ -296,7 +296,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_AndBackReturns()
+    public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_BackKeepsTheRun_AndItsAbortKeyQuitsIt()
     {
         ToModeMenu();
         StartMode("Endurance");
@@ -327,6 +327,14 @@ public class MenuTests : IDisposable
 
         Legend("back");
         Assert.Equal("MODE_SELECTION", Chain.TopState);
+        // The run is kept: Endurance opens its series again, whose abort key asks first; Return quits the run for the modes.
+        StartMode("Endurance");
+        Assert.True(Chain.Run(() => Chain.TopState == "ENDURANCE" && !InputHandler.IsInputBlocked, 120));
+        Legend("abort_endurance");
+        Assert.True(Chain.Run(() => UIStateManager.IsStateActive("POPUP_GENERIC") && !InputHandler.IsInputBlocked, 120));
+        Tap(KeyCode.Return);
+        Assert.True(Chain.Run(() => Chain.TopState == "MODE_SELECTION", 60));
+        Assert.False(UserProfilePersistence.Instance.GetSavedEnduranceProgress().IsValid);
         NoExceptions();
     }
 
