@@ -348,15 +348,17 @@ public static class MenuScreens
         var binding = Child(item, "Binding", typeof(Button), typeof(Animator), typeof(InputBindingOptionsItemBinding)).GetComponent<InputBindingOptionsItemBinding>();
         binding.BumperController = tabs;
         Animators.InputBindingItem(binding.gameObject);
-        // The chooser and the slider take left/right for their value: their navigation is vertical only, so the focus stays on the row.
+        // The chooser and the slider take left/right for their value: their navigation is vertical only, so the focus stays on the row;
+        // the dropdown's too, as on the other rows.
         GameObject chooser = Child(item, "LeftRight", typeof(Button), typeof(Animator), typeof(LeftRightOptionsItemBinding));
         GameObject slider = Child(item, "Slider", typeof(Button), typeof(Animator), typeof(DottedSliderOptionsItemBinding));
-        chooser.GetComponent<Button>().navigation = slider.GetComponent<Button>().navigation = new Navigation { mode = Navigation.Mode.Vertical };
+        GameObject dropdown = Child(item, "Dropdown", typeof(Dropdown), typeof(DropdownOptionsItemBinding));
+        chooser.GetComponent<Button>().navigation = slider.GetComponent<Button>().navigation = dropdown.GetComponent<Dropdown>().navigation = new Navigation { mode = Navigation.Mode.Vertical };
         kinds.TargetBindings = new GenericOptionsItemBinding.OptionsItemDictionary
         {
             [EOptionsItemType.LeftRight] = chooser.GetComponent<LeftRightOptionsItemBinding>(),
             [EOptionsItemType.DottedSlider] = slider.GetComponent<DottedSliderOptionsItemBinding>(),
-            [EOptionsItemType.Dropdown] = Child(item, "Dropdown", typeof(Dropdown), typeof(DropdownOptionsItemBinding)).GetComponent<DropdownOptionsItemBinding>(),
+            [EOptionsItemType.Dropdown] = dropdown.GetComponent<DropdownOptionsItemBinding>(),
             [EOptionsItemType.InputButtonList] = binding,
         };
     }

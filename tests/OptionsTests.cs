@@ -201,9 +201,16 @@ public class OptionsTests : System.IDisposable
         MenuTests.ToModeMenu();
         logged.Clear();
         OpenOptions();
-        // General: down past the language list to the units chooser; each Left or Right flips it.
+        // General: down to the language list, whose Left and Right keep the focus; down to the units chooser, each Left or Right flips it.
         var units = Object.FindObjectOfType<GeneralOptionsViewModel>().Items.Value[1];
         MenuTests.Tap(KeyCode.DownArrow);
+        var dropdown = Focus;
+        Assert.Equal("Dropdown", dropdown.name);
+        foreach (var key in new[] { KeyCode.LeftArrow, KeyCode.RightArrow })
+        {
+            MenuTests.Tap(key);
+            Assert.Same(dropdown, Focus);
+        }
         MenuTests.Tap(KeyCode.DownArrow);
         var chooser = Focus;
         Assert.Equal("LeftRight", chooser.name);
