@@ -91,6 +91,18 @@ public static class Animators
         Equip(owner, controller);
     }
 
+    /// <summary>
+    /// Each player's HUD holding PlayerHudViewModel: the "pause_menu" bool shows its pause menu (the child of that name, which opens
+    /// on its first button each time it shows) until the bool is cleared.
+    /// </summary>
+    public static void PlayerHud(GameObject owner)
+    {
+        var controller = new AnimatorController();
+        controller.AddState("race").Then("pause_menu", "pause_menu").motion = Shows("pause_menu", false);
+        controller.AddState("pause_menu").Then("race", "!pause_menu").motion = Shows("pause_menu", true);
+        Equip(owner, controller);
+    }
+
     static StateMachineBehaviour Handlers() => ScriptableObject.CreateInstance<AnimatorStateHandlerBehaviour>();
 
     static void Equip(GameObject owner, RuntimeAnimatorController controller)
@@ -103,6 +115,14 @@ public static class Animators
     {
         var clip = new AnimationClip { name = name };
         clip.SetCurve("", typeof(Transform), "localPosition.x", AnimationCurve.Linear(0f, 0f, length, 0f));
+        return clip;
+    }
+
+    /// <summary>A clip showing or hiding the object at the path under the animated one.</summary>
+    static AnimationClip Shows(string path, bool active)
+    {
+        var clip = new AnimationClip { name = (active ? "show_" : "hide_") + path };
+        clip.SetCurve(path, typeof(GameObject), "m_IsActive", new AnimationCurve(new Keyframe(0f, active ? 1f : 0f)));
         return clip;
     }
 

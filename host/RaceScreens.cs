@@ -99,9 +99,12 @@ public static class RaceScreens
     {
         GameObject go = Child(parent, name, typeof(RectTransform), typeof(Animator));
         var hud = go.AddComponent<PlayerHudViewModel>();
+        // Hidden until the HUD's animator shows it for the player who paused.
         GameObject pause = Child(go, "pause_menu");
+        pause.SetActive(false);
+        Animators.PlayerHud(go);
         Actions(pause, ETargetPlayer.PlayerOne, "resume:ResumeGame", "quick_restart:QuickRetry");
-        // One under the other, up/down move between them; the menu opens on Resume.
+        // One under the other, up/down move between them; the menu opens on Resume each time it shows.
         string[] buttons = { "ResumeGame", "RetryGame", "ShowOptions", "QuitGame" };
         for (int i = 0; i < buttons.Length; i++)
         {

@@ -115,6 +115,7 @@ public class InputModuleController : MonoBehaviour
         //These are for determining if the selection is null or disabled, and restore selection state...
         if (currentSelection == null) {
             _selectionIsNullFrameCounter++;
+            _selectionIsDisabledFrameCounter = 0; // a cleared selection (a new one pending) ends a disabled one
         } else {
             _selectionIsNullFrameCounter = 0;
             if (!currentSelection.activeInHierarchy) {

@@ -598,6 +598,13 @@ public class MenuTests : IDisposable
         Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "GAMEPLAY");
         Assert.True(Chain.Run(() => RRApplication.Instance.Game.HasGameStarted, 900));
 
+        // Paused, down to Options, resumed by the pause key: the next pause opens on Resume again, and Return resumes the race.
+        Walk(KeyCode.Escape, KeyCode.DownArrow, KeyCode.Escape);
+        Assert.True(Chain.Run(() => !TimeManager.isPaused, 300));
+        Walk(KeyCode.Escape, KeyCode.Return);
+        Assert.True(Chain.Run(() => !TimeManager.isPaused, 300));
+        Assert.Null(Branevia.UI.Base.UIManager.Instance.OrderedStates[UILayers.OptionsUnlocksDefeat]);
+
         // The pause key: a tournament offers no Retry; down to Options, Return opens them over the paused race, Escape closes them.
         Walk(KeyCode.Escape);
         var hud = UnityEngine.Object.FindObjectOfType<PlayerHudViewModel>();

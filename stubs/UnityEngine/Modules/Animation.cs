@@ -15,10 +15,11 @@ namespace UnityEngine
 
     public class Motion : Object { }
 
-    /// <summary>Its length comes from the curves set on it (there is no clip data; the curves animate nothing here).</summary>
+    /// <summary>Its length comes from the curves set on it (there is no clip data; of the curves, only objects' m_IsActive animates here).</summary>
     public sealed class AnimationClip : Motion
     {
         private readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+        private readonly List<KeyValuePair<string, AnimationCurve>> m_Active = new List<KeyValuePair<string, AnimationCurve>>();
 
         public float length { get; private set; }
         public float frameRate { get; set; } = 60f;
@@ -29,6 +30,17 @@ namespace UnityEngine
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
             if (curve != null && curve.length > 0) length = Mathf.Max(length, curve[curve.length - 1].time);
+            if (curve != null && type == typeof(GameObject) && propertyName == "m_IsActive") m_Active.Add(new KeyValuePair<string, AnimationCurve>(relativePath, curve));
+        }
+
+        /// <summary>The objects at the curves' paths under the animated object are shown or hidden by their m_IsActive at the time (clip seconds).</summary>
+        internal void Sample(GameObject target, float time)
+        {
+            foreach (var curve in m_Active)
+            {
+                Transform animated = curve.Key == "" ? target.transform : target.transform.Find(curve.Key);
+                if (animated != null) animated.gameObject.SetActive(curve.Value.Evaluate(time) != 0f);
+            }
         }
 
         public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); m_Events.Sort((a, b) => a.time.CompareTo(b.time)); }
@@ -97,7 +109,8 @@ namespace UnityEngine
     /// With a StandIn.AnimatorController (base layer only), the player loop updates it each frame after the coroutines: the default
     /// state is entered when it first runs (again after the object was deactivated, which also forgets the parameters), a Play or a
     /// transition whose parameter is set (a trigger is used up) goes to its state, a transition without one at the end of the state;
-    /// the states' behaviours get OnStateExit/OnStateEnter/OnStateUpdate and the clip's events are sent as its time passes them.
+    /// the states' behaviours get OnStateExit/OnStateEnter/OnStateUpdate, the clip's events are sent as its time passes them and
+    /// its m_IsActive curves show or hide their objects.
     /// </summary>
     public class Animator : Behaviour
     {
@@ -217,12 +230,13 @@ namespace UnityEngine
             info.m_Speed = m_Current.speedParameter != null && m_Params.ContainsKey(StringToHash(m_Current.speedParameter)) ? GetFloat(m_Current.speedParameter) : 1f;
             info.m_NormalizedTime += deltaTime * speed * info.m_Speed / info.m_Length;
             m_States[0] = info;
-            if (m_Current.motion != null) m_Current.motion.SendEvents(gameObject, from, info.m_NormalizedTime * info.m_Length, m_Current.motion.isLooping);
+            if (m_Current.motion != null) { m_Current.motion.Sample(gameObject, info.m_NormalizedTime * info.m_Length); m_Current.motion.SendEvents(gameObject, from, info.m_NormalizedTime * info.m_Length, m_Current.motion.isLooping); }
             foreach (var behaviour in m_Current.behaviours.ToArray()) behaviour.OnStateUpdate(this, info, 0);
             foreach (var transition in m_Current.transitions)
             {
-                int id = transition.Key != null ? StringToHash(transition.Key) : 0;
-                if (transition.Key != null ? !GetBool(id) : info.m_NormalizedTime < 1f) continue;
+                bool unset = transition.Key != null && transition.Key.StartsWith("!");
+                int id = transition.Key != null ? StringToHash(unset ? transition.Key.Substring(1) : transition.Key) : 0;
+                if (transition.Key != null ? GetBool(id) == unset : info.m_NormalizedTime < 1f) continue;
                 if (m_Triggers.Remove(id)) m_Params[id] = false;
                 Switch(graph.Find(StringToHash("Base Layer." + transition.Value), StringToHash(transition.Value)), 0f);
                 return;
@@ -236,7 +250,7 @@ namespace UnityEngine
             m_Current = to;
             var info = new AnimatorStateInfo { m_FullPath = StringToHash("Base Layer." + to.name), m_Name = StringToHash(to.name), m_NormalizedTime = normalizedTime, m_Length = to.length, m_Speed = 1f };
             m_States[0] = info;
-            if (to.motion != null) to.motion.SendEvents(gameObject, -1e-6f, normalizedTime * to.length, false);
+            if (to.motion != null) { to.motion.Sample(gameObject, normalizedTime * to.length); to.motion.SendEvents(gameObject, -1e-6f, normalizedTime * to.length, false); }
             foreach (var behaviour in to.behaviours.ToArray()) behaviour.OnStateEnter(this, info, 0);
         }
     }
@@ -400,7 +414,7 @@ namespace UnityEngine.StandIn
             public string speedParameter { get; set; }
             internal float length { get { return motion != null && motion.length > 0f ? motion.length : m_Length; } }
 
-            /// <summary>Goes on to the state named when the parameter (a trigger or a bool) is set, or without one at the end of this state.</summary>
+            /// <summary>Goes on to the state named when the parameter (a trigger or a bool) is set (when "!name" is unset), or without one at the end of this state.</summary>
             public State Then(string state, string parameter = null) { transitions.Add(new KeyValuePair<string, string>(parameter, state)); return this; }
 
             public State With(StateMachineBehaviour behaviour) { behaviours.Add(behaviour); return this; }
