@@ -306,6 +306,31 @@ public class AfterRaceTests : System.IDisposable
         Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
     }
 
+    /// <summary>
+    /// From the tournament's screen: the catalogue's cup of that index picked by Right, its car, then each race: its card (read by
+    /// onCard), the win, and its results passed at once, before its analytics' five seconds are out; then the cup's standings, its
+    /// podium confirmed (Return) and the tournament's screen again.
+    /// </summary>
+    static void WinTournamentCup(int cup, System.Action onCard = null)
+    {
+        string cupId = GameItemContainer.Instance.GetCupsList()[cup].ItemId;
+        for (int i = 0; i < 12 && ((TournamentGameModeData)StaticData.GameModeData).SelectedCup.ItemId != cupId; i++) MenuTests.Walk("TOURNAMENT", KeyCode.RightArrow);
+        MenuTests.Walk(KeyCode.Return, "CAR_SELECTION", KeyCode.Return);
+        var tournament = (TournamentGameModeData)StaticData.GameModeData;
+        int races = TournamentConfigData.Instance.GetCupData(tournament.SelectedCup.ItemId, tournament.Difficulty).Races.Count;
+        for (int race = 0; race < races; race++)
+        {
+            Play.Until(() => Play.TopState == "TRACK_NAME_TOURNAMENT", 900);
+            onCard?.Invoke();
+            Play.Until(() => RRApplication.Instance.Game.HasGameStarted, 900);
+            Play.Finish(1);
+            PassResults();
+        }
+        ReturnUntil(() => Play.TopState == "TOURNAMENT_PODIUM");
+        MenuTests.Walk("TOURNAMENT_PODIUM", KeyCode.Return);
+        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && Play.TopState == "TOURNAMENT", 900);
+    }
+
     [Fact]
     public void ACaliforniaEasyGold_ByKeys_CardsReadTheirRace_EachRaceEndedIsSent_AndChileEasyOpens()
     {
@@ -317,22 +342,10 @@ public class AfterRaceTests : System.IDisposable
         var exceptions = Play.Exceptions(() =>
         {
             MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
-            MenuTests.Walk(KeyCode.Return, "TOURNAMENT", KeyCode.Return, "CAR_SELECTION", KeyCode.Return);
+            MenuTests.Walk(KeyCode.Return, "TOURNAMENT");
             var card = GameObject.Find("UIRoot").GetComponentInChildren<TrackNameViewModel>(true);
-            // Each race of the cup: its card, the win, and its results passed at once, before its analytics' five seconds are out.
-            for (int race = 0; race < 3; race++)
-            {
-                Play.Until(() => Play.TopState == "TRACK_NAME_TOURNAMENT", 900);
-                cards.Add(card.RaceCurrentNumber.Value + "/" + card.RaceTotal.Value);
-                Play.Until(() => RRApplication.Instance.Game.HasGameStarted, 900);
-                Play.Finish(1);
-                PassResults();
-            }
-            // The cup's standings and its podium, then back on the tournament's screen: Chile, the next cup, opens its car selection.
-            ReturnUntil(() => Play.TopState == "TOURNAMENT_PODIUM");
-            // The podium's confirm (Return), then the tournament's screen.
-            MenuTests.Walk("TOURNAMENT_PODIUM", KeyCode.Return);
-            Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && Play.TopState == "TOURNAMENT", 900);
+            WinTournamentCup(0, () => cards.Add(card.RaceCurrentNumber.Value + "/" + card.RaceTotal.Value));
+            // Back on the tournament's screen: Chile, the next cup, opens its car selection.
             MenuTests.Walk("TOURNAMENT", KeyCode.RightArrow, KeyCode.Return, "CAR_SELECTION");
             Assert.Equal("02_chile", ((TournamentGameModeData)StaticData.GameModeData).SelectedCup.ItemId);
         });
@@ -340,6 +353,40 @@ public class AfterRaceTests : System.IDisposable
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Equal(new[] { "1/3", "2/3", "3/3" }, cards);
         Assert.Equal(3, raceEnded);
+    }
+
+    [Fact]
+    public void GoldInEveryAmateurCup_ByKeys_OpensProfessional_WhoseCupsOpenOneAfterAnother_AndEarnsTheAmateurAllGold()
+    {
+        Online.ForgetAchievements();
+        Play.LaunchToMenu();
+        var profile = UserProfilePersistence.Instance;
+        var exceptions = Play.Exceptions(() =>
+        {
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "TOURNAMENT");
+            // The four Amateur cups in turn, each opened by the gold before it.
+            for (int cup = 0; cup < 4; cup++)
+            {
+                Assert.False(profile.IsTournamentUnlocked(UserProfile.ETournamentMode.Medium));
+                WinTournamentCup(cup);
+            }
+            // Back to the levels: Professional (down, Return) is open, with its first cup only.
+            MenuTests.Walk(KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT");
+            Assert.Equal(UserProfile.ETournamentMode.Medium, ((TournamentGameModeData)StaticData.GameModeData).Difficulty);
+            var firstThree = Enumerable.Range(0, 3).Select(i => GameItemContainer.Instance.GetCupsList()[i].ItemId);
+            Assert.Equal(new[] { true, false, false }, firstThree.Select(cup => profile.HasCupUnlockedForTournament(cup, UserProfile.ETournamentMode.Medium)));
+            // The podium in California opens Chile, and Chile's opens Brazil.
+            WinTournamentCup(0);
+            Assert.Equal(new[] { true, true, false }, firstThree.Select(cup => profile.HasCupUnlockedForTournament(cup, UserProfile.ETournamentMode.Medium)));
+            WinTournamentCup(1);
+            Assert.Equal(new[] { true, true, true }, firstThree.Select(cup => profile.HasCupUnlockedForTournament(cup, UserProfile.ETournamentMode.Medium)));
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.False(profile.IsTournamentUnlocked(UserProfile.ETournamentMode.Hard));
+        // The Amateur all-gold achievement, stored on Steam.
+        string stored = System.IO.File.ReadAllText(System.IO.Path.Combine(Application.persistentDataPath, "steam_store.json"));
+        Assert.Contains("FinishAllTournamentsGoldEasy", stored);
     }
 
     [Fact]

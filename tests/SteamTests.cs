@@ -31,6 +31,13 @@ static class Online
         typeof(ReplayManager).GetField("_platform", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
+    /// <summary>No achievements' manager, as in a new process: the title's UIStarter makes one listening to this run's loads and screens.</summary>
+    public static void ForgetAchievements()
+    {
+        typeof(AchievementManager).GetProperty("Instance").SetValue(null, null);
+        typeof(AchievementManager).GetField("_assignOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+    }
+
     /// <summary>Play.Launch (the launch check refused), on a new or the last save folder.</summary>
     public static PcInputUser Launch(bool keepSaves = false)
     {
@@ -144,8 +151,7 @@ public class SteamTests
         Online.LaunchThroughSteam();
         // The title, whose UIStarter makes the achievements' manager (a new process has none yet), and the UI scene, whose results and
         // reward screens it listens to.
-        typeof(AchievementManager).GetProperty("Instance").SetValue(null, null);
-        typeof(AchievementManager).GetField("_assignOnce", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        Online.ForgetAchievements();
         Play.HostTitle();
         Play.Frames(10); // a player's way to a race takes longer than the map's cups take to refresh, one a frame
         var cup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
