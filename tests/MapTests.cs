@@ -14,6 +14,7 @@ using Branevia.HorizonChase.NewUI.Component;
 using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
+using com.branevia.retroracers.model.item.game.city;
 using com.branevia.retroracers.model.item.game.cup;
 using com.branevia.retroracers.model.item.player;
 using UnityEngine;
@@ -220,6 +221,60 @@ public class MapTests : IDisposable
             _logged.AssertNoException();
         }
         finally { Steamworks.SteamApps.StandInSetDlcOwned(rookie, false); }
+    }
+
+    [Fact]
+    public void AnAddedCupsCityShowsItsHeaderBasesAndTrophy_AndItsSecondRaceIsPickedAndRaced()
+    {
+        ToCampaignPicker();
+        // The catalogue's 109 races (one gold each for the all-gold achievement): an ordinary city holds 2 or 3, a bonus city one.
+        Assert.Equal(Branevia.HorizonChase.Achievements.AchievementManager._totalNumberOfRaces, GameItemContainer.Instance.Races.Count);
+        Assert.All(GameItemContainer.Instance.GetItemsOfType<City>(), city => Assert.Contains(city.RacesIds.Count, city.IsBonus ? new[] { 1 } : new[] { 2, 3 }));
+        // Tokens for South Africa (a win and its fuel), then Cape Town's first race won, which opens its second.
+        var profile = UserProfilePersistence.Instance;
+        profile.GetPlayerRace("san_francisco_01").BestPosition = 1;
+        profile.GetPlayerRace("san_francisco_01").FuelRemaining = 250;
+        PlayerItemValidator.Validate();
+        profile.GetPlayerRace("cape_town_01").BestPosition = 1;
+        PlayerItemValidator.Validate();
+        var saved = profile.UserProfile;
+        foreach (var item in saved.Cups.Cast<PlayerItem>().Concat(saved.TournamentCups).Concat(saved.Endurances).Concat(saved.Cars).Concat(saved.Cities).Concat(saved.Races))
+        {
+            item.SetUnlockAnimationAsSeen();
+            item.SetUnlockNotificationAsSeen();
+        }
+        Key(KeyCode.Return);
+        // The live trials' opening (Chile's cup brings it) is shown over the globe first: Return confirms it.
+        Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL", 900);
+        AfterRaceTests.ReturnUntil(() => Play.TopState == "CAMPAIGN");
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Play.Frames(60);
+        for (int i = 0; i < 3; i++)
+            Key(KeyCode.RightArrow);
+        Assert.Equal("04_south_africa", Cup());
+
+        // Its first city: the header, the three bases (the first passed) and the first race's trophy.
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP");
+        Play.Frames(30);
+        Assert.Equal("18_cape_town", City());
+        var city = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<CityViewModel>();
+        Assert.Equal((true, true, true, true), (city.NormalHeaderBinding.Value, city.BaseIncomplete3.Value, city.Passed1Base3.Value, city.FirstTrophy.Value));
+
+        // Its tracks, the second open: the right arrow and Return pick it, Return on the car races it.
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "TRACK_SELECTION");
+        Play.Frames(30);
+        Assert.Equal(new[] { "cape_town_01", "cape_town_02", "cape_town_03" }, TrackSelectionManager.Instance.ActiveTemplates.Select(card => card.CurrentRace.ItemId));
+        Key(KeyCode.RightArrow);
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "CAR_SELECTION");
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Play.Until(() => SceneManager.GetActiveScene().name == "cape_town_02" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted, 900);
+        Play.Finish(1);
+        Assert.Equal(1, profile.GetPlayerRace("cape_town_02").BestPosition);
+        _logged.AssertNoException();
     }
 
     static readonly string[] Twelve = { "01_california", "02_chile", "03_brazil", "04_south_africa", "05_greece", "06_iceland",
