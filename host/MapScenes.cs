@@ -35,7 +35,7 @@ public static class MapScenes
     /// animator, state, cup and city selectors, the cups in catalogue order (a container named after the cup with the slot its view
     /// is placed in, the stick and pad targets, the arrows), each cup's cities (a slot named after the city with its view placed in it
     /// by CityPlacementManager, under "cities" for the World Tour and "cities_rookie" for the rookie season) and the legends' select
-    /// and back on the campaign states of both.
+    /// and back on the campaign states of both; the upgrade manager a bonus city's upgrade is chosen from over the globe.
     /// </summary>
     static void BuildMap(UnityEngine.SceneManagement.Scene scene)
     {
@@ -106,6 +106,8 @@ public static class MapScenes
         starter.PlacementManager = cupPlacement;
         // Last: its Awake finds the selectors below it.
         planet.AddComponent<WorldAnimationViewModel>();
+        // What a bonus city's upgrade, chosen over the globe, is offered from.
+        RaceScene.Upgrades();
 
         GameObject legends = RaceScene.Child(planet, "Legends", typeof(ScreenMappedActionsRoot));
         legends.AddComponent<ViewConfiguration>().ShowOnStateList.AddRange(new[] { "CAMPAIGN", "CAMPAIGN_CUP", "ROOKIE_CAMPAIGN", "ROOKIE_CAMPAIGN_CUP" });

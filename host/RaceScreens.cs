@@ -156,7 +156,7 @@ public static class RaceScreens
         controller.Template.gameObject.SetActive(false);
     }
 
-    /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel.</summary>
+    /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel; Return on one chooses it, again confirms it.</summary>
     static void UpgradeList(GameObject screen)
     {
         GameObject panel = Child(screen, "panel", typeof(ToggleGroup));
@@ -164,6 +164,8 @@ public static class RaceScreens
         var binding = list.AddComponent<CollectionBinding>();
         RaceScene.Set(binding, "_bindingProperty", "Upgrades");
         binding.ItemPrefab = Child(list, "upgrade", typeof(Toggle));
+        binding.InjectDataObjects = true;
+        RaceScene.Set(binding.ItemPrefab.AddComponent<SubmitBinding>(), "_methodName", "SelectThis");
     }
 
     /// <summary>Where the new car's model is put and the camera that shows it.</summary>

@@ -45,12 +45,12 @@ public class AfterRaceTests : System.IDisposable
         Play.Until(() => Play.TopState == "CAMPAIGN", 60);
     }
 
-    /// <summary>A World Tour race picked as the track screen picks it: the car, the cup and the track.</summary>
-    static void LoadWorldTourRace(string raceId)
+    /// <summary>A World Tour race picked as the track screen picks it: the car, the race's cup and the track.</summary>
+    internal static void LoadWorldTourRace(string raceId)
     {
         StaticData.StartGameMode(EGameMode.Campaign);
         StaticData.GameModeData.PlayerCars[0] = "cruiser";
-        StaticData.LastSelectedCup = GameItemContainer.Instance.GetGameItem<Cup>("01_california");
+        StaticData.LastSelectedCup = GameItemContainer.Instance.GetGameItem<Cup>(GameItemContainer.Instance.GetGameItem<com.branevia.retroracers.model.item.game.race.Race>(raceId).CupId);
         LoadingManager.Instance.CacheTrack(raceId);
         LoadingManager.Instance.LoadCachedTrack();
     }

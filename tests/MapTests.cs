@@ -15,7 +15,10 @@ using Branevia.HorizonChase.NewUI.ViewModel;
 using Branevia.HorizonChase.PlanetMap;
 using Branevia.UI.Base.Config;
 using com.branevia.retroracers.model.item.game.cup;
+using com.branevia.retroracers.model.item.game.race;
+using com.branevia.retroracers.model.item.game.upgrade;
 using com.branevia.retroracers.model.item.player;
+using com.branevia.retroracers.model.item.player.race;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -480,19 +483,62 @@ public class MapTests : IDisposable
                 }
         profile.CommitProfile();
         Play.Frames(1);
-        // The next launch's globe shows the cup's congratulation (the reveals before it confirmed by Return), which takes its Return.
+        // The next launch's globe shows the cup's congratulation, which takes its Return.
+        NextLaunchsGlobeUntil("CUP_COMPLETED");
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState != "CUP_COMPLETED" && UserProfilePersistence.Instance.GetPlayerCup("01_california").HasSeenCongratulations(), 120);
+        _logged.AssertNoException();
+    }
+
+    [Fact]
+    public void ABonusCitysUpgradeLeftInTheRace_IsChosenOverTheGlobeByKeys_AndTheFifthOffersTheCampaignUpgradesNotInstalled()
+    {
+        ToTitle();
+        _logged.Clear();
+        // Death Valley, then (three bonus cities more won, their upgrades chosen) Atacama: its cup's cities open, won by keys and
+        // the game closed on the race's offer of the upgrade.
+        foreach (var bonus in new[] { new { Race = "death_valley", Won = new string[0], Offered = new[] { "upgrade_max_speed", "upgrade_acceleration", "upgrade_nitro_uses" } },
+            new { Race = "atacama_01", Won = new[] { "amazon_01", "mauna_kea_01", "pretoria_01" }, Offered = new[] { "upgrade_steering", "upgrade_nitro_max_speed", "upgrade_max_speed_with_nitro" } } })
+        {
+            PlayerItemValidator.ValidateCities(GameItemContainer.Instance.GetGameItem<Cup>(GameItemContainer.Instance.GetGameItem<Race>(bonus.Race).CupId), 0, true);
+            foreach (string won in bonus.Won)
+                UserProfilePersistence.Instance.AddPlayerRaceToUserProfile(new PlayerRace(GameItemContainer.Instance.GetGameItem<Race>(won)) { BestPosition = 1 });
+            foreach (string upgrade in new[] { "upgrade_acceleration", "upgrade_nitro_uses", "upgrade_max_fuel" }.Take(bonus.Won.Length))
+                StaticData.GameModeData.InstallUpgrade(GameItemContainer.Instance.GetGameItem<Upgrade>(upgrade));
+            AfterRaceTests.LoadWorldTourRace(bonus.Race);
+            Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+            Play.Finish(1);
+            AfterRaceTests.ReturnUntil(() => Play.TopState == "REWARDS_NEW_UPGRADE");
+
+            // The next launch's globe offers it past its reveals (Return): Return lists the upgrades not installed in the catalogue's
+            // order, Return chooses the first, again installs it, and the globe takes its arrows again.
+            NextLaunchsGlobeUntil("UNLOCK_NEW_UPGRADE");
+            Key(KeyCode.Return);
+            Play.Until(() => Play.TopState == "UNLOCK_SELECT_UPGRADE", 60);
+            Play.Frames(30);
+            Assert.Equal(bonus.Offered, GameObject.Find("UIRoot").GetComponentInChildren<RewardsSelectUpgradeViewModel>().Upgrades.Value.Select(upgrade => upgrade.Upgrade.ItemId));
+            Key(KeyCode.Return);
+            Key(KeyCode.Return);
+            Assert.Contains(UserProfilePersistence.Instance.UserProfile.Upgrades, upgrade => upgrade.BaseGameItemId == bonus.Offered[0]);
+            Settle("CAMPAIGN");
+            Key(KeyCode.RightArrow);
+            Assert.Equal("02_chile", Cup());
+        }
+        _logged.AssertNoException();
+    }
+
+    /// <summary>The next launch, by keys, on the World Tour's globe, the reveals before the given popup confirmed by Return; the popup takes keys.</summary>
+    static void NextLaunchsGlobeUntil(string popup)
+    {
         Chain.ToTitle(keepSaves: true);
         MenuTests.Walk(KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "CAMPAIGN_SELECTION", KeyCode.Return);
         Play.Until(() =>
         {
-            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && Play.TopState != "CUP_COMPLETED" && UIStateManager.GetTopActiveLayer() > 0);
-            return Play.TopState == "CUP_COMPLETED";
+            UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && Play.TopState != popup && UIStateManager.GetTopActiveLayer() > 0);
+            return Play.TopState == popup;
         }, 2400);
         UnityEngine.StandIn.Keys.Release(KeyCode.Return);
         Play.Until(() => !InputHandler.IsInputBlocked);
-        Key(KeyCode.Return);
-        Play.Until(() => Play.TopState != "CUP_COMPLETED" && UserProfilePersistence.Instance.GetPlayerCup("01_california").HasSeenCongratulations(), 120);
-        _logged.AssertNoException();
     }
 
     /// <summary>From the title, by keys, to the mode menu's World Tour and on to the campaign picker.</summary>
@@ -506,14 +552,14 @@ public class MapTests : IDisposable
         Play.Frames(30);
     }
 
-    /// <summary>The rookie globe settled: its unlock popups confirmed by Return, no event playing, the keys taken.</summary>
-    static void Settle()
+    /// <summary>The rookie globe (or the given one) settled: its unlock popups confirmed by Return, no event playing, the keys taken.</summary>
+    static void Settle(string globe = "ROOKIE_CAMPAIGN")
     {
         Play.Until(() =>
         {
             UnityEngine.StandIn.Keys.SetKey(KeyCode.Return, Time.frameCount % 20 == 0 && UIStateManager.GetTopActiveLayer() > 0);
-            return (Play.TopState == "ROOKIE_CAMPAIGN" || Play.TopState == "ROOKIE_CAMPAIGN_CUP") && UIStateManager.GetTopActiveLayer() == 0
-                && !RookieProgressController.GetInstance().PlayingEvent && !InputHandler.IsInputBlocked;
+            return (Play.TopState == globe || Play.TopState == globe + "_CUP") && UIStateManager.GetTopActiveLayer() == 0
+                && !RookieProgressController.GetInstance().PlayingEvent && !CampaignProgressController.IsPlayingUnlockEvent && !InputHandler.IsInputBlocked;
         }, 2400);
         UnityEngine.StandIn.Keys.Release(KeyCode.Return);
         Play.Frames(60);
