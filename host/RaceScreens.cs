@@ -159,16 +159,21 @@ public static class RaceScreens
         controller.Template.gameObject.SetActive(false);
     }
 
-    /// <summary>The upgrades offered, as toggles of a group listed under the screen's panel; Return on one chooses it, again confirms it.</summary>
+    /// <summary>
+    /// The upgrades offered, as toggles of a group listed side by side under the screen's panel; Return on one chooses it (the others
+    /// not interactable then), again confirms it, and the cancel key takes the choice back.
+    /// </summary>
     static void UpgradeList(GameObject screen)
     {
-        GameObject panel = Child(screen, "panel", typeof(ToggleGroup));
-        GameObject list = Child(panel, "upgrade_list");
+        GameObject panel = Child(screen, "panel", typeof(ToggleGroup)); // the first child, where the view model finds the list
+        Actions(screen, ETargetPlayer.FocusedPlayer, "cancel:CancelSelection");
+        GameObject list = Child(panel, "upgrade_list", typeof(RectTransform), typeof(HorizontalLayoutGroup));
         var binding = list.AddComponent<CollectionBinding>();
         RaceScene.Set(binding, "_bindingProperty", "Upgrades");
-        binding.ItemPrefab = Child(list, "upgrade", typeof(Toggle));
+        binding.ItemPrefab = Child(list, "upgrade", typeof(RectTransform), typeof(Toggle));
         binding.InjectDataObjects = true;
         RaceScene.Set(binding.ItemPrefab.AddComponent<SubmitBinding>(), "_methodName", "SelectThis");
+        RaceScene.Set(binding.ItemPrefab.AddComponent<InteractiveBinding>(), "_bindingProperty", "Upgrades.ToggleInteractable");
     }
 
     /// <summary>Where the new car's model is put and the camera that shows it.</summary>

@@ -582,6 +582,37 @@ public class MapTests : IDisposable
         _logged.AssertNoException();
     }
 
+    [Fact]
+    public void ABonusCitysUpgradePickedInTheRace_ArrowsMoveBetweenTheOffers_TheCancelKeyTakesAChoiceBack_AndTheThirdIsInstalled()
+    {
+        ToTitle();
+        _logged.Clear();
+        // Death Valley won: past its results Return shows its upgrade, and Return lists the three offered.
+        PlayerItemValidator.ValidateCities(GameItemContainer.Instance.GetGameItem<Cup>("01_california"), 0, true);
+        AfterRaceTests.LoadWorldTourRace("death_valley");
+        Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+        Play.Finish(1);
+        AfterRaceTests.ReturnUntil(() => Play.TopState == "REWARDS_NEW_UPGRADE");
+        Play.Until(() => !InputHandler.IsInputBlocked);
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "REWARDS_SELECT_UPGRADE", 60);
+        Play.Frames(30);
+        // Right and Return choose the second; the others take no focus then; the cancel key (Escape) takes the choice back.
+        Key(KeyCode.RightArrow);
+        Key(KeyCode.Return);
+        var chosen = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
+        Key(KeyCode.RightArrow);
+        Assert.Same(chosen, UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject);
+        Key(KeyCode.Escape);
+        // Right to the third, Return chooses and again installs it; the bonus city's race leaves for the map.
+        Key(KeyCode.RightArrow);
+        Key(KeyCode.Return);
+        Key(KeyCode.Return);
+        Assert.Equal(new[] { "upgrade_nitro_uses" }, UserProfilePersistence.Instance.UserProfile.Upgrades.Select(upgrade => upgrade.BaseGameItemId));
+        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+        _logged.AssertNoException();
+    }
+
     /// <summary>The next launch, by keys, on the World Tour's globe, the reveals before the given popup confirmed by Return; the popup takes keys.</summary>
     static void NextLaunchsGlobeUntil(string popup)
     {
