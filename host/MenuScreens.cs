@@ -90,8 +90,11 @@ public static class MenuScreens
         GameObject tournaments = Screen(root, UILayers.Base, "TOURNAMENT_SELECTION");
         tournaments.AddComponent<TournamentDifficultyViewModel>();
         ModeTitle(tournaments);
+        // Selecting a level shows its description, or what opens it while it is locked.
         foreach (var level in new[] { "Easy", "Medium", "Hard" })
-            Bind<SetFocusBinding>(Button(tournaments, level, "Select" + level + "Difficulty"), "{\"_bindingProperty\":\"Select" + level + "\"}");
+            Bind<SetFocusBinding>(Button(tournaments, level, "Select" + level + "Difficulty", "UICanvasViewModel." + (level == "Easy" ? "SetTournament" : "SelectTournament" + level)),
+                "{\"_bindingProperty\":\"Select" + level + "\"}");
+        Label(tournaments, "Description", "SelectedGameModeDescription");
         Legend(tournaments, "back", "ShowPrevious", "UICanvasViewModel");
 
         GameObject tournament = Screen(root, UILayers.Base, "TOURNAMENT");
@@ -100,7 +103,8 @@ public static class MenuScreens
         Animators.TournamentRaces(tournament);
         ModeTitle(tournament);
         Label(tournament, "CupName", "SelectedCupCompoundName");
-        Label(tournament, "UnlockCondition", "UnlockCondition");
+        // What opens the cup, shown while it is locked.
+        Bind<Branevia.UI.MVVM.Bindings.GameObject.ActiveBinding>(Label(tournament, "UnlockCondition", "UnlockCondition").gameObject, "{\"_bindingProperty\":\"Locked\"}");
         Collection(tournament, "Cups", "CupDataList", "SelectCup");
         Collection(tournament, "Races", "RaceDataList", null, "RaceName");
         Legend(tournament, "select", "StartTournament");

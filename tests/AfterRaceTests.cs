@@ -390,6 +390,34 @@ public class AfterRaceTests : System.IDisposable
     }
 
     [Fact]
+    public void TheLevelsScreenTellsWhatOpensMaster_AndALevelEnteredOpensOnItsFirstOpenCup_ItsUnlockTextOnlyOnALockedCup()
+    {
+        Play.LaunchToMenu();
+        // Gold in every Amateur cup, as the podiums record it: Professional opens.
+        var profile = UserProfilePersistence.Instance;
+        for (int cup = 0; cup < 4; cup++)
+            profile.UpdateBestPositionInTournament(GameItemContainer.Instance.GetCupsList()[cup].ItemId, UserProfile.ETournamentMode.Easy, 1);
+        PlayerItemValidator.Validate();
+        foreach (var cup in profile.UserProfile.TournamentCups)
+            cup.SetUnlockAnimationAsSeen();
+        var exceptions = Play.Exceptions(() =>
+        {
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+            MenuTests.Walk(KeyCode.DownArrow, KeyCode.DownArrow);
+            Assert.Equal("Win gold in every Professional tournament", MenuTests.Text("TOURNAMENT_SELECTION/Description"));
+            // Professional's seventh cup (left twice from the first) is locked and tells what opens it.
+            MenuTests.Walk(KeyCode.UpArrow, KeyCode.Return, "TOURNAMENT", KeyCode.LeftArrow, KeyCode.LeftArrow);
+            Assert.Equal("Win Iceland Cup first", MenuTests.Text("TOURNAMENT/UnlockCondition"));
+            // Amateur, from the levels, opens on California, open: no unlock text; its races numbered.
+            MenuTests.Walk(KeyCode.Backspace, "TOURNAMENT_SELECTION", KeyCode.UpArrow, KeyCode.Return, "TOURNAMENT");
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.Equal("California Cup", MenuTests.Text("TOURNAMENT/CupName"));
+        Assert.Null(GameObject.Find("TOURNAMENT/UnlockCondition"));
+        Assert.Equal(new[] { "San Francisco I", "Sequoia National Park I", "Los Angeles I" }, TournamentRacesViewModel.Instance.RaceDataList.Value.Select(race => race.RaceName));
+    }
+
+    [Fact]
     public void AfterMOnTheScoreScreen_AndAfterARaceFinishedSixth_TheTrackScreenShowsItsCards_AndReturnStartsARace()
     {
         Play.LaunchToMenu();

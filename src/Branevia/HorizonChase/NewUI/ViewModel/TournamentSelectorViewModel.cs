@@ -98,7 +98,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
         private void Start ()
         {
-            UIManager.Instance.OnAfterViewStateChange += OnAfterViewStateChange;
+            // Before the change, so the remembered cup is dropped before OnEnable lists the cups.
+            UIManager.Instance.OnBeforeViewStateChange += OnAfterViewStateChange;
         }
 
         private void OnEnable()
@@ -212,8 +213,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         {
             if (from == "TOURNAMENT_SELECTION" && to == "TOURNAMENT")
             {
-                // Moving forward into the tournament drops the remembered cup so the next visit
-                // starts over.
+                // Moving forward into the tournament drops the remembered cup (another level's
+                // index), so this visit starts at the first available cup.
                 _cachedCupIndex = -1;
             }
         }
