@@ -271,4 +271,31 @@ public class OptionsTests : System.IDisposable
         Assert.Equal(0, missing);
         logged.AssertNoException();
     }
+
+    [Fact]
+    public void ALanguageListLeftOpenByTheTabKeys_IsGoneBackOnItsTab_TheFocusOnTheTabs_AndEscapeOnItFocusesTheMenusOptions()
+    {
+        using var logged = new Logged();
+        MenuTests.ToModeMenu();
+        logged.Clear();
+        OpenOptions();
+        // Down to the language row, Return opens its list; the page keys go to the next tab and back.
+        MenuTests.Tap(KeyCode.DownArrow);
+        var dropdown = Focus;
+        MenuTests.Tap(KeyCode.Return);
+        Assert.True(Focus.transform.IsChildOf(dropdown.transform));
+        MenuTests.Tap(KeyCode.PageDown);
+        MenuTests.Tap(KeyCode.PageUp);
+        Chain.Frames(5);
+        Assert.Equal("OPTIONS_GENERAL", Play.TopState);
+        // The tabs take the focus, as after any tab change; down and Return open the list again.
+        Assert.Same(GameObject.Find("OPTIONS/Tabs"), Focus);
+        MenuTests.Tap(KeyCode.DownArrow);
+        MenuTests.Tap(KeyCode.Return);
+        Assert.True(Focus.transform.IsChildOf(dropdown.transform));
+        // Escape on the open list closes it, and Options with it (the game's back key): the menu's Options button has the focus.
+        MenuTests.Tap(KeyCode.Escape);
+        Assert.True(Chain.Run(() => Play.TopState == "MODE_SELECTION" && Focus?.name == "Options", 30));
+        logged.AssertNoException();
+    }
 }

@@ -437,6 +437,7 @@ namespace UnityEngine.UI
                 var item = new GameObject("Item " + i + ": " + m_Options[i].text);
                 item.transform.parent = m_Dropdown.transform;
                 var toggle = item.AddComponent<Toggle>();
+                item.AddComponent<DropdownItem>();
                 toggle.isOn = i == m_Value;
                 int index = i;
                 toggle.onValueChanged.AddListener(on => OnSelectItem(toggle, index));
@@ -463,5 +464,14 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { Show(); }
         public virtual void OnSubmit(BaseEventData eventData) { Show(); }
         public virtual void OnCancel(BaseEventData eventData) { Hide(); }
+
+        /// <summary>An item of the open list: a cancel on it closes the list, the focus back on the dropdown.</summary>
+        protected internal class DropdownItem : MonoBehaviour, ICancelHandler
+        {
+            public virtual void OnCancel(BaseEventData eventData) { GetComponentInParent<Dropdown>()?.Hide(); }
+        }
+
+        /// <summary>Hidden, it drops its open list at once, without taking the focus back.</summary>
+        protected override void OnDisable() { if (m_Dropdown != null) DestroyImmediate(m_Dropdown); m_Dropdown = null; base.OnDisable(); }
     }
 }
