@@ -296,7 +296,7 @@ public class MenuTests : IDisposable
     }
 
     [Fact]
-    public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_BackKeepsTheRun_AndItsAbortKeyQuitsIt()
+    public void EnduranceLengthsAreListed_TheSeriesStripShowsItsRaces_BackKeepsTheRun_AndItsAbortKeyQuitsIt_ANewRunStartsAfterTheTitle()
     {
         ToModeMenu();
         StartMode("Endurance");
@@ -335,6 +335,9 @@ public class MenuTests : IDisposable
         Tap(KeyCode.Return);
         Assert.True(Chain.Run(() => Chain.TopState == "MODE_SELECTION", 60));
         Assert.False(UserProfilePersistence.Instance.GetSavedEnduranceProgress().IsValid);
+        // Through the title and in again, the player joins: a new run's car is taken by Return.
+        Walk(KeyCode.Escape, "PLAYERCOUNT_SELECTION", KeyCode.Escape, "TITLE", KeyCode.Return, "PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION",
+            KeyCode.Return, "ENDURANCE_SELECTION", KeyCode.Return, "CAR_SELECTION", KeyCode.Return, "ENDURANCE");
         NoExceptions();
     }
 
