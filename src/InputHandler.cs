@@ -311,6 +311,13 @@ public class InputHandler : MonoBehaviour
 
     private void HandleViewStateChange(string fromState, string toState, int layer, object context)
     {
+        // The modes menu lies outside every mode: a series left by any way (its podium, a quit race) gives the players back
+        // there as its back key does (EnduranceRacesViewModel), else the player count screen's join would be refused.
+        if (toState == "MODE_SELECTION" && _preventNewUsers)
+        {
+            RestoreStoredUsers();
+            PreventNewUsers(false);
+        }
         UpdateDevices();
     }
 

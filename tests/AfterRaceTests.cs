@@ -167,8 +167,10 @@ public class AfterRaceTests : System.IDisposable
             Play.Until(() => !InputHandler.IsInputBlocked);
             Press(KeyCode.Return);
             Play.Until(() => Play.TopState == "MODE_SELECTION", 60);
-            // The run is kept: the series again, its lost race next, raced again and won, and the run goes on.
-            MenuTests.Walk("MODE_SELECTION", KeyCode.Return, "ENDURANCE");
+            // The run is kept, through the title and in again (the player joins again): the series, its lost race next, raced
+            // again and won, and the run goes on.
+            MenuTests.Walk("MODE_SELECTION", KeyCode.Escape, "PLAYERCOUNT_SELECTION", KeyCode.Escape, "TITLE", KeyCode.Return, "PLAYERCOUNT_SELECTION",
+                KeyCode.Return, "MODE_SELECTION", KeyCode.Return, "ENDURANCE");
             endurance = (EnduranceGameModeData)StaticData.GameModeData;
             Assert.Same(lost, endurance.NextRace);
             ReturnUntil(() => LoadingManager.IsLoadingScene);

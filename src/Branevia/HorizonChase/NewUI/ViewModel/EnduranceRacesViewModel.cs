@@ -223,9 +223,6 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 				() =>
 				{
 					_gameModeData.AbortEndurance();
-					// pass the inputs back to what they were before, as the back key does
-					InputHandler.Instance.RestoreStoredUsers();
-					InputHandler.Instance.PreventNewUsers(false);
 					UIStateManager.AbortEndurance();
 				});
 		}
