@@ -71,8 +71,11 @@ public static class RaceScreens
         places.PodiumSecondPlayer = Child(podium, "second", typeof(RectTransform)).AddComponent<PodiumPlayerViewModel>();
         places.PodiumThirdPlayer = Child(podium, "third", typeof(RectTransform)).AddComponent<PodiumPlayerViewModel>();
         Actions(podium, ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
-        Screen<EnduranceDefeatTitleViewModel>(root, Top, "ENDURANCE_DEFEAT");
-        StartScenes.View(root, Top, "TOURNAMENT_DEFEAT");
+        // A series lost (no player in the top three), in place of the ending it follows (MultiRaceEndingManager.Proceed): its title,
+        // and the same way back to the menu as the podium's.
+        GameObject endurance = Screen<EnduranceDefeatTitleViewModel>(root, Base, "ENDURANCE_DEFEAT");
+        Actions(Screen<MultiRacePodiumRacesViewModel>(root, Base, "TOURNAMENT_DEFEAT"), ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
+        Actions(endurance.AddComponent<MultiRacePodiumRacesViewModel>().gameObject, ETargetPlayer.FocusedPlayer, "confirm:BackToMainMenu");
         GameObject complete = Screen<CampaignCompleteViewModel>(root, Base, "CAMPAIGN_COMPLETE");
         complete.AddComponent<CampaignCompletePercentageViewModel>();
         Actions(complete, ETargetPlayer.FocusedPlayer, "confirm:BackToMenu");

@@ -108,7 +108,7 @@ public static class StartScenes
         foreach (string state in new[]
         {
             "UNLOCK_POPUP", "UNLOCK_POPUP_SPECIAL", "WHAT_IS_NEW", "SPECIAL_WHATS_NEW", "LIVE_TRIALS_POPUP", "TOURNAMENT_PODIUM", "ENDURANCE_PODIUM",
-            "CAMPAIGN_COMPLETE", "CAMPAIGN_COMPLETE_GOLD", "ENDURANCE_DISQUALIFIED",
+            "CAMPAIGN_COMPLETE", "CAMPAIGN_COMPLETE_GOLD", "ENDURANCE_DISQUALIFIED", "ENDURANCE_DEFEAT", "TOURNAMENT_DEFEAT",
         })
             Legends(legends, state, "confirm");
 

@@ -313,7 +313,7 @@ public class AfterRaceTests : System.IDisposable
     /// onCard), the win, and its results passed at once, before its analytics' five seconds are out; then the cup's standings, its
     /// podium confirmed (Return) and the tournament's screen again.
     /// </summary>
-    static void WinTournamentCup(int cup, System.Action onCard = null)
+    static void WinTournamentCup(int cup, System.Action onCard = null, int place = 1)
     {
         string cupId = GameItemContainer.Instance.GetCupsList()[cup].ItemId;
         for (int i = 0; i < 12 && ((TournamentGameModeData)StaticData.GameModeData).SelectedCup.ItemId != cupId; i++) MenuTests.Walk("TOURNAMENT", KeyCode.RightArrow);
@@ -325,11 +325,12 @@ public class AfterRaceTests : System.IDisposable
             Play.Until(() => Play.TopState == "TRACK_NAME_TOURNAMENT", 900);
             onCard?.Invoke();
             Play.Until(() => RRApplication.Instance.Game.HasGameStarted, 900);
-            Play.Finish(1);
+            Play.Finish(place);
             PassResults();
         }
-        ReturnUntil(() => Play.TopState == "TOURNAMENT_PODIUM");
-        MenuTests.Walk("TOURNAMENT_PODIUM", KeyCode.Return);
+        string end = place <= 3 ? "TOURNAMENT_PODIUM" : "TOURNAMENT_DEFEAT";
+        ReturnUntil(() => Play.TopState == end);
+        MenuTests.Walk(end, KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && Play.TopState == "TOURNAMENT", 900);
     }
 
@@ -355,6 +356,20 @@ public class AfterRaceTests : System.IDisposable
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
         Assert.Equal(new[] { "1/3", "2/3", "3/3" }, cards);
         Assert.Equal(3, raceEnded);
+    }
+
+    [Fact]
+    public void ATournamentLost_ItsDefeatScreenLeavesForTheTournamentsScreenByReturn()
+    {
+        Play.LaunchToMenu();
+        var exceptions = Play.Exceptions(() =>
+        {
+            MenuTests.Walk("PLAYERCOUNT_SELECTION", KeyCode.Return, "MODE_SELECTION", KeyCode.DownArrow, KeyCode.Return, "TOURNAMENT_SELECTION");
+            MenuTests.Walk(KeyCode.Return, "TOURNAMENT");
+            WinTournamentCup(0, place: 6);
+        });
+        Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
+        Assert.False(UserProfilePersistence.Instance.HasCupUnlockedForTournament("02_chile", UserProfile.ETournamentMode.Easy));
     }
 
     [Fact]
