@@ -433,6 +433,7 @@ public class MapTests : IDisposable
 
         // The tournament's last results load its podium (TournamentGameModeData.cs:214), whose results lead on to the cutscene.
         RaceOnce(EGameMode.Tournament);
+        LoadingManager.Instance.CacheTrack("los_angeles_01"); // the cup's last race, which its defeat (or podium) names the cup by
         LoadingManager.Instance.LoadHorizonScene(HorizonScene.TournamentPodium);
         Play.Until(() => !LoadingManager.IsLoadingScene);
         Assert.Equal(HorizonScene.TournamentPodium.Name, SceneManager.GetActiveScene().name);
