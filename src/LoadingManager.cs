@@ -4,6 +4,7 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Manager;
 using Branevia.HorizonChase.Model.Game;
 using Branevia.HorizonChase.NewUI;
+using Branevia.UI.Base;
 using com.branevia.retroracers.model.item.game.race;
 using UnityEngine;
 using UnityEngine.Events;
@@ -195,6 +196,12 @@ public class LoadingManager : MonoBehaviour
         if (scene.IsRace)
         {
             yield return new WaitUntil(() => Time.unscaledTime >= shownUntil);
+        }
+
+        // The loading screen goes, unless the new scene has already shown another screen in its place.
+        if (UIStateManager.IsStateActive(UIStates.Loading))
+        {
+            UIStateManager.DisableLayer(UIManager.Instance.PossibleStateMap[UIStates.Loading]);
         }
 
         IsLoadingScene = false;

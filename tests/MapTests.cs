@@ -404,18 +404,35 @@ public class MapTests : IDisposable
     }
 
     [Fact]
-    public void TheWorldToursEnding_RollsItsCredits_ThenItsCompletionScreenLeavesForTheMenuByReturn()
+    public void TheWorldToursLastRaceRun_ItsEndingShowsWithNoLoadingScreen_AndReturnsToHawaiisCupUnderTheMirrorModePopup()
     {
         ToTitle();
         _logged.Clear();
+        // Every cup open as the unlock-all cheat opens them, Hawaii's cities too; Kilauea III run to fourth place, its results and
+        // score passed by Return.
         SeenReveals();
-        Screen("RESULTS");
-        RaceOnce(EGameMode.Campaign);
-        UIStateManager.GoToCampaignEnding();
+        PlayerItemValidator.GiveAllCups(true);
+        PlayerItemValidator.ValidateCities(GameItemContainer.Instance.GetGameItem<Cup>("12_hawaii"), 0, true);
+        AfterRaceTests.LoadWorldTourRace("kilauea_03");
+        Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+        ((PlayerGameplayData)StaticData.CurrentRaceData.PlayerData[0]).PlayerCar.RacePosition = 3; // fourth, as the score screen reads it
+        Play.Finish(4);
+        AfterRaceTests.ReturnUntil(() => SceneManager.GetActiveScene().name == HorizonScene.CampaignEnding.Name);
+        // The cutscene shows with no loading screen over it once its scene has loaded, and its credits end on the completion screen.
+        Play.Until(() => !LoadingManager.IsLoadingScene, 300);
+        Play.Frames(2);
+        Assert.False(UIStateManager.IsStateActive("LOADING"));
         Play.Until(() => Play.TopState == "CAMPAIGN_COMPLETE", 4000);
         Play.Until(() => !InputHandler.IsInputBlocked);
         Key(KeyCode.Return);
-        Play.Until(() => SceneManager.GetActiveScene().name == HorizonScene.Title.Name && !LoadingManager.IsLoadingScene, 1200);
+        // Back on the globe, the tour goes on in Hawaii's cup under the mirror mode's popup; Return closes it, Return opens a city's tracks.
+        Play.Until(() => Play.TopState == "UNLOCK_POPUP_SPECIAL" && UIStateManager.IsStateActive("CAMPAIGN_CUP"), 1800);
+        Assert.Equal("12_hawaii", Cup());
+        AfterRaceTests.ReturnUntil(() => UIStateManager.GetTopActiveLayer() == 0);
+        Play.Until(() => Play.TopState == "CAMPAIGN_CUP" && !InputHandler.IsInputBlocked && !CampaignProgressController.IsPlayingUnlockEvent, 300);
+        Play.Frames(60);
+        Key(KeyCode.Return);
+        Play.Until(() => Play.TopState == "TRACK_SELECTION", 60);
         _logged.AssertNoException();
     }
 

@@ -26,7 +26,8 @@ static class Fresh
         StaticData.Reset();
         // The globe's last picks, which a new process starts without.
         StaticData.LastSelectedCup = null;
-        StaticData.LastSelectedCupAnimIndex = StaticData.LastSelectedRookieCupAnimIndex = StaticData.LastSelectedCityIndex = 0;
+        StaticData.LastSelectedCupAnimIndex = StaticData.LastSelectedRookieCupAnimIndex = StaticData.LastSelectedCityIndex = StaticData.LastSelectedRaceIndex = 0;
+        StaticData.ETargetScreenAfterRace = StaticData.ETargetAfterRace.Next;
         StaticData.SelectedCity = StaticData.LastSelectedCity = null;
         // Frame stamps a new process starts without: the stand-in's frame count starts again at 0 after a reset.
         const BindingFlags stat = BindingFlags.NonPublic | BindingFlags.Static;
@@ -34,6 +35,7 @@ static class Fresh
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameSubmit", stat).GetValue(null));
         Array.Clear((int[])typeof(UIStateManager).GetField("_lastFrameCancel", stat).GetValue(null));
         typeof(AudioManager).GetProperty("Instance").SetValue(null, null); // the last test's manager is gone with its objects
+        foreach (var block in new[] { "_isBlocked", "_forcedBlock" }) typeof(Branevia.HorizonChase.DisableInputStateBased).GetField(block, stat).SetValue(null, false); // a new process's input is not held
         foreach (var listener in new[] { "s_onLoadStart", "s_onLoadFinish" }) typeof(LoadingManager).GetField(listener, stat).SetValue(null, null);
         // The image loader's cache and loading routines: the last test's textures and routines went with its objects.
         ((System.Collections.IDictionary)typeof(ImageLoader).GetField("_textureCache", stat).GetValue(null)).Clear();

@@ -229,7 +229,8 @@ namespace Branevia.HorizonChase.NewUI.Component
 
             // Car unlocks and the popup-only events are left queued here, so they never block
             // continuing the tour.
-            if (HasEventsToUnlock() && UnlockEventQueue.Peek() is not CarUnlock && UnlockEventQueue.Peek() is not BonusUnlockPopUpOnly && UnlockEventQueue.Peek() is not FinalCityUnlockPopUpOnly)
+            if (HasEventsToUnlock() && UnlockEventQueue.Peek() is not CarUnlock && UnlockEventQueue.Peek() is not BonusUnlockPopUpOnly && UnlockEventQueue.Peek() is not FinalCityUnlockPopUpOnly
+                && UnlockEventQueue.Peek() is not (UnlockEndurancePopUp or UnlockTournamentPopUp or UnlockTournamentCupPopUp or UnlockLiveTrialsPopUp or UnlockExtrasPopUp))
             {
                 ManuallyPlayNextEvent();
                 return;
