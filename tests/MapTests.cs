@@ -28,18 +28,27 @@ using Xunit;
 sealed class Logged : IDisposable
 {
     readonly List<string> _exceptions = new List<string>();
+    readonly List<string> _errors = new List<string>();
 
     public Logged() => Application.logMessageReceived += OnLog;
 
     void OnLog(string message, string stack, LogType type)
     {
         if (type == LogType.Exception) _exceptions.Add(message + "\n" + stack);
+        // Past the updaters' own, of content the game's servers give, which are not rebuilt here.
+        if (type == LogType.Error && !message.StartsWith("[LocalizationUpdater]") && !message.StartsWith("[WhatIsNewUpdater]")) _errors.Add(message);
     }
 
     /// <summary>Forgets what came before (the last test's objects going with a fresh start).</summary>
-    public void Clear() => _exceptions.Clear();
+    public void Clear()
+    {
+        _exceptions.Clear();
+        _errors.Clear();
+    }
 
     public void AssertNoException() => Assert.True(_exceptions.Count == 0, string.Join("\n", _exceptions));
+
+    public void AssertNoError() => Assert.True(_errors.Count == 0, string.Join("\n", _errors));
 
     public void Dispose() => Application.logMessageReceived -= OnLog;
 }
@@ -434,6 +443,7 @@ public class MapTests : IDisposable
         Key(KeyCode.Return);
         Play.Until(() => Play.TopState == "TRACK_SELECTION", 60);
         _logged.AssertNoException();
+        _logged.AssertNoError();
     }
 
     [Fact]
