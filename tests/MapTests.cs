@@ -551,6 +551,29 @@ public class MapTests : IDisposable
     }
 
     [Fact]
+    public void ABonusCitysUnlockPlayedInItsCup_ThenBackOnTheGlobe_NoErrorIsLogged_AndTheArrowsMoveTheCups()
+    {
+        ToTitle();
+        _logged.Clear();
+        // California's cities open, Death Valley's unlock unseen: Return zooms into the cup, where it plays (its popup and the bonus
+        // tutorial closed by Return) and ends on Death Valley; Escape goes back to the globe, whose arrows move the cups.
+        PlayerItemValidator.ValidateCities(GameItemContainer.Instance.GetGameItem<Cup>("01_california"), 0, true);
+        ToWorldTour();
+        Play.Frames(30);
+        Key(KeyCode.Return);
+        Play.Until(() => CampaignProgressController.IsPlayingUnlockEvent, 300);
+        Settle("CAMPAIGN");
+        Assert.Equal("04_death_valley", City());
+        Key(KeyCode.Escape);
+        Play.Until(() => Play.TopState == "CAMPAIGN");
+        Play.Frames(30);
+        Key(KeyCode.RightArrow);
+        Assert.Equal("02_chile", Cup());
+        _logged.AssertNoException();
+        _logged.AssertNoError();
+    }
+
+    [Fact]
     public void ACupWon_ItsCongratulationShowsOverTheGlobe_AndReturnClosesIt()
     {
         ToTitle();

@@ -296,6 +296,8 @@ namespace Branevia.HorizonChase.NewUI.Component
             {
                 CitySelectorController.Instance.TrySelectCityAfterUnlock();
             }
+            // Cleared so a later finish is not taken for a bonus unlock.
+            LastFinishedEvent = null;
         }
 
         protected class CupUnlock : UnlockEvent
