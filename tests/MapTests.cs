@@ -492,7 +492,8 @@ public class MapTests : IDisposable
             string Cup() => catalogue[GlobeState.Instance.CupController.CurrentCupIndex].ItemId; // the map scene loads again after each race
             string City() => UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject?.transform.parent.name;
             // Each race of the season in its order: its cup and city by arrows and Return, Return on the car, won; the results
-            // passed by Return, back on the rookie globe (its unlock popups confirmed by Return).
+            // passed by Return, back on the rookie globe, which has taken the loading screen's place once the load ends (its unlock
+            // popups confirmed by Return).
             for (int race = 0; race < 24; race++)
             {
                 string cup = season.CampaignCups[race / 2].ItemId, city = season.CampaignCups[race / 2].CityIds[race % 2];
@@ -523,6 +524,7 @@ public class MapTests : IDisposable
                 Play.Finish(1);
                 AfterRaceTests.ReturnUntil(() => LoadingManager.IsLoadingScene);
                 Play.Until(() => !LoadingManager.IsLoadingScene && SceneManager.GetActiveScene().name == HorizonScene.Title.Name, 1200);
+                Assert.StartsWith("ROOKIE_CAMPAIGN", Branevia.UI.Base.UIManager.Instance.OrderedStates[0]);
             }
             // The 24th race won, the licence is shown over the globe; its back key (Escape) closes it and ends its event.
             Play.Until(() => UIStateManager.IsStateActive("ROOKIE_DRIVERS_LICENSE_RECEIVE"), 1200);

@@ -848,7 +848,7 @@ namespace Branevia.HorizonChase.NewUI.Component {
         }
 
         /// <summary>
-        /// Shared by every controller type, because it is static. Hold and Allow are not counted,
+        /// One per controller type, a static of the generic class. Hold and Allow are not counted,
         /// so the first Allow call frees the loading screen even if another caller still holds it.
         /// </summary>
         private static bool _canHideLoading = true;

@@ -110,7 +110,7 @@ namespace Branevia.HorizonChase.NewUI.Component
                         
                         if(ExtraCampaignGameModeData.GetLoadedCampaign() == ExtraCampaign.RookieModeCampaign)
                         {
-                            BaseProgressController<CampaignProgressController>.HoldLoadingFromHiding();
+                            BaseProgressController<RookieProgressController>.HoldLoadingFromHiding();
                             yield return new WaitUntil(() => UserProfilePersistence.Instance.UserProfileReady);
                             yield return new WaitForSeconds(0.5f);
 
