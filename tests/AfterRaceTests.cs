@@ -281,31 +281,42 @@ public class AfterRaceTests : System.IDisposable
     }
 
     [Fact]
-    public void AnEndurancePrize_IsPickedByKeys()
+    public void AnEndurancePrize_IsPickedByKeys_AndTheSeriesWonReachesItsPodium_LeftByReturnForTheLengths()
     {
         Play.LaunchToMenu();
         var endurance = Play.StartEndurance();
         var exceptions = Play.Exceptions(() =>
         {
-            // The third race holds the series' prize. Back on the series' screen after each race, Return (past its welcome popup
-            // the first time) runs the next race.
+            // Each race won. Back on the series' screen after each race, Return (past its welcome popup the first time) runs the next.
             Play.Race();
-            for (int race = 0; race < 2; race++)
+            for (int race = 0; race < endurance.Races.Count; race++)
             {
+                if (race > 0)
+                {
+                    MenuTests.Walk("ENDURANCE");
+                    ReturnUntil(() => LoadingManager.IsLoadingScene);
+                    Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+                }
                 Play.Finish(1);
                 PassResults();
-                MenuTests.Walk("ENDURANCE");
-                ReturnUntil(() => LoadingManager.IsLoadingScene);
-                Play.Until(() => !LoadingManager.IsLoadingScene && RRApplication.Instance != null && RRApplication.Instance.Game.HasGameStarted, 900);
+                // The third race holds the series' prize: its results lead to the upgrade picker over the race's scenes; Return
+                // takes the upgrade shown first.
+                if (race == 2)
+                {
+                    Play.Until(() => Play.TopState == "CAR_SELECTION");
+                    ReturnUntil(() => LoadingManager.IsLoadingScene);
+                    Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
+                }
             }
-            // Won, its results lead to the upgrade picker over the race's scenes; Return takes the upgrade shown first.
-            Play.Finish(1);
-            PassResults();
-            Play.Until(() => Play.TopState == "CAR_SELECTION");
-            ReturnUntil(() => LoadingManager.IsLoadingScene);
+            // The last one's results load the podium's scene, whose standings and cutscene Return passes; Return on the podium goes
+            // back to the lengths.
+            ReturnUntil(() => SceneManager.GetActiveScene().name == HorizonScene.EndurancePodium.Name && Play.TopState == "ENDURANCE_PODIUM");
+            Play.Until(() => !InputHandler.IsInputBlocked);
+            Press(KeyCode.Return);
+            MenuTests.Walk("ENDURANCE_SELECTION");
         });
         Assert.True(exceptions.Count == 0, string.Join("\n", exceptions));
-        Assert.Equal(new[] { "upgrade_max_speed" }, endurance.GetPlayerCarUpgrades(InputHandler.Instance.Players[0].User));
+        Assert.Equal(1, UserProfilePersistence.Instance.GetBestPositionInEndurance(UserProfile.EEnduranceMode.Races12));
     }
 
     /// <summary>
