@@ -49,8 +49,14 @@ public class AudioFadeComponent : MonoBehaviour
     #region private methods
     protected void SetupElements(bool p_useEdges)
     {
-        if (m_sources == null)
+        if (m_sources == null || m_sources.Count != m_clips.Count)
         {
+            if (m_sources != null)
+            {
+                for (var i = 0; i < m_sources.Count; i++)
+                    if (m_sources[i] != null && m_sources[i].Source != null)
+                        Destroy(m_sources[i].Source);
+            }
             CreateElements();
         }
         // With edges, targets are spread over Count steps starting at one step; without edges,
