@@ -392,6 +392,7 @@ public class AudioManager : MonoBehaviour
     {
         TimeManager.AddPauseListener(OnPause);
         LoadingManager.AddListener(OnLoadStart, OnLoadFinish);
+        _updateVolumesRoutine = StartCoroutine(RefreshVolumes());
 
         // Also covers the scene that was already loaded before the LoadingManager listeners were
         // added.
