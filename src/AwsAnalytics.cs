@@ -26,9 +26,11 @@ public static class AwsAnalytics
         }
 
         using (UnityWebRequest w =
-            UnityWebRequest.Post(
+            new UnityWebRequest(
                 "https://analytics-api.example/Prod/log",
-                json))
+                "POST",
+                new DownloadHandlerBuffer(),
+                new UploadHandlerRaw(System.Text.Encoding.UTF8.GetBytes(json))))
         {
             w.SetRequestHeader("x-api-key", "YOUR_API_KEY");
             w.SetRequestHeader("Content-Type", "application/json");
