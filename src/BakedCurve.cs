@@ -30,6 +30,7 @@ public class BakedCurve
     {
         Points = p_bakedPoints;
         m_cachedLinearLen = 0;
+        m_cachedTurns = null;
 
         PointPositions = new List<Vector3>(p_bakedPoints.Count);
         for (int i = 0; i < p_bakedPoints.Count; i++)
@@ -133,6 +134,7 @@ public class BakedCurve
             turn.CustomTurnEnd = turn.TurnEnd - p_endAnticipation;
         }
 
+        ClampTurnAnticipation(turns);
         RemoveZeroLengthTurns(turns);
 
         return turns;
@@ -153,6 +155,7 @@ public class BakedCurve
             turn.CustomTurnEnd = turn.CustomTurnStart + p_length;
         }
 
+        ClampTurnAnticipation(turns);
         RemoveZeroLengthTurns(turns);
 
         return turns;
@@ -207,6 +210,7 @@ public class BakedCurve
     {
         int fromIdx, toIdx;
         GetInterpolationIndices(p_ratio, out fromIdx, out toIdx);
+        p_ratio = NormalizeRatio(p_ratio);
 
         float fromValue = p_targetList[fromIdx].VerticalCurveValue;
         float toValue = p_targetList[toIdx].VerticalCurveValue;
@@ -220,6 +224,7 @@ public class BakedCurve
     {
         int fromIdx, toIdx;
         GetInterpolationIndices(p_ratio, out fromIdx, out toIdx);
+        p_ratio = NormalizeRatio(p_ratio);
 
         // LerpAngle treats curvature as degrees, interpolating across the shorter way round.
         return Mathf.LerpAngle(
@@ -232,6 +237,7 @@ public class BakedCurve
     {		
         int fromIdx, toIdx;
         GetInterpolationIndices(p_ratio, out fromIdx, out toIdx);
+        p_ratio = NormalizeRatio(p_ratio);
 
         if(p_tangent)
         {
