@@ -379,7 +379,7 @@ public class BaseCar : GhostCar, IComparable<BaseCar>
     {
         this.m_lateralController = new CarLateralController(this);
         this.m_lapTimeCounter = new LapTimeCounter();
-        this.m_propertyManager = new BaseCarPropertyManager();
+        this.m_propertyManager = this.m_propertyManager ?? CreatePropertyManager();
 
         // This is a live view of the map values, so it follows later adds and removes.
         _collisionValues = _collisionMap.Values;
@@ -1160,14 +1160,13 @@ public class BaseCar : GhostCar, IComparable<BaseCar>
             return _lastCalculatedSlope;
         }
 
-        // The counter is static, so it is shared by every car: each call from any car advances it,
-        // and a car only recomputes on calls where the shared counter wraps to 0. With a period of
-        // 3 and three cars each calling once per frame, one car may end up recomputing every frame
-        // while the others keep their cached value.
+        // The counter belongs to each car: each call from this car advances it, and the car only
+        // recomputes on calls where its counter wraps to 0. With a period of 3 and one call per
+        // frame, each car recomputes every third frame.
         _slopeCalculationCounter = (_slopeCalculationCounter + 1) % _slopeCalculationPeriod;
         // The check on _lastSlopeCalculateFrame forces a first real calculation even when the
         // counter is not at 0, so a car never returns the initial slope of 0 only because of where
-        // the shared counter stands.
+        // the counter stands.
         if (_slopeCalculationCounter > 0 && _lastSlopeCalculateFrame > 0)
         {
             return _lastCalculatedSlope;
@@ -1183,7 +1182,7 @@ public class BaseCar : GhostCar, IComparable<BaseCar>
         return _lastCalculatedSlope;
     }
 
-    private static int _slopeCalculationCounter = 0;
+    private int _slopeCalculationCounter = 0;
     private const int _slopeCalculationPeriod = 3;
     private int _lastSlopeCalculateFrame = 0;
     private float _lastCalculatedSlope = 0;
