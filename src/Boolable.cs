@@ -79,11 +79,12 @@ public class Boolable<T>
     }
 
     /// <summary>
-    /// Only removes from m_list, so the flags after this index shift out of line with their items.
+    /// Removes the item and its flag, keeping later flags in line with their items.
     /// </summary>
     public void RemoveAt(int p_index)
     {
         m_list.RemoveAt(p_index);
+        m_boolList.RemoveAt(p_index);
     }
 
     public T this[int p_index]
@@ -123,11 +124,12 @@ public class Boolable<T>
     }
 
     /// <summary>
-    /// Leaves m_boolList untouched.
+    /// Clears both the items and their flags.
     /// </summary>
     public void Clear()
     {
         m_list.Clear();
+        m_boolList.Clear();
     }
 
     public bool Contains( T p_item )
