@@ -50,8 +50,9 @@ public class BoostCoin : RaceCoin
             iter = iter.NextBoostCoin;
         }
         last.GroupSize = GroupSize;
-        // The tail keeps its previous GroupId here, since only the loop above writes ids.
+        // The tail takes the same GroupId as the members written in the loop above.
         last.GroupIndex = GroupSize - 1;
+        last.GroupId = GroupId;
     }
     
     protected override void OnCollect()
