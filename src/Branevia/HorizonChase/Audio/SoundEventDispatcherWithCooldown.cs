@@ -14,6 +14,8 @@ namespace Branevia.HorizonChase.Audio
         /// </summary>
         private static readonly List<CooldownDataItem> _cooldownData = new List<CooldownDataItem>();
 
+        private static int _lastUpdateFrame = -1;
+
         private bool CheckCooldown (string groupName) {
             for (int i = 0; i < _cooldownData.Count; i++) {
                 // A group already in the list is still cooling down, so the sound is dropped.
@@ -31,6 +33,11 @@ namespace Branevia.HorizonChase.Audio
         }
 
         private void Update () {
+            if (Time.frameCount == _lastUpdateFrame) {
+                return;
+            }
+            _lastUpdateFrame = Time.frameCount;
+
             // Unscaled time keeps cooldowns counting while the game is paused or slowed.
             float deltaTime = Time.unscaledDeltaTime;
             for (int i = 0; i < _cooldownData.Count; i++) {
