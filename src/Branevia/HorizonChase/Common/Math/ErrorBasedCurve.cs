@@ -150,6 +150,7 @@ namespace Branevia.HorizonChase.Common.Math
             }
 
             _points = newPoints;
+            _currentSampleIndex = 0;
         }
 
         /// <summary>
