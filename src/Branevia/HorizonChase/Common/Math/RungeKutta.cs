@@ -29,8 +29,8 @@ namespace Branevia.HorizonChase.Common.Math
         {
             RkDerivative output;
             output.dx = initial.v + d.dv * dt;
-            // The acceleration function receives position plus dt, not an elapsed time.
-            output.dv = acceleration(initial.x + dt);
+            // The acceleration function receives the elapsed time within the step.
+            output.dv = acceleration(dt);
 
             return output;
         }
