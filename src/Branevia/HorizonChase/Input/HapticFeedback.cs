@@ -136,9 +136,8 @@ namespace Branevia.HorizonChase.Input {
             {
                 // A running pulse is never overridden by a constant vibration.
                 if (_pulse) return;
-                // Every fade restarts from 0. Calling this each frame keeps the value at 0 plus
-                // one frame's step.
-                CurrentValue = 0;
+                // A new fade starts from 0. Refreshing a running fade keeps its current value.
+                if (!_fade) CurrentValue = 0;
                 _fade = true;
                 _targetValue = value;
                 // A fade time at or below 0.01 s is treated as effectively instant.
