@@ -52,7 +52,7 @@ namespace Branevia.HorizonChase.Input
             get
             {
                 // Returns null outside a race or when this player has no car yet.
-                if (RRApplication.Instance == null || PlayerId >= RRApplication.Instance.Game.PlayerCars.Count) return null;
+                if (RRApplication.Instance == null || PlayerId < 0 || PlayerId >= RRApplication.Instance.Game.PlayerCars.Count) return null;
 
                 return RRApplication.Instance.Game.PlayerCars[PlayerId];
             }
