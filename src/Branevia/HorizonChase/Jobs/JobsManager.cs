@@ -460,7 +460,7 @@ namespace Branevia.HorizonChase.Jobs {
                 // Absolute final sync point for all jobs;
                 var allJobsGroup1 = JobHandle.CombineDependencies(_enemyCarJobHandle[i], _anotherPlayerCarJobHandle[i], _ghostCarJobHandle[i]);
                 var allJobsGroup2 = JobHandle.CombineDependencies(_propsJobHandle[i], _minimapJobHandle[i], _tireBoundsNotifierJobHandle[i]);
-                allJobsGroup2 = JobHandle.CombineDependencies(allJobsGroup2, _replayRecorderJobHandle[i]);
+                allJobsGroup2 = JobHandle.CombineDependencies(allJobsGroup2, _replayRecorderJobHandle[i], _wheelSpinnerJobHandle[i]);
                 _playerUpdateEndJobHandle[i] = JobHandle.CombineDependencies(allJobsGroup1, allJobsGroup2);
             }
         }
