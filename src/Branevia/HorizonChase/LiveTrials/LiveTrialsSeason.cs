@@ -375,6 +375,10 @@ namespace Branevia.HorizonChase.LiveTrials
 			// Takes the first city whose item ID contains the stripped name; none found gives
 			// null.
 			var singleCity = citiesList.Find(x => x.ItemId.Contains(inputText));
+			if (singleCity == null)
+			{
+				return null;
+			}
 			var cityItemId = singleCity.ItemId;
 			// City IDs starting with "04" load from a folder named "_bonus" plus the rest, for
 			// example "0412" becomes "_bonus12".
