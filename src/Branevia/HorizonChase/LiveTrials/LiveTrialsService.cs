@@ -245,6 +245,7 @@ public static LiveTrialsSeason DebugSeason = null;
         });
         Debug.Log("[SeasonDataDownloadRoutine] Localization Loading Finished");
 
+        do
         {
             string seasonJson = null;
 
@@ -284,7 +285,7 @@ public static LiveTrialsSeason DebugSeason = null;
             }
 
             // If parsing fails, LoadedSeason keeps its previous value, which may be null.
-            // LoadSeasonBundle below then dereferences it.
+            // While it is null, the download is tried again.
             try
             {
                 LoadedSeason = LiveTrialsUtil.ReadSeasonFromJson(seasonJson);
@@ -296,7 +297,11 @@ public static LiveTrialsSeason DebugSeason = null;
                 Debug.Log(seasonJson);
             }
 
-        }        
+            if (LoadedSeason == null)
+            {
+                yield return new WaitForSeconds(_retryMaxTime);
+            }
+        } while (LoadedSeason == null);
 
         // Images are loaded before race validation so validation sees a complete season.
         yield return Branevia.Util.EventProxy.StartCoroutine(LoadSeasonBundle());
@@ -448,9 +453,8 @@ public static LiveTrialsSeason DebugSeason = null;
             {
                 yield return downloadRequest.SendWebRequest();
 
-                // Only network errors trigger a retry; an HTTP error response still reaches the
-                // callback with its body.
-                if (downloadRequest.isNetworkError == true)
+                // Network errors and HTTP error responses both trigger a retry.
+                if (downloadRequest.isNetworkError == true || downloadRequest.isHttpError == true)
                 {
                     Debug.LogError("[SeasonDataDownloadRoutine] Error downloading season data: " + downloadRequest.error);
                 }
