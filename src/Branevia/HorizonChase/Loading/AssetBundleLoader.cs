@@ -40,8 +40,9 @@ namespace Branevia.HorizonChase.Loading
                 var commonBundlePath = GetFinalBundlePath("common_assets.dat");
 
                 _fileContentsCommon = null;
+                bool commonReadFailed = false;
                 // The file is read on a worker thread so the main thread does not block. If the
-                // read throws, the contents stay null and the WaitUntil below never completes.
+                // read throws, the contents stay null and the routine stops after the WaitUntil below.
                 ThreadPool.QueueUserWorkItem((obj) =>
                 {
                     try
@@ -51,10 +52,13 @@ namespace Branevia.HorizonChase.Loading
                     catch (System.Exception e)
                     {
                         Debug.LogError(e);
+                        commonReadFailed = true;
                     }
                 });
 
-                yield return new WaitUntil(() => _fileContentsCommon != null);
+                yield return new WaitUntil(() => _fileContentsCommon != null || commonReadFailed);
+                if (_fileContentsCommon == null)
+                    yield break;
 
                 // The common bundle is never stored; it remains loaded inside Unity.
                 var bundleReq = AssetBundle.LoadFromMemoryAsync(_fileContentsCommon);
@@ -87,6 +91,7 @@ namespace Branevia.HorizonChase.Loading
             Log("Reading file contents: {0}", bundlePath);
 
             _fileContentsCity = null;
+            bool cityReadFailed = false;
             ThreadPool.QueueUserWorkItem((obj) =>
             {
                 try
@@ -96,10 +101,13 @@ namespace Branevia.HorizonChase.Loading
                 catch (System.Exception e)
                 {
                     Debug.LogError(e);
+                    cityReadFailed = true;
                 }
             });
 
-            yield return new WaitUntil(() => _fileContentsCity != null);
+            yield return new WaitUntil(() => _fileContentsCity != null || cityReadFailed);
+            if (_fileContentsCity == null)
+                yield break;
 
             Log("Loading bundle...");
 
