@@ -55,24 +55,34 @@ namespace Branevia.HorizonChase.Manager
 			lock (_instance._removeList)
 			{
 				// Drops a pending removal so an unregister followed by a register in the same
-				// frame leaves the object registered.
+				// frame leaves the object registered; AddOnce keeps it in its list only once.
 				_instance._removeList.Remove(updateable);
 			}
 
-			// Registration with any other mode has no effect here; the worker lists are filled
-			// only from the add queue.
+			// Registration with any other mode is queued; the worker lists are filled only from
+			// the add queue.
 			switch (updateMode)
 			{
 				case EUpdateMode.MainUpdate:
-					_instance._mainUpdate.Add(updateable);
+					AddOnce(_instance._mainUpdate, updateable);
 					break;
 
 				case EUpdateMode.MainFixedUpdate:
-					_instance._mainFixedUpdate.Add(updateable);
+					AddOnce(_instance._mainFixedUpdate, updateable);
 					break;
 
 				case EUpdateMode.MainLateUpdate:
-					_instance._mainLateUpdate.Add(updateable);
+					AddOnce(_instance._mainLateUpdate, updateable);
+					break;
+
+				default:
+					lock (_instance._addList)
+					{
+						_instance._addList.Add(new AddRequest
+						{
+							ThreadId = threadId, UpdateOrder = updateOrder, Target = updateable
+						});
+					}
 					break;
 			}
 		}
@@ -254,10 +264,10 @@ namespace Branevia.HorizonChase.Manager
 									// items in a slot.
 									if (_workerUpdatesArray[j, updateIndex].RemoveSwapBack(updateable))
 									{
-										if (_workerUpdatesArray[j, updateIndex].Count == 0)
+										if (IsWorkerSlotEmpty(updateIndex))
 										{
-											// An emptied slot is dropped from the index list, and
-											// the scan for this thread stops at the first match.
+											// A slot empty on every thread is dropped from the index
+											// list, and the scan for this thread stops at the first match.
 											_workerUpdateIndexes.RemoveAt(k);
 										}
 
@@ -271,6 +281,28 @@ namespace Branevia.HorizonChase.Manager
 					}
 				}
 			}
+		}
+
+		private static void AddOnce(HighSpeedArray<IUpdateable> list, IUpdateable updateable)
+		{
+			for (var i = 0; i < list.Count; i++)
+			{
+				if (list[i] == updateable)
+					return;
+			}
+
+			list.Add(updateable);
+		}
+
+		private bool IsWorkerSlotEmpty(int updateIndex)
+		{
+			for (int t = 0; t < _numWorkerThreads; t++)
+			{
+				if (_workerUpdatesArray[t, updateIndex].Count > 0)
+					return false;
+			}
+
+			return true;
 		}
 
 		private struct AddRequest
