@@ -43,14 +43,13 @@ namespace Branevia.HorizonChase.Model.Game
 
 		public static float GetAcceleratorValue(short axisValue)
 		{
-			// Divides by 65535, but a short is at most 32767, so positive input reaches only about
-			// 0.5 and negative input gives values below 0.
-			return InputDevicesConfigData.GetAcceleratorValue((float)axisValue / 65535f);
+			// Maps the full short range (-32768 to 32767) onto 0 to 1.
+			return InputDevicesConfigData.GetAcceleratorValue(((float)axisValue - short.MinValue) / 65535f);
 		}
 
 		public static float GetBrakeValue(short axisValue)
 		{
-			return InputDevicesConfigData.GetBrakeValue((float)axisValue / 65535f);
+			return InputDevicesConfigData.GetBrakeValue(((float)axisValue - short.MinValue) / 65535f);
 		}
 
 		public float DefaultSteeringWheelSensitivity = 0.5f;
