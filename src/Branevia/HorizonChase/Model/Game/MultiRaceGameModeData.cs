@@ -32,11 +32,10 @@ namespace Branevia.HorizonChase.Model.Game {
         public virtual int NextRaceIndex => _currentRaceIndex + 1;
 
         /// <summary>
-        /// RoundToInt of a 0..1 ratio only gives 0 or 1 (at least half done), not a percentage from
-        /// 0 to 100.
+        /// The 0..1 ratio is scaled to a percentage from 0 to 100 before rounding.
         /// </summary>
         public override int CompletionPercentage
-            => Mathf.RoundToInt(RaceList != null && RaceList.Count > 0 ? (float)NextRaceIndex / RaceList.Count : 0f);
+            => Mathf.RoundToInt(RaceList != null && RaceList.Count > 0 ? 100f * NextRaceIndex / RaceList.Count : 0f);
 
         public override bool ShouldResetGameModeAfterBackToMenu => !HasNextRace;
 
