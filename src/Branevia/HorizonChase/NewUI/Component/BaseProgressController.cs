@@ -205,6 +205,7 @@ namespace Branevia.HorizonChase.NewUI.Component {
             public override IEnumerator ExecuteUnlockEvent()
             {
                 DoctorAudio.TogglePlayback(true);
+                AllowLoadingToHide();
                 UIStateManager.ShowRewardsNewUpgradeFromMap();
                 yield return new WaitForSeconds(1f);
                 DisableInputStateBased.Instance.ForceUnlockInput();
