@@ -42,6 +42,10 @@ namespace Branevia.HorizonChase.NewUI.Component
         /// </summary>
         private void OnDisable()
         {
+            if (_wasDisabled)
+            {
+                _animator.enabled = true;
+            }
             _wasDisabled = false;
             _timeNotInteractable = 0;
         }
@@ -77,6 +81,7 @@ namespace Branevia.HorizonChase.NewUI.Component
 
         private void Update()
         {
+            Initialize();
             RefreshState(_selectable.interactable);
         }
     }
