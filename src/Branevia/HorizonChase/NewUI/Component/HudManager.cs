@@ -61,8 +61,8 @@ namespace Branevia.HorizonChase.NewUI.Component
         {
             if (RRApplication.Instance != null)
             {
-                // onGameEnd is never unsubscribed in OnDisable, so each time the object is enabled
-                // one more ShowResults handler is added.
+                // onGameEnd is unsubscribed again in OnDisable, so only one ShowResults handler is
+                // added while the object is enabled.
                 RRApplication.Instance.Game.onGameEnd += ShowResults;
                 InputHandler.Instance.OnPause += HandlePauseButton;
                 IsInitialized = false;
@@ -73,6 +73,10 @@ namespace Branevia.HorizonChase.NewUI.Component
         {
             _playerHuds.Clear();
             InputHandler.Instance.OnPause -= HandlePauseButton;
+            if (RRApplication.Instance != null)
+            {
+                RRApplication.Instance.Game.onGameEnd -= ShowResults;
+            }
         }
 
         void Update()
