@@ -141,6 +141,8 @@ namespace Branevia.HorizonChase.NewUI.Component
 			_playerPositionList.Clear();
 			_playerOrderedPositionList.Clear();
 			_manyCoinsEqual = false;
+			_allNoFuel = false;
+			_bestPositionIndex = 0;
 			Race race = StaticData.Race;
 			int num4 = int.MaxValue;
 			if (StaticData.CurrentRaceData == null)
@@ -366,8 +368,8 @@ namespace Branevia.HorizonChase.NewUI.Component
 
 			ResetDelay();
 			ScoreTotalViewModel.ShowTotal();
-			// _bestPositionIndex is set only when some card is in first place; otherwise it keeps
-			// its last value, which starts at 0.
+			// _bestPositionIndex is set only when some card is in first place; otherwise it stays at
+			// 0, as OnEnable leaves it.
 			if (_playerPositionList[_bestPositionIndex] < 5)
 			{
 				yield return new WaitForSeconds(2.5f);
