@@ -258,6 +258,7 @@ namespace Branevia.HorizonChase.NewUI.Component
                 // transition plays.
                 EventSystem.current.SetSelectedGameObject(null);
                 InputModuleController.FlushHistory();
+                _loadedTracks = false;
                 
                 EventProxy.InvokeLater(0.5f, () =>
                 {
@@ -266,6 +267,11 @@ namespace Branevia.HorizonChase.NewUI.Component
                         ActiveTemplates[i].Hide();
                     }
                 });                
+            }
+            
+            if (to == "TRACK_SELECTION")
+            {
+                LoadTracks();
             }
             
             // This waits a frame so the top state and the card selection have settled, then syncs
@@ -297,8 +303,8 @@ namespace Branevia.HorizonChase.NewUI.Component
         }
 
         /// <summary>
-        /// Guards LoadTracks so it runs once per enable. OnDisable resets it, so the next enable
-        /// rebuilds the cards for whichever city is current.
+        /// Guards LoadTracks so it runs once per visit to the picker. OnDisable and leaving the
+        /// picker reset it, so the next load rebuilds the cards for whichever city is current.
         /// </summary>
         bool _loadedTracks;
         
