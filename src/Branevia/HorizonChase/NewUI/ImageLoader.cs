@@ -25,8 +25,8 @@ namespace Branevia.HorizonChase.NewUI
 
             private bool _keepWaiting;
             /// <summary>
-            /// The waiter resumes once IsLoaded is set, even when no texture was found. For bundle
-            /// and Resources loads Texture may then be null.
+            /// The waiter resumes once IsLoaded is set, even when no texture was found or read.
+            /// Texture may then be null.
             /// </summary>
             public override bool keepWaiting => !IsLoaded;
         }
@@ -202,7 +202,14 @@ namespace Branevia.HorizonChase.NewUI
                     // The ".jpg" extension is appended to ImagePath, relative to the streaming
                     // assets folder.
                     var finalPath = Path.Combine(_baseImagePath, imageData.ImagePath + ".jpg");
-                    imageData.FileBytes = File.ReadAllBytes(finalPath);
+                    try
+                    {
+                        imageData.FileBytes = File.ReadAllBytes(finalPath);
+                    }
+                    catch (Exception)
+                    {
+                        imageData.FileBytes = null;
+                    }
                     imageData.FileLoaded = true;
                 }
 
@@ -246,12 +253,15 @@ namespace Branevia.HorizonChase.NewUI
                 // The 1x1 size is only a placeholder, because LoadImage resizes the texture to the
                 // decoded image. Apply with makeNoLongerReadable set to true frees the CPU copy of
                 // the pixels.
-                var imageTexture = new Texture2D(1, 1, TextureFormat.RGB24, false);
+                if (imageData.FileBytes != null)
+                {
+                    var imageTexture = new Texture2D(1, 1, TextureFormat.RGB24, false);
 
-                imageTexture.LoadImage(imageData.FileBytes, false);
-                imageTexture.Apply(false, true);
+                    imageTexture.LoadImage(imageData.FileBytes, false);
+                    imageTexture.Apply(false, true);
 
-                imageData.Texture = imageTexture;
+                    imageData.Texture = imageTexture;
+                }
                 imageData.IsLoading = false;
                 imageData.IsLoaded = true;
 
@@ -281,6 +291,7 @@ namespace Branevia.HorizonChase.NewUI
                     var loadAssetRequest = loadRequest.assetBundle.LoadAssetAsync<Texture2D>(imageData.ImageName);
                     yield return loadAssetRequest;
                     imageData.Texture = loadAssetRequest.asset as Texture2D;
+                    loadRequest.assetBundle.Unload(false);
                 }
 
                 imageData.IsLoading = false;
