@@ -183,9 +183,8 @@ namespace Branevia.HorizonChase.NewUI.ModelBinding
             {
                 _currentIncrementValue = CoinsEarned;
                 Coins = CoinsEarned;
-                // This sets FillAmount to MaxCoins and not 1, unlike IncrementFill, which keeps
-                // the fill in the 0 to 1 range.
-                FillAmount = InvertIncrementFill ? 0 : MaxCoins;
+                // IncrementFill keeps the fill in the 0 to 1 range.
+                IncrementFill(_currentIncrementValue);
             }
 
             /// <summary>
