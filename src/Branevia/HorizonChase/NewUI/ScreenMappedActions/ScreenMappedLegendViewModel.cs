@@ -71,8 +71,11 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
                 }
             }
 
-            // Also reached for FocusedPlayer, where nothing was pushed.
-            InputButtonIconBinding.PopMenuActions();
+            // Only popped when a player's actions were pushed above.
+            if (TargetPlayer != ETargetPlayer.FocusedPlayer)
+            {
+                InputButtonIconBinding.PopMenuActions();
+            }
 
             _isRefreshingActions = false;
         }
@@ -97,6 +100,9 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
 
         void Update()
         {
+            if (AllActions.Value == null)
+                return;
+
             for (var i = 0; i < AllActions.Value.Count; i++)
             {
                 AllActions.Value[i].UpdateActiveState();
@@ -113,8 +119,10 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
             if (targetPlayer != TargetPlayer)
                 return;
 
-            // Assumes AllActions has been built; it is null if the early return in RefreshActions
-            // was taken.
+            // AllActions is null if the early return in RefreshActions was taken.
+            if (AllActions.Value == null)
+                return;
+
             for (var i = 0; i < AllActions.Value.Count; i++)
             {
                 if (actions.Contains(AllActions.Value[i].DataItem))
@@ -131,6 +139,9 @@ namespace Branevia.HorizonChase.NewUI.ScreenMappedActions
         private void OnMappedActionUpdated(ETargetPlayer targetPlayer, KeyDisplayDataItem action, bool active)
         {
             if (targetPlayer != TargetPlayer)
+                return;
+
+            if (AllActions.Value == null)
                 return;
 
             for (var i = 0; i < AllActions.Value.Count; i++)
