@@ -945,6 +945,15 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			{
 				var upgrade = GameItemContainer.Instance.GetGameItem<Upgrade>(iUp[i]);
 				CarSelectionUpgradeViewModel upgradeViewModel = UpgradeViewModelList[i];
+				int j = UpgradeViewModelList.FindIndex((x) => { return x.UpgradeItem.ItemId == upgrade.ItemId; });
+				if (j > i)
+				{
+					var displaced = upgradeViewModel.UpgradeItem;
+					CarSelectionUpgradeViewModel other = UpgradeViewModelList[j];
+					other.UpgradeItem = displaced;
+					other.gameObject.name = displaced.ItemId;
+					other.UpgradeIcon.Value = displaced.SmallSprite;
+				}
 				upgradeViewModel.UpgradeItem = upgrade;
 				upgradeViewModel.gameObject.name = upgrade.ItemId;
 				upgradeViewModel.UpgradeIcon.Value = upgrade.SmallSprite;
