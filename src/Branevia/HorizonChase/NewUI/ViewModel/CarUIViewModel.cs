@@ -439,6 +439,11 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 			private void OnDestroy()
 			{
+				if (Type == ViewType.AnotherPlayerCar && _playerCar != null && _speech != null)
+				{
+					_speech.OnShowSpeech[_playerCar.PlayerId] -= ShowAnotherCarSpeech;
+				}
+
 				// Teardown can run while the application or game is shutting down, so each level
 				// is checked for null before unsubscribing.
 				if (RRApplication.Instance == null)
@@ -451,16 +456,16 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 					return;
 				}
 
-				RRApplication.Instance.Game.OnOvertake -= HandleOnOvertake;
-				RRApplication.Instance.Game.onPlayerChangePosition -= HandlePlayerPositionChange;
-
-				if (RRApplication.Instance.Game.PlayerCar == null)
+				if (_playerCar == null)
 				{
 					return;
 				}
 
-				RRApplication.Instance.Game.PlayerCar.OnNitro -= HandleOnNitro;
-				RRApplication.Instance.Game.PlayerCar.OnCarCollision -= HandleCrash;
+				_playerCar.OnOvertake -= HandleOnOvertake;
+				_playerCar.OnPlayerChangePosition -= HandlePlayerPositionChange;
+				_playerCar.OnNitro -= HandleOnNitro;
+				_playerCar.OnNitroFail -= HandleOnOutOfNitro;
+				_playerCar.OnCarCollision -= HandleCrash;
 			}
 
 			private void ShowMessage(string key, SpeechController.SpeechSide speechSide)
