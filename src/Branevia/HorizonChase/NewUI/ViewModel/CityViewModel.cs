@@ -392,6 +392,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
                 if (!hasEnoughTokens || !playerCity.HasSeenUnlockAnimation())
                 {
                     SetupLastCity();
+                    return;
                 }
             }
 
