@@ -63,8 +63,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 		private void OnEnable()
 		{
-			// This subscription is added on every enable and never removed, because OnDisable only
-			// detaches OnAfterDisableLayer.
+			// This subscription is kept while disabled, because OnDisable only detaches
+			// OnAfterDisableLayer. It is removed on destroy.
+			UIManager.Instance.OnAfterViewStateChange -= OnAfterViewStateChange;
 			UIManager.Instance.OnAfterViewStateChange += OnAfterViewStateChange;
 			_collectionBinding = GetComponentInChildren<CollectionBinding>();
 
@@ -108,6 +109,11 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 		private void OnDisable()
 		{
 			UIStateManager.OnAfterDisableLayer -= UIStateManagerOnOnAfterDisableLayer;
+		}
+
+		private void OnDestroy()
+		{
+			UIManager.Instance.OnAfterViewStateChange -= OnAfterViewStateChange;
 		}
 
 		private IEnumerator TryToFocusFirstItem()
