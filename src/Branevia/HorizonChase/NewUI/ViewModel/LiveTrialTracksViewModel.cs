@@ -89,7 +89,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 		private void Update()
 		{
 			var menuActions = InputHandler.Instance.FocusedMenuInputActions;
-			if (menuActions != null)
+			if (menuActions != null && Tracks.Value != null && Tracks.Value.Count > 0)
 			{
 				int desiredSelectedRace = _lastSelectedRace;
 				if (menuActions.LeftRepeatable.WasPressed)
@@ -102,7 +102,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 				}
 
 				// Clamped so pressing past either end keeps the selection on the first or last
-				// track; an empty list gives upper bound -1.
+				// track; the list is never empty here.
 				desiredSelectedRace = Mathf.Clamp(desiredSelectedRace, 0, Tracks.Value.Count - 1);
 
 				// Only a real change triggers selection, avoiding repeated callbacks at the ends.
