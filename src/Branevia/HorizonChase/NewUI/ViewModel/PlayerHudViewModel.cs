@@ -874,9 +874,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             if (RRApplication.Instance.Configuration.ActivateSpeedMasking)
                 speed *= RRApplication.Instance.Configuration.SpeedMaskingFactor;
 
-            // The label is re-localized only when the favorite unit changes, so unit switches made
-            // mid-race are picked up without repeated lookups.
-            if (_currentSpeedUnit != currentUnit)
+            // The label is re-localized only when the favorite unit changes or it is still empty,
+            // so unit switches made mid-race are picked up without repeated lookups.
+            if (_currentSpeedUnit != currentUnit || string.IsNullOrEmpty(unit.Value))
             {
                 // change current unit.
                 _currentSpeedUnit = currentUnit;
