@@ -162,6 +162,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
             EventProxy.InvokeNextFrame(() =>
             {
+                if (Visible)
+                    return;
+
                 Instance.IsVisible.Value = false;
                 Instance._animator.SetTrigger(Instance.TriggerOut);
                 DisableInputStateBased.Instance.ForceUnlockInput();
