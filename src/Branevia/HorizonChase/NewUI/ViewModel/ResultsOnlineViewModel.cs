@@ -341,7 +341,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             float difference = contentRect.height - containerRect.height;
 
             // Content that fits inside the view does not scroll.
-            if (difference < 0) return;
+            if (difference <= 0) return;
 
             MenuInputActions actions = InputHandler.Instance.FocusedMenuInputActions;
 
