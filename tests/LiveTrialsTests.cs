@@ -157,7 +157,10 @@ public class LiveTrialsTests : System.IDisposable
             Play.Until(() => Branevia.HorizonChase.NewUI.UIStateManager.IsStateActive("UNLOCK_CAR"), 900);
             Play.Frames(30);
             Application.logMessageReceived -= onWarning;
-            Assert.False(CarModelDataList.Instance.GetNamedModel("bliss").ModelPrefab.transform.Find("root/sub_root/lights").GetComponent<MeshRenderer>().enabled);
+            // Off on the copy shown, not on the model, whose later copies (races too) keep them.
+            var shown = Branevia.HorizonChase.NewUI.ViewModel.RewardsNewCarViewModel.Instance.CarModelParent.transform.GetChild(0);
+            Assert.False(shown.Find("root/sub_root/lights").GetComponent<MeshRenderer>().enabled);
+            Assert.True(CarModelDataList.Instance.GetNamedModel("bliss").ModelPrefab.transform.Find("root/sub_root/lights").GetComponent<MeshRenderer>().enabled);
             // Closed by its legend's key, Return, once input is taken.
             MenuTests.Walk(KeyCode.Return);
             Play.Until(() => !Branevia.HorizonChase.NewUI.UIStateManager.IsStateActive("UNLOCK_CAR"), 60);

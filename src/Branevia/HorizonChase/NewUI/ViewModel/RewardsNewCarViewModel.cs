@@ -102,11 +102,13 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 				playerCar.SetUnlockAnimationAsSeen();
 			}
 			
-			var lightsTransf = prefab.transform.Find("root/sub_root/lights");
+			var carModelPrefab = Instantiate(prefab);
+			
+			var lightsTransf = carModelPrefab.transform.Find("root/sub_root/lights");
 			if (lightsTransf != null)
 			{
-				// This edits the prefab asset itself, not the spawned copy, so the lights stay off
-				// for every later instance too.
+				// This edits the spawned copy only, so the prefab asset keeps its lights for
+				// every later instance.
 				lightsTransf.GetComponent<MeshRenderer>().enabled = false;
 			}
 			else
@@ -118,8 +120,6 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 		
 			
-			var carModelPrefab = Instantiate(prefab);
-	
 			// Moved to the NewCar layer so only the showcase camera renders it.
 			TransformUtils.ChangeLayersRecursively(carModelPrefab.transform, LayerMask.NameToLayer("NewCar"));
 			TransformUtils.SetParent(carModelPrefab.transform,CarModelParent.transform);

@@ -175,11 +175,13 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 				playerCar.SetUnlockAnimationAsSeen();
 			}
 			
-			var lightsTransf = prefab.transform.Find("root/sub_root/lights");
+			var carModelPrefab = Instantiate(prefab);
+			
+			var lightsTransf = carModelPrefab.transform.Find("root/sub_root/lights");
 			if (lightsTransf != null)
 			{
-				// Like the car screen, this disables the lights on the prefab asset, affecting all
-				// later instances.
+				// Like the car screen, this disables the lights on the spawned copy only, so the
+				// prefab asset keeps them for every later instance.
 				lightsTransf.GetComponent<MeshRenderer>().enabled = false;
 			}
 			else
@@ -199,8 +201,6 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			{
 				CarName.Value = TextLocalization.Localize($"{carId}_name") + " : " + TextLocalization.Localize($"{skin}_name");
 			}
-			
-			var carModelPrefab = Instantiate(prefab);
 		
 			TransformUtils.ChangeLayersRecursively(carModelPrefab.transform, LayerMask.NameToLayer("NewCar"));
 			TransformUtils.SetParent(carModelPrefab.transform,CarModelParent.transform);
