@@ -90,9 +90,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             FuelValue.Value = fuel.ToString();
 
             // Positions 1 to 5 earn a share of raceCoinReward in steps of 20%: with 100, first
-            // gets 100, third gets 60, fifth gets 20; sixth and beyond (and 0) get 0 here, while 0
-            // gets 120 since it is under 5.
-            int pr = bestPosition <= 5 ? (int)(raceCoinReward * (0.2f * (5 - bestPosition + 1))) : 0;
+            // gets 100, third gets 60, fifth gets 20; sixth and beyond (and 0) get 0 here.
+            int pr = bestPosition > 0 && bestPosition <= 5 ? (int)(raceCoinReward * (0.2f * (5 - bestPosition + 1))) : 0;
             PositionReward.Value = pr.ToString();
             CoinsReward.Value = tokens.ToString();
 
@@ -191,7 +190,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
             // Past fifth place there is no prize, so the fuel count-up and coin update are skipped
             // and onComplete fires after a fixed second.
-            if (bestPosition > 5)
+            if (bestPosition > 5 || bestPosition == 0)
             {
                 TotalDisqualified.Value = true;
                 yield return new WaitForSeconds(1f);
