@@ -677,6 +677,9 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             PlayerRace playerRace = UserProfilePersistence.Instance.GetPlayerRace(race.ItemId);
             if (playerRace == null)
             {
+                HasSuperTrophy.Value = false;
+                Binding.ShowTrophy.Value = false;
+                SetBestToNeverPlayed();
                 return;
             }
             
