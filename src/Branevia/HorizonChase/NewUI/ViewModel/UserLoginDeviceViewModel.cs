@@ -30,8 +30,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 		{
 			this.Device = device;
 			this.DeviceName.Value = device.Name;
-			// This is true for every device class except Controller.
-			this.IsController.Value = device.DeviceClass != InputDeviceClass.Controller;
+			// This is true only for the Controller device class.
+			this.IsController.Value = device.DeviceClass == InputDeviceClass.Controller;
 			// Only keyboard devices have a side; for any other device both side flags end up
 			// false.
 			KeyboardDevice keyboard = device as KeyboardDevice;
