@@ -67,7 +67,10 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
             }
 
             _videoPlayer.Play();
-            _audioSource.Play();
+            if (_audioSource != null)
+            {
+                _audioSource.Play();
+            }
             while (_videoPlayer.frame < (long)_videoPlayer.frameCount - 5)
             {
                 yield return null;
