@@ -54,10 +54,9 @@ namespace Branevia.HorizonChase
                 return;
             }
 
-            // This multiplies the serialized field itself, so SmoothTime grows every frame it
-            // runs: with a multiplier of 10 it becomes 10x after one frame and 100x after two. A
-            // larger smooth time makes the glide slower.
-            SmoothTime *= speedMultiplier;
+            // The multiplier is applied to a local copy, so the serialized SmoothTime keeps its
+            // value between frames. A larger smooth time makes the glide slower.
+            float smoothTime = SmoothTime * speedMultiplier;
 
             // Each Euler axis is damped with SmoothDampAngle so it takes the short way across the
             // 0/360 seam. For example, 350 to 10 moves 20 degrees, not 340.
@@ -65,29 +64,29 @@ namespace Branevia.HorizonChase
 
             // One smooth time, max speed and frame time serve globe, camera and field of view, so
             // all of them settle together.
-            globeRotation.x = Mathf.SmoothDampAngle(globeRotation.x, movedAngle.x, ref _velocityGlobeRot.x, SmoothTime, MaxSpeed, Time.deltaTime);
-            globeRotation.y = Mathf.SmoothDampAngle(globeRotation.y, movedAngle.y, ref _velocityGlobeRot.y, SmoothTime, MaxSpeed, Time.deltaTime);
-            globeRotation.z = Mathf.SmoothDampAngle(globeRotation.z, movedAngle.z, ref _velocityGlobeRot.z, SmoothTime, MaxSpeed, Time.deltaTime);
+            globeRotation.x = Mathf.SmoothDampAngle(globeRotation.x, movedAngle.x, ref _velocityGlobeRot.x, smoothTime, MaxSpeed, Time.deltaTime);
+            globeRotation.y = Mathf.SmoothDampAngle(globeRotation.y, movedAngle.y, ref _velocityGlobeRot.y, smoothTime, MaxSpeed, Time.deltaTime);
+            globeRotation.z = Mathf.SmoothDampAngle(globeRotation.z, movedAngle.z, ref _velocityGlobeRot.z, smoothTime, MaxSpeed, Time.deltaTime);
 
             GlobeObject.rotation = Quaternion.Euler(globeRotation);
 
             Vector3 cameraRotation = CameraObject.transform.rotation.eulerAngles;
 
-            cameraRotation.x = Mathf.SmoothDampAngle(cameraRotation.x, CameraTransform.rotation.eulerAngles.x, ref _velocityCameraRot.x, SmoothTime, MaxSpeed, Time.deltaTime);
-            cameraRotation.y = Mathf.SmoothDampAngle(cameraRotation.y, CameraTransform.rotation.eulerAngles.y, ref _velocityCameraRot.y, SmoothTime, MaxSpeed, Time.deltaTime);
-            cameraRotation.z = Mathf.SmoothDampAngle(cameraRotation.z, CameraTransform.rotation.eulerAngles.z, ref _velocityCameraRot.z, SmoothTime, MaxSpeed, Time.deltaTime);
+            cameraRotation.x = Mathf.SmoothDampAngle(cameraRotation.x, CameraTransform.rotation.eulerAngles.x, ref _velocityCameraRot.x, smoothTime, MaxSpeed, Time.deltaTime);
+            cameraRotation.y = Mathf.SmoothDampAngle(cameraRotation.y, CameraTransform.rotation.eulerAngles.y, ref _velocityCameraRot.y, smoothTime, MaxSpeed, Time.deltaTime);
+            cameraRotation.z = Mathf.SmoothDampAngle(cameraRotation.z, CameraTransform.rotation.eulerAngles.z, ref _velocityCameraRot.z, smoothTime, MaxSpeed, Time.deltaTime);
 
             CameraObject.transform.rotation = Quaternion.Euler(cameraRotation);
 
             Vector3 cameraPos = CameraObject.transform.position;
 
-            cameraPos = Vector3.SmoothDamp(cameraPos, CameraTransform.position, ref _velocityCameraPos, SmoothTime, MaxSpeed, Time.deltaTime);
+            cameraPos = Vector3.SmoothDamp(cameraPos, CameraTransform.position, ref _velocityCameraPos, smoothTime, MaxSpeed, Time.deltaTime);
 
             CameraObject.transform.position = cameraPos;
 
             float cameraFov = CameraObject.fieldOfView;
 
-            cameraFov = Mathf.SmoothDamp(cameraFov, TargetFieldOfView, ref _velocityCameraFov, SmoothTime, MaxSpeed, Time.deltaTime);
+            cameraFov = Mathf.SmoothDamp(cameraFov, TargetFieldOfView, ref _velocityCameraFov, smoothTime, MaxSpeed, Time.deltaTime);
             CameraObject.fieldOfView = cameraFov;
         }
 
