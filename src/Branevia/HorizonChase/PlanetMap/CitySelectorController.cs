@@ -192,9 +192,9 @@ namespace Branevia.HorizonChase.PlanetMap
 
             if (_controllerInput.magnitude > 0.2f)
             {
-                if (!_moved)
+                if (!_moved && _cityIndex < _cityAngleControlList.Count)
                 {
-                    // This indexes without the bounds check used above, so it needs a
+                    // This uses the same bounds check as above, since it needs a
                     // GlobeCupAngle at _cityIndex.
                     var currentCity = _cityAngleControlList[_cityIndex].GetSelectedCityOnDemand();
                     SelectCityByName(currentCity.name);
