@@ -67,6 +67,13 @@ namespace Branevia.HorizonChase.PlanetMap
                 // starts, with no wait.
                 float delay = toggle ? target.DelayToActivate : target.DelayToDeactivate;
                 
+                // Coroutines cannot start on an inactive object, so the change is applied at once.
+                if (!gameObject.activeInHierarchy)
+                {
+                    target.Object.SetActive(toggle);
+                    continue;
+                }
+                
                 StartCoroutine(ToggleObjectRoutine(target.Object, toggle, delay));
             }
         }
