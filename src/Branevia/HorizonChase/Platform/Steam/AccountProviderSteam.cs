@@ -44,6 +44,7 @@ namespace Branevia.HorizonChase.Platform.Steam
         /// next request asks Steam again.
         /// </summary>
         readonly System.Collections.Generic.Dictionary<ulong, Texture2D> _userImageCache = new System.Collections.Generic.Dictionary<ulong, Texture2D>();
+        readonly System.Collections.Generic.Dictionary<ulong, Texture2D> _userImageCacheLarge = new System.Collections.Generic.Dictionary<ulong, Texture2D>();
         readonly System.Collections.Generic.Dictionary<ulong, string> _userNameCache = new System.Collections.Generic.Dictionary<ulong, string>();
 
         #endregion
@@ -80,10 +81,11 @@ namespace Branevia.HorizonChase.Platform.Steam
             // frame, so many avatar lookups don't all poll Steam at once.
             yield return new WaitForSeconds(UnityEngine.Random.value * TimeBetweenRetries);
 
-            if (_userImageCache.ContainsKey(player))
+            var imageCache = (int)size == 0 ? _userImageCache : _userImageCacheLarge;
+            if (imageCache.ContainsKey(player))
             {
                 PcInputPlatform.Log("Got image from CACHE: " + player);
-                onPlayerAvatarReceived(true, player, _userImageCache[player]);
+                onPlayerAvatarReceived(true, player, imageCache[player]);
                 yield break;
             }
 
@@ -118,9 +120,9 @@ namespace Branevia.HorizonChase.Platform.Steam
                         // Another coroutine for the same player may have filled the cache while
                         // this one was waiting. The check stops Add from throwing on a duplicate
                         // key.
-                        if (!_userImageCache.ContainsKey(player))
+                        if (!imageCache.ContainsKey(player))
                         {
-                            _userImageCache.Add(player, playerImage);
+                            imageCache.Add(player, playerImage);
                         }
 
                         onPlayerAvatarReceived(true, player, playerImage);
@@ -171,8 +173,7 @@ namespace Branevia.HorizonChase.Platform.Steam
             {
                 string receivedName;
                 // The local player's own name comes from the persona name. Other players get the
-                // nickname set by the local user, which may be empty, and in that case every retry
-                // fails.
+                // nickname set by the local user, or their persona name when no nickname is set.
                 if (SteamUser.GetSteamID().m_SteamID == player)
                 {
                     receivedName = SteamFriends.GetPersonaName();
@@ -180,6 +181,10 @@ namespace Branevia.HorizonChase.Platform.Steam
                 else
                 {
                     receivedName = SteamFriends.GetPlayerNickname(new CSteamID(player));
+                    if (string.IsNullOrEmpty(receivedName))
+                    {
+                        receivedName = SteamFriends.GetFriendPersonaName(new CSteamID(player));
+                    }
                 }
 
 
