@@ -162,7 +162,7 @@ public class ReplayTests
         // A slower run of the track is offered too: Steam keeps the best time, with its replay.
         ReplayManager.Platform.SaveReplay(Track, new ReplayMetadata(user) { CarId = "cruiser", TotalTime = local.Time + 5 }, new byte[] { 3, 0, 0, 0 });
         for (int i = 0; i < 10; i++) Online.Frame();
-        Assert.False(Steamworks.SteamRemoteStorage.FileExists(Track + ".rpdata")); // its shared copy withdrawn
+        Assert.True(Steamworks.SteamRemoteStorage.FileExists(Track + ".rpdata")); // the best run's shared copy kept, not written over
 
         List<ReplayMetadata> listed = null;
         ReplayManager.Platform.GetMetadata(EOnlineUserFilter.Global, Track, 1, 5, result => listed = result);

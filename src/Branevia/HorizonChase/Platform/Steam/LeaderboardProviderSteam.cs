@@ -68,7 +68,12 @@ namespace Branevia.HorizonChase.Platform.Steam
 
         public void RequestLeaderboardOfPlayers(string leaderboard, ulong[] players, Action<bool, LeaderboardEntryData[]> OnLeaderboardOfPlayersReceived)
         {
-            // Unlike the other requests, this one has no IsNotInitialized check.
+            if (IsNotInitialized)
+            {
+                OnLeaderboardOfPlayersReceived(false, null);
+                return;
+            }
+
             var cb = new LeaderboardEntriesResponse(leaderboard, players, ELeaderboardDataRequest.k_ELeaderboardDataRequestUsers, _leaderboardEntriesGlobal, OnLeaderboardOfPlayersReceived);
             _leaderboardEntriesGlobal.Add(cb);
             cb.Start();
@@ -76,6 +81,12 @@ namespace Branevia.HorizonChase.Platform.Steam
 
         public void RequestLeaderboardOfFriends(string leaderboard, ulong[] players, Action<bool, LeaderboardEntryData[]> OnLeaderboardOfPlayersReceived)
         {
+            if (IsNotInitialized)
+            {
+                OnLeaderboardOfPlayersReceived(false, null);
+                return;
+            }
+
             // For the friends request the players array is only used to build the CSteamID list.
             // The friends listing ignores that list and downloads by rank range, and _start and
             // _end stay 0 here.
@@ -291,13 +302,10 @@ namespace Branevia.HorizonChase.Platform.Steam
             }
 
             _currentLeaderboard = evt.m_hSteamLeaderboard;
-            // The replay has to be written and shared first, because the UGC handle from the share
-            // is what gets attached to the score later.
-            if (SteamRemoteStorage.FileWrite(_leaderboardReplayFile, _data, _data.Length))
-            {
-                SteamAPICall_t fileHandle = SteamRemoteStorage.FileShare(_leaderboardReplayFile);
-                SteamCallbacks.RemoteStorageFileShareResult_t.RegisterCallResult(ShareHandler, fileHandle);
-            }
+            // The player's existing entry is fetched first. The replay is then written and shared
+            // before the score, because the UGC handle from the share is what gets attached later.
+            SteamAPICall_t entryHandle = SteamUserStats.DownloadLeaderboardEntriesForUsers(_currentLeaderboard, new[] { SteamUser.GetSteamID() }, 1);
+            SteamCallbacks.LeaderboardScoresDownloaded_t.RegisterCallResult(GetEntryHandler, entryHandle);
         }
 
         private void GetEntryHandler(LeaderboardScoresDownloaded_t evt, bool bIOFailure)
@@ -372,7 +380,7 @@ namespace Branevia.HorizonChase.Platform.Steam
 
             // When the score did not change, the shared replay is deleted and forgotten so it
             // can't replace the one attached to the better score. In that case the request ends
-            // without removing itself or invoking the callback.
+            // by reporting failure.
             if (evt.m_bScoreChanged == 0)
             {
                 //fallback mecanism
@@ -383,6 +391,7 @@ namespace Branevia.HorizonChase.Platform.Steam
                     var deleted = SteamRemoteStorage.FileDelete(_leaderboardReplayFile);
                     var file = SteamRemoteStorage.FileForget(_leaderboardReplayFile);
                     PcInputPlatform.Log("File deleted: " + deleted + " and Forgoten: " + file);
+                    Failure("Score not changed on UploadHandler");
                     return;
                 }
             }
