@@ -518,7 +518,15 @@ namespace Branevia.HorizonChase.Player.Persistence
                     // Unlike the platform provider this changes the culture of the calling thread,
                     // normally the main thread, and leaves it set.
                     System.Threading.Thread.CurrentThread.CurrentCulture = CultureInfo.InvariantCulture;
-                    l_result = JsonMapper.ToObject<UserProfile>(l_json);
+                    try
+                    {
+                        l_result = JsonMapper.ToObject<UserProfile>(l_json);
+                    }
+                    catch (Exception e)
+                    {
+                        Debug.LogErrorFormat("PlayerPrefsPersistenceProvider::Load() Error: {0}", e);
+                        l_result = null;
+                    }
 
                     if (l_result == null)
                     {
