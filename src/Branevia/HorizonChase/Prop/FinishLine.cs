@@ -22,6 +22,12 @@ namespace Branevia.HorizonChase.Prop
             RRApplication.Instance.Game.onGameStart += GreenLight;
         }
 
+        void OnDestroy()
+        {
+            if (RRApplication.Instance != null && RRApplication.Instance.Game != null)
+                RRApplication.Instance.Game.onGameStart -= GreenLight;
+        }
+
         void OnEnable()
         {
             // Re-enabling restores the on state without replaying the start event.
