@@ -60,16 +60,16 @@ namespace Branevia.HorizonChase.Prop
             if (z < 0 || z > 250)
                 return Vector2.zero;
             
-            int from = 0;
-            int to = 1;
+            int from = TrackRoot.childCount - 2;
+            int to = TrackRoot.childCount - 1;
             
             for (int i = 0; i < TrackRoot.childCount; i++)
             {
                 if (TrackRoot.GetChild(i).localPosition.z > z)
                 {
-                    // z before the first node gives from = -1 and GetChild throws; if no node lies
-                    // past z, nodes 0 and 1 are used and InverseLerp clamps.
-                    from = i-1;
+                    // z before the first node uses the first node alone; if no node lies
+                    // past z, the last two nodes are used and InverseLerp clamps.
+                    from = Mathf.Max(i-1, 0);
                     to = i;
                     break;
                 }
@@ -90,8 +90,8 @@ namespace Branevia.HorizonChase.Prop
             
             for (int i = 0; i < _children.Count; i++)
             {
-                // Nodes are compared by local z while this passes the child's world z.
-                var offset = GetNodeOffset(_children[i].position.z);
+                // Nodes are compared by local z, so the child's z is taken in TrackRoot space.
+                var offset = GetNodeOffset(TrackRoot.InverseTransformPoint(_children[i].position).z);
 
                 var pos = _children[i].localPosition;
                 pos.x = _originalOffsets[_children[i]] + offset.x;
