@@ -208,7 +208,7 @@ namespace Branevia.HorizonChase.Replay
             float anglePlanar = Vector3.Angle(Vector3.forward, directionFlat);
             if (directionFlat.x < 0)
                 anglePlanar = -anglePlanar;
-            float angleVertical = Vector3.Angle(directionFlat, value);
+            float angleVertical = Mathf.Abs(Mathf.Asin(Mathf.Clamp(value.normalized.y, -1f, 1f))) * Mathf.Rad2Deg;
             if (value.y > 0)
                 angleVertical = -angleVertical;
 
