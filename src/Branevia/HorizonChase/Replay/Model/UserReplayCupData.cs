@@ -32,7 +32,7 @@ namespace Branevia.HorizonChase.Replay.Model
         /// Maps a server index (one byte, so at most 255) to a track id; filled per cup, so entries
         /// from an earlier cup stay until overwritten.
         /// </summary>
-        private static readonly string[] _indexToTrackId = new string[128];
+        private static readonly string[] _indexToTrackId = new string[byte.MaxValue + 1];
 
         public readonly Dictionary<string, DateTime> CachedMetadataTime = new Dictionary<string, DateTime>();
         public readonly Dictionary<string, byte[]> TrackData = new Dictionary<string, byte[]>();
