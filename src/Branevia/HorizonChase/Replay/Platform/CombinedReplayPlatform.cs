@@ -216,7 +216,7 @@ namespace Branevia.HorizonChase.Replay.Platform
 
             yield return null;
 
-            ReplayUtils.CalculateLeaderboardPositions(resultList, startPos + extraEntries, endPos);
+            ReplayUtils.CalculateLeaderboardPositions(resultList, startPos - extraEntries, endPos);
 
             for (int i = 0; i < resultList.Count; i++)
             {
