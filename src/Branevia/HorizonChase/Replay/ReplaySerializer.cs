@@ -178,7 +178,7 @@ namespace Branevia.HorizonChase.Replay
 
         /// <summary>
         /// Allows primitives, enums, strings, decimals, arrays and Lists of allowed types, and
-        /// otherwise only types from ReplayData's own assembly.
+        /// otherwise only ReplayData, ReplaySample and EventTimeStamp.
         /// </summary>
         private sealed class ReplayDataBinder : SerializationBinder
         {
@@ -226,7 +226,7 @@ namespace Branevia.HorizonChase.Replay
                     }
                 }
 
-                return true;
+                return type == typeof(ReplayData) || type == typeof(ReplaySample) || type == typeof(EventTimeStamp);
             }
         }
     }
