@@ -102,9 +102,8 @@ namespace Branevia.HorizonChase.Replay.Util
                 {
                     yield return request.SendWebRequest();
 
-                    // Only network errors lead to null callbacks. HTTP error responses go on to
-                    // LoadImage.
-                    if (request.isNetworkError)
+                    // Network errors and HTTP error responses lead to null callbacks.
+                    if (request.isNetworkError || request.isHttpError)
                     {
                         Debug.LogErrorFormat("[AvatarDownloader::LoadAvatarRoutine] Error: {0}", request.error);
                         entry.OnLoad.SafeCall(null);
