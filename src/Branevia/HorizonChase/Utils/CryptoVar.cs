@@ -39,6 +39,7 @@ namespace Branevia.HorizonChase.Utils
                 var val = (byte)(_data[index] ^ _key[index]);
                 //refresh the key after each access for area
                 RefreshKey(index);
+                _data[index] = (byte)(val ^ _key[index]);
                 return val;
 
             }
