@@ -93,7 +93,7 @@ namespace Branevia.UI.Extension {
                     verts[4] += new Vector3(OffsetX, OffsetY);
                     verts[5] += new Vector3(OffsetX, -OffsetY);
                 }
-                else if(ImageComponent.type == Image.Type.Sliced)
+                else if(ImageComponent.type == Image.Type.Sliced && verts.Length >= V(18, 0))
                 {
                     // Half the span between two opposite corner vertices gives the scale used to
                     // weight the inner vertices.
