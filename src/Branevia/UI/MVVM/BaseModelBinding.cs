@@ -56,9 +56,10 @@ namespace Branevia.UI.MVVM
             EventProxy.InvokeLater(_waitForEndOfFrame, () =>
             {
                 // Note: The for loop is essential because: a) It protects against auto-unsubscribe (which would fail if we iterated the list with a foreach loop) and b) the Unsubscribe() call to the current enumerator could actually be delayed by an end of frame coroutine (or whatever) so we'd need a ToArray() anyway
-                for (int i = 0; i < _observers.Count; i++)
+                IModelObserver[] observers = _observers.ToArray();
+                for (int i = 0; i < observers.Length; i++)
                 {
-                    _observers[i].OnDataChanged(target);
+                    observers[i].OnDataChanged(target);
                 }
                 // Cleared only after all observers ran, so a change raised from inside
                 // OnDataChanged is dropped rather than queued.
