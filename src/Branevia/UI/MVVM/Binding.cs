@@ -73,6 +73,7 @@ namespace Branevia.UI.MVVM
 
         private void GetBindingInfo(bool debugErrors = true)
         {
+            DetachBinding();
             _bindingInfo = GetPropertyBindingByName(debugErrors);
             if (_bindingInfo != null)
             {
