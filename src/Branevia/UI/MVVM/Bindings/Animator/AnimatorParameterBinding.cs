@@ -68,6 +68,17 @@ namespace Branevia.UI.MVVM.Bindings.Animator
             base.Awake();
         }
 
+        protected override void OnDestroy()
+        {
+            // A destroyed binding unhooks itself, so the signal neither keeps nor calls it.
+            if (_subscribedSignal != null)
+            {
+                _subscribedSignal.RemoveListener(HandleSignal);
+            }
+
+            base.OnDestroy();
+        }
+
         protected override void SetValue(object val)
         {
             // Null values are ignored, so the previous value and signal subscription stay in
@@ -130,6 +141,12 @@ namespace Branevia.UI.MVVM.Bindings.Animator
 
         void HandleSignal()
         {
+            // A disabled binding ignores the signal until re-enabled.
+            if (!isActiveAndEnabled)
+            {
+                return;
+            }
+
             if (_animator.isInitialized)
             {
                 _animator.SetTrigger(_parameterHash);

@@ -27,6 +27,16 @@ namespace Branevia.UI.MVVM.Bindings.Animator
             SelectionHelper.Select( gameObject );
         }
 
+        protected override void OnDestroy()
+        {
+            if ( _subscribedSignal != null )
+            {
+                _subscribedSignal.RemoveListener(HandleSignal);
+            }
+
+            base.OnDestroy();
+        }
+
         protected void ReceiveTriggerValue(object val)
         {
             if ( _subscribedSignal != null )

@@ -47,6 +47,16 @@ namespace Branevia.UI.MVVM.Bindings.Button
 			}
 		}
 
+		protected override void OnDestroy()
+		{
+			if(_signal != null)
+			{
+				_signal.RemoveListener(SetFocus);
+			}
+
+			base.OnDestroy();
+		}
+
 		void SetFocus()
 		{
 			// Selecting during another selection is refused by the event system, so the request is
