@@ -55,6 +55,17 @@ namespace Branevia.UI.MVVM.Bindings.Animator
             base.Awake();
         }
 
+        protected override void OnDestroy()
+        {
+            // A destroyed binding unhooks itself, so the signal neither keeps nor calls it.
+            if (_subscribedSignal != null)
+            {
+                _subscribedSignal.RemoveListener(HandleSignal);
+            }
+
+            base.OnDestroy();
+        }
+
         protected override void SetValue(object val)
         {
             if ( _animator == null || val == null )
@@ -71,6 +82,12 @@ namespace Branevia.UI.MVVM.Bindings.Animator
 
         void HandleSignal()
         {
+            // A disabled binding ignores the signal until re-enabled.
+            if ( !isActiveAndEnabled )
+            {
+                return;
+            }
+
             switch ( ResetMode )
             {
                 case Mode.State:
