@@ -30,8 +30,8 @@ namespace Branevia.UI.MVVM.Bindings.Graphic
 
 				if (!StepBased)
 				{
-					// Without steps the value must be a boxed float; an int throws here.
-					_image.fillAmount = (float)val;
+					// Without steps the value is converted to float directly; int and float both work.
+					_image.fillAmount = System.Convert.ToSingle( val );
 				}
 				else
 				{
