@@ -110,9 +110,9 @@ namespace Branevia.UI.MVVM.Bindings.Graphic
 
             if (_meshRenderer != null)
             {
-                // Reading material makes a per-renderer copy; a non-Texture value throws on this
-                // cast.
-                _meshRenderer.material.mainTexture = (Texture) val;
+                // Reading material makes a per-renderer copy; a Sprite value passes on its
+                // texture.
+                _meshRenderer.material.mainTexture = sprite != null ? sprite.texture : val as Texture;
             }
         }
     }
