@@ -51,17 +51,18 @@ namespace Branevia.Utilities {
                 return false;
             }
 
-            // Replaces the handlers with an empty Action. SetValue throws if the field's delegate
-            // type is not Action.
-            Action c = () => { };
-            field.SetValue(obj,c);
+            // Removes all handlers by setting the delegate field to null, which works for any
+            // delegate type.
+            field.SetValue(obj, null);
             return (true);
         }
 
         private static FieldInfo GetField(string eventName, Type type) {
-            // Events declared on base classes are not found, because FlattenHierarchy does not
-            // reach private fields of base types.
-            FieldInfo field = type.GetField(eventName, BindingFlags.Instance |
+            // FlattenHierarchy does not reach private fields of base types, so each base type
+            // is searched in turn.
+            FieldInfo field = null;
+            for (Type t = type; field == null && t != null; t = t.BaseType)
+                field = t.GetField(eventName, BindingFlags.Instance |
                                                      BindingFlags.Public |
                                                      BindingFlags.NonPublic |
                                                      BindingFlags.FlattenHierarchy);
