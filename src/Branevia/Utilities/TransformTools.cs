@@ -31,7 +31,7 @@ namespace Branevia.Utilities
         public static T GetSame<T>(Component p_root, Component p_originalRoot, T p_original) where T : Component
         {
             return
-                p_root.transform.Find(GetPath(p_original, p_originalRoot))
+                p_root.transform.Find(GetPath(p_original, p_originalRoot == null ? null : p_originalRoot.transform))
                 .GetComponent<T>();
         }
 
