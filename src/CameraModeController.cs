@@ -41,8 +41,8 @@ public class CameraModeController : MonoBehaviour
     /// </summary>
     public void EnableSharePixelCamera(bool p_enable = true)
     {
-        // The share camera is switched only in retro mode, but the normal pixel camera is always
-        // set to the opposite of p_enable.
+        // The share camera is switched only in retro mode; the normal pixel camera is set to the
+        // opposite of p_enable in retro mode and stays off otherwise.
         if (m_pixelOn)
         {
             if (SharePixelCameraObject != null)
@@ -51,7 +51,7 @@ public class CameraModeController : MonoBehaviour
             }
         }
 
-        EnablePixelCamera(!p_enable);
+        EnablePixelCamera(m_pixelOn && !p_enable);
     }
 
     public void DisableSharePixelCamera()
