@@ -262,8 +262,8 @@ public class CarAnimationController : MonoBehaviour, ICarAnimationController
         foreach (var animation in ECarAnimation.GetValues())
         {
             var info = m_animationMapper[animation];
-            // A clip missing from the Animation gives a null state. It is still stored, so Play
-            // and Stop skip it, but IsPlaying would dereference it.
+            // A clip missing from the Animation gives a null state. It is still stored, so Play,
+            // Stop and IsPlaying skip it.
             var stateAnimation = m_animation[info.AnimationName];
             if (stateAnimation != null)
             {
@@ -419,7 +419,8 @@ public class CarAnimationController : MonoBehaviour, ICarAnimationController
         AnimationState stateAnimation = m_stateMapper[p_animation];
         AnimationState retroStateAnimation = m_retroStateMapper[p_animation];
         // Either mode counts, so callers need not know whether retro mode is on.
-        return stateAnimation.enabled || retroStateAnimation.enabled;
+        return (stateAnimation != null && stateAnimation.enabled)
+            || (retroStateAnimation != null && retroStateAnimation.enabled);
     }
 
     /// <summary>
