@@ -222,6 +222,11 @@ public class CarColorDataList : ScriptableObject
             string carName = modelTransform.name.Split('(')[0].Trim();
 
             CarColors carMeshes = CarMeshes.FirstOrDefault(c => c.CarId == carName);
+            if (carMeshes == null)
+            {
+                Debug.Log("No other meshs for this car: " + modelTransform.name);
+                return;
+            }
 
             // IndexOf returns -1 when the current mesh is not in the list, and that -1 is stored
             // as is.
@@ -247,6 +252,11 @@ public class CarColorDataList : ScriptableObject
             string carName = modelTransform.name.Split('(')[0].Trim();
 
             CarColors carMeshes = CarMeshes.FirstOrDefault(c => c.CarId == carName);
+            if (carMeshes == null)
+            {
+                Debug.Log("No other meshs for this car: " + modelTransform.name);
+                return;
+            }
 
             // A mesh not found gives -1, so stepping forward lands on 0 and stepping back wraps to
             // the last color.
@@ -352,10 +362,10 @@ public class CarColorDataList : ScriptableObject
                 return;
             }
 
-            // Only the top bound is checked; a negative stored index throws.
+            // An out-of-range stored index falls back to the first color.
             int index = user != null ? StaticData.GameModeData.PlayerCarColorIndex[user.PlayerIndex] : colorIndex;
 
-            if (index >= carMeshes.CarMeshesHigh.Count)
+            if (index >= carMeshes.CarMeshesHigh.Count || index < 0)
                 index = 0;
 
             hi.mesh = carMeshes.CarMeshesHigh[index];
