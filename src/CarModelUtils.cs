@@ -4,8 +4,8 @@ public static class CarModelUtils
 {
 	/// <summary>
 	/// Steps the gear curve at 0.01 intervals until curve times max speed reaches 100 kph. The time
-	/// is then the curve value times (0-to-max time plus upgrade). For curve 0.5 and max 200, with
-	/// 10 s, the result is 5. It returns -1 if 100 kph is never reached.
+	/// is then the curve position times (0-to-max time plus upgrade). For a curve reaching 0.5 at 0.3,
+	/// max 200 and 10 s, the result is 3. It returns -1 if 100 kph is never reached.
 	/// </summary>
 	public static float GetZeroTo100( CarModel p_model, AnimationCurve p_gearCurve, float p_upgradeValue = 0 )
 	{
@@ -25,7 +25,7 @@ public static class CarModelUtils
 			
 			if ( speedInKph >= 100f )
 			{
-				zeroTo100 = temp * ( p_model.ZeroToMaxSpeedInSeconds + p_upgradeValue );
+				zeroTo100 = i * ( p_model.ZeroToMaxSpeedInSeconds + p_upgradeValue );
 				break;
 			}
 		}
