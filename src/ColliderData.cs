@@ -80,14 +80,13 @@ public class ColliderData
             LocalPosY = transformAccess.localPosition.y;
             LocalPosZ = transformAccess.localPosition.z;
 
-            // Prop boxes are scaled uniformly by localScale.x, so a non-uniform prop scale only
-            // affects X through the X component.
+            // Prop boxes are scaled per axis, X by localScale.x and Z by localScale.z.
             if (propCollidable != null)
             {
                 ColliderCenterX *= transformAccess.localScale.x;
-                ColliderCenterZ *= transformAccess.localScale.x;
+                ColliderCenterZ *= transformAccess.localScale.z;
                 BoxSizeX *= transformAccess.localScale.x;
-                BoxSizeZ *= transformAccess.localScale.x; 
+                BoxSizeZ *= transformAccess.localScale.z; 
             }
         }
         else
