@@ -157,7 +157,7 @@ public class CurveSampler : MonoBehaviour, IUpdateable
             Vector3 relativePoint = TransformPoint(evaluatedPoint, m_bezierPositionEvaluator.ObjectToMovePosition, m_bezierPositionEvaluator.ObjectToMoveForward);
 
             // Subtracts the pivot's world x and y from the already-relative point; z is kept.
-            Vector3 centerFix = relativePoint - new Vector3(m_bezierPositionEvaluator.ObjectToMovePosition.x, m_bezierPositionEvaluator.ObjectToMovePosition.y, relativePoint.z);
+            Vector3 centerFix = relativePoint - new Vector3(m_bezierPositionEvaluator.ObjectToMovePosition.x, m_bezierPositionEvaluator.ObjectToMovePosition.y, 0f);
             m_currentRelativeEvaluation[i] = new Vector3(centerFix.x * m_offsetMultiplier.x, centerFix.y * m_offsetMultiplier.y, centerFix.z);
         }
     }
