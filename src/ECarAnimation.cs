@@ -86,12 +86,12 @@ public class ECarAnimation : IEquatable<ECarAnimation>
         /// </summary>
         public static bool operator ==(ECarAnimation p_one, ECarAnimation p_other)
         {
-            return p_one.Equals(p_other);
+            return object.Equals(p_one, p_other);
         }
 
         public static bool operator !=(ECarAnimation p_one, ECarAnimation p_other)
         {
-            return !p_one.Equals(p_other);
+            return !object.Equals(p_one, p_other);
         }
 
         public static ECarAnimation[] GetValues()
