@@ -334,14 +334,15 @@ public class EnemyCar : BaseCar
         {
             if (RacePosition > 0)
             {
-                // A car behind is kept 9 to 12 seconds slower than the car ahead, so positions and
-                // times stay ordered.
+                // A car behind is kept no faster and at most 9 to 12 seconds slower than the car
+                // ahead, so positions and times stay ordered.
                 float timeDifferenceBetweenCars = UnityEngine.Random.Range(9f, 12f);
-                float nextCarTotalTime = RRApplication.Instance.Game.GetNextCar(RacePosition).EstimatedTotalTime + timeDifferenceBetweenCars;
+                float carAheadTotalTime = RRApplication.Instance.Game.GetNextCar(RacePosition).EstimatedTotalTime;
+                float nextCarTotalTime = carAheadTotalTime + timeDifferenceBetweenCars;
                 // Extrapolates from progress: 30 s at 0.25 travelled over 3 laps gives 360 s. Zero
                 // progress divides by zero.
                 float estimatedTotal = LapTimes.TotalTime / Evaluator.TravelledNormalized * RRApplication.Instance.Game.TotalLaps;
-                EstimatedTotalTime = Mathf.Clamp(estimatedTotal, 0f, nextCarTotalTime);
+                EstimatedTotalTime = Mathf.Clamp(estimatedTotal, carAheadTotalTime, nextCarTotalTime);
             }
             else
             {
