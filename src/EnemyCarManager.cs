@@ -96,7 +96,9 @@ public class EnemyCarManager : MonoBehaviour {
         var splineList = RRApplication.Instance.RaceDataManager.Data.EnemyInfos;
         // Sorting first means spline slot i gets the i-th fastest projected enemy, so the leading
         // grid positions go to the faster cars.
-        SortEnemyList (splineList);
+        if (splineList != null) {
+            SortEnemyList (splineList);
+        }
         StaticData.CurrentRaceData.EnemyData = new List<BaseCarGameplayData> ();
         List<string> nonOrigins = new List<string> ();
 
@@ -166,13 +168,18 @@ public class EnemyCarManager : MonoBehaviour {
                         // colors - 1 and never colour 0.
                         color = UnityEngine.Random.Range (1, colors);
                         string skinName = CarColorDataList.Instance.GetSkinName (multiView.CarModelId, color);
-                        // Redraws while the chosen skin is an unlockable one, so enemies never
-                        // show an unlockable skin; a model whose every non-zero colour is
-                        // unlockable keeps this loop running.
-                        while (UnlockableSkinsData.Instance.UnlockableSkins.Find (x => x.SkinId == skinName) != null) {
+                        // Steps through the other non-zero colours while the chosen skin is an
+                        // unlockable one, so enemies never show an unlockable skin; if every
+                        // non-zero colour is unlockable, colour 0 is used.
+                        int tries = 1;
+                        while (tries < colors - 1 && UnlockableSkinsData.Instance.UnlockableSkins.Find (x => x.SkinId == skinName) != null) {
                             UnityEngine.Debug.Log(multiView.CarName + " " + skinName);
-                            color = UnityEngine.Random.Range (1, colors);
+                            color = color % (colors - 1) + 1;
                             skinName = CarColorDataList.Instance.GetSkinName (multiView.CarModelId, color);
+                            tries++;
+                        }
+                        if (UnlockableSkinsData.Instance.UnlockableSkins.Find (x => x.SkinId == skinName) != null) {
+                            color = 0;
                         }
                     }
                 }
@@ -338,6 +345,9 @@ public class EnemyCarManager : MonoBehaviour {
     private void RefreshCarsInSight (float p_percent, float p_viewDistance, TrackManager track) {
         var map = GetVisibilityMap (track);
         for (int i = 0; i < m_enemyCars.Count; i++) {
+            if (!m_controllerMap.ContainsKey (m_enemyCars [i])) {
+                continue;
+            }
             var isInSight = IsCarInSight (m_enemyCars [i], p_percent, p_viewDistance);
             // Only changes trigger Appeared or Vanished, so each is raised once for each
             // transition.
