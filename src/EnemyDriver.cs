@@ -188,14 +188,16 @@ public class EnemyDriver : MonoBehaviour {
 			PlayerCar closestPlayerCar = null;
 			for (int i = 0; i < RRApplication.Instance.Game.PlayerCars.Count; i++) {
 				PlayerCar playerCar = RRApplication.Instance.Game.PlayerCars[i];
-				// The first player in the list is taken unconditionally, even if it is behind this
-				// car. When no player is ahead, the first player in the list becomes the target.
+				// The first player in the list is the starting candidate, and any player ahead
+				// replaces it if it is behind this car. When no player is ahead, the first player in
+				// the list becomes the target.
 				if (closestPlayerCar == null) {
 					closestPlayerCar = playerCar;
 					continue;
 				}
 				if (playerCar.RacePosition < m_controller.RacePosition) {
-					if (playerCar.RacePosition > closestPlayerCar.RacePosition) {
+					if (playerCar.RacePosition > closestPlayerCar.RacePosition
+					    || closestPlayerCar.RacePosition > m_controller.RacePosition) {
 						closestPlayerCar = playerCar;
 					}
 				}
@@ -288,6 +290,10 @@ public class EnemyDriver : MonoBehaviour {
 		_closestDistance			= Mathf.Infinity;
 		_closestDistanceFront		= Mathf.Infinity;
 		_closestDistanceBehind		= Mathf.Infinity;
+		_closestFront				= null;
+		_closestBehind				= null;
+		_closestPlayerFront			= null;
+		_closestPlayerFrontDistance	= Mathf.Infinity;
 
 		for (int i = 0; i != trackingcars.Count; ++i) {
 
@@ -316,9 +322,8 @@ public class EnemyDriver : MonoBehaviour {
 			}
 
 			if (trackingcars[i].IsPlayer) {
-				// _closestPlayerFront is not reset between frames. Because the first test is
-				// null-or-closer, it keeps the nearest player seen across calls, in front or
-				// behind.
+				// _closestPlayerFront is reset every frame, so it holds the nearest player seen
+				// in this call, in front or behind.
 				if (_closestPlayerFront == null || Math.Abs(posDist) < Math.Abs(_closestPlayerFrontDistance)) {
 					_closestPlayerFrontDistance = posDist;
 					_closestPlayerFront = trackingcars[i];
