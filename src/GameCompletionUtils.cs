@@ -114,13 +114,18 @@ public static class GameCompletionUtils
 		CupProgress cupProgress = GetPlayerProgress(cup);
 
 		// With 5 of 10 golds, all pro scores, 1 of 2 cars and no upgrades: 0.6*0.5 + 0.2*1 +
-		// 0.1*0.5 + 0.1*0 = 0.55. A total of zero makes that term NaN.
+		// 0.1*0.5 + 0.1*0 = 0.55. A total of zero counts that term as fully done.
 		float completion = ProgressionConfig.GoldThrophiesWeight * cupProgress.CalculateTrophyRatio() +
-		                    ProgressionConfig.ProScoreWeight * ((float)cupProgress.ProScores / (float)cupProgress.ProScoreTotal) +
+		                    ProgressionConfig.ProScoreWeight * SafeRatio(cupProgress.ProScores, cupProgress.ProScoreTotal) +
 		                    ProgressionConfig.CarsUnlockedWeight * ((float)cupProgress.CarsUnlocked / (float)cupProgress.CarsTotal) +
-		                    ProgressionConfig.UpgradesWeight * ((float)cupProgress.UpgradesUnlocked / (float)cupProgress.UpgradesTotal);
+		                    ProgressionConfig.UpgradesWeight * SafeRatio(cupProgress.UpgradesUnlocked, cupProgress.UpgradesTotal);
 
 	    return completion;
+	}
+
+	private static float SafeRatio(int p_done, int p_total)
+	{
+		return p_total == 0 ? 1f : (float)p_done / (float)p_total;
 	}
 
 	public static bool IsCupGolden(Cup p_cup)
