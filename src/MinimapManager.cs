@@ -90,6 +90,8 @@ public class MinimapManager : MonoBehaviour, IUpdateable
 
     private bool m_running;
 
+    private bool _fuelIconsInitialized;
+
     private Transform m_firstPlaceMinimapCar;
     private List<EvaluatorCarPair> m_evaluators;
     private List<Vector3> m_points;
@@ -191,9 +193,8 @@ public class MinimapManager : MonoBehaviour, IUpdateable
         RRApplication.Instance.Game.OnGhostEvaluatorInitialized += OnGhostEvaluatorInitialized;
         RRApplication.Instance.Spline.onCurveFinishedBaking += OnCurveFinishedBaking;
 
-        // Runs after OnCurveFinishedBaking may have filled m_points and _minimapCarScale, which
-        // CreateFuel needs for position and scale.
-        InitFuelIcons();
+        // Fuel icons are created by OnCurveFinishedBaking, once m_points and _minimapCarScale,
+        // which CreateFuel needs for position and scale, are filled.
     }
 
     public void InitFuelIcons()
@@ -412,6 +413,12 @@ public class MinimapManager : MonoBehaviour, IUpdateable
         m_initialized = true;
 
         CalculateScale();
+
+        if (!_fuelIconsInitialized)
+        {
+            _fuelIconsInitialized = true;
+            InitFuelIcons();
+        }
     }
 
     private void RegisterEvaluator(ICurveEvaluator p_evaluator, GameObject p_minimapModel, bool p_isPlayer, bool p_isGhost, int playerId = 0)
