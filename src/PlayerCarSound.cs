@@ -49,6 +49,8 @@ public class PlayerCarSound : MonoBehaviour
 
     void OnDestroy()
     {
+        if (m_init && RRApplication.Instance != null && RRApplication.Instance.Game != null)
+            RRApplication.Instance.Game.onResultsShown -= HandleGameFinish;
         if (m_engine != null)
             Destroy(m_engine);
         if (m_tires != null)
