@@ -77,6 +77,7 @@ public class PlayerCarTireSound : AudioFadeComponent
                 if (!DoctorAudio.HasRegisteredSoundGroup(l_group))
                     return;
                 m_dicDefault[p_notifier] = DoctorAudio.Play3D(l_group, transform.position, true);
+                m_dicDefault[p_notifier].AudioSource.name = l_group;
                 m_dicDefault[p_notifier].AudioSource.panStereo = GetPan(p_notifier);
                 m_dicDefault[p_notifier].AudioSource.outputAudioMixerGroup = RRApplication.Instance.Audio.TerrainGroup;
             }
@@ -84,12 +85,13 @@ public class PlayerCarTireSound : AudioFadeComponent
             {
                 // When the surface changes group, the sound playing on that tire is replaced by
                 // the new group's sound.
-                if (!m_dicDefault[p_notifier].AudioSource.clip.name.Equals(l_group))
+                if (!m_dicDefault[p_notifier].AudioSource.name.Equals(l_group))
                 {
                     m_dicDefault[p_notifier].Stop();
                     if (!DoctorAudio.HasRegisteredSoundGroup(l_group))
                         return;
                     m_dicDefault[p_notifier] = DoctorAudio.Play3D(GetDefaultGroupName(p_notifier), transform.position, true);
+                    m_dicDefault[p_notifier].AudioSource.name = l_group;
                     m_dicDefault[p_notifier].AudioSource.panStereo = GetPan(p_notifier);
                     m_dicDefault[p_notifier].AudioSource.outputAudioMixerGroup = RRApplication.Instance.Audio.TerrainGroup;
                 }
