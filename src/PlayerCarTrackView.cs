@@ -420,6 +420,9 @@ public class PlayerCarTrackView : MonoBehaviour, IPlayerCarTrackView, ICarTrackV
         collisionDetector.onTriggerEnter += InternalOnTriggerEnter;
         collisionDetector.onTriggerEnterCollectible += InternalOnTriggerEnterCollectible;
 
+        m_controller.SplineCollisionDetector.onTriggerEnter -= InternalOnTriggerEnter;
+        m_controller.SplineCollisionDetector.onTriggerStay -= InternalOnTriggerStay;
+        m_controller.SplineCollisionDetector.onTriggerExit -= InternalOnTriggerExit;
         m_controller.SplineCollisionDetector.onTriggerEnter += InternalOnTriggerEnter;
         m_controller.SplineCollisionDetector.onTriggerStay += InternalOnTriggerStay;
         m_controller.SplineCollisionDetector.onTriggerExit += InternalOnTriggerExit;
@@ -539,7 +542,7 @@ public class PlayerCarTrackView : MonoBehaviour, IPlayerCarTrackView, ICarTrackV
         if (Physics.Raycast(center, forward, out hit, halfLength) ||
             Physics.Raycast(left, forward, out hit, halfLength) || Physics.Raycast(right, forward, out hit, halfLength))
         {
-            if (hit.collider != m_collider && CompareTag("Car"))
+            if (hit.collider != m_collider && hit.collider.CompareTag("Car"))
             {
                 // The hit distance is turned into the caller's units with a factor of 0.108; for
                 // example 10 units gives 1.08.
