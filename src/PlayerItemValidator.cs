@@ -534,10 +534,10 @@ public static class PlayerItemValidator
             {
                 playerCup = new PlayerCup(cup);
                 UserProfilePersistence.Instance.AddPlayerCupToUserProfile(playerCup, false, true);
-                if(showUnlockAnim)
+                if(!showUnlockAnim)
                 {
-                    // When showUnlockAnim is true the animation is marked as seen, which is the
-                    // opposite of how GiveCar treats the same flag.
+                    // When showUnlockAnim is false the animation is marked as seen, the same way
+                    // GiveCar treats the flag.
                     playerCup.SetUnlockAnimationAsSeen();
                 }
 
