@@ -66,6 +66,7 @@ public class PropCollidable : Collidable
                         CapsuleHeight[i] = capsule.height;
                         CapsuleDirection[i] = capsule.direction;
                         ColliderCenter[i] = capsule.center;
+                        GetCapsuleCenters(capsule, out CapsuleCenterA[i], out CapsuleCenterB[i]);
                     }
                 }
                 else
