@@ -8,6 +8,8 @@ public class Ps4VibrationTest : MonoBehaviour
     private string _format;
     private int _currentSmallValue;
     private int _currentBigValue;
+    private float _smallExactValue;
+    private float _bigExactValue;
     private float _pulseTimer;
     private float _pulseDuration;
     private bool _smallPulse;
@@ -23,12 +25,17 @@ public class Ps4VibrationTest : MonoBehaviour
         _pulseDuration = PulseCurve.keys[PulseCurve.keys.Length - 1].time;
     }
 
-    private void UpdateAxis(ref int value, float input)
+    private void UpdateAxis(ref int value, ref float exact, float input)
     {
-        // Full deflection changes the value by 60 per second, clamped to 0..255. Rounding happens
-        // every frame, so a step under half a unit is lost. At 60 fps, an input of 0.5 adds 0.5,
-        // and that rounds to no change.
-        value = Mathf.RoundToInt(Mathf.Clamp(value + (input * 60) * Time.deltaTime, 0, 255));
+        // Full deflection changes the value by 60 per second, clamped to 0..255. The unrounded
+        // value is kept between frames, so small steps add up. If the value was set
+        // elsewhere (by a pulse), the stored value starts again from it.
+        if (Mathf.RoundToInt(exact) != value)
+        {
+            exact = value;
+        }
+        exact = Mathf.Clamp(exact + (input * 60) * Time.deltaTime, 0, 255);
+        value = Mathf.RoundToInt(exact);
     }
 
     private void UpdatePulse(out int value)
@@ -50,8 +57,8 @@ public class Ps4VibrationTest : MonoBehaviour
         float vibrationSmallValue = Input.GetAxis("joystick 1 analog 5");
         float vibrationLargeValue = Input.GetAxis("joystick 1 analog 6");
         
-        UpdateAxis(ref _currentSmallValue, vibrationSmallValue);
-        UpdateAxis(ref _currentBigValue, vibrationLargeValue);
+        UpdateAxis(ref _currentSmallValue, ref _smallExactValue, vibrationSmallValue);
+        UpdateAxis(ref _currentBigValue, ref _bigExactValue, vibrationLargeValue);
 
         // If both buttons go down in the same frame, only the small pulse starts.
         if (Input.GetKeyDown(KeyCode.Joystick1Button0) || Input.GetKeyDown(KeyCode.X))
