@@ -11,6 +11,8 @@ public class RubberBandingManager : MonoBehaviour
 
     float _activationTimer;
 
+    int _lastTimerFrame = -1;
+
     RubberBandingData _data;
 
     float _totalLaps;
@@ -59,7 +61,11 @@ public class RubberBandingManager : MonoBehaviour
         // Activation check
         if (!_active)
         {
-            _activationTimer -= TimeManager.deltaTime;
+            if (_lastTimerFrame != Time.frameCount)
+            {
+                _lastTimerFrame = Time.frameCount;
+                _activationTimer -= TimeManager.deltaTime;
+            }
             if (_activationTimer <= 0)
             {
                 _active = true;
