@@ -329,7 +329,8 @@ public class SplineCollisionDetector
                 _otherLerpedData.Lerp(otherCollidable.LastFrameColliderData, _otherNextData, t);
             }
 
-            colliding = Overlaps(_thisLerpedData, _otherLerpedData, out hitSide, true);
+            colliding = Overlaps(_thisLerpedData, _otherLerpedData, out var sampleSide, true);
+            if (colliding) hitSide = sampleSide;
             hitThisFrame |= colliding;
             if(!colliding)
             {
