@@ -98,7 +98,10 @@ public class TelemetryManager : MonoBehaviour
     private void OnApplicationPause(bool p_paused)
     {
         // Pausing records a stop time; resuming runs the same check as startup, which may close
-        // the old session and open a new one.
+        // the old session and open a new one. Before the profile has loaded, Start runs the check.
+        if (!UserProfilePersistence.Instance.UserProfileReady)
+            return;
+
         CheckSessionDuration(!p_paused);
     }
 
