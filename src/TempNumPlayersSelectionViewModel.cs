@@ -22,9 +22,10 @@ public class TempNumPlayersSelectionViewModel : Branevia.UI.MVVM.ViewModel
 	{
 		if(InControl.InputManager.ActiveDevice.LeftTrigger.WasPressed || Input.GetKeyDown(KeyCode.Alpha9))
 		{
-			// The count is changed with no bounds here, so it can go to zero or below, or past the
+			// The count is kept at one or more here; it is not tied to the
 			// number of connected players.
-			StaticData.NumPlayers--;
+			if (StaticData.NumPlayers > 1)
+				StaticData.NumPlayers--;
 			NumPlayers.Value = StaticData.NumPlayers;
 		}
 		else if (InControl.InputManager.ActiveDevice.RightTrigger.WasPressed || Input.GetKeyDown(KeyCode.Alpha0))
