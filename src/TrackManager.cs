@@ -408,6 +408,7 @@ public class TrackManager : MonoBehaviour
             OnInitializeTexture.SafeCall(Data.TextureInfos[startInfoIndex], Data.GetTransitionTexture(startInfoLanes, startInfoLanes));
 
             m_lastTextureInfo = Data.TextureInfos[startInfoIndex];
+            m_activeTextureInfos.Add(m_lastTextureInfo);
 
             m_nextTextureIndex = GetNextIndex(Data.TextureInfos, startInfoIndex);
 
