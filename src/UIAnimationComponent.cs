@@ -200,7 +200,7 @@ public class UIAnimationComponent : MonoBehaviour {
     
     private void RunSubmitCoroutine()
     {
-        if (!m_coroutineRunning)
+        if (m_coroutineRunning)
         {
             StopCoroutine("SubmitAfterAnimation");
         }
