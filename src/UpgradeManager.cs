@@ -88,13 +88,14 @@ public class UpgradeManager : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Masks are not cleared here, so bits from an earlier fill stay set.
+	/// Masks are cleared here too, so no bits from an earlier fill stay set.
 	/// </summary>
 	void ResetUpgradeLists()
 	{
 		for(int i = 0; i < m_activeUpgrades.Length; i++)
 		{
 			m_activeUpgrades[i] = new List<string>();
+			m_activeUpgradesMask[i] = 0;
 			m_upgradeValues[i] = new List<float>();
 
 			// One slot per UpgradeType; for 5 types each player starts with five 0.0 values.
