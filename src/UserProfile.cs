@@ -617,6 +617,8 @@ public class UserProfile
 
 		internalUniqueUserID = p_other.internalUniqueUserID;
 
+		CurrentCampaignSlot = p_other.CurrentCampaignSlot;
+
 	    UserProfileVersion = p_other.UserProfileVersion;
 
         RevisionNumber = p_other.RevisionNumber;
