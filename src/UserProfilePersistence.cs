@@ -554,9 +554,8 @@ public class UserProfilePersistence
 
     public void UnlockCupForTournament(string cupId, UserProfile.ETournamentMode difficulty, bool showUnlockAnim = true, bool setPosition = false, int positionToSet = 1, bool forceNewData = false)
     {
-        // Only cups configured for exactly this difficulty value can be unlocked. A combined flags
-        // value will not match an entry that holds a single difficulty.
-        if (TournamentConfigData.Instance.CupsData.Find(x => x.CampaignCupId == cupId && x.Difficulties == difficulty) == null)
+        // Only cups whose configured difficulty flags include this difficulty can be unlocked.
+        if (TournamentConfigData.Instance.CupsData.Find(x => x.CampaignCupId == cupId && (x.Difficulties & difficulty) != 0) == null)
         {
             Debug.Log("[UserProfilePersistence] Trying to Unlock unset Trounament, aborting unlock");
             return;
