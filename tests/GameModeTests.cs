@@ -416,6 +416,9 @@ public class GameModeTests : IDisposable
         UIStateManager.ShowNext();
         Play.Until(() => SceneManager.GetActiveScene().name == "sequoia_national_park_01" && !LoadingManager.IsLoadingScene);
         Assert.Equal(17, tournament.RacerData.Single(r => r.IsPlayer).CurrentScore);
+        // Each race's start and end reach the analytics server as the JSON its content type names.
+        Play.Until(() => web.Requests.Count(r => r.Path == "/Prod/log") >= 2);
+        Assert.All(web.Requests.Where(r => r.Path == "/Prod/log"), r => LitJson.JsonMapper.ToObject(r.Body));
     }
 
     [Fact]
