@@ -54,6 +54,10 @@ public class OptionsTests : System.IDisposable
     {
         var audio = OptionsUi();
         QualitySettings.vSyncCount = 1;
+        // The profile was loaded before the manager came up: its saved music volume is on the mixer all the same.
+        Play.Frames(2);
+        Assert.True(audio.Mixer.GetFloat("MasterMusicVolume", out float saved));
+        Assert.Equal(Mathf.Lerp(-80, 0, UserProfilePersistence.Instance.UserProfile.MusicVolume), saved, 3);
 
         UIStateManager.ChangeState("OPTIONS_SOUND");
         Object.FindObjectOfType<SoundOptionsViewModel>().Items.Value[0].IncrementValue(-0.5f); // music 0.9 -> 0.4
