@@ -22,11 +22,12 @@ public class LiveTrialsTests : System.IDisposable
                         {""PropName"": ""enemies_b"", ""EnemyInfos"": [{""Speed"": 1.05, ""GroupName"": ""b1""}]}]}}
  ]}";
 
-    static LocalWeb Cdn()
+    static LocalWeb Cdn(bool season = true)
     {
-        return new LocalWeb()
+        var web = new LocalWeb();
+        if (season) web.Serve("/season_gata/pc", LocalWeb.Gzip64(Season));
+        return web
             .Serve("/localigation", LocalWeb.Gzip64("KEY,en\nlt_season_7,Season Seven\n"))
-            .Serve("/season_gata/pc", LocalWeb.Gzip64(Season))
             .Serve("/img/banner.png", LocalWeb.Png(640, 200))
             .Serve("/img/r1.png", LocalWeb.Png(64, 64)).Serve("/img/r2.png", LocalWeb.Png(64, 64)).Serve("/img/m.png", LocalWeb.Png(32, 32));
     }
@@ -207,9 +208,9 @@ public class LiveTrialsTests : System.IDisposable
     }
 
     [Fact]
-    public void SeasonDownloadRetriesWhileTheServerIsUnreachable()
+    public void SeasonDownloadRetriesWhileTheServerIsUnreachableOrAnswersNotFound()
     {
-        using var web = Cdn();
+        using var web = Cdn(season: false);
         string cdn = System.Environment.GetEnvironmentVariable("UNITY_STANDIN_WEB_BASE");
         Play.Launch();
         Branevia.Util.EventProxy.StartCoroutine(new GameObject().AddComponent<LocalizationUpdater>().Download());
@@ -222,6 +223,10 @@ public class LiveTrialsTests : System.IDisposable
         Assert.Null(LiveTrialsService.LoadedSeason);
 
         System.Environment.SetEnvironmentVariable("UNITY_STANDIN_WEB_BASE", cdn);
+        // Reached, the server has no season yet (not found): it is asked again, nothing loaded, until it has one.
+        Assert.True(LocalWeb.Until(() => web.Asked("/season_gata/pc").Length >= 2));
+        Assert.Null(LiveTrialsService.LoadedSeason);
+        web.Serve("/season_gata/pc", LocalWeb.Gzip64(Season));
         Assert.True(LocalWeb.Until(() => LiveTrialsService.HasLoadedSeasonData));
         Assert.False(LiveTrialsService.IsTryingToConnect);
         Assert.Equal(7, LiveTrialsService.LoadedSeason.SeasonId);
