@@ -89,6 +89,7 @@ public class MapTests : IDisposable
     {
         ToTitle();
         _logged.Clear();
+        UserProfilePersistence.Instance.SetFavoriteSpeedUnity(SpeedConverterUtils.SpeedUnity.KilometersPerHour);
         ToWorldTour();
         Play.Frames(30);
         Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
@@ -120,6 +121,9 @@ public class MapTests : IDisposable
         Assert.False(UnityEngine.Object.FindObjectOfType<CarSelectionViewModel>().ReadyBinding.Value);
         Key(KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
+        // The HUD names the unit the options set, km/h too (the unit it starts from).
+        Play.Frames(5);
+        Assert.Equal("km/h", UnityEngine.Object.FindObjectOfType<PlayerHudViewModel>().SpeedUnits.Value);
         _logged.AssertNoException();
     }
 
