@@ -276,6 +276,9 @@ public class MapTests : IDisposable
         Assert.Equal("18_cape_town", City());
         var city = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<CityViewModel>();
         Assert.Equal((true, true, true, true), (city.NormalHeaderBinding.Value, city.BaseIncomplete3.Value, city.Passed1Base3.Value, city.FirstTrophy.Value));
+        // The final city, locked still, shows its priced layout under the final city's header alone.
+        var final = CityPlacementManager.FinalCityViewModel;
+        Assert.Equal(("06_kilauea", true, true, false), (final.CityId, final.LockedCity.Value, final.BonusHeaderBinding.Value, final.NormalHeaderBinding.Value));
 
         // Its tracks, the second open: the right arrow and Return pick it, Return on the car races it.
         Key(KeyCode.Return);
