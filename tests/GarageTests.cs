@@ -57,6 +57,8 @@ public class GarageTests : System.IDisposable
         Assert.Equal("cruiser", StaticData.GameModeData.PlayerCars[0]);
         Assert.True(selection.AvailableToggle.Value);
         Assert.StartsWith("177", selection.FillSpeedBinding.Value.Stat);
+        // Its 0-60 mph time (100 km/h): the gear curve (2t - t², PlayerCarData) passes 100 of its 500 km/h at 0.11 of its 18.3 s.
+        Assert.Equal("2s 0-60 mph", selection.FillAccelerationBinding.Value.Stat);
 
         // Next is bliss, locked (40 tokens): choosing it does nothing.
         Key(KeyCode.RightArrow);
