@@ -39,6 +39,13 @@ public class MvvmTests
         screen.SetActive(true);
         Assert.Equal("1 PLAYERS", text.text);
 
+        // At one player, 9 leaves the count at one.
+        Keys.Press(KeyCode.Alpha9);
+        PlayerLoop.Frame();
+        Keys.Release(KeyCode.Alpha9);
+        PlayerLoop.Frame();
+        Assert.Equal("1 PLAYERS", text.text);
+
         Keys.Press(KeyCode.Alpha0);
         PlayerLoop.Frame();
         Keys.Release(KeyCode.Alpha0);
