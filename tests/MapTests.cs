@@ -89,6 +89,7 @@ public class MapTests : IDisposable
     {
         ToTitle();
         _logged.Clear();
+        UserProfilePersistence.Instance.SetFavoriteSpeedUnity(SpeedConverterUtils.SpeedUnity.KilometersPerHour);
         ToWorldTour();
         Play.Frames(30);
         Assert.Equal("01_california", StaticData.LastSelectedCup.ItemId);
@@ -120,6 +121,9 @@ public class MapTests : IDisposable
         Assert.False(UnityEngine.Object.FindObjectOfType<CarSelectionViewModel>().ReadyBinding.Value);
         Key(KeyCode.Return);
         Play.Until(() => SceneManager.GetActiveScene().name == "san_francisco_01" && !LoadingManager.IsLoadingScene && RRApplication.Instance.Game.HasGameStarted);
+        // The HUD names the unit the options set, km/h too (the unit it starts from).
+        Play.Frames(5);
+        Assert.Equal("km/h", UnityEngine.Object.FindObjectOfType<PlayerHudViewModel>().SpeedUnits.Value);
         _logged.AssertNoException();
     }
 
@@ -272,6 +276,9 @@ public class MapTests : IDisposable
         Assert.Equal("18_cape_town", City());
         var city = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject.GetComponent<CityViewModel>();
         Assert.Equal((true, true, true, true), (city.NormalHeaderBinding.Value, city.BaseIncomplete3.Value, city.Passed1Base3.Value, city.FirstTrophy.Value));
+        // The final city, locked still, shows its priced layout under the final city's header alone.
+        var final = CityPlacementManager.FinalCityViewModel;
+        Assert.Equal(("06_kilauea", true, true, false), (final.CityId, final.LockedCity.Value, final.BonusHeaderBinding.Value, final.NormalHeaderBinding.Value));
 
         // Its tracks, the second open: the right arrow and Return pick it, Return on the car races it.
         Key(KeyCode.Return);
