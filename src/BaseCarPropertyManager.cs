@@ -201,7 +201,7 @@ public class BaseCarPropertyManager: ICarPropertyManager
     public float GetCarMaxSpeed()
     {
         // 1 km/h = 1000/3600 m/s; e.g. 180 KPH gives 50 m/s.
-        return GetCarMaxSpeedKPH() * 0.2777778f;
+        return GetCarMaxSpeedKPH() * Engine.KPH_TO_UNITS_PER_SECOND;
     }
 
     /// <summary>

@@ -33,7 +33,7 @@ public class CarLateralController
             // use; four lanes gives 7 * 1.527 = 10.689.
             if (m_maxOffset == 0f)
             {
-                m_maxOffset = (RRApplication.Instance.RaceDataManager.GetMaxNumberOfLanes() + 3) * 1.527f;
+                m_maxOffset = (RRApplication.Instance.RaceDataManager.GetMaxNumberOfLanes() + 3) * TrackManager.OFFSET_PER_LANE;
             }
             return m_maxOffset;
         }
@@ -42,7 +42,7 @@ public class CarLateralController
     public void ForceMinimumMaxOffset()
     {
         // Four lanes gives 4 * 1.527 * 0.95 = 5.8026.
-        m_maxOffset = RRApplication.Instance.RaceDataManager.GetMinNumberOfLanes() * 1.527f * 0.95f;
+        m_maxOffset = RRApplication.Instance.RaceDataManager.GetMinNumberOfLanes() * TrackManager.OFFSET_PER_LANE * 0.95f;
     }
 
     public void ForceMaxOffset(float p_offset)
@@ -118,6 +118,6 @@ public class CarLateralController
 
     private float GetMaxOffset()
     {
-        return (_owner.Track.GetNumberOfLanes() + 2) * 1.527f;
+        return (_owner.Track.GetNumberOfLanes() + 2) * TrackManager.OFFSET_PER_LANE;
     }
 }

@@ -41,6 +41,6 @@ public class EnemyCarPropertyManager: BaseCarPropertyManager
     public override float GetCurrentSpeedKPH(CarEngine p_engine)
     {
         // Converts the m/s bonus to KPH using the last smoothed value; e.g. 5 m/s adds 18 KPH.
-        return base.GetCurrentSpeedKPH(p_engine) + m_currentRubberBandBonus / 0.2777778f;
+        return base.GetCurrentSpeedKPH(p_engine) + m_currentRubberBandBonus / Engine.KPH_TO_UNITS_PER_SECOND;
     }
 }

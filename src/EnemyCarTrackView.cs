@@ -438,8 +438,8 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 		// Smooths the track orientation; at 60 fps the blend factor is 13 / 60 ≈ 0.22 per frame,
 		// and a factor of 1 or more snaps fully.
 		localTrackOrientation = (LastTrackOrientation = Quaternion.Lerp(LastTrackOrientation, localTrackOrientation, 13f * deltaTime));
-		// Slope difference is in degrees; 0.0174532924 converts it to radians before the sine.
-		float num = 0f - Mathf.Sin(m_controller.GetSlopeDifference() * 0.0174532924f);
+		// Slope difference is in degrees; it is converted to radians before the sine.
+		float num = -Mathf.Sin(m_controller.GetSlopeDifference() * Mathf.Deg2Rad);
 		m_pitchRotationHelper.TurningDirection = Mathf.Sin(num);
 		Quaternion frameRotation = m_yawRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
 		Quaternion frameRotation2 = m_rollRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
