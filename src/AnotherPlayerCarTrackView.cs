@@ -291,7 +291,7 @@ public class AnotherPlayerCarTrackView : TrackObjectPositioner, IPlayerCarTrackV
 
 		m_lastOffset = diff;
 
-		return m_lastOffset * 250f;
+		return m_lastOffset * TrackManager.TRACK_LENGTH_IN_METERS;
 	}
 
 	public override void MainUpdate()
@@ -395,7 +395,7 @@ public class AnotherPlayerCarTrackView : TrackObjectPositioner, IPlayerCarTrackV
 
 		// The same 250 scale as UpdateOffset turns the offset back into a distance along the
 		// track.
-		var targetPosition = p_offset * 250f;
+		var targetPosition = p_offset * TrackManager.TRACK_LENGTH_IN_METERS;
 		Vector3 newPos = GetObjectPosition(targetPosition);
 		newPos.z = targetPosition;
 		newPos.x += m_controller.LastLateralOffset;

@@ -461,7 +461,7 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 		}
 		// Offsets are fractions of view distance; 250 turns them into track units, e.g. 0.4
 		// becomes 100, matching UpdateOffset.
-		float num = p_offset * 250f;
+		float num = p_offset * TrackManager.TRACK_LENGTH_IN_METERS;
 		Vector3 objectPosition = GetObjectPosition(num);
 		objectPosition.z = num;
 		objectPosition.x += m_controller.LastLateralOffset;
@@ -501,7 +501,7 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 
 	protected override float UpdateOffset()
 	{
-		return m_lastOffset * 250f;
+		return m_lastOffset * TrackManager.TRACK_LENGTH_IN_METERS;
 	}
 
 	public void Vanished(TrackManager track)

@@ -177,7 +177,7 @@ public abstract class TrackObjectPositioner : MonoBehaviour, IUpdateable, ITrans
     {
         // Moves the object toward the camera by the offset scaled by 9.240741; e.g. an offset of 1
         // from z 100 gives z 90.759259.
-        float hidingDistance = _lastPosition.z - p_offset * 9.240741f;
+        float hidingDistance = _lastPosition.z - p_offset * TrackManager.TRACK_TO_METERS_RATIO;
 
         var objPosition = GetObjectPosition(hidingDistance);
         // The interpolated z is replaced by the exact target z so only x and y follow the track.
@@ -189,7 +189,7 @@ public abstract class TrackObjectPositioner : MonoBehaviour, IUpdateable, ITrans
 
     protected virtual float UpdateOffset()
     {
-        return _lastPosition.z - m_lastOffset * 9.240741f;
+        return _lastPosition.z - m_lastOffset * TrackManager.TRACK_TO_METERS_RATIO;
     }
 
     internal virtual Vector3 GetObjectPosition(float p_z)

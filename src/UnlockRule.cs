@@ -101,7 +101,7 @@ public static class UnlockRule
 			// Difficulties is a flag set, so the match is on the bit for this difficulty, not on
 			// equality.
 			TournamentConfigData.TournamentDataItem tournamentDataItem = cupsData.Find((TournamentConfigData.TournamentDataItem x) => x.CampaignCupId == cupsList[i].ItemId && 0 != (x.Difficulties & difficulty));
-			if (tournamentDataItem == null || tournamentDataItem.Difficulties == (UserProfile.ETournamentMode)0)
+			if (tournamentDataItem == null || tournamentDataItem.Difficulties == UserProfile.ETournamentMode.None)
 			{
 				continue;
 			}
@@ -130,8 +130,7 @@ public static class UnlockRule
 		CampaignGameModeData campaignGameModeData = StaticData.GameModeData as CampaignGameModeData;
 		// Counts as beaten when the best position is from 1 to 5 on race "kilauea_03"; a
 		// BestPosition of 0 or below, or any other mode, fails.
-		bool flag = campaignGameModeData != null && campaignGameModeData.BestPosition > 0 && campaignGameModeData.BestPosition <= 5 && StaticData.Race.ItemId == "kilauea_03";
-		return flag;
+		return campaignGameModeData != null && campaignGameModeData.BestPosition > 0 && campaignGameModeData.BestPosition <= 5 && StaticData.Race.ItemId == "kilauea_03";
 	}
 
 	public static bool GoldInWorldTour()
