@@ -216,10 +216,10 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 		}
 		if (RRApplication.Instance.Configuration.ShowEnemyDebug)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(RRApplication.Instance.Resources.EnemyDebugInfoPrefab);
-			Vector3 localPosition = gameObject2.transform.localPosition;
-			gameObject2.transform.parent = base.transform;
-			gameObject2.transform.localPosition = localPosition;
+			GameObject debugInfo = UnityEngine.Object.Instantiate(RRApplication.Instance.Resources.EnemyDebugInfoPrefab);
+			Vector3 localPosition = debugInfo.transform.localPosition;
+			debugInfo.transform.parent = base.transform;
+			debugInfo.transform.localPosition = localPosition;
 		}
 		// The tilt helpers are created last, after the model exists, because CalculatePosition
 		// reads all three.
@@ -257,8 +257,8 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 	/// </summary>
 	public void ActivateCollisionsAfterDelay()
 	{
-		CollisionDetector component = m_collider.gameObject.GetComponent<CollisionDetector>();
-		component.onTriggerEnter += InternalOnTriggerEnter;
+		CollisionDetector collisionDetector = m_collider.gameObject.GetComponent<CollisionDetector>();
+		collisionDetector.onTriggerEnter += InternalOnTriggerEnter;
 		Controller.SplineCollisionDetector.onTriggerEnter += InternalOnTriggerEnter;
 		Controller.SplineCollisionDetector.onTriggerStay += InternalOnTriggerStay;
 		Controller.SplineCollisionDetector.onTriggerExit += InternalOnTriggerExit;
@@ -439,17 +439,17 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 		// and a factor of 1 or more snaps fully.
 		localTrackOrientation = (LastTrackOrientation = Quaternion.Lerp(LastTrackOrientation, localTrackOrientation, 13f * deltaTime));
 		// Slope difference is in degrees; it is converted to radians before the sine.
-		float num = -Mathf.Sin(m_controller.GetSlopeDifference() * Mathf.Deg2Rad);
-		m_pitchRotationHelper.TurningDirection = Mathf.Sin(num);
-		Quaternion frameRotation = m_yawRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
-		Quaternion frameRotation2 = m_rollRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
-		Quaternion frameRotation3 = m_pitchRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
+		float pitchAngle = -Mathf.Sin(m_controller.GetSlopeDifference() * Mathf.Deg2Rad);
+		m_pitchRotationHelper.TurningDirection = Mathf.Sin(pitchAngle);
+		Quaternion turningRotation = m_yawRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
+		Quaternion rollRotation = m_rollRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
+		Quaternion pitchRotation = m_pitchRotationHelper.GetFrameRotation(m_controller.CurrentSpeedKPH, m_controller.IsDrifting, deltaTime, false, 4.5f);
 		// Raises the car by the roll quaternion's z part so the body does not sink into the road
 		// when banking; e.g. z = 0.1 lifts it 0.15.
-		_positionToSet.y += Mathf.Abs(frameRotation2.z * 1.5f);
+		_positionToSet.y += Mathf.Abs(rollRotation.z * 1.5f);
 		// Yaw, roll and pitch are applied on top of the smoothed track orientation; quaternion
 		// order matters, so reordering changes the tilt.
-		_rotationToSet = frameRotation * frameRotation2 * frameRotation3 * localTrackOrientation;
+		_rotationToSet = turningRotation * rollRotation * pitchRotation * localTrackOrientation;
 		_setRotation = true;
 	}
 
@@ -461,9 +461,9 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 		}
 		// Offsets are fractions of view distance; 250 turns them into track units, e.g. 0.4
 		// becomes 100, matching UpdateOffset.
-		float num = p_offset * TrackManager.TRACK_LENGTH_IN_METERS;
-		Vector3 objectPosition = GetObjectPosition(num);
-		objectPosition.z = num;
+		float distanceInWorld = p_offset * TrackManager.TRACK_LENGTH_IN_METERS;
+		Vector3 objectPosition = GetObjectPosition(distanceInWorld);
+		objectPosition.z = distanceInWorld;
 		objectPosition.x += m_controller.LastLateralOffset;
 		if (_isRetroModeEnabled)
 		{
@@ -479,10 +479,10 @@ public class EnemyCarTrackView : TrackObjectPositioner, IEnemyCarTrackView, INon
 	{
 		// Distance from track start to the car with lap wraparound, divided by the view distance,
 		// so 0 is at the player and 1 is at the far edge of view.
-		float num = CurvePosition.LoopDistance(trackStartPercent, p_enemyPositionPercent);
-		num /= p_playerViewDistance;
-		m_lastOffset = num;
-		DistanceToPlayer = num;
+		float offset = CurvePosition.LoopDistance(trackStartPercent, p_enemyPositionPercent);
+		offset /= p_playerViewDistance;
+		m_lastOffset = offset;
+		DistanceToPlayer = offset;
 	}
 
 	public void SetAngle(Vector3 p_angle)

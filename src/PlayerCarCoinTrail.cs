@@ -45,55 +45,55 @@ public class PlayerCarCoinTrail : MonoBehaviour
 		// missing one is logged and skipped, leaving a smaller pool.
 		for (int i = 1; i <= 6; i++)
 		{
-            string text = $"model/pick_up_particles/race_points/coin_trail_0{i}";
-            string text2 = $"model/pick_up_particles/fuel/coin_trail_0{i}";
-            string text3 = $"model/pick_up_particles/nitro/coin_trail_0{i}";
-            string text4 = $"model/pick_up_particles/boost/coin_trail_0{i}";
-            string text5 = $"model/pick_up_particles/golden_coin/coin_trail_0{i}";
-            Transform transform = base.transform.Find(text);
-			if (transform == null)
+            string coinPath = $"model/pick_up_particles/race_points/coin_trail_0{i}";
+            string fuelPath = $"model/pick_up_particles/fuel/coin_trail_0{i}";
+            string nitroPath = $"model/pick_up_particles/nitro/coin_trail_0{i}";
+            string boostPath = $"model/pick_up_particles/boost/coin_trail_0{i}";
+            string goldenCoinPath = $"model/pick_up_particles/golden_coin/coin_trail_0{i}";
+            Transform coinTrail = base.transform.Find(coinPath);
+			if (coinTrail == null)
 			{
-				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{text}");
+				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{coinPath}");
 			}
 			else
 			{
-				m_coinParticles.Add(transform.gameObject);
+				m_coinParticles.Add(coinTrail.gameObject);
 			}
-			Transform transform2 = base.transform.Find(text2);
-			if (transform2 == null)
+			Transform fuelTrail = base.transform.Find(fuelPath);
+			if (fuelTrail == null)
 			{
-				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{text2}");
-			}
-			else
-			{
-				m_fuelParticles.Add(transform2.gameObject);
-			}
-			Transform transform3 = base.transform.Find(text3);
-			if (transform3 == null)
-			{
-				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{text3}");
+				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{fuelPath}");
 			}
 			else
 			{
-				m_nitroParticles.Add(transform3.gameObject);
+				m_fuelParticles.Add(fuelTrail.gameObject);
 			}
-			Transform transform4 = base.transform.Find(text4);
-			if (transform4 == null)
+			Transform nitroTrail = base.transform.Find(nitroPath);
+			if (nitroTrail == null)
 			{
-				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{text4}");
-			}
-			else
-			{
-				m_boostParticles.Add(transform4.gameObject);
-			}
-			Transform transform5 = base.transform.Find(text5);
-			if (transform5 == null)
-			{
-				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{text5}");
+				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{nitroPath}");
 			}
 			else
 			{
-				m_goldenParticles.Add(transform5.gameObject);
+				m_nitroParticles.Add(nitroTrail.gameObject);
+			}
+			Transform boostTrail = base.transform.Find(boostPath);
+			if (boostTrail == null)
+			{
+				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{boostPath}");
+			}
+			else
+			{
+				m_boostParticles.Add(boostTrail.gameObject);
+			}
+			Transform goldenCoinTrail = base.transform.Find(goldenCoinPath);
+			if (goldenCoinTrail == null)
+			{
+				Debug.LogError($"PlayerCarCoinTrail::InitializeCoinParticles Couldn't find particle:{goldenCoinPath}");
+			}
+			else
+			{
+				m_goldenParticles.Add(goldenCoinTrail.gameObject);
 			}
 		}
 	}
