@@ -45,9 +45,9 @@ public class ChangeCarMeshDebug : MonoBehaviour
 	/// </summary>
 	public void ChangeColor( IInputUser user, bool up, string meshName = "")
 	{
-        MeshFilter meshFilter1 = null;
-        MeshFilter meshFilter2 = null;
-        MeshFilter meshFilter3 = null;
+        MeshFilter lowMeshFilter = null;
+        MeshFilter medMeshFilter = null;
+        MeshFilter highMeshFilter = null;
 
 	    Transform car;
 
@@ -66,24 +66,24 @@ public class ChangeCarMeshDebug : MonoBehaviour
 	        var gameplayMeshHigh = car.Find("root/sub_root/high");
 	        // A missing high node makes gameplayMeshHigh null, and this call throws into the
 	        // catch.
-	        meshFilter3 = gameplayMeshHigh.GetComponent<MeshFilter>();
+	        highMeshFilter = gameplayMeshHigh.GetComponent<MeshFilter>();
 
 	        var gameplayMeshLow = car.Find("root/sub_root/low");
 	        if (gameplayMeshLow != null)
 	        {
-	            meshFilter1 = gameplayMeshLow.GetComponent<MeshFilter>();
+	            lowMeshFilter = gameplayMeshLow.GetComponent<MeshFilter>();
 	        }
 	        var gameplayMeshMed = car.Find("root/sub_root/med");
 	        if (gameplayMeshMed != null)
 	        {
-	            meshFilter2 = gameplayMeshMed.GetComponent<MeshFilter>();
+	            medMeshFilter = gameplayMeshMed.GetComponent<MeshFilter>();
 	        } else
 	        {
 	            // Some models name the middle LOD "medium".
 	            gameplayMeshMed = car.Find("root/sub_root/medium");
 	            if (gameplayMeshMed != null)
 	            {
-	                meshFilter2 = gameplayMeshMed.GetComponent<MeshFilter>();
+	                medMeshFilter = gameplayMeshMed.GetComponent<MeshFilter>();
 	            }
 	        }
 	    }
@@ -144,21 +144,21 @@ public class ChangeCarMeshDebug : MonoBehaviour
             }
         }
 
-        if ( meshFilter1 != null )
+        if ( lowMeshFilter != null )
         {
-            meshFilter1.mesh = mesh;
+            lowMeshFilter.mesh = mesh;
         }
-	    if ( meshFilter2 != null )
+	    if ( medMeshFilter != null )
 	    {
-	        meshFilter2.mesh = mesh;
+	        medMeshFilter.mesh = mesh;
 	    }
-	    if ( meshFilter3 != null )
+	    if ( highMeshFilter != null )
 	    {
-	        meshFilter3.mesh = mesh;
+	        highMeshFilter.mesh = mesh;
 	    }
 
         // The choice is recorded only when all three LODs exist.
-        if (!meshFilter1 || !meshFilter2 || !meshFilter3) return;
+        if (!lowMeshFilter || !medMeshFilter || !highMeshFilter) return;
 
         if (!UserMeshSelected.ContainsKey(user))
         {

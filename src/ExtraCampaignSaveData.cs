@@ -134,11 +134,11 @@ public class ExtraCampaignSaveData
 			extraCampaignRaceSaveData.CoinsCollected = coinsCollected;
 			return extraCampaignRaceSaveData;
 		}
-		ExtraCampaignRaceSaveData extraCampaignRaceSaveData2 = new ExtraCampaignRaceSaveData();
-		extraCampaignRaceSaveData2.RaceId = raceId;
-		extraCampaignRaceSaveData2.BestPosition = bestPosition;
-		extraCampaignRaceSaveData2.CoinsCollected = coinsCollected;
-		RaceDataList.Add(extraCampaignRaceSaveData2);
-		return extraCampaignRaceSaveData2;
+		ExtraCampaignRaceSaveData newRaceData = new ExtraCampaignRaceSaveData();
+		newRaceData.RaceId = raceId;
+		newRaceData.BestPosition = bestPosition;
+		newRaceData.CoinsCollected = coinsCollected;
+		RaceDataList.Add(newRaceData);
+		return newRaceData;
 	}
 }

@@ -63,12 +63,12 @@ public class SeasonData
 			seasonRaceData.CoinsCollected = coinsCollected;
 			return seasonRaceData;
 		}
-		SeasonRaceData seasonRaceData2 = new SeasonRaceData();
-		seasonRaceData2.RaceId = raceId;
-		seasonRaceData2.BestPosition = bestPosition;
-		seasonRaceData2.CoinsCollected = coinsCollected;
-		RaceDataList.Add(seasonRaceData2);
-		return seasonRaceData2;
+		SeasonRaceData newRaceData = new SeasonRaceData();
+		newRaceData.RaceId = raceId;
+		newRaceData.BestPosition = bestPosition;
+		newRaceData.CoinsCollected = coinsCollected;
+		RaceDataList.Add(newRaceData);
+		return newRaceData;
 	}
 
 	/// <summary>

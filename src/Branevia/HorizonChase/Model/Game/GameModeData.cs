@@ -290,8 +290,8 @@ namespace Branevia.HorizonChase.Model.Game
 					PlayerRace playerRace = UserProfilePersistence.Instance.GetPlayerRace(bonus.RacesIds[0]);
 					if (playerRace.BestPosition > 0 && playerRace.BestPosition <= 3)
 					{
-						PlayerUpgrade playerUpgrade2 = UserProfilePersistence.Instance.UserProfile.Upgrades.Find((PlayerUpgrade x) => x.CupWhichUnlocked == bonus.CupId);
-						if (playerUpgrade2 == null)
+						PlayerUpgrade bonusCupUpgrade = UserProfilePersistence.Instance.UserProfile.Upgrades.Find((PlayerUpgrade x) => x.CupWhichUnlocked == bonus.CupId);
+						if (bonusCupUpgrade == null)
 						{
 							playerUpgrade.CupWhichUnlocked = bonus.CupId;
 							break;

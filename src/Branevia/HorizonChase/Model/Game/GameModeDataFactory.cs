@@ -14,16 +14,16 @@ namespace Branevia.HorizonChase.Model.Game
 			{
 			case EGameMode.Tournament:
 			{
-				TournamentGameModeData tournamentGameModeData = (TournamentGameModeData)oldGameModeData;
-				TournamentGameModeData tournamentGameModeData2 = (TournamentGameModeData)gameModeData;
-				tournamentGameModeData2.Difficulty = tournamentGameModeData.Difficulty;
+				TournamentGameModeData oldTournament = (TournamentGameModeData)oldGameModeData;
+				TournamentGameModeData newTournament = (TournamentGameModeData)gameModeData;
+				newTournament.Difficulty = oldTournament.Difficulty;
 				break;
 			}
 			case EGameMode.Endurance:
 			{
-				EnduranceGameModeData enduranceGameModeData = (EnduranceGameModeData)oldGameModeData;
-				EnduranceGameModeData enduranceGameModeData2 = (EnduranceGameModeData)gameModeData;
-				enduranceGameModeData2.Difficulty = enduranceGameModeData.Difficulty;
+				EnduranceGameModeData oldEndurance = (EnduranceGameModeData)oldGameModeData;
+				EnduranceGameModeData newEndurance = (EnduranceGameModeData)gameModeData;
+				newEndurance.Difficulty = oldEndurance.Difficulty;
 				break;
 			}
 			}

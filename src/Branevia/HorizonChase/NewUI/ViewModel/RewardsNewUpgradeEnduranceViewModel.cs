@@ -49,7 +49,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 		public PropertyBinding<List<PlayerDisplayBinding>> PlayersInputState;
 
-		private ETargetPlayer _endurancETargetPlayer;
+		private ETargetPlayer _enduranceTargetPlayer;
 
 		private bool _firstSelect;
 
@@ -171,8 +171,8 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			IList<RewardsSelectUpgradeEnduranceModelBinding> list = new List<RewardsSelectUpgradeEnduranceModelBinding>();
 		    // ETargetPlayer values are one above the player index, e.g. the value 2 maps to
 		    // Players[1]; the target must be set before Init.
-		    var enumHack = (int) _endurancETargetPlayer - 1;
-			var inputUser = InputHandler.Instance.Players[enumHack].User;
+		    var playerIndex = (int) _enduranceTargetPlayer - 1;
+			var inputUser = InputHandler.Instance.Players[playerIndex].User;
 			List<Upgrade> availableUpgrades = StaticData.GameModeData.GetAvailableUpgrades(inputUser);
             
 
@@ -230,7 +230,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 			_alreadySelected = true;
 			HidedAllKeyDisplays();
 
-			int playerNumber = (int)_endurancETargetPlayer - 1;
+			int playerNumber = (int)_enduranceTargetPlayer - 1;
 
             // The install is deferred, so SelectedUpgrade is read when the action runs; it must
             // still hold the chosen upgrade then.
@@ -269,7 +269,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 			if (StaticData.GameModeData.Mode == EGameMode.Endurance)
 			{
-				targetPlayer = _endurancETargetPlayer;
+				targetPlayer = _enduranceTargetPlayer;
 			}
 
 		    ScreenMappedActionsManager.ToggleCommand(targetPlayer, "select", false);
@@ -283,7 +283,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
 			if (StaticData.GameModeData.Mode == EGameMode.Endurance)
 			{
-				targetPlayer = _endurancETargetPlayer;
+				targetPlayer = _enduranceTargetPlayer;
 			}
 
 		    ScreenMappedActionsManager.ToggleCommand(targetPlayer, "select", !isConfirmMode);
@@ -313,7 +313,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
 
         public void SetTargetPlayer(ETargetPlayer targetPlayer) 
         {
-            _endurancETargetPlayer = targetPlayer;
+            _enduranceTargetPlayer = targetPlayer;
         }
 
 		 private void SetAllButSelectedNormal(int selected)
