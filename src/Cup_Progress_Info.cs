@@ -34,7 +34,7 @@ public class CupProgress
     /// </summary>
     public float CalculateTrophyRatio()
     {
-        float progress = (float)FirstPlaces;
+        float progress = FirstPlaces;
         progress += SecondPlaces * 0.8f;
         progress += ThirdPlaces * 0.6f;
         progress += FourthPlaces * 0.4f;

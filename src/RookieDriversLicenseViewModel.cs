@@ -60,7 +60,7 @@ public class RookieDriversLicenseViewModel : Branevia.UI.MVVM.ViewModel
 		RandomID.Value = UserProfilePersistence.Instance.UserProfile.RookieModeUserData.DriverLicenseID;
 		// The month number picks a localized key such as "month_3"; the date reads as label, day,
 		// month, then year.
-		int m = (int)UserProfilePersistence.Instance.UserProfile.RookieModeUserData.DriverLicenseMonth;
+		int m = UserProfilePersistence.Instance.UserProfile.RookieModeUserData.DriverLicenseMonth;
 		string month = TextLocalization.Localize(string.Format("month_{0}", m));
 		string date = TextLocalization.Localize("drivers_license_date");
 		Date.Value = string.Format("{0} {1} {2}, {3}", date, day, month, year);

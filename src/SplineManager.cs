@@ -98,7 +98,7 @@ public class SplineManager : MonoBehaviour
 
     internal void SetSpline(GameObject p_spline)
     {
-        Transform newSpline = (Instantiate(p_spline) as GameObject).transform;
+        Transform newSpline = Instantiate(p_spline).transform;
         m_trackToBake = newSpline;
         m_trackToBake.transform.parent = m_splineParent;
         m_trackToBake.localPosition = Vector3.zero;

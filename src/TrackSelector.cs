@@ -27,8 +27,6 @@ public class TrackSelector : MonoBehaviour
 
     public void SetTrackToLoad(string trackID)
     {
-        Branevia.HorizonChase.Model.Game.GameModeData gameModeData = StaticData.GameModeData;
-
         com.branevia.retroracers.model.item.game.GameItem gameItem = GameItemContainer.Instance.GetGameItem(trackID);
 
         // If the item is not a Race, the "as" cast stores null in StaticData.Race.

@@ -410,7 +410,7 @@ namespace Branevia.HorizonChase.PlanetMap
 
             // Indexes the game's cup list with the globe index, so CupDataList must follow the
             // same order as GetCupsList.
-            StaticData.LastSelectedCup = GameItemContainer.Instance.GetCupsList()[CurrentCupIndex] as Cup;
+            StaticData.LastSelectedCup = GameItemContainer.Instance.GetCupsList()[CurrentCupIndex];
             _zoomCoroutine = EventProxy.StartCoroutine(ZoomInDelayed());
             GlobeState.Instance.InsideCup = true;
             // The camera is marked inside the cup before the state change, which stops Update from

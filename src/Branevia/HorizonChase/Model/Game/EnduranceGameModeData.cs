@@ -412,7 +412,7 @@ namespace Branevia.HorizonChase.Model.Game
                 IsFormerPlayer = true
             });
 
-            ((ICollection<GameModeRacerData>)RacerData).Remove(racer);
+            RacerData.Remove(racer);
 
             if (removePlayerInput)
                 InputHandler.Instance.RemoveUser(racer.PlayerUser);

@@ -58,7 +58,7 @@ namespace Branevia.HorizonChase.NewUI.Utilities {
             {
                 pos += buffer[startIndex + i*increment].position;
             }
-            pos /= (float)_verticesPerCharacter;
+            pos /= _verticesPerCharacter;
             return transform.TransformPoint(pos);
         }
 

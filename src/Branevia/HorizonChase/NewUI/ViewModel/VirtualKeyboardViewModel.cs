@@ -288,7 +288,7 @@ namespace Branevia.HorizonChase.NewUI.ViewModel
         {
             _justStarted = false;
             _keyEvent.character = character;
-            _keyEvent.keyCode = (KeyCode)((int)KeyCode.A + (char.ToLowerInvariant(character) - (int)'a'));
+            _keyEvent.keyCode = (KeyCode)((int)KeyCode.A + (char.ToLowerInvariant(character) - 'a'));
             _targetInputField.ProcessEvent(_keyEvent);
             _targetInputField.ForceLabelUpdate();
         }
