@@ -12,7 +12,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issues 18, 19 and 25: a race from the host's UI scene, behind the launch check: its loading and track card, the pause menu's retry
+// A race from the host's UI scene, behind the launch check: its loading and track card, the pause menu's retry
 // and quit, and what follows the last race of a series.
 public class AfterRaceTests : System.IDisposable
 {

@@ -15,7 +15,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issue 22: steps that the engine's animations start, through the controllers and clips of host/Animators.cs.
+// Steps that the engine's animations start, through the controllers and clips of host/Animators.cs.
 public class AnimationTests : IDisposable
 {
     readonly List<string> _exceptions = new List<string>();

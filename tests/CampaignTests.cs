@@ -2,7 +2,7 @@ using Branevia.HorizonChase.Data;
 using Branevia.HorizonChase.Model.Game;
 using Xunit;
 
-// Issue 8, J5 and J14: the World Tour's tokens and what they unlock (PlayerItemValidator, UnlockRule).
+// The World Tour's tokens and what they unlock (PlayerItemValidator, UnlockRule).
 public class CampaignTests : System.IDisposable
 {
     public void Dispose() => Play.Leave();

@@ -17,7 +17,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// J19 content updates, J21 telemetry (issue 12), J9 extra campaigns.
+// Content updates, telemetry, extra campaigns.
 public class ContentTests : IDisposable
 {
     public ContentTests() => Dispose();

@@ -215,7 +215,7 @@ static class Play
     }
 }
 
-// Issue 8 and J4, J6, J7: game modes built through StaticData and GameModeDataFactory, the mode menu, tournament and endurance.
+// Game modes built through StaticData and GameModeDataFactory, the mode menu, tournament and endurance.
 public class GameModeTests : IDisposable
 {
     public void Dispose() => Play.Leave();

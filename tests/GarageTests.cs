@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
-// J10: the car selection screen, driven with the keyboard, and the upgrades a car shows.
+// The car selection screen, driven with the keyboard, and the upgrades a car shows.
 public class GarageTests : System.IDisposable
 {
     readonly Logged _logged = new Logged();

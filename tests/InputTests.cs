@@ -17,7 +17,7 @@ using UnityEngine.UI;
 using UnityEngine.StandIn;
 using Xunit;
 
-// Issues 6 and 14, J3, J17: keys and pads reach the players through InControl, PlayerCarInputActions, PlayerInputHandler,
+// Keys and pads reach the players through InControl, PlayerCarInputActions, PlayerInputHandler,
 // InputHandler and the PC platform (profiles in <steamId>/0000_savedusers.sav), with the UI screens the platform opens.
 public class InputTests : System.IDisposable
 {

@@ -7,7 +7,7 @@ using Branevia.HorizonChase.Model.Game;
 using UnityEngine;
 using Xunit;
 
-// J8 Live Trials: the season comes from the CDN (base64 + gzip JSON) and its races' rules go into the race.
+// Live Trials: the season comes from the CDN (base64 + gzip JSON) and its races' rules go into the race.
 public class LiveTrialsTests : System.IDisposable
 {
     const string Season = @"{""SeasonId"": 7, ""SeasonNameKey"": ""lt_season_7"", ""SeasonBannerUrl"": ""https://cdn.livetrials.example/img/banner.png"", ""PrizeSkin"": ""lt_skin_7"",

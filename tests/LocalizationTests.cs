@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J18: the game's text table (Resources "Localization" -> CSV) read by TextLocalization, in two languages.
+// The game's text table (Resources "Localization" -> CSV) read by TextLocalization, in two languages.
 public class LocalizationTests
 {
     [Fact]

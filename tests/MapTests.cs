@@ -53,7 +53,7 @@ sealed class Logged : IDisposable
     public void Dispose() => Application.logMessageReceived -= OnLog;
 }
 
-/// <summary>J5-J7: the map, car-selection and ending scenes of the host, reached behind the launch check by the game's own calls.</summary>
+/// <summary>The map, car-selection and ending scenes of the host, reached behind the launch check by the game's own calls.</summary>
 public class MapTests : IDisposable
 {
     readonly Logged _logged = new Logged();

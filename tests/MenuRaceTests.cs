@@ -3,7 +3,7 @@ using Branevia.HorizonChase.NewUI.Component;
 using UnityEngine;
 using Xunit;
 
-// Issue 21: the race behind the menus (LoadBackgroundRace) and the car StaticData.CarId names.
+// The race behind the menus (LoadBackgroundRace) and the car StaticData.CarId names.
 public class MenuRaceTests : System.IDisposable
 {
     public void Dispose() => Play.Leave();

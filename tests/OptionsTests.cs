@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.Audio;
 using Xunit;
 
-// J16 options, J23 music per UI state, J24 credits, J25 cheats.
+// Options, music per UI state, credits, cheats.
 public class OptionsTests : System.IDisposable
 {
     static readonly KeyCode[] Arrows = { KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.LeftArrow, KeyCode.RightArrow, KeyCode.W, KeyCode.A, KeyCode.S, KeyCode.D };

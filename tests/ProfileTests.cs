@@ -7,7 +7,7 @@ using Branevia.HorizonChase.Input.Platform.Pc;
 using com.branevia.retroracers.model.item.game.race;
 using Xunit;
 
-/// <summary>J2: the user profile saved under the Steam ID's folder and loaded back (SteamPersistenceProvider + PcInputPlatform).</summary>
+/// <summary>The user profile saved under the Steam ID's folder and loaded back (SteamPersistenceProvider + PcInputPlatform).</summary>
 public class ProfileTests
 {
     static PcInputPlatform Platform;

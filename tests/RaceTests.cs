@@ -11,7 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 using Xunit;
 
-// J11 (loading a race), J12 (driving it), J13 (pause, retry, quit) and issue 10 (the race's engine, track and rivals).
+// Loading a race, driving it, pause, retry and quit, and the race's engine, track and rivals.
 /// <summary>
 /// A campaign race as the menus start it (a car chosen, LoadingManager.CacheTrack + LoadCachedTrack), in the race scene the host
 /// builds from the track data (host/RaceScene.cs), driven with the keyboard through InControl and the InputHandler.

@@ -17,7 +17,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using Xunit.Abstractions;
 
-// J15 / issue 11: replays recorded in a race, saved to the local replay file and to Steam, read back as ghosts.
+// Replays recorded in a race, saved to the local replay file and to Steam, read back as ghosts.
 public class ReplayTests
 {
     readonly ITestOutputHelper _out;

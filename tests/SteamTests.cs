@@ -99,7 +99,7 @@ static class Online
     }
 }
 
-// Issue 7, J20, J22: the Steam launch check, leaderboards, DLC ownership, achievements and stats through the game's code.
+// The Steam launch check, leaderboards, DLC ownership, achievements and stats through the game's code.
 public class SteamTests
 {
     [Fact]

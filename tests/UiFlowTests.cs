@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-/// <summary>J26: UIStateManager's navigation table, its popups answered by keys, the transition delays and the save on pause, on the UI the start chain builds.</summary>
+/// <summary>UIStateManager's navigation table, its popups answered by keys, the transition delays and the save on pause, on the UI the start chain builds.</summary>
 public class UiFlowTests
 {
     static string Next()

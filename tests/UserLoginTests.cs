@@ -10,7 +10,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// J3: the multiplayer login screen binds each device to a local profile through the PC platform.
+// The multiplayer login screen binds each device to a local profile through the PC platform.
 public class UserLoginTests : System.IDisposable
 {
     public void Dispose()
