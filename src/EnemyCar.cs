@@ -19,7 +19,7 @@ public class EnemyCar : BaseCar
     /// <summary>
     /// Dividing by 0.2777778 converts metres per second to km/h; a bonus of 5 m/s reads as 18 km/h.
     /// </summary>
-    public float CurrentRubberBandBonusKPH { get { return (m_propertyManager as EnemyCarPropertyManager).CurrentRubberBandBonus / 0.2777778f; } }
+    public float CurrentRubberBandBonusKPH { get { return (m_propertyManager as EnemyCarPropertyManager).CurrentRubberBandBonus / Engine.KPH_TO_UNITS_PER_SECOND; } }
     public int DebugId { get; set; }
     public RubberBandingModel RubberBandingModel { get; set; }
     public EnemyDriver Driver { get { return EnemyView.Driver; } }

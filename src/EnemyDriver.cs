@@ -574,7 +574,7 @@ public class EnemyDriver : MonoBehaviour {
 	#region XUnused
 
 	private float GetRandomOffset() {
-		return UnityEngine.Random.Range(-2, 2) * 1.527f;
+		return UnityEngine.Random.Range(-2, 2) * TrackManager.OFFSET_PER_LANE;
 	}
 
 	#endregion

@@ -353,7 +353,7 @@ public class GhostCarTrackView : TrackObjectPositioner, ICarTrackView {
 
     protected override float UpdateOffset() {
         // Must use the same 250 scale as SetPosition so that offset and world distance agree.
-        return m_lastOffset * 250f;
+        return m_lastOffset * TrackManager.TRACK_LENGTH_IN_METERS;
     }
 
     protected override void SetPosition(float p_offset, float deltaTime, bool p_shouldLerp = false) {
@@ -363,7 +363,7 @@ public class GhostCarTrackView : TrackObjectPositioner, ICarTrackView {
 
         // The offset is a fraction of the player's view distance, scaled to world units; for
         // example, 0.4 gives z = 100.
-        var distanceInWorld = p_offset * 250f;
+        var distanceInWorld = p_offset * TrackManager.TRACK_LENGTH_IN_METERS;
 
         var positionInWorld = GetObjectPosition(distanceInWorld);
         positionInWorld.z = distanceInWorld;

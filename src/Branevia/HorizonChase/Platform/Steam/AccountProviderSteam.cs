@@ -81,7 +81,7 @@ namespace Branevia.HorizonChase.Platform.Steam
             // frame, so many avatar lookups don't all poll Steam at once.
             yield return new WaitForSeconds(UnityEngine.Random.value * TimeBetweenRetries);
 
-            var imageCache = (int)size == 0 ? _userImageCache : _userImageCacheLarge;
+            var imageCache = size == AvatarSize.MEDIUM ? _userImageCache : _userImageCacheLarge;
             if (imageCache.ContainsKey(player))
             {
                 PcInputPlatform.Log("Got image from CACHE: " + player);
@@ -92,15 +92,15 @@ namespace Branevia.HorizonChase.Platform.Steam
             for (var i = 0; i < Retries; i++)
             {
                 var steamId = new CSteamID(player);
-                // AvatarSize value 0 picks the medium avatar, which is stored in the 64 pixel
-                // buffers. Any other value picks the large one at 184 pixels.
-                var img = (int)size == 0 ? SteamFriends.GetMediumFriendAvatar(steamId) : SteamFriends.GetLargeFriendAvatar(steamId);
+                // AvatarSize.MEDIUM picks the medium avatar, which is stored in the 64 pixel
+                // buffers. LARGE picks the large one at 184 pixels.
+                var img = size == AvatarSize.MEDIUM ? SteamFriends.GetMediumFriendAvatar(steamId) : SteamFriends.GetLargeFriendAvatar(steamId);
                 // A handle of 0 or less means no image is available yet. Steam may still be
                 // fetching it, which is why the loop retries.
                 if (img > 0)
                 {
-                    var imgSize = (int)size == 0 ? _imageSizeSmall : _imageSizeLarge;
-                    var imgBuffer = (int)size == 0 ? _imageBufferSmall : _imageBufferLarge;
+                    var imgSize = size == AvatarSize.MEDIUM ? _imageSizeSmall : _imageSizeLarge;
+                    var imgBuffer = size == AvatarSize.MEDIUM ? _imageBufferSmall : _imageBufferLarge;
 
                     if (SteamUtils.GetImageRGBA(img, _imageBufferTemp, imgBuffer.Length))
                     {
