@@ -124,9 +124,9 @@ namespace Branevia.HorizonChase.NewUI.Component
 		private void OnEnable()
 		{
 			_canLeaveScreen = false;
-			int num = -1;
-			int num2 = -1;
-			float num3 = -1f;
+			int highestFuelUnits = -1;
+			int highestCoins = -1;
+			float highestFuel = -1f;
 			// Cards left from an earlier showing are destroyed first, so the lists and the cards
 			// keep matching indices.
 			for (int i = 0; i < _templateList.Count; i++)
@@ -144,7 +144,6 @@ namespace Branevia.HorizonChase.NewUI.Component
 			_allNoFuel = false;
 			_bestPositionIndex = 0;
 			Race race = StaticData.Race;
-			int num4 = int.MaxValue;
 			if (StaticData.CurrentRaceData == null)
 			{
 				return;
@@ -153,41 +152,36 @@ namespace Branevia.HorizonChase.NewUI.Component
 			{
 				return;
 			}
-			List<PlayerGameplayData> list = StaticData.CurrentRaceData.RaceStandings.OfType<PlayerGameplayData>().ToList();
-			List<PlayerGameplayData> list2 = list.FindAll((PlayerGameplayData x) => x.Disqualified);
+			List<PlayerGameplayData> standings = StaticData.CurrentRaceData.RaceStandings.OfType<PlayerGameplayData>().ToList();
+			List<PlayerGameplayData> disqualified = standings.FindAll((PlayerGameplayData x) => x.Disqualified);
 			// Only when every standing is disqualified is the first standing taken as the one to
 			// highlight for position and fuel.
-			if (Enumerable.Count(list2) == list.Count)
+			if (Enumerable.Count(disqualified) == standings.Count)
 			{
 				UnityEngine.Debug.Log("[RewardsMultiplayerController] <b>No one</b> completed the race");
 				_allNoFuel = true;
-				_bestWithNoFuelGameplayData = list[0];
+				_bestWithNoFuelGameplayData = standings[0];
 			}
 			for (int j = 0; j < StaticData.CurrentRaceData.PlayerData.Count; j++)
 			{
 				PlayerGameplayData playerGameplayData = StaticData.CurrentRaceData.PlayerData[j];
-				if (playerGameplayData.RacePosition != 0)
-				{
-					// Zero means no race position, so it is left out of the minimum.
-					num4 = Mathf.Min(num4, playerGameplayData.RacePosition);
-				}
 				_targetFuelUnitList.Add(playerGameplayData.RemainingFuelUnits);
 				_targetTokenList.Add(playerGameplayData.CollectedCoins);
 				// A strict greater-than keeps the first index when values are equal. Starting at
 				// -1 means index 0 always wins when every value is zero.
-				if (_targetFuelUnitList[j] > num)
+				if (_targetFuelUnitList[j] > highestFuelUnits)
 				{
-					num = _targetFuelUnitList[j];
+					highestFuelUnits = _targetFuelUnitList[j];
 					_highestFuelUnitIndex = j;
 				}
-				if (playerGameplayData.RemainingFuel > num3)
+				if (playerGameplayData.RemainingFuel > highestFuel)
 				{
-					num3 = playerGameplayData.RemainingFuel;
+					highestFuel = playerGameplayData.RemainingFuel;
 					_highestFuelIndex = j;
 				}
-				if (_targetTokenList[j] > num2)
+				if (_targetTokenList[j] > highestCoins)
 				{
-					num2 = _targetTokenList[j];
+					highestCoins = _targetTokenList[j];
 					_highestCoinIndex = j;
 				}
 				_currentFuelList.Add(0);
@@ -203,21 +197,21 @@ namespace Branevia.HorizonChase.NewUI.Component
 				rewardsMultiplayerViewModel.PlayerTitleValue.Value = LocalizationManager.GetLocalizedTitle(PlayerGameplayTitles.PlayerTitles[j]);
 				rewardsMultiplayerViewModel.PlayerColor.Value = playerGameplayData.PlayerColor;
 				rewardsMultiplayerViewModel.PlayerUser.Value = playerGameplayData.User;
-				int num5 = playerGameplayData.EndingPosition;
+				int endingPosition = playerGameplayData.EndingPosition;
 				// An ending position of 0 is stored as 99, so that player sorts last and counts as
 				// disqualified in EvaluateTrophy.
-				if (num5 == 0)
+				if (endingPosition == 0)
 				{
 					if (playerGameplayData == _bestWithNoFuelGameplayData)
 					{
 						_bestWithNoFuelModel = rewardsMultiplayerViewModel;
 					}
-					num5 = 99;
+					endingPosition = 99;
 				}
-				_playerPositionList.Add(num5);
-				_playerOrderedPositionList.Add(num5);
-				rewardsMultiplayerViewModel.PositionValue.Value = num5.ToString();
-				rewardsMultiplayerViewModel.PositionSufix.Value = LocalizationManager.GetOrdinalSuffix(num5);
+				_playerPositionList.Add(endingPosition);
+				_playerOrderedPositionList.Add(endingPosition);
+				rewardsMultiplayerViewModel.PositionValue.Value = endingPosition.ToString();
+				rewardsMultiplayerViewModel.PositionSufix.Value = LocalizationManager.GetOrdinalSuffix(endingPosition);
 				rewardsMultiplayerViewModel.ShowPositionText.Value = true;
 				rewardsMultiplayerViewModel.ShowDisqualified.Value = false;
 				// Spacing and width depend only on the player count. With any other count, the
@@ -244,11 +238,11 @@ namespace Branevia.HorizonChase.NewUI.Component
 			int topColected = _targetTokenList[_highestCoinIndex];
 			// When several players share the top coin count, the one who got the last coin
 			// earliest takes the best-coin mark.
-			List<PlayerGameplayData> list3 = StaticData.CurrentRaceData.PlayerData.FindAll((PlayerGameplayData x) => x.CollectedCoins == topColected);
-			if (list3.Count > 1)
+			List<PlayerGameplayData> topCoinPlayers = StaticData.CurrentRaceData.PlayerData.FindAll((PlayerGameplayData x) => x.CollectedCoins == topColected);
+			if (topCoinPlayers.Count > 1)
 			{
 				_manyCoinsEqual = true;
-				List<PlayerGameplayData> source = list3.OrderBy((PlayerGameplayData x) => x.LastCoinCollectedTime).ToList();
+				List<PlayerGameplayData> source = topCoinPlayers.OrderBy((PlayerGameplayData x) => x.LastCoinCollectedTime).ToList();
 				_bestCoinWhenEqualGameplayData = source.ElementAt(0);
 			}
 			StartReveal();
