@@ -241,7 +241,7 @@ public class TrackManager : MonoBehaviour
     {
 
         // Props sit just outside the kerb, for example 2 lanes give 2*1.527+0.44+1.6 = 4.694.
-        return (float)m_trackView.GetNumberOfLanesForProp() * OFFSET_PER_LANE + CURB_OFFSET + MINIMUM_PROP_OFFSET;
+        return m_trackView.GetNumberOfLanesForProp() * OFFSET_PER_LANE + CURB_OFFSET + MINIMUM_PROP_OFFSET;
     }
 
     public int GetNumberOfLanes()

@@ -1023,21 +1023,21 @@ public class UserProfilePersistence
 
     private bool HasSeenTutorialPcLocalUser(IInputUser user, TutorialType type, out bool isLocal)
     {
-        PcInputUser pcUSer = user as PcInputUser;
+        PcInputUser pcUser = user as PcInputUser;
         isLocal = false;
         // Local means a PC user who is not a Steam user; every other user type is answered from
         // loaded profiles.
-        if (pcUSer != null && !pcUSer.IsSteamUser)  // local profile
+        if (pcUser != null && !pcUser.IsSteamUser)  // local profile
         {
             isLocal = true;
             switch (type)
             {
                 case TutorialType.Accelerate:
-                    return pcUSer.HasSeenAccelerationTutorial();
+                    return pcUser.HasSeenAccelerationTutorial();
                 case TutorialType.Brake:
-                    return pcUSer.HasSeenBrakeTutorial();
+                    return pcUser.HasSeenBrakeTutorial();
                 case TutorialType.Nitro:
-                    return pcUSer.HasSeenNitroTutorial();
+                    return pcUser.HasSeenNitroTutorial();
             }
         }
         return false;
@@ -1045,22 +1045,22 @@ public class UserProfilePersistence
 
     private void SetHasSeenTutorialPcLocalUser(IInputUser user, TutorialType type, bool value, out bool isLocal)
     {
-        PcInputUser pcUSer = user as PcInputUser;
+        PcInputUser pcUser = user as PcInputUser;
         isLocal = false;
         
-        if (pcUSer != null && !pcUSer.IsSteamUser)  // local profile
+        if (pcUser != null && !pcUser.IsSteamUser)  // local profile
         {
 			isLocal = true;
             switch (type)
             {
                 case TutorialType.Accelerate:
-                    pcUSer.SetAccelerationTutorialAsSeen(value);
+                    pcUser.SetAccelerationTutorialAsSeen(value);
                     break;
                 case TutorialType.Brake:
-                    pcUSer.SetBrakeTutorialAsSeen(value);
+                    pcUser.SetBrakeTutorialAsSeen(value);
                     break;
                 case TutorialType.Nitro:
-                    pcUSer.SetNitroTutorialAsSeen(value);
+                    pcUser.SetNitroTutorialAsSeen(value);
                     break;
             }
         }
@@ -1249,22 +1249,22 @@ public class UserProfilePersistence
 
     public bool GetRumble(IInputUser user)
     {
-        PcInputUser pcUSer = user as PcInputUser;
+        PcInputUser pcUser = user as PcInputUser;
         // Non-Steam PC users keep rumble on the input user and ignore the profile. Other users
         // default to off when no profile is loaded.
-        if (pcUSer != null && !pcUSer.IsSteamUser)
+        if (pcUser != null && !pcUser.IsSteamUser)
         {
-            return pcUSer.IsRumbleEnabled();
+            return pcUser.IsRumbleEnabled();
         }
         return ProfilesLoaded.ContainsKey(user) && ProfilesLoaded[user].RumbleOn;
     }
 
     public void SetRumble(IInputUser user, bool p_value)
     {
-        PcInputUser pcUSer = user as PcInputUser;
-        if (pcUSer != null && !pcUSer.IsSteamUser)
+        PcInputUser pcUser = user as PcInputUser;
+        if (pcUser != null && !pcUser.IsSteamUser)
         {
-            pcUSer.SetRumbleEnabled(p_value);
+            pcUser.SetRumbleEnabled(p_value);
             return;
         }
 
@@ -1327,7 +1327,7 @@ public class UserProfilePersistence
     #endregion
 
     /// <summary>
-    /// Sets to false to prevent player from spending 10 tokens in the first upgrade & new car (bug 69570)
+    /// Sets to false to prevent player from spending 10 tokens in the first upgrade & new car
     /// </summary>
     public void SetHasFinishedFirstRace(bool p_value)
     {

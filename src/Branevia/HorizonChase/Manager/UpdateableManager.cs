@@ -105,8 +105,7 @@ namespace Branevia.HorizonChase.Manager
 		{
 			// Updates stop once results are shown, or while a scene loads after workers have
 			// started.
-			var b = RRApplication.Instance.Game.HasResultShown || IsStarted && LoadingManager.IsLoadingScene;
-			return b;
+			return RRApplication.Instance.Game.HasResultShown || IsStarted && LoadingManager.IsLoadingScene;
 		}
 
 		public static void Cleanup()

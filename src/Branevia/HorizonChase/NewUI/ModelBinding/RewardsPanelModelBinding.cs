@@ -234,7 +234,7 @@ namespace Branevia.HorizonChase.NewUI.ModelBinding
 
                 // Positions 1 to 5 earn 100%, 80%, 60%, 40% and 20% of TokenPrize, e.g. 3rd place
                 // with a prize of 50 gives 30; the float product is truncated.
-                CoinsEarned = Position <= 5 ? (int)((float)MaxCoins * (0.2f * (5 - Position + 1))) : 0;
+                CoinsEarned = Position <= 5 ? (int)(MaxCoins * (0.2f * (5 - Position + 1))) : 0;
                 IsHighscore = CoinsEarned >= MaxCoins;
                 IncrementSfxName = "sfx_ui_positionpoints";
 
