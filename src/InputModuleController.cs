@@ -88,7 +88,8 @@ public class InputModuleController : MonoBehaviour
     void Awake() {
         _instance = this;
         AutoRestoreFocus = true;
-        // Submit and cancel are gated so only one menu action of each kind is sent per frame.
+        // Submit and cancel are gated so that a submit and a cancel are not both sent within three
+        // frames; a per-player screen action may take the same press in the same frame.
         _inputModule.CanSendSubmitEvent = () => UIStateManager.CheckOneInputPerFrame(EMenuAction.Submit);
         _inputModule.CanSendCancelEvent = () => UIStateManager.CheckOneInputPerFrame(EMenuAction.Cancel);
     }

@@ -302,7 +302,7 @@ namespace Branevia.HorizonChase.Input
             var leftKeyboard = isKeyboard && keyboardDevice.Side == EKeyboardSide.Left;
             var rightKeyboard = isKeyboard && keyboardDevice.Side == EKeyboardSide.Right;
             
-            // Keyboard players never receive controller bindings.
+            // Keyboard players get the controller bindings together with their secondary keys.
             if (leftKeyboard)
             {
                 // If the player is on the left keyboard, then we add the left keyboard keys as the primary

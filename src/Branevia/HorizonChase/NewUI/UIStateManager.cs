@@ -70,9 +70,10 @@ namespace Branevia.HorizonChase.NewUI
 		}
 
 		/// <summary>
-		/// Returns true only when more than 2 frames have passed since the stored frame, and then
-		/// records the current frame. Example: stored 100, so frames 101 and 102 give false and 103
-		/// gives true.
+		/// Returns true only when more than 2 frames have passed since the other action's stored
+		/// frame (a submit reads the last cancel, a cancel the last submit), and then records the
+		/// current frame for this action. Example: a cancel stored at 100, so a submit at 101 or 102
+		/// gives false and at 103 gives true.
 		/// </summary>
 		public static bool CheckOneInputPerFrame(ETargetPlayer player, EMenuAction action)
 		{
