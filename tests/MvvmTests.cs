@@ -61,6 +61,15 @@ public class MvvmTests
     }
 
     [Fact]
+    public void AMethodThatIsNoCommandIsRefusedAgainWhenAskedASecondTime()
+    {
+        Fresh.Start();
+        var screen = new GameObject("PlayerCount").AddComponent<TempNumPlayersSelectionViewModel>();
+        for (int i = 0; i < 2; i++)
+            Assert.Null(Branevia.UI.MVVM.ViewModel.GetCommandBinding(screen, screen.transform, "StopAllCoroutines", out _, out _));
+    }
+
+    [Fact]
     public void PadMovesTheModeMenuSelectionAndSelectBindingsPickTheMode()
     {
         Chain.ToTitle();

@@ -309,11 +309,11 @@ namespace Branevia.UI.MVVM
             var methodInfoCache = _viewModelMethodCache.Get(type);
 
             // Only own-type methods are cached, so on a hit targetObject correctly stays the view
-            // model; the Component parameter type is read from the method again.
+            // model; the Component parameter type and the method's validity are read again.
             if (methodInfoCache.TryGetValue(methodName, out methodInfo))
             {
                 parameterType = methodInfo.GetParameters().Take(1).Select(p => p.ParameterType).FirstOrDefault(typeof(Component).IsAssignableFrom);
-                return methodInfo;
+                return IsValidCommandBinding(methodInfo) ? methodInfo : null;
             }
 
             methodInfo = viewModel.GetType().GetMethod(methodName);
