@@ -377,11 +377,11 @@ namespace Branevia.HorizonChase.NewUI.ModelBinding
             {
                 if (IsHighscore)
                 {
-                    IsActiveHighscore.Dispatch();
+                    (Pro ? IsActiveHighscorePro : IsActiveHighscore).Dispatch();
                 }
                 else
                 {
-                    IsActive.Dispatch();
+                    (Pro ? IsActivePro : IsActive).Dispatch();
                 }
             }
         }
