@@ -1,12 +1,13 @@
+using System.Collections.Generic;
+
 namespace Branevia.Logging {
     public class LoggerFactory {
         public static ILogger GetLogger(string p_prefix) {
-            // Only the first prefix is used; every later call returns that same logger, whatever
-            // prefix it passes.
-            if (m_unityLogger == null) {
-                m_unityLogger = new UnityLogger(p_prefix);
+            // One logger per prefix, so each class keeps its own prefix and log levels.
+            if (!m_unityLoggers.ContainsKey(p_prefix)) {
+                m_unityLoggers[p_prefix] = new UnityLogger(p_prefix);
             }
-            return m_unityLogger;
+            return m_unityLoggers[p_prefix];
         }
 
         public static ILogger GetLogger<T>() {
@@ -14,6 +15,6 @@ namespace Branevia.Logging {
         }
 
 
-        private static ILogger m_unityLogger;
+        private static Dictionary<string, ILogger> m_unityLoggers = new Dictionary<string, ILogger>();
     }
 }
