@@ -100,23 +100,22 @@ public class CarModelDataList : ScriptableObject
     }
 
     /// <summary>
-    /// Reuses and clears the cached list, so afterwards CarModelsExceptIgnored returns this
-    /// narrower list as well; it throws if the cache has not been built yet.
+    /// Builds a new list each call, leaving the CarModelsExceptIgnored cache as it is.
     /// </summary>
     public List<CarModel> CarModelsExceptIgnoredAndDLC()
     {
-        _cachedCarModels.Clear();
+        List<CarModel> carModels = new List<CarModel>();
         foreach (CarModel carModel in CarModels)
         {
             if (!IgnoredCarModelIds.Contains(carModel.ItemId) && !DLCCars.Contains(carModel.ItemId))
             {
-                _cachedCarModels.Add(carModel);
+                carModels.Add(carModel);
                 Debug.Log(carModel.ItemId + " UNLOCKED");
             }
                 
         }
        
-        return _cachedCarModels;
+        return carModels;
     }
     #endregion
 

@@ -126,6 +126,8 @@ public class OptionsTests : System.IDisposable
         Type(KeyCode.UpArrow, KeyCode.UpArrow, KeyCode.DownArrow, KeyCode.DownArrow);
         Assert.True(AllCars());
         Assert.Contains(Object.FindObjectsOfType<AudioSource>(), s => s.name == "sfx_ui_cheatcodes_2_allcars");
+        // The cars the garage lists keep the DLC cars that the cheat leaves out.
+        Assert.Contains(CarModelDataList.Instance.CarModelsExceptIgnored, c => c.ItemId == "summer");
         logged.AssertNoException();
     }
 
