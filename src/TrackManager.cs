@@ -458,9 +458,9 @@ public class TrackManager : MonoBehaviour
 
         if (PercentageUtils.IsInBetween(texture.SplinePosition, p_startPercent, p_endPercent))
         {
-            // The transition texture is looked up as (new lanes, previous lanes). This order is
-            // the reverse of the one used at initialization.
-            Texture transitionTexture = Data.GetTransitionTexture(texture.TrackInfo.NumberOfLanes, m_lastTextureInfo.TrackInfo.NumberOfLanes);
+            // The transition texture is looked up as (previous lanes, new lanes), as at
+            // initialization.
+            Texture transitionTexture = Data.GetTransitionTexture(m_lastTextureInfo.TrackInfo.NumberOfLanes, texture.TrackInfo.NumberOfLanes);
 
             texture.TrackPosition = PercentageUtils.GetRelativePercentage(texture.SplinePosition, p_startPercent, p_endPercent);
 

@@ -140,6 +140,8 @@ public class RaceTests : IDisposable
         car.LapTimes.onLapTime += (time, best) => lapTimes.Add(time);
         float peak = 0f, boost = 0f, nitroTime = 0f, fuel = car.FuelTank.FuelLevelNormalized;
         int refuels = 0;
+        var transitions = new List<(int lanes, Texture texture)>();
+        RRApplication.Instance.Tracks[0].OnTextureChange += (info, texture) => transitions.Add((info.TrackInfo.NumberOfLanes, texture));
 
         Keys.Press(KeyCode.UpArrow);
         Assert.True(Run(() => game.HasGameFinished, 3600, () =>
@@ -172,6 +174,9 @@ public class RaceTests : IDisposable
         Assert.Equal(car.PlayerGameplayData.CollectedCoins, ((CampaignGameModeData)StaticData.GameModeData).BestCoinsCollected);
         Assert.True(car.FuelCount > 0);
         Assert.Equal(car.FuelCount, refuels);
+        // Each road surface that comes into view brings the transition into its own lane count.
+        Assert.Contains(transitions, t => t.texture != null);
+        Assert.All(transitions.Where(t => t.texture != null), t => Assert.EndsWith("_to_" + t.lanes, t.texture.name));
     }
 
     [Fact]
