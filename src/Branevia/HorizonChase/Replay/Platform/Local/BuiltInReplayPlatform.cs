@@ -169,6 +169,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 			{
 				// We don't have user pictures, so load the default picture
 				Picture = Resources.Load ("AQ") as Texture2D;
+				onLoaded.SafeCall ();
 			}
 			public override bool Equals(object obj)
 			{

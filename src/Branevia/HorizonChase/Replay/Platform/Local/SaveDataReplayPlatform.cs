@@ -503,7 +503,7 @@ namespace Branevia.HorizonChase.Replay.Platform.Local
 			}
 			public void LoadPicture(int priority, Action onLoaded = null)
 			{
-				
+				onLoaded.SafeCall();
 			}
 			public override bool Equals(object obj)
 			{
